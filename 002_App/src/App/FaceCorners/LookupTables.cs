@@ -1,0 +1,77 @@
+namespace App.FaceCorners
+{
+    /// <summary>
+    /// Validated snapshot of compatible selected Segments used by the S02.04 compute flow.
+    /// </summary>
+    internal sealed class LookupTables
+    {
+        /// <summary>
+        /// The constructor keeps these references without copying them, so the caller and this
+        /// snapshot share the same list and dictionaries from here on.
+        /// </summary>
+        private readonly System.Collections.Generic.IReadOnlyList<global::Contracts.PlateSegment> segments;
+
+        private readonly System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.List<Lormetra.Segments.Domain.ValueObjects.PlateId>> platesByGuid;
+
+        private readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<global::Model.SegmentDefinition>> classesByKey;
+
+        private readonly System.Collections.Generic.Dictionary<string, int> indexByName;
+
+        /// <summary>
+        /// Initializes the compute source snapshot.
+        /// </summary>
+        public LookupTables(
+            System.Collections.Generic.IReadOnlyList<global::Contracts.PlateSegment> segments,
+            System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.List<Lormetra.Segments.Domain.ValueObjects.PlateId>> platesByGuid,
+            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<global::Model.SegmentDefinition>> classesByKey,
+            System.Collections.Generic.Dictionary<string, int> indexByName)
+        {
+            // Each argument is null-checked separately, so construction fails on the first null in
+            // parameter order and no partial snapshot is ever created.
+            this.segments = segments ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText323());
+            this.platesByGuid = platesByGuid ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText324());
+            this.classesByKey = classesByKey ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText325());
+            this.indexByName = indexByName ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText326());
+        }
+
+        /// <summary>
+        /// Gets the compatible selected Segments.
+        /// </summary>
+        public System.Collections.Generic.IReadOnlyList<global::Contracts.PlateSegment> Segments()
+        {
+            // Returns the stored instance itself. A caller that changes it changes what every
+            // other reader of this snapshot sees.
+            return segments;
+        }
+
+        /// <summary>
+        /// Gets Plate IDs grouped by GUID.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.List<Lormetra.Segments.Domain.ValueObjects.PlateId>> PlatesByGuid()
+        {
+            // This returns the live dictionary, not a copy. Adding or removing entries through it
+            // alters the snapshot for all holders.
+            return platesByGuid;
+        }
+
+        /// <summary>
+        /// Gets selected elements grouped by Segment Step.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<global::Model.SegmentDefinition>> ClassesByKey()
+        {
+            // Keys and lists are whatever the caller built. The only guarantee made here is that
+            // the dictionary is not null.
+            return classesByKey;
+        }
+
+        /// <summary>
+        /// Gets Segment Step order.
+        /// </summary>
+        public System.Collections.Generic.Dictionary<string, int> IndexByName()
+        {
+            // Lookups of a name that is absent throw KeyNotFoundException. Use TryGetValue when a
+            // key may be missing.
+            return indexByName;
+        }
+    }
+}

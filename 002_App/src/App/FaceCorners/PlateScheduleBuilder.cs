@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Autodesk.Revit.DB;
+using App.Updates;
+using Contracts;
+using Model;
+using Lormetra.Segments.Commands;
+using Lormetra.Segments.Domain.ValueObjects;
+namespace App.FaceCorners
+{
+    /// <summary>
+    /// Gathers catalogue entries, the authored schedule model and discovered group candidates into
+    /// one snapshot.
+    /// </summary>
+    public sealed class PlateScheduleBuilder
+    {
+        readonly Document _document;
+        readonly CatalogService _catalogService;
+        readonly IItemRepository _segments;
+        readonly IMarkerRepository _definitions;
+        readonly PlateIndex _plateIndex;
+        readonly ElementLinker _link;
+        readonly SegmentWriter _writer;
+
+        public PlateScheduleBuilder(
+            Document document,
+            CatalogService catalogService,
+            IItemRepository segments,
+            IMarkerRepository definitions,
+            PlateIndex plateIndex,
+            ElementLinker link,
+            SegmentWriter writer)
+        {
+            // Every dependency is required; a null argument fails at construction instead of
+            // during Build.
+            _document       = document       ?? throw new ArgumentNullException(global::Resources.StringTable.CachedText023());
+            _catalogService = catalogService ?? throw new ArgumentNullException(global::Resources.StringTable.CachedText322());
+            _segments       = segments       ?? throw new ArgumentNullException(global::Resources.StringTable.CachedText044());
+            _definitions    = definitions    ?? throw new ArgumentNullException(global::Resources.StringTable.CachedText045());
+            _plateIndex     = plateIndex     ?? throw new ArgumentNullException(global::Resources.StringTable.CachedText207());
+            _link           = link           ?? throw new ArgumentNullException(global::Resources.StringTable.CachedText115());
+            _writer         = writer         ?? throw new ArgumentNullException(global::Resources.StringTable.CachedText157());
+        }
+
+        public CatalogSnapshot Build()
+        {
+            IReadOnlyList<CatalogEntry> catalog = _catalogService.GetEntries();
+
+            // ToDictionary throws if two profiles share an Id, so a duplicate definition makes the
+            // whole build fail rather than silently keeping one.
+            Dictionary<System.Guid, SegmentProfile> protoById = _definitions.GetAll().ToDictionary(p => p.Id());
+            LookupTables builder = ParameterReader.Build(_document, _plateIndex, _link, _segments, _definitions, _writer);
+
+            var authored = new ScheduleModel(
+                builder.ClassesByKey()
+                    .OrderBy(kv => kv.Key, System.StringComparer.OrdinalIgnoreCase)
+                    .Select(kv => new SegmentGroup(kv.Key, kv.Value))
+                    .Where(g => g.Segments().Count > 0)
+                    .ToList(),
+                builder.Segments(),
+                builder.PlatesByGuid().ToDictionary(
+                    kv => kv.Key,
+                    kv => (IReadOnlyList<PlateId>)kv.Value.AsReadOnly()));
+
+            // Groups are discovered from the same lookup tables used for the authored model, so
+            // candidates and schedule reflect one read of the document.
+            IReadOnlyList<GroupCandidate> orphans = CreateScheduleCommand.DiscoverGroups(_document, builder, protoById);
+
+            return new CatalogSnapshot(catalog, authored, orphans);
+        }
+    }
+}

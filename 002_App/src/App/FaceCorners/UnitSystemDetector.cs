@@ -1,0 +1,99 @@
+using System;
+using App.Segments;
+using Autodesk.Revit.DB;
+using Resources;
+
+namespace App.FaceCorners
+{
+    /// <summary>
+    /// Resolves the active Revit project's default length unit. Projects can be Imperial (feet / inches)
+    /// or Metric (millimeters / meters / centimeters).
+    /// </summary>
+    public static class UnitSystemDetector
+    {
+        /// <summary>
+        /// Detects the unit system of <paramref name="document"/> and hands it to <paramref name="aa"/>.
+        /// No-op when <paramref name="document"/> is null.
+        /// </summary>
+        /// <param name="document">Model to read; safe to pass null.</param>
+        /// <param name="aa">Receiver of the resolved system; must not be null.</param>
+        /// <exception cref="ArgumentNullException">Thrown when <paramref name="aa"/> is null.</exception>
+        public static void ApplyUnitSystem(Document document, IUnitSystemApplier aa)
+        {
+            if (aa == null)
+            {
+                // The receiver is checked before the document, so a null receiver is reported even
+                // when the document is also null.
+                throw new ArgumentNullException(StringTable.CachedText234());
+            }
+            if (document == null)
+            {
+                // A null document leaves the receiver untouched rather than passing it a metric
+                // default.
+                return;
+            }
+
+            UnitSystem ab = DetectUnitSystem(document);
+            aa.Apply(ab);
+        }
+
+        /// <summary>
+        /// Returns <see cref="UnitSystem.Imperial"/> when the model's length display unit is feet /
+        /// inches / fractional inches; <see cref="UnitSystem.Metric"/> otherwise. Defaults to metric when
+        /// the document is null or its units cannot be read.
+        /// </summary>
+        /// <param name="aa">Open Revit document.</param>
+        public static UnitSystem DetectUnitSystem(Document aa)
+        {
+            if (aa == null)
+            {
+                return UnitSystem.Metric;
+            }
+
+            try
+            {
+                // Only the length spec is read; area or volume units set differently in the same
+                // project do not affect the result.
+                ForgeTypeId ab = aa.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
+                // Known imperial unit ids are tested first, so any of these returns imperial
+                // before the metric list or the text match is consulted.
+                if (ab == UnitTypeId.Feet ||
+                    ab == UnitTypeId.Inches ||
+                    ab == UnitTypeId.FractionalInches ||
+                    ab == UnitTypeId.FeetFractionalInches ||
+                    ab == UnitTypeId.UsSurveyFeet)
+                {
+                    return UnitSystem.Imperial;
+                }
+
+                if (ab == UnitTypeId.Millimeters ||
+                    ab == UnitTypeId.Centimeters ||
+                    ab == UnitTypeId.Meters ||
+                    ab == UnitTypeId.MetersCentimeters ||
+                    ab == UnitTypeId.Decimeters)
+                {
+                    return UnitSystem.Metric;
+                }
+
+                // Unit ids outside both lists fall back to a case-insensitive substring test on
+                // the raw type id; a null id becomes an empty string and ends as metric.
+                string ac = ab?.TypeId ?? string.Empty;
+                if (ac.IndexOf(StringTable.CachedText235(), StringComparison.OrdinalIgnoreCase) >= 0 ||
+                    ac.IndexOf(StringTable.CachedText236(), StringComparison.OrdinalIgnoreCase) >= 0 ||
+                    ac.IndexOf(StringTable.CachedText237(), StringComparison.OrdinalIgnoreCase) >= 0 ||
+                    ac.IndexOf(StringTable.CachedText238(), StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    return UnitSystem.Imperial;
+                }
+
+                return UnitSystem.Metric;
+            }
+            catch
+            {
+                // Any failure while reading the units is treated as metric, the same default used
+                // for a null document.
+                return UnitSystem.Metric;
+            }
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using Autodesk.Revit.DB;
+using Resources;
+
+namespace App.FaceCorners
+{
+    /// <summary>
+    /// Raised when a Revit transaction reports a status other than Committed.
+    /// The transaction name and the reported status are included in the message.
+    /// </summary>
+    internal sealed class TransactionCommitException : System.InvalidOperationException
+    {
+        /// <summary>
+        /// Builds the message from the transaction name and the reported status.
+        /// </summary>
+        /// <param name="aa">Name of the transaction which failed to commit.</param>
+        /// <param name="ab">Unexpected status reported by the transaction.</param>
+        public TransactionCommitException(string aa, TransactionStatus ab)
+            : base(string.Format(StringTable.CachedText239(), aa, ab) + StringTable.CachedText240())
+        {
+        }
+    }
+
+    /// <summary>
+    /// Centralises commit handling so callers choose whether a failed commit is fatal or ignored.
+    /// </summary>
+    internal static class TransactionCommitter
+    {
+        /// <summary>
+        /// Commits <paramref name="aa"/> and, when <paramref name="ab"/> is true,
+        /// throws <see cref="TransactionCommitException"/>
+        /// if Revit reports any status other than <see cref="global::Autodesk.Revit.DB.TransactionStatus.Committed"/>.
+        /// </summary>
+        /// <param name="aa">Open transaction to commit. Disposal is owned by the caller's using block.</param>
+        /// <param name="ab">When true, throws on non-Committed statuses; when false, swallows the status.</param>
+        /// <exception cref="TransactionCommitException">Thrown when the transaction reports any status other than <see cref="global::Autodesk.Revit.DB.TransactionStatus.Committed"/>.</exception>
+        public static void CommitTransaction(Transaction aa, bool ab)
+        {
+            // The name is read before committing so the exception message can still carry it after
+            // the transaction has ended.
+            string ac = aa.GetName();
+            TransactionStatus ad = aa.Commit();
+            // With the flag false, a rolled-back or pending status passes silently and the caller
+            // cannot tell the edit did not persist.
+            if (ab && ad != TransactionStatus.Committed)
+            {
+                throw new TransactionCommitException(ac, ad);
+            }
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using App.Segments;
+using App.Updates;
+using Autodesk.Revit.Attributes;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Contracts;
+using Lormetra.Segments.Infrastructure.Ui.Hub;
+using Lormetra.Segments.Localization;
+using Lormetra.Segments.UI.ViewModels;
+using Model;
+using Nice3point.Revit.Toolkit.External;
+
+namespace Lormetra.Segments.Commands;
+
+/// <summary>Resolves plate edit targets and validates segment plate offsets for the catalog plate edit dialog.</summary>
+[Transaction(TransactionMode.Manual)]
+public class EditSegmentPlateCommand : ExternalCommand
+{
+    public override void Execute()
+    {
+        var logger = Host.GetService<Serilog.ILogger>();
+        logger.Information("Edit Segment Plate: use the Lormetra.Segments hub.");
+    }
+
+    public static PlateEditTarget TryBuildTarget(
+        Document document,
+        UIDocument uiDocument,
+        TypeCatalogRowViewModel catalogRow)
+    {
+        var map = Host.GetService<ElementLinker>();
+        var instanceRepository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
+        var definitionRepository = Host.GetService<Func<Document, IMarkerRepository>>().Invoke(document);
+        return CatalogPlateEditTargetResolver.Resolve(
+            document,
+            uiDocument,
+            catalogRow,
+            map,
+            instanceRepository,
+            definitionRepository,
+            null);
+    }
+
+    public static string ValidateOverlapForSegments(
+        Document document,
+        IReadOnlyList<Guid> segmentIds,
+        double overlapFeet)
+    {
+        return ValidateOffsetsForSegments(document, segmentIds, overlapFeet, null);
+    }
+
+    /// <summary>
+    /// Returns the first failing message, or null when all segments pass. An empty list also gives
+    /// null. Ids whose instance or type is missing are skipped.
+    /// </summary>
+    public static string ValidateOffsetsForSegments(
+        Document document,
+        IReadOnlyList<Guid> segmentIds,
+        double overlapFeet,
+        double? sideOffsetFeet)
+    {
+        var strings = Host.GetService<ILocalizationService>().Current;
+        var instanceRepository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
+        var definitionRepository = Host.GetService<Func<Document, IMarkerRepository>>().Invoke(document);
+        foreach (var segmentId in segmentIds)
+        {
+            var segment = instanceRepository.GetById(segmentId);
+            if (segment is null)
+            {
+                continue;
+            }
+
+            var definition = definitionRepository.Get(segment.OwnerId());
+            if (definition is null)
+            {
+                continue;
+            }
+
+            // Dimensions are resolved per instance, so unique lengths are checked against each
+            // instance's own size.
+            var dimensions = LengthResolver.ResolveDimensions(segment, definition);
+            // The overlap must lie strictly inside the length. For a 2 ft length, -2 and 2 fail
+            // and 1.5 passes. This is checked first, so its message wins.
+            if (overlapFeet <= -dimensions.Length || overlapFeet >= dimensions.Length)
+            {
+                return strings.ValidationOverlap;
+            }
+
+            // A null side offset skips this check. Otherwise the same open bound applies against
+            // the width.
+            if (sideOffsetFeet is { } side
+                && (side <= -dimensions.Width || side >= dimensions.Width))
+            {
+                return strings.ValidationSideOffset;
+            }
+        }
+
+        return null;
+    }
+}

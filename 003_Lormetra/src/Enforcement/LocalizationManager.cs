@@ -1,0 +1,81 @@
+using System;
+using System.Globalization;
+using AccessPolicy;
+
+namespace Enforcement;
+
+public sealed class LocalizationManager : IPolicyProvider
+{
+    private readonly UiPreferencesStore _preferences = new UiPreferencesStore(null);
+
+    private Language _current;
+
+    public Language Current => _current;
+
+    /// <summary>
+    /// True only for Russian, which selects the secondary table in Localize.
+    /// </summary>
+    public bool IsReady => _current == Language.Russian;
+
+    public event EventHandler? StateChanged;
+
+    public void SetEnabled(bool isRussian)
+    {
+        // A saved preference overrides the caller's flag; this sets up initial state without
+        // saving it or raising StateChanged.
+        var target = _preferences.GetLanguage() ?? (isRussian ? Language.Russian : Language.English);
+        SetLanguage(target, persist: false, raiseChanged: false);
+    }
+
+    public void Apply(Language language, bool persist = true)
+    {
+        SetLanguage(language, persist, true);
+    }
+
+    public string Localize(string key)
+    {
+        var source = IsReady ? StringTables.SecondaryTable : StringTables.PrimaryTable;
+        // Empty translations count as missing. Lookup falls back to the primary table, then to the
+        // key itself, so callers always get text.
+        if (source.TryGetValue(key, out var value) && !string.IsNullOrEmpty(value))
+        {
+            return value;
+        }
+
+        if (StringTables.PrimaryTable.TryGetValue(key, out var fallback) && !string.IsNullOrEmpty(fallback))
+        {
+            return fallback;
+        }
+
+        return key;
+    }
+
+    public string FormatText(string key, params object?[] args)
+    {
+        var template = Localize(key);
+        try
+        {
+            // A template whose placeholders do not fit args comes back unformatted instead of
+            // throwing.
+            return string.Format(CultureInfo.CurrentCulture, template, args);
+        }
+        catch (FormatException)
+        {
+            return template;
+        }
+    }
+
+    private void SetLanguage(Language language, bool persist, bool raiseChanged)
+    {
+        _current = language;
+        if (persist)
+        {
+            _preferences.SetLanguage(language);
+        }
+
+        if (raiseChanged)
+        {
+            StateChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace Lormetra.ModelGuard.Core.Services;
+
+/// <summary>
+/// Decides administrator rights from the name list held in the configuration.
+/// </summary>
+public interface IAuthorizationService
+{
+    string CurrentUserName { get; }
+
+    bool IsAdministrator(IReadOnlyList<string> administrators);
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Lormetra.ModelGuard.Core.Services;
+
+/// <summary>
+/// The ID must stay the same across calls so one client is always seen as the same client.
+/// </summary>
+public interface IClientIdentityService
+{
+    Guid GetOrCreateClientId();
+}

@@ -1,0 +1,15 @@
+namespace Lormetra.ModelGuard.Core.Services;
+
+/// <summary>
+/// Holds only the path to the settings file, not its contents.
+/// </summary>
+public interface IConnectionService
+{
+    bool IsConfigured();
+
+    string? GetConfigurationPath();
+
+    void SaveConfigurationPath(string configurationPath);
+
+    void Clear();
+}

@@ -1,0 +1,24 @@
+using System.Linq;
+using Lormetra.Mcp.Transport;
+
+namespace Lormetra.Mcp.Adapter.Discovery;
+
+internal sealed record PluginPipe(string PipeName, string PluginId, int ProcessId);
+internal static class PipeCatalog
+{
+   /// <summary>
+   /// Keeps only names that PipeNames.TryParse accepts, in input order; other pipes are dropped,
+   /// and empty input gives an empty list.
+   /// </summary>
+   public static IReadOnlyList<PluginPipe> Parse(IEnumerable<string> pipeNames) =>
+       [.. pipeNames.Select(name =>
+         PipeNames.TryParse(name, out var pluginId, out var processId)
+            ? new PluginPipe(name, pluginId, processId)
+            : null).OfType<PluginPipe>()];
+
+   /// <summary>
+   /// Lists every pipe on the local machine as bare names, without the \\.\pipe\ prefix.
+   /// </summary>
+   public static IEnumerable<string> ListSystemPipes() =>
+       Directory.GetFiles(@"\\.\pipe\").Select(Path.GetFileName!).OfType<string>();
+}
