@@ -217,6 +217,10 @@ public static class LicenseStrings
                 return useRussian
                     ? "Не удалось запустить триал."
                     : "Failed to start trial.";
+            case "ACTIVATE_FAILED":
+                return useRussian
+                    ? "Не удалось активировать лицензию."
+                    : "Failed to activate license.";
             case "DEACTIVATE_NO_LICENSE":
                 return useRussian
                     ? "Нет активной лицензии для деактивации."

@@ -59,7 +59,7 @@ namespace Lormetra.Licensing
         private ObservableCollection<DeviceInfo> _devices = new ObservableCollection<DeviceInfo>();
 
         /// <summary>Устанавливает состояние ошибки.</summary>
-        public void SetError(string? errorCode, string? message, ApiErrorDetails? details = null)
+        public void SetError(string? errorCode, string? message = null, ApiErrorDetails? details = null)
         {
             ErrorCode = errorCode;
             ErrorMessage = message;
