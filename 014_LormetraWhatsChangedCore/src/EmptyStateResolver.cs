@@ -26,7 +26,7 @@ public static class EmptyStateResolver
         // Without a snapshot, a reviewed-clean mark shows the filter-empty state instead of asking
         // for a scan.
         if (diff == null)
-            return isReviewedClean ? EmptyStateKind.FilterEmpty : EmptyStateKind.NotYetScanned;
+            return isReviewedClean ? EmptyStateKind.FilterEmpty : EmptyStateKind.NotScanned;
 
         if (diff.IsFirstRun)
             return EmptyStateKind.BaselineReady;

@@ -13,9 +13,9 @@ public static class HostFingerprintCalculator
         long? fileSize = null,
         DateTime? lastWriteUtc = null)
     {
-        // Detached and cloud models ignore size and modification time, so saving them does not
-        // change their key.
-        if (kind is WorksharingModelKind.Detached or WorksharingModelKind.CentralCloud)
+        // Cloud models ignore size and modification time, so saving them does not change their
+        // key.
+        if (kind is WorksharingModelKind.Cloud)
             return ComputeStable(centralOrCloudPath, projectGuid);
 
         // Size and time are used only when both are given; otherwise the key comes from the path.

@@ -90,7 +90,7 @@ public interface IBaselineStore
 
   /// <summary>
   /// Promotes a browsable snapshot to become the new baseline (its change set becomes the export / Accept proposal).
-  /// Returns the resulting baseline epoch, or null when no usable snapshot exists.
+  /// Returns the number of promoted elements, or null when no usable snapshot exists.
   /// </summary>
   Task<int?> PromoteScanSnapshotAsync(string databasePath, string snapshotId, CancellationToken cancellationToken = default);
 
@@ -104,10 +104,10 @@ public interface IBaselineStore
   Task<DateTime?> GetLatestBaselineAcceptedAtAsync(string databasePath, CancellationToken cancellationToken = default);
 
   /// <summary>
-  /// The project/federation document key stamped in `meta` for this host database; empty when the
+  /// The project/federation document key stamped in `meta` for this host database; null when the
   /// database predates the stamping.
   /// </summary>
-  Task<string> GetHostDocumentKeyAsync(string databasePath, CancellationToken cancellationToken = default);
+  Task<string?> GetHostDocumentKeyAsync(string databasePath, CancellationToken cancellationToken = default);
 
   /// <summary>Stamps the project document key for this host database.</summary>
   Task SetHostDocumentKeyAsync(string databasePath, string hostDocumentKey, CancellationToken cancellationToken = default);

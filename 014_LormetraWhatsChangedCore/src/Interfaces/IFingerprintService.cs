@@ -8,7 +8,7 @@ namespace Lormetra.WhatsChanged.Core.Interfaces
     /// </summary>
     public interface IFingerprintService
     {
-        string ComputeParameterFingerprint(IEnumerable<(string Name, string Value)> parameters);
+        string ComputeParameterFingerprint(IEnumerable<(string name, string value)> parameters);
 
         /// <summary>
         /// Must agree with the tuple overload for the same name and value pairs, or stored and

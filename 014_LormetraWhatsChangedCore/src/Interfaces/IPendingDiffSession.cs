@@ -9,7 +9,7 @@ namespace Lormetra.WhatsChanged.Core.Interfaces
         /// <summary>
         /// The diff the user is currently reviewing; read by the changes list and the toast.
         /// </summary>
-        PendingDiff Current { get; }
+        PendingDiff? Current { get; }
         /// <summary>
         /// Hash of a diff the user chose to ignore, so the same diff does not raise a toast again;
         /// null when nothing is ignored.
@@ -20,9 +20,9 @@ namespace Lormetra.WhatsChanged.Core.Interfaces
         /// Per-document fingerprints of the model exactly as it was when the last scan ran
         /// (document key → fingerprint value; bound links included). Lets <see cref="ShouldNotify"/>
         /// tell a genuinely new model change apart from a duplicate copy of one the user saw.
-        /// Empty before the first scan or after a clear.
+        /// Null before the first scan or after a clear.
         /// </summary>
-        IReadOnlyDictionary<string, string> LastDocumentFingerprints { get; }
+        IReadOnlyDictionary<string, string>? LastDocumentFingerprints { get; }
 
         /// <summary>
         /// Drives whether accept and export actions have anything to act on.

@@ -189,7 +189,7 @@ namespace Lormetra.WhatsChanged.Core.Localization
         /// Excel being pair 1 and PDF pair 2.
         /// </summary>
         public string ReportSaveFilter => "Excel Workbook (*.xlsx)|*.xlsx|PDF Document (*.pdf)|*.pdf";
-        public string WorksharingBannerText => "Workshared model: your reference point is stored next to your local copy (or in AppData for cloud). Mark as reviewed updates your personal reference point only. After Sync, the list may include changes from other users. Linked models are scanned automatically; use Scan main file to rescan the main project file.";
+        public string WorksharingBannerText => "Workshared model: your reference point is stored on this computer (in AppData). Mark as reviewed updates your personal reference point only. After Sync, the list may include changes from other users. Linked models are scanned automatically; use Scan main file to rescan the main project file.";
         /// <summary>
         /// Names are inserted as one ready-made string, and the sentence ends with a period after
         /// them, so the caller should pass a list without a trailing period.

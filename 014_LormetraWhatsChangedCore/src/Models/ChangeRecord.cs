@@ -19,6 +19,8 @@ public sealed class ChangeRecord
     /// <summary>Dominant-type summary; null on per-pair rows.</summary>
     public AggregatedChangeType? AggregatedType { get; init; }
 
+    public bool IsAggregated => AggregatedType is not null;
+
     public IReadOnlyList<ChangeTag> Tags { get; init; } = Array.Empty<ChangeTag>();
     public string Category { get; init; } = string.Empty;
     public string ElementName { get; init; } = string.Empty;

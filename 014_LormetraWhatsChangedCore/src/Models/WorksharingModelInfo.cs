@@ -11,7 +11,7 @@ public sealed class WorksharingModelInfo
     /// Only local workshared and cloud models count as workshared; Standalone and any other kind do
     /// not.
     /// </summary>
-    public bool IsWorkshared => Kind is WorksharingModelKind.LocalWorkshared
+    public bool IsWorkshared => Kind is WorksharingModelKind.WorksharedLocal
         or WorksharingModelKind.Cloud;
     public bool IsCloud => Kind == WorksharingModelKind.Cloud;
     public string? CentralOrCloudPath { get; init; }

@@ -591,7 +591,7 @@ public sealed class SqliteBaselineStore : IBaselineStore
 
             // Records the capture version the new baseline was written with, so a later version
             // check can tell a stale baseline apart.
-            await UpsertAppStateAsync(connection, transaction, ParameterCaptureVersionKey, DocumentProperties.ParameterCaptureVersion.ToString(CultureInfo.InvariantCulture), cancellationToken).ConfigureAwait(false);
+            await UpsertAppStateAsync(connection, transaction, ParameterCaptureVersionKey, BaselineMetadata.CurrentParameterCaptureVersion.ToString(CultureInfo.InvariantCulture), cancellationToken).ConfigureAwait(false);
 
             // Only the first host capture is recorded; if there is none, the earlier host key in
             // AppState is left as it was.
@@ -829,7 +829,7 @@ public sealed class SqliteBaselineStore : IBaselineStore
                 await UpsertMetadataAsync(connection, transaction, doc.DocumentKey, now, cancellationToken).ConfigureAwait(false);
             }
 
-            await UpsertAppStateAsync(connection, transaction, ParameterCaptureVersionKey, DocumentProperties.ParameterCaptureVersion.ToString(CultureInfo.InvariantCulture), cancellationToken).ConfigureAwait(false);
+            await UpsertAppStateAsync(connection, transaction, ParameterCaptureVersionKey, BaselineMetadata.CurrentParameterCaptureVersion.ToString(CultureInfo.InvariantCulture), cancellationToken).ConfigureAwait(false);
             await transaction.CommitAsync(cancellationToken).ConfigureAwait(false);
         }
         catch (Exception)
@@ -904,7 +904,7 @@ public sealed class SqliteBaselineStore : IBaselineStore
     /// Replaces the stored scan with the captures and returns a new id; the promote step needs that
     /// id to accept this exact scan.
     /// </summary>
-    public async Task<string> SaveScanSnapshotAsync(
+    public async Task<string?> SaveScanSnapshotAsync(
         string databasePath,
         IReadOnlyList<DocumentCapture> captures,
         CancellationToken cancellationToken = default)
@@ -1002,11 +1002,11 @@ public sealed class SqliteBaselineStore : IBaselineStore
                     SELECT DocumentKey, $AcceptedAt, $SchemaVersion FROM SnapshotDocuments
                     """;
                 metadata.Parameters.AddWithValue("$AcceptedAt", DateTime.UtcNow.ToString("O", CultureInfo.InvariantCulture));
-                metadata.Parameters.AddWithValue("$SchemaVersion", DocumentProperties.ParameterCaptureVersion);
+                metadata.Parameters.AddWithValue("$SchemaVersion", BaselineMetadata.CurrentParameterCaptureVersion);
                 await metadata.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
             }
 
-            await UpsertAppStateAsync(connection, transaction, ParameterCaptureVersionKey, DocumentProperties.ParameterCaptureVersion.ToString(CultureInfo.InvariantCulture), cancellationToken).ConfigureAwait(false);
+            await UpsertAppStateAsync(connection, transaction, ParameterCaptureVersionKey, BaselineMetadata.CurrentParameterCaptureVersion.ToString(CultureInfo.InvariantCulture), cancellationToken).ConfigureAwait(false);
 
             // As in the full replace, the stored host key is kept when the scan has no host
             // document.
@@ -1186,7 +1186,7 @@ public sealed class SqliteBaselineStore : IBaselineStore
 
         command.Parameters.AddWithValue("$DocumentKey", documentKey);
         command.Parameters.AddWithValue("$AcceptedAt", now);
-        command.Parameters.AddWithValue("$SchemaVersion", DocumentProperties.ParameterCaptureVersion);
+        command.Parameters.AddWithValue("$SchemaVersion", BaselineMetadata.CurrentParameterCaptureVersion);
 
         await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
     }
@@ -1237,7 +1237,7 @@ public sealed class SqliteBaselineStore : IBaselineStore
 
         command.Parameters.AddWithValue("$DocumentKey", documentKey);
         command.Parameters.AddWithValue("$AcceptedAt", now);
-        command.Parameters.AddWithValue("$SchemaVersion", DocumentProperties.ParameterCaptureVersion);
+        command.Parameters.AddWithValue("$SchemaVersion", BaselineMetadata.CurrentParameterCaptureVersion);
 
         await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
     }
