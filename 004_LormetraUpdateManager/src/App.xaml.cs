@@ -149,8 +149,8 @@ namespace Lormetra.UpdateManager
             IReadOnlyList<InstalledPluginInfo>? preloadedInstalled)
         {
             var viewModel = new MainViewModel(
-                language: language,
-                onCompleted: () => Shutdown(exitCode: 0));
+                initialLanguage: language,
+                requestShutdown: () => Shutdown(exitCode: 0));
             var window = new MainWindow(viewModel);
             MainWindow = window;
 
@@ -206,13 +206,13 @@ namespace Lormetra.UpdateManager
 
             switch (decision)
             {
-                case ElevatedLaunchDecision.Refuse:
+                case ElevatedLaunchDecision.NotElevated:
                     ShowBatchRefusal(language, "administrator rights are required");
                     return;
-                case ElevatedLaunchDecision.RefuseUnprotectedLocation:
+                case ElevatedLaunchDecision.UntrustedLocation:
                     ShowBatchRefusal(language, "the updater is not running from a protected folder");
                     return;
-                case ElevatedLaunchDecision.RelaunchElevated:
+                case ElevatedLaunchDecision.RelaunchFromProtectedCopy:
                     RelaunchFromProtectedCopy(options, language, baseDirectory, lormetraDataDirectory);
                     return;
                 default:
@@ -249,7 +249,7 @@ namespace Lormetra.UpdateManager
                 var runsRoot = workspace.RunsRoot;
                 // Runs older than one day are removed before a new run folder is created, so the
                 // runs root does not grow with each relaunch.
-                ElevatedBatchBootstrapper.CleanupStaleRuns(runsRoot, DateTime.UtcNow.AddDays(-1));
+                ElevatedBatchBootstrapper.CleanupStaleRuns(runsRoot, DateTime.UtcNow.AddDays(-1), keepDirectory: null);
                 var runDirectory = ElevatedBatchBootstrapper.PrepareProtectedRunDirectory(baseDirectory, workspace.RunsRoot);
                 var appFileName = Path.GetFileName(
                     System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "Lormetra.UpdateManager.exe");
@@ -349,7 +349,7 @@ namespace Lormetra.UpdateManager
             ShowBatchWindow(new BatchInstallViewModel(
                 validation.Job!,
                 language,
-                onCompleted: () => Shutdown(exitCode: 0),
+                requestClose: () => Shutdown(exitCode: 0),
                 executor: executor));
         }
 
@@ -362,9 +362,9 @@ namespace Lormetra.UpdateManager
             ShowBatchWindow(new BatchInstallViewModel(
                 job: null,
                 language: language,
-                onCompleted: () => Shutdown(exitCode: 0),
+                requestClose: () => Shutdown(exitCode: 0),
                 executor: null,
-                refusalReason: detail));
+                failureDetail: detail));
         }
 
         private void ShowBatchWindow(BatchInstallViewModel viewModel)

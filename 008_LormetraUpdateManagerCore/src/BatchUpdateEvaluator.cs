@@ -111,7 +111,7 @@ namespace Lormetra.UpdateManager.Core
             if (installed.IsManagedByAppStore || installed.Slots.Count == 0 || string.IsNullOrWhiteSpace(installed.MinimumInstalledVersion))
             {
                 // Both an empty slot list and a blank minimum version count as NotInstalled.
-                PluginEvaluationStatus skipStatus = installed.IsManagedByAppStore ? PluginEvaluationStatus.AppStoreManaged : PluginEvaluationStatus.NotInstalled;
+                PluginEvaluationStatus skipStatus = installed.IsManagedByAppStore ? PluginEvaluationStatus.ManagedByAppStore : PluginEvaluationStatus.NotInstalled;
                 return new PluginCheckEntry(installed.Product, skipStatus, UpdateCheckFailure.None, null);
             }
 
@@ -121,7 +121,7 @@ namespace Lormetra.UpdateManager.Core
             Uri url;
             if (!ManifestLocation.TryBuild(installed.Product.PluginName, fallbackProductUrl?.AbsoluteUri, out url))
             {
-                return new PluginCheckEntry(installed.Product, PluginEvaluationStatus.Failed, UpdateCheckFailure.NoManifestUrl, null);
+                return new PluginCheckEntry(installed.Product, PluginEvaluationStatus.Failed, UpdateCheckFailure.InvalidUrl, null);
             }
 
             try
@@ -139,7 +139,7 @@ namespace Lormetra.UpdateManager.Core
             {
                 // Любая иная ошибка get/save/evaluate — fail-open, спека 12.3 п.14: чекер не падает,
                 // батч обрабатывает следующий плагин.
-                return new PluginCheckEntry(installed.Product, PluginEvaluationStatus.Failed, UpdateCheckFailure.OtherFailure, null);
+                return new PluginCheckEntry(installed.Product, PluginEvaluationStatus.Failed, UpdateCheckFailure.Unexpected, null);
             }
         }
 
@@ -161,10 +161,10 @@ namespace Lormetra.UpdateManager.Core
 
             ReleaseManifest manifest = null;
             // The parse is attempted only after a clean fetch, so a transport failure code is
-            // never overwritten by ManifestParseFailed.
+            // never overwritten by BadManifest.
             if (failure == UpdateCheckFailure.None && !ManifestParser.TryParse(body, out manifest))
             {
-                failure = UpdateCheckFailure.ManifestParseFailed;
+                failure = UpdateCheckFailure.BadManifest;
             }
 
             if (failure != UpdateCheckFailure.None || manifest == null)
@@ -205,7 +205,7 @@ namespace Lormetra.UpdateManager.Core
                 UpdateDecision decision = UpdateRule.Evaluate(manifest, slot.InstalledVersion, slot.RevitYear, skippedVersion);
                 switch (decision.Kind)
                 {
-                    case UpdateDecisionKind.Offer:
+                    case UpdateDecisionKind.UpdateAvailable:
                         // An offer whose notice version or slot version fails SemVer parsing is
                         // dropped without setting any flag. A plugin with only such offers ends as
                         // NoCompatibleRelease.
@@ -225,7 +225,7 @@ namespace Lormetra.UpdateManager.Core
                             }
                         }
                         break;
-                    case UpdateDecisionKind.SkippedVersion:
+                    case UpdateDecisionKind.SkippedByUser:
                         anySkipped = true;
                         break;
                     case UpdateDecisionKind.UpToDate:

@@ -66,7 +66,7 @@ namespace Lormetra.UpdateManager.Core
 
             string normalizedUrl = null;
             Uri downloadUri;
-            if (!LinkPolicy.TryNormalize(candidate.Notice.DownloadUrl, ref normalizedUrl) ||
+            if (!LinkPolicy.TryNormalize(candidate.Notice.DownloadUrl, out normalizedUrl) ||
                 !Uri.TryCreate(normalizedUrl, UriKind.Absolute, out downloadUri))
             {
                 return new PackageDownloadResult(PackageDownloadStatus.InvalidUrl, null, false);
@@ -201,7 +201,7 @@ namespace Lormetra.UpdateManager.Core
                                 // The final (possibly redirected) address must pass the link policy before any bytes are written.
                                 Uri finalUri = response.RequestMessage == null ? null : response.RequestMessage.RequestUri;
                                 string finalNormalized = null;
-                                if (finalUri != null && !LinkPolicy.TryNormalize(finalUri.AbsoluteUri, ref finalNormalized))
+                                if (finalUri != null && !LinkPolicy.TryNormalize(finalUri.AbsoluteUri, out finalNormalized))
                                 {
                                     return PackageDownloadStatus.InvalidUrl;
                                 }
@@ -277,7 +277,7 @@ namespace Lormetra.UpdateManager.Core
                                     // normalized by Sha256Hex.
                                     return string.Equals(actualSha, expectedSha256, StringComparison.Ordinal)
                                         ? PackageDownloadStatus.Success
-                                        : PackageDownloadStatus.HashMismatch;
+                                        : PackageDownloadStatus.Sha256Mismatch;
                                 }
                             }
                         }

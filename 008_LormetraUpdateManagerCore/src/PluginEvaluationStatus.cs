@@ -16,4 +16,8 @@ public enum PluginEvaluationStatus
     ManagedByAppStore,
     Failed,
     Disabled,
+    /// <summary>
+    /// Found, but with no host-year slot or no readable version to compare.
+    /// </summary>
+    NotInstalled,
 }

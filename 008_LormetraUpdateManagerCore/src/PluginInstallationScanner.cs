@@ -63,14 +63,14 @@ namespace Lormetra.UpdateManager.Core
                 {
                     // App-store installs carry no slots and no minimum version, because their
                     // versions are not read from the DLLs here.
-                    result.Add(new InstalledPluginInfo(product, Array.Empty<InstalledRevitSlot>(), null, isAppStore: true));
+                    result.Add(new InstalledPluginInfo(product, Array.Empty<InstalledRevitSlot>(), null, isManagedByAppStore: true));
                 }
                 else
                 {
                     // Reports the lowest version across Revit years, so one year still on an older
                     // build marks the product as needing the update.
                     var min = FindMinimumVersion(slots);
-                    result.Add(new InstalledPluginInfo(product, slots, min, isAppStore: false));
+                    result.Add(new InstalledPluginInfo(product, slots, min, isManagedByAppStore: false));
                 }
             }
 

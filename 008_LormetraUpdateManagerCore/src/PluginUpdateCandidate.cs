@@ -46,4 +46,19 @@ namespace Lormetra.UpdateManager.Core
         public string MinimumInstalledVersion { get; }
         public bool IsManagedByAppStore { get; }
     }
+
+    /// <summary>One plugin with a newer release to offer, and the host years the install targets.</summary>
+    public sealed class PluginUpdateCandidate
+    {
+        public PluginUpdateCandidate(LormetraProduct product, InstalledPluginInfo installed, UpdateNotice notice, IReadOnlyList<string> targetRevitYears)
+        {
+            Product = product;
+            Notice = notice;
+            TargetRevitYears = targetRevitYears;
+        }
+
+        public LormetraProduct Product { get; }
+        public UpdateNotice Notice { get; }
+        public IReadOnlyList<string> TargetRevitYears { get; }
+    }
 }

@@ -94,7 +94,7 @@ namespace Lormetra.UpdateManager.Core
 
             // The ACL is applied atomically at creation, so the directory never exists briefly
             // with the default permissions.
-            Directory.CreateDirectory(path, security);
+            security.CreateDirectory(path);
         }
 
         /// <summary>

@@ -60,8 +60,8 @@ namespace Lormetra.UpdateManager.ViewModels
             }
         }
 
-        public bool IsSuccess => State == BatchInstallItemState.Installed
-            || State == BatchInstallItemState.RebootRequired;
+        public bool IsSuccess => State == BatchInstallItemState.Succeeded
+            || State == BatchInstallItemState.SucceededRebootRequired;
 
         public bool IsError => State == BatchInstallItemState.VerificationFailed
             || State == BatchInstallItemState.Failed;
@@ -98,9 +98,9 @@ namespace Lormetra.UpdateManager.ViewModels
                         return _strings.StatusVerifying;
                     case BatchInstallItemState.Installing:
                         return _strings.StatusInstalling;
-                    case BatchInstallItemState.Installed:
+                    case BatchInstallItemState.Succeeded:
                         return _strings.StatusInstalled;
-                    case BatchInstallItemState.RebootRequired:
+                    case BatchInstallItemState.SucceededRebootRequired:
                         return _strings.StatusRebootRequired;
                     case BatchInstallItemState.VerificationFailed:
                         return _strings.StatusVerificationFailed;
@@ -202,9 +202,9 @@ namespace Lormetra.UpdateManager.ViewModels
             // whenever it flips.
             CloseCommand = new RelayCommand(_requestClose, () => !IsRunning);
             ToggleLanguageCommand = new RelayCommand(() => Language =
-                Language == UiLanguage.Russian
-                    ? UiLanguage.English
-                    : UiLanguage.Russian, null);
+                Language == UiLanguage.Ru
+                    ? UiLanguage.En
+                    : UiLanguage.Ru, null);
 
             // A missing or empty job never runs: Close is enabled immediately and the failure text
             // is shown instead of the running subtitle.
@@ -273,9 +273,9 @@ namespace Lormetra.UpdateManager.ViewModels
         public UpdateManagerStrings Strings => _strings;
 
         public string LanguageToggleText =>
-            Language == UiLanguage.Russian ? "RU" : "EN";
+            Language == UiLanguage.Ru ? "RU" : "EN";
 
-        public bool IsRussian => Language == UiLanguage.Russian;
+        public bool IsRussian => Language == UiLanguage.Ru;
 
         public bool IsRunning
         {

@@ -250,7 +250,7 @@ namespace Lormetra.UpdateManager.ViewModels
             }
 
             _upToDateCount = report.Entries.Count(e => e.Status == PluginEvaluationStatus.UpToDate);
-            _failedCheckCount = report.Entries.Count(e => e.Status == PluginEvaluationStatus.CheckFailed);
+            _failedCheckCount = report.Entries.Count(e => e.Status == PluginEvaluationStatus.Failed);
             OnPropertyChanged(nameof(HasUpToDateNote));
             OnPropertyChanged(nameof(UpToDateNote));
             OnPropertyChanged(nameof(HasPartialFailuresNote));
@@ -433,7 +433,7 @@ namespace Lormetra.UpdateManager.ViewModels
 
         private void InspectProcessesAndProceed(bool allowContinuePastClaude)
         {
-            var snapshot = _processWatcher.Inspect(includeClaude: true);
+            var snapshot = _processWatcher.Inspect(checkClaude: true);
             RevitProcesses.Clear();
             foreach (var p in snapshot.RevitProcesses)
                 RevitProcesses.Add(p);
