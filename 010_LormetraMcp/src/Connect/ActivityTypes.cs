@@ -35,6 +35,7 @@ internal enum McpHistoryScope
 {
     CurrentRevit = 0,
     All = 1,
+    Default = CurrentRevit,
 }
 
 internal enum McpToastMode
@@ -42,4 +43,5 @@ internal enum McpToastMode
     All = 0,
     ErrorsOnly = 1,
     Off = 2,
+    Default = All,
 }

@@ -78,7 +78,7 @@ internal static class AgentModeTexts
     };
 
     /// <summary>The standard product names of the plugin ids.</summary>
-    public static System.Collections.Generic.IReadOnlyList<string> PluginNames(System.Collections.Generic.IEnumerable<string> pluginIds)
+    public static string[] PluginNames(System.Collections.Generic.IEnumerable<string> pluginIds)
     {
         return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Select(pluginIds, id => ProductNames.TryGetValue(id, out string? name) ? name : id));
     }

@@ -15,7 +15,7 @@ internal sealed class McpLogger
     /// </summary>
     private int _fileFailureReported;
 
-    public McpLogger(IMcpLog? pluginLog, McpFileLog? file)
+    public McpLogger(IMcpLog? pluginLog, McpFileLog? file = null)
     {
         _pluginLog = pluginLog;
         _file = file;

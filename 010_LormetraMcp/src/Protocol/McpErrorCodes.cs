@@ -12,7 +12,7 @@ public static class McpErrorCodes
     public const int InvalidRequest = -32600;
     public const int MethodNotFound = -32601;
     public const int InvalidParams = -32602;
-    public const int Internal = -32603;
+    public const int InternalError = -32603;
 
     // Server-defined range (-32000..-32099).
     public const int RevitBusy = -32001;
@@ -34,7 +34,7 @@ public static class McpErrorCodes
         InvalidRequest => nameof(InvalidRequest),
         MethodNotFound => nameof(MethodNotFound),
         InvalidParams => nameof(InvalidParams),
-        Internal => nameof(Internal),
+        InternalError => nameof(InternalError),
         RevitBusy => nameof(RevitBusy),
         NoActiveDocument => nameof(NoActiveDocument),
         ToolNotFound => nameof(ToolNotFound),
@@ -63,7 +63,7 @@ public class McpErrorException : Exception
 /// The request reached the tool but its arguments are invalid (JSON-RPC -32602):
 /// a missing element, an unknown category, a malformed argument. Use this for
 /// whatever a tool's own argument validation rejects; reserve the plain
-/// <see cref="McpErrorException"/> with <see cref="McpErrorCodes.Internal"/> for
+/// <see cref="McpErrorException"/> with <see cref="McpErrorCodes.InternalError"/> for
 /// genuine internal failures.
 /// </summary>
 public sealed class McpInvalidParamsException : McpErrorException

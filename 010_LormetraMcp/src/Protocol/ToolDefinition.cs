@@ -16,7 +16,7 @@ public sealed class ToolDefinition
         string description,
         string inputSchemaJson,
         ToolAnnotations annotations,
-        string? outputSchemaJson = null,
+        string? outputSchema = null,
         bool developmentOnly = false)
     {
         // Set first, so it does not depend on the validations below, which may throw.
@@ -29,9 +29,9 @@ public sealed class ToolDefinition
         // during tools/list.
         InputSchema = ParseObjectSchema(inputSchemaJson, nameof(inputSchemaJson));
         // A missing output schema stays null and is omitted from the tool entry.
-        OutputSchema = outputSchemaJson is null
+        OutputSchema = outputSchema is null
             ? null
-            : ParseObjectSchema(outputSchemaJson, nameof(outputSchemaJson));
+            : ParseObjectSchema(outputSchema, nameof(outputSchema));
     }
 
     [JsonPropertyName("name")]
@@ -100,7 +100,7 @@ public sealed class ToolDefinition
 
 public sealed class ToolAnnotations
 {
-    public ToolAnnotations(bool readOnlyHint, bool destructiveHint, bool idempotentHint)
+    public ToolAnnotations(bool readOnlyHint, bool destructiveHint, bool idempotentHint = false, bool openWorldHint = false)
     {
         // A read-only tool cannot be destructive, so this contradictory pair is refused when the
         // tool is defined.
@@ -113,6 +113,22 @@ public sealed class ToolAnnotations
         ReadOnlyHint = readOnlyHint;
         DestructiveHint = destructiveHint;
         IdempotentHint = idempotentHint;
+        OpenWorldHint = openWorldHint;
+    }
+
+    /// <summary>
+    /// The same hints named as the properties. The nullable types only keep this overload apart from
+    /// the one above; an unset hint is false.
+    /// </summary>
+    public ToolAnnotations(bool? ReadOnlyHint, bool? DestructiveHint, bool? IdempotentHint = null, bool? OpenWorldHint = null)
+        : this(ReadOnlyHint ?? false, DestructiveHint ?? false, IdempotentHint ?? false, OpenWorldHint ?? false)
+    {
+    }
+
+    /// <summary>The short names of the same hints.</summary>
+    public ToolAnnotations(bool? readOnly, bool? destructive, bool? openWorld)
+        : this(readOnly ?? false, destructive ?? false, false, openWorld ?? false)
+    {
     }
 
     [JsonPropertyName("readOnlyHint")]
@@ -123,4 +139,7 @@ public sealed class ToolAnnotations
 
     [JsonPropertyName("idempotentHint")]
     public bool IdempotentHint { get; }
+
+    [JsonPropertyName("openWorldHint")]
+    public bool OpenWorldHint { get; }
 }

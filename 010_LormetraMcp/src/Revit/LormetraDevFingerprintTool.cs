@@ -43,7 +43,7 @@ namespace Lormetra.Mcp.Revit
                 name: Name,
                 title: "Fingerprint of the model state",
                 description: "Development only. Takes a fingerprint of the active document and its active view through the Revit API: IsModified, active view, selection, temporary isolation, detail level, visual style, category overrides, hidden categories, view template, worksets, links, number of open documents (level 'full' adds the number of elements per category, with a deadline). It reads only and never returns values of parameters. 'save' keeps the fingerprint under a label and watches the document from now on (transactions, changed elements); 'compareTo' takes a new fingerprint and compares it with the saved one, reporting what differs and what was seen in between. Use it around a call to check that the call changed nothing (a read, or a dry run) or that it changed what it claims.",
-                inputSchema: "{\"type\":\"object\",\"properties\":"
+                inputSchemaJson: "{\"type\":\"object\",\"properties\":"
                     + "{\"level\":{\"type\":\"string\",\"enum\":[\"quick\",\"full\"],\"description\":\"'quick' (default) or 'full' (adds the number of elements per category; slow on big models).\"},"
                     + "\"timeoutSeconds\":{\"type\":\"integer\",\"minimum\":1,\"maximum\":" + "60" + ",\"description\":\"Deadline of level 'full' in seconds. Defaults to " + "10" + "; when it runs out the fingerprint is marked partial.\"},"
                     + "\"save\":{\"type\":\"string\",\"description\":\"Keep this fingerprint under this label and watch the document from now on.\"},"

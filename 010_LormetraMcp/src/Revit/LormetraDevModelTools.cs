@@ -40,7 +40,7 @@ namespace Lormetra.Mcp.Revit
                 title: "Create test model",
                 description: "Development only. Creates a new project from the default project template of this Revit version, adds a few walls, saves it to the given path in the self-test folder ("
                     + "%LocalAppData%\\Lormetra\\Mcp\\selftest" + ") and makes it the active document.",
-                inputSchema: "{\"type\":\"object\",\"properties\":{"
+                inputSchemaJson: "{\"type\":\"object\",\"properties\":{"
                     + "\"path\":{\"type\":\"string\",\"description\":\"Full path of the new .rvt inside the self-test folder; must not exist.\"}},"
                     + "\"required\":[\"path\"]}",
                 annotations: new ToolAnnotations(readOnlyHint: false, destructiveHint: false, idempotentHint: false),
@@ -182,7 +182,7 @@ namespace Lormetra.Mcp.Revit
                 name: "lormetra_dev_save",
                 title: "Save test model",
                 description: "Development only. Saves a copy of a test model in the self-test folder, so Revit can close without asking to save. Refuses any other document.",
-                inputSchema: "{\"type\":\"object\",\"properties\":{"
+                inputSchemaJson: "{\"type\":\"object\",\"properties\":{"
                     + "\"document\":{\"type\":\"string\",\"description\":\"Title of an open Revit document as listed by lormetra_get_context. Defaults to the active document.\"}}}",
                 annotations: new ToolAnnotations(readOnlyHint: false, destructiveHint: false, idempotentHint: true),
                 outputSchema: null,

@@ -42,7 +42,7 @@ namespace Lormetra.Mcp.Revit
                 title: "Open test model",
                 description: "Development only. Opens a Revit model and makes it the active document. Works only with a copy of a test model in the self-test folder ("
                     + "%LocalAppData%\\Lormetra\\Mcp\\selftest" + "), never with a real model. A workshared copy is detached from its central model and saved as '<name>-detached.rvt' next to it; the result gives the path of the opened file.",
-                inputSchema: "{\"type\":\"object\",\"properties\":{"
+                inputSchemaJson: "{\"type\":\"object\",\"properties\":{"
                     + "\"path\":{\"type\":\"string\",\"description\":\"Full path of the .rvt copy inside the self-test folder.\"}},"
                     + "\"required\":[\"path\"]}",
                 annotations: new ToolAnnotations(readOnlyHint: false, destructiveHint: false, idempotentHint: true),

@@ -38,8 +38,8 @@ internal sealed class LormetraDevPaneProbeTool : McpTool<DevPaneProbeArguments>
                     + "[\"read\",\"hide\",\"show\",\"post\",\"click\"]},\"target\":{\"type\":"
                     + "\"string\"}}}",
                 new ToolAnnotations(ReadOnlyHint: false, DestructiveHint: false, IdempotentHint: false),
-                InputSchemaFragment: null,
-                IsDevelopmentOnly: true))
+                outputSchema: null,
+                developmentOnly: true))
     {
     }
 

@@ -31,8 +31,8 @@ internal sealed class LormetraDevThrowTool : McpTool<ThrowArguments>
                         .MaxMessageLength.ToString("D", System.Globalization.CultureInfo
                         .InvariantCulture) + ",\"description\":\"The message of the exceptions.\"}}}",
                 new ToolAnnotations(ReadOnlyHint: true, DestructiveHint: false, IdempotentHint: false),
-                InputSchemaFragment: null,
-                IsDevelopmentOnly: true))
+                outputSchema: null,
+                developmentOnly: true))
     {
     }
 

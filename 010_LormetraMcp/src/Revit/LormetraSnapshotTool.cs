@@ -51,7 +51,7 @@ internal sealed class LormetraSnapshotTool : McpTool<SnapshotArguments>
                 + "user's project, so do not copy it elsewhere; old snapshots are deleted "
                 + "automatically (20 snapshots, 24 hours, 200 MB, and when Revit closes). "
                 + "Schedules and some other views may not support image export.",
-            inputSchema:
+            inputSchemaJson:
                 "{\"type\":\"object\",\"properties\":{" +
                 "\"view\":{\"type\":\"string\",\"description\":\"Name of the view as shown in the Project Browser, or its element id. Defaults to the active view.\"}," +
                 "\"width\":{\"type\":\"integer\",\"minimum\":256,\"maximum\":8000"

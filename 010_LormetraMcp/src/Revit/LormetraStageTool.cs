@@ -42,7 +42,7 @@ internal sealed class LormetraStageTool : McpTool<StageArguments>
                 + "result has 'before' and 'after' in the same words as the arguments: pass the "
                 + "values of 'before' back to put the window as it was. Changes only what is "
                 + "shown on screen, not the model. Works in the active document.",
-            inputSchema:
+            inputSchemaJson:
                 "{\"type\":\"object\",\"properties\":{" +
                 "\"window\":{\"type\":\"object\",\"description\":\"Either 'action' or 'width' and 'height'.\",\"properties\":{" +
                     "\"action\":{\"type\":\"string\",\"enum\":[\"maximize\",\"restore\"]}," +

@@ -35,7 +35,7 @@ internal sealed class LormetraViewFrameTool : McpTool<ViewFrameArguments>
                 + "Use it to start every take of a screen recording from the same shot. Saved "
                 + "frames are kept only until Revit is closed. Changes only what is shown on "
                 + "screen, not the model. Works in the active document.",
-            inputSchema:
+            inputSchemaJson:
                 "{\"type\":\"object\",\"properties\":{" +
                 "\"action\":{\"type\":\"string\",\"enum\":[\"save\",\"restore\"],\"description\":\"save remembers the current shot, restore shows it again.\"}," +
                 "\"name\":{\"type\":\"string\",\"description\":\"Name of the frame, for example intro.\"}," +
@@ -58,7 +58,7 @@ internal sealed class LormetraViewFrameTool : McpTool<ViewFrameArguments>
 
         (UIDocument ui, Document document) = ViewNavigation.ResolveActive(revit, arguments.Document);
         // Validate already parsed the action, so here it is known to be save or restore.
-        return arguments.ParseAction() == GuiAction.Save
+        return arguments.ParseAction() == ViewFrameAction.Save
             ? Save(ui, document, arguments.Name)
             : Restore(ui, document, arguments.Name);
     }

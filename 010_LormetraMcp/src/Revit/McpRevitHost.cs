@@ -150,7 +150,7 @@ namespace Lormetra.Mcp.Revit
                 // blank while still non-empty.
                 panel.Title = tab == null ? "Lormetra" : "\u200b";
                 var assemblyPath = options.CommandType.Assembly.Location;
-                bool german = application.ControlledApplication.Language == Autodesk.Revit.ApplicationServices.LanguageType.German;
+                bool russian = application.ControlledApplication.Language == Autodesk.Revit.ApplicationServices.LanguageType.Russian;
                 var data = new PushButtonData("LormetraAgentMode", "Agent\nMode", assemblyPath, options.CommandType.FullName)
                 {
                     AvailabilityClassName = options.AvailabilityType.FullName
@@ -167,18 +167,18 @@ namespace Lormetra.Mcp.Revit
                         // button's availability class.
                         panel.AddSlideOut();
                         var settings = new PushButtonData("LormetraAgentModeSettings",
-                            Connect.AgentModeTexts.SettingsSlideOutCaption(german),
+                            Connect.AgentModeTexts.SettingsSlideOutCaption(russian),
                             assemblyPath, options.SettingsCommandType.FullName)
                         {
                             AvailabilityClassName = options.AvailabilityType.FullName,
                             LargeImage = Connect.AgentModeIcons.CreateSettings(32),
                             Image = Connect.AgentModeIcons.CreateSettings(16),
-                            ToolTip = Connect.AgentModeTexts.SettingsSlideOutToolTip(german)
+                            ToolTip = Connect.AgentModeTexts.SettingsSlideOutToolTip(russian)
                         };
                         panel.AddItem(settings);
                     }
                 }
-                var controller = new AgentModeController(button, options, probe, Connect.AgentModeFile.Default(), log, german);
+                var controller = new AgentModeController(button, options, probe, Connect.AgentModeFile.Default(), log, russian);
                 controller.Refresh();
                 // Ribbon order and adapter state are only final after start-up, so the panel is
                 // moved first and the button refreshed again then.

@@ -9,7 +9,7 @@ namespace Lormetra.Mcp.Revit
         /// <summary>
         /// Throws on null; ElementId.Value is a 64-bit id.
         /// </summary>
-        public static long ToLong(ElementId id)
+        public static long ToLong(this ElementId id)
         {
             if (id == null) throw new ArgumentNullException(nameof(id));
             return id.Value;

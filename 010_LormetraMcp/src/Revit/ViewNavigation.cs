@@ -101,7 +101,7 @@ internal static class ViewNavigation
         if (!ui.ActiveView.Id.Equals(view.Id))
         {
             throw new McpErrorException(
-                McpErrorCodes.Internal,
+                McpErrorCodes.InternalError,
                 $"Revit did not open the view '{view.Name}'. Ask the user whether a dialog is open.");
         }
     }

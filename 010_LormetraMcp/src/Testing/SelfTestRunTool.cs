@@ -25,8 +25,8 @@ internal sealed class SelfTestRunTool : McpTool<SelfTestRunArguments>
                 description: "Development only. Runs the plugin's self-test scenarios inside Revit on a copy of a test model and returns a report: passed or failed and why, with the steps of each scenario. Every scenario is rolled back, the model stays as it was. Scenarios: " + string.Join(", ", runner.Names) + ".",
                 inputSchemaJson: "{\"type\":\"object\",\"properties\":{\"document\":{\"type\":\"string\",\"description\":\"Title of an open Revit document as listed by lormetra_get_context. Defaults to the active document.\"},\"filter\":{\"type\":\"string\",\"description\":\"Run only scenarios whose name contains this text. Defaults to all.\"}}}",
                 annotations: new ToolAnnotations(readOnlyHint: false, destructiveHint: false, openWorldHint: true),
-                outputSchemaJson: null,
-                developmentTool: true))
+                outputSchema: null,
+                developmentOnly: true))
     {
         _runner = runner;
     }

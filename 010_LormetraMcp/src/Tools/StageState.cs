@@ -13,17 +13,6 @@ using System.Text.Json.Serialization;
  */
 namespace Lormetra.Mcp.Tools
 {
-    /// <summary>
-    /// What to do with the main window.
-    /// </summary>
-    internal enum WindowChange
-    {
-        Unchanged,
-        Maximize,
-        Restore,
-        Resize
-    }
-
     // -------------------------------------------------------------------
     // The request
     // -------------------------------------------------------------------
@@ -42,47 +31,11 @@ namespace Lormetra.Mcp.Tools
             {
                 // Window, ProjectBrowser, Properties and RibbonTab decide emptiness alone: Width,
                 // Height, X and Y are only set with Resize, so a plan with sizes is never empty.
-                return Window == WindowChange.Unchanged
+                return Window == WindowChange.None
                     && ProjectBrowser == null
                     && Properties == null
                     && RibbonTab == null;
             }
-        }
-    }
-
-    /// <summary>
-    /// The decoded form of the window object; only the shape is checked here.
-    /// </summary>
-    internal sealed class StageWindowArguments
-    {
-        [JsonPropertyName("action")]
-        public string Action
-        {
-            get; set;
-        }
-
-        [JsonPropertyName("width")]
-        public int? Width
-        {
-            get; set;
-        }
-
-        [JsonPropertyName("height")]
-        public int? Height
-        {
-            get; set;
-        }
-
-        [JsonPropertyName("x")]
-        public int? X
-        {
-            get; set;
-        }
-
-        [JsonPropertyName("y")]
-        public int? Y
-        {
-            get; set;
         }
     }
 
@@ -141,7 +94,7 @@ namespace Lormetra.Mcp.Tools
         {
             if (window == null)
             {
-                return (WindowChange.Unchanged, null, null, null, null);
+                return (WindowChange.None, null, null, null, null);
             }
 
             // An action excludes every coordinate, so an action with a stray width fails even when
@@ -444,7 +397,7 @@ namespace Lormetra.Mcp.Tools
             // expected to report it through warnings.
             switch (outcome)
             {
-                case PaletteSetOutcome.AlreadyInState:
+                case PaletteSetOutcome.AlreadySet:
                 {
                     changes.Add(paletteName + " already " + word);
                     break;

@@ -67,6 +67,14 @@ internal sealed partial class PipeServer
 
     internal static NamedPipeServerStream CreateInstance(string pipeName)
     {
+        // Pipe ACLs exist only on Windows; elsewhere the pipe is a socket file in the user's
+        // temporary folder and is created without one.
+        if (!OperatingSystem.IsWindows())
+        {
+            return new NamedPipeServerStream(pipeName, PipeDirection.InOut, NamedPipeServerStream.MaxAllowedServerInstances,
+                PipeTransmissionMode.Byte, PipeOptions.Asynchronous, BufferSize, BufferSize);
+        }
+
         var security = PipeSecurityFactory.CreateForCurrentUser();
         // Several instances may exist at once: each connected client keeps its own instance while
         // a fresh one listens.

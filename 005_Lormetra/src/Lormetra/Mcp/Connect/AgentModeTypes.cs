@@ -12,16 +12,3 @@ internal enum AgentModeNoticeKind
     Off = 1,
     Error = 2,
 }
-
-/// <summary>
-/// None is 0, so an unset AiAgentProblem reads as None.
-/// </summary>
-public enum AiAgentProblem
-{
-    None = 0,
-    AdapterNotFound = 1,
-    NoClients = 2,
-    Partial = 3,
-    Failed = 4,
-    Timeout = 5,
-}
