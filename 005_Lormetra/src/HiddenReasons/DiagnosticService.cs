@@ -10,16 +10,16 @@ public interface DiagnosticService
         Document document,
         ElementId elementId,
         ElementId viewId,
-        bool recursionGuard);
+        bool useRussian);
 
     /// <summary>
     /// Batch counterpart of Diagnose: ids come as sequences, results as one read-only list.
     /// </summary>
-    IReadOnlyList<VisibilityDiagnosis> DiagnoseMany(
+    IReadOnlyList<VisibilityDiagnosis> DiagnoseAll(
         Document document,
         IEnumerable<ElementId> elementIds,
         IEnumerable<ElementId> viewIds,
-        bool recursionGuard);
+        bool useRussian);
 
     bool IsViewTypeSupported(ViewType viewType);
 }

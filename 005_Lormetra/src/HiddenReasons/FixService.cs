@@ -8,10 +8,10 @@ public interface FixService
     /// <summary>
     /// Applies one fix payload to one element in one view.
     /// </summary>
-    VisibilityFixResult ApplyFix(
+    VisibilityFixResult Apply(
         Document document,
         ElementId elementId,
         ElementId viewId,
         FixPayload fixPayload,
-        bool saveWhenDone);
+        bool useRussian);
 }

@@ -50,7 +50,7 @@ public sealed class OverrideGraphicsReason : HiddenReasonCheck
             " linetype to Invisible lines. Open the view's Override Graphics and clear the element's projection/cut line appearance; the model is unchanged.";
 
         return HiddenReasonResult.Create(
-            HiddenReason.LineStyleOverride,
+            HiddenReason.OverrideGraphics,
             "Override Graphics делает линии невидимыми",
             "Override Graphics makes lines invisible",
             explanationRu,

@@ -4,13 +4,13 @@ using Lormetra.WhyHidden.Models;
 
 namespace HiddenReasons;
 
-public sealed class PhaseHiddenReason : IServiceContract
+public sealed class PhaseHiddenReason : HiddenReasonCheck
 {
     /// <summary>
     /// Returns null when the view has no usable phase, the element has no phases, or phasing does
     /// not hide it. A Future or Past status is reported before the phase filter is ever read.
     /// </summary>
-    public HiddenReasonResult? GetPhaseReason(Element element, View view, bool isRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool isRussian)
     {
         var doc = element.Document;
 
@@ -31,10 +31,10 @@ public sealed class PhaseHiddenReason : IServiceContract
                     var created = PhaseName(doc, element, BuiltInParameter.PHASE_CREATED);
                     return HiddenReasonResult.Create(
                         HiddenReason.Phase,
-                        "Wrong phase",
                         "Неверная фаза",
-                        $"Element belongs to phase «{created}» and should be shown in «{viewPhase.Name}» via New or Existing & New presentation.",
+                        "Wrong phase",
                         $"Элемент принадлежит фазе «{created}» и должен быть показан в виде фазы «{viewPhase.Name}» через Новый или Существующий+Новый.",
+                        $"Element belongs to phase «{created}» and should be shown in «{viewPhase.Name}» via New or Existing & New presentation.",
                         isRussian,
                         detail: created);
                 }
@@ -47,10 +47,10 @@ public sealed class PhaseHiddenReason : IServiceContract
                     var demolished = PhaseName(doc, element, BuiltInParameter.PHASE_DEMOLISHED);
                     return HiddenReasonResult.Create(
                         HiddenReason.Phase,
-                        "Wrong phase",
                         "Неверная фаза",
-                        $"Element was demolished in phase «{demolished}» and should be shown in «{viewPhase.Name}» via Demolished or Existing & Demol presentation.",
+                        "Wrong phase",
                         $"Элемент был снесён в фазе «{demolished}» и должен быть показан в виде фазы «{viewPhase.Name}» через Снесённый или Существующий+Снос.",
+                        $"Element was demolished in phase «{demolished}» and should be shown in «{viewPhase.Name}» via Demolished or Existing & Demol presentation.",
                         isRussian,
                         detail: demolished);
                 }
@@ -73,15 +73,15 @@ public sealed class PhaseHiddenReason : IServiceContract
         var (labelEn, labelRu) = StatusLabels(status);
         return HiddenReasonResult.Create(
             HiddenReason.Phase,
-            "Phase filter",
             "Фильтр фаз",
-            $"«{viewPhase.Name}» has {labelEn} in view «{filter.Name}», which is set to Hidden.",
+            "Phase filter",
             $"«{viewPhase.Name}» имеет статус {labelRu} в виде «{filter.Name}», который скрыт.",
+            $"«{viewPhase.Name}» has {labelEn} in view «{filter.Name}», which is set to Hidden.",
             isRussian,
             null,
             null,
-            $"{filter.Name} → {labelEn}",
-            $"{filter.Name} → {labelRu}");
+            $"{filter.Name} → {labelRu}",
+            $"{filter.Name} → {labelEn}");
     }
 
     private static string PhaseName(Document doc, Element element, BuiltInParameter bip)

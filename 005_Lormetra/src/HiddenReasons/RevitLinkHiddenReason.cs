@@ -4,13 +4,13 @@ using Lormetra.WhyHidden.Models;
 
 namespace HiddenReasons;
 
-public sealed class RevitLinkHiddenReason : IServiceContract
+public sealed class RevitLinkHiddenReason : HiddenReasonCheck
 {
     /// <summary>
     /// Only link instances are examined. An instance hidden by an element override, or whose
     /// category is hidden in the view, yields null here.
     /// </summary>
-    public HiddenReasonResult? GetRevitLinkReason(Element element, View view, bool isRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool isRussian)
     {
         if (element is not RevitLinkInstance instance) return null;
         if (element.IsHidden(view)) return null;
@@ -19,10 +19,10 @@ public sealed class RevitLinkHiddenReason : IServiceContract
         var name = LinkName(instance);
         return HiddenReasonResult.Create(
             HiddenReason.RevitLink,
-            "Revit link category",
             "Категория Revit-связи",
-            $"Revit link «{name}» category «Revit Links» is hidden in this view.",
+            "Revit link category",
             $"Категория «Revit Links» связи Revit «{name}» скрыта в этом виде.",
+            $"Revit link «{name}» category «Revit Links» is hidden in this view.",
             isRussian,
             detail: name);
     }

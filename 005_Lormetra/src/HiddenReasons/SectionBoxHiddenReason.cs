@@ -6,9 +6,9 @@ using Lormetra.WhyHidden.Models;
 
 namespace HiddenReasons;
 
-public sealed class SectionBoxHiddenReason : IServiceContract
+public sealed class SectionBoxHiddenReason : HiddenReasonCheck
 {
-    public HiddenReasonResult? GetSectionBoxReason(Element element, View view, bool isRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool isRussian)
     {
         if (view is not View3D view3D) return null;
         if (!view3D.IsSectionBoxActive) return null;
@@ -46,10 +46,10 @@ public sealed class SectionBoxHiddenReason : IServiceContract
 
         return HiddenReasonResult.Create(
             HiddenReason.SectionBox,
-            "Section Box",
             "Секущая рамка",
-            "Element lies outside the 3D view's active section box.",
+            "Section Box",
             "Элемент находится за пределами секущей рамки 3D-вида.",
+            "Element lies outside the 3D view's active section box.",
             isRussian);
     }
 

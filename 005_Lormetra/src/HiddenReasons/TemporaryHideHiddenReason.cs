@@ -4,13 +4,13 @@ using Lormetra.WhyHidden.Models;
 
 namespace HiddenReasons;
 
-public sealed class TemporaryHideHiddenReason : IServiceContract
+public sealed class TemporaryHideHiddenReason : HiddenReasonCheck
 {
     /// <summary>
     /// Reports whenever the view has any temporary hide or isolate active. It does not check
     /// whether this element is the one affected. The fix resets that state.
     /// </summary>
-    public HiddenReasonResult? GetTemporaryHideReason(Element element, View view, bool isRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool isRussian)
     {
         try
         {
@@ -18,10 +18,10 @@ public sealed class TemporaryHideHiddenReason : IServiceContract
 
             return HiddenReasonResult.Create(
                 HiddenReason.TemporaryHide,
-                "Temporarily hidden or isolated",
                 "Временно скрыт или изолирован",
-                "The view has temporary Hide & Isolate state. Reset it to show the element again.",
+                "Temporarily hidden or isolated",
                 "В виде включено временное Скрыть/Изолировать. Сбросьте состояние, чтобы снова показать элемент.",
+                "The view has temporary Hide & Isolate state. Reset it to show the element again.",
                 isRussian,
                 fix: new FixPayload
                 {

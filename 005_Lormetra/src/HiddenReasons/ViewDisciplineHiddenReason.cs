@@ -4,9 +4,9 @@ using Lormetra.WhyHidden.Models;
 
 namespace HiddenReasons;
 
-public sealed class ViewDisciplineHiddenReason : IServiceContract
+public sealed class ViewDisciplineHiddenReason : HiddenReasonCheck
 {
-    public HiddenReasonResult? GetViewDisciplineReason(Element element, View view, bool isRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool isRussian)
     {
         // Only walls are examined.
         if (element is not Wall wall) return null;
@@ -22,15 +22,15 @@ public sealed class ViewDisciplineHiddenReason : IServiceContract
 
         return HiddenReasonResult.Create(
             HiddenReason.ViewDiscipline,
-            "Architectural view dims structural walls",
             "Архитектурный вид приглушает несущие стены",
-            "The wall is structural, but the Architectural view dims structural elements.",
+            "Architectural view dims structural walls",
             "Стена несущая, но в архитектурном виде несущие элементы отображаются приглушённо.",
+            "The wall is structural, but the Architectural view dims structural elements.",
             isRussian,
             null,
             null,
-            "Detail level / Visibility",
-            "В Свойствах изменить вид на «Конструктивный» или «Все дисциплины» (Properties → View Discipline).");
+            "В Свойствах изменить вид на «Конструктивный» или «Все дисциплины» (Properties → View Discipline).",
+            "Detail level / Visibility");
     }
 
     private static bool IsStructural(Wall wall)

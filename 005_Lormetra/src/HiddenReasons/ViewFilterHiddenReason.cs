@@ -12,12 +12,12 @@ namespace HiddenReasons;
 /// Элемент перехвачен фильтром вида. Фильтры перебираются по порядку; первый включённый
 /// фильтр, который затрагивает элемент, решает результат.
 /// </summary>
-public sealed class ViewFilterHiddenReason : IServiceContract
+public sealed class ViewFilterHiddenReason : HiddenReasonCheck
 {
     /// <summary>
     /// Element-level hiding and a hidden category are left to other checks and return null here.
     /// </summary>
-    public HiddenReasonResult? GetViewFilterReason(Element element, View view, bool isRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool isRussian)
     {
         if (element.IsHidden(view)) return null;
         var cat = element.Category;
@@ -43,10 +43,10 @@ public sealed class ViewFilterHiddenReason : IServiceContract
                 var name = FilterName(doc, fid);
                 return HiddenReasonResult.Create(
                     HiddenReason.ViewFilter,
-                    "Applied filter hides this element",
                     "Фильтр вида скрывает этот элемент",
-                    $"View Filter «{name}» hides an element of this category in this view.",
+                    "Applied filter hides this element",
                     $"Фильтр вида «{name}» скрывает элемент этой категории в текущем виде.",
+                    $"View Filter «{name}» hides an element of this category in this view.",
                     isRussian,
                     detail: name);
             }

@@ -16,7 +16,7 @@ namespace HiddenReasons;
 ///
 /// Only plan views are checked.
 /// </summary>
-public sealed partial class ViewRangeReasonProvider : IServiceContract
+public sealed partial class ViewRangeReasonProvider : HiddenReasonCheck
 {
     /// <summary>
     /// Tolerance for floating-point height comparisons, so an element that just touches a plane is
@@ -28,7 +28,7 @@ public sealed partial class ViewRangeReasonProvider : IServiceContract
     /// Returns null when the view is not a plan, when no height can be found, or when no view range
     /// cause applies.
     /// </summary>
-    public HiddenReasonResult? ExplainViewRangeHidden(Element element, View view, bool useRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool useRussian)
     {
         if (view is not ViewPlan plan) return null;
 

@@ -9,9 +9,9 @@ namespace HiddenReasons;
 /// view-specific detail component, etc.). The current view cannot display it
 /// at all.
 /// </summary>
-public sealed class ViewSpecificReasonProvider : IServiceContract
+public sealed class ViewSpecificReasonProvider : HiddenReasonCheck
 {
-    public HiddenReasonResult? ExplainViewSpecific(Element element, View view, bool useRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool useRussian)
     {
         // Model elements and elements owned by this view are never reported by this rule.
         if (!element.ViewSpecific) return null;

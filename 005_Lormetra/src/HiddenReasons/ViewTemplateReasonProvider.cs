@@ -9,9 +9,9 @@ namespace HiddenReasons;
 /// override VG parameters, so user-level changes to Element Visibility
 /// may not stick until the template is detached.
 /// </summary>
-public sealed class ViewTemplateReasonProvider : IServiceContract
+public sealed class ViewTemplateReasonProvider : HiddenReasonCheck
 {
-    public HiddenReasonResult? ExplainViewTemplate(Element element, View view, bool useRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool useRussian)
     {
         // Reports the template whenever one is assigned, whatever the element.
         if (view.ViewTemplateId == ElementId.InvalidElementId) return null;

@@ -60,7 +60,7 @@ public sealed class HiddenReasonAnalyzer
     }
 }
 
-public sealed class VisibilityDiagnoser : IVisibilityDiagnoser
+public sealed class VisibilityDiagnoser : DiagnosticService
 {
     private readonly HiddenReasonAnalyzer _analyzer;
 

@@ -6,7 +6,7 @@ using Strings;
 
 namespace HiddenReasons;
 
-public sealed class VisibilityFixer : IVisibilityFixer
+public sealed class VisibilityFixer : FixService
 {
     public Lormetra.WhyHidden.Models.VisibilityFixResult Apply(Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.ElementId hostId,
         Autodesk.Revit.DB.ElementId viewId, Lormetra.WhyHidden.Models.FixPayload payload, bool useRussian)

@@ -8,9 +8,9 @@ namespace HiddenReasons;
 /// Worksets only matter when the document is workshared. In a non-workshared
 /// document this rule is a no-op.
 /// </summary>
-public sealed class WorksetReasonProvider : IServiceContract
+public sealed class WorksetReasonProvider : HiddenReasonCheck
 {
-    public HiddenReasonResult? ExplainWorkset(Element element, View view, bool useRussian)
+    public HiddenReasonResult? Evaluate(Element element, View view, bool useRussian)
     {
         var doc = element.Document;
         // Non-workshared documents return null before any workset lookup.

@@ -135,7 +135,7 @@ public class Application : ExternalApplication
         try
         {
             // App Store builds and disabled update checks skip the check.
-            if (appStore || !UpdatePreferences.UpdateChecksEnabled()) return;
+            if (appStore || !UpdatePreferences.UpdateChecksEnabled) return;
 
             // When the external updater is installed it takes over and the in-process scheduler is
             // never created, so _updates stays null and Idling is not hooked.
@@ -145,7 +145,7 @@ public class Application : ExternalApplication
                 var launcherToken = _updateLauncherCts.Token;
                 // The Revit process id is passed on to the updater launcher.
                 var revitPid = Process.GetCurrentProcess().Id;
-                var useRussian = UpdatePreferences.UseRussian();
+                var useRussian = UpdatePreferences.UseRussian;
                 // Fire and forget: the task catches its own exceptions, so nothing is observed
                 // here.
                 _ = LaunchExternalUpdateManagerAfterDelayAsync(revitPid, useRussian, logger, launcherToken);

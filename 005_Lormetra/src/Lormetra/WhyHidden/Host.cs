@@ -31,25 +31,25 @@ public static class Host
         LoggingServiceExtensions.AddSerilogLogging(services);
 
         // Hidden-reason providers
-        services.AddSingleton<IServiceContract, ViewSpecificReasonProvider>();
-        // All providers share one contract, so a consumer asking for IEnumerable<IServiceContract>
+        services.AddSingleton<HiddenReasonCheck, ViewSpecificReasonProvider>();
+        // All providers share one contract, so a consumer asking for IEnumerable<HiddenReasonCheck>
         // gets them in registration order; reordering these lines changes that order.
-        services.AddSingleton<IServiceContract, DirectHideReason>();
-        services.AddSingleton<IServiceContract, CategoryHiddenReason>();
-        services.AddSingleton<IServiceContract, RevitLinkHiddenReason>();
-        services.AddSingleton<IServiceContract, ViewFilterHiddenReason>();
-        services.AddSingleton<IServiceContract, ViewRangeReasonProvider>();
-        services.AddSingleton<IServiceContract, SectionBoxHiddenReason>();
-        services.AddSingleton<IServiceContract, PhaseHiddenReason>();
-        services.AddSingleton<IServiceContract, DesignOptionReason>();
-        services.AddSingleton<IServiceContract, WorksetReasonProvider>();
-        services.AddSingleton<IServiceContract, ViewDisciplineHiddenReason>();
-        services.AddSingleton<IServiceContract, CropRegionReason>();
-        services.AddSingleton<IServiceContract, AnnotationCropReason>();
-        services.AddSingleton<IServiceContract, DetailLevelReason>();
-        services.AddSingleton<IServiceContract, OverrideGraphicsReason>();
-        services.AddSingleton<IServiceContract, TemporaryHideHiddenReason>();
-        services.AddSingleton<IServiceContract, ViewTemplateReasonProvider>();
+        services.AddSingleton<HiddenReasonCheck, DirectHideReason>();
+        services.AddSingleton<HiddenReasonCheck, CategoryHiddenReason>();
+        services.AddSingleton<HiddenReasonCheck, RevitLinkHiddenReason>();
+        services.AddSingleton<HiddenReasonCheck, ViewFilterHiddenReason>();
+        services.AddSingleton<HiddenReasonCheck, ViewRangeReasonProvider>();
+        services.AddSingleton<HiddenReasonCheck, SectionBoxHiddenReason>();
+        services.AddSingleton<HiddenReasonCheck, PhaseHiddenReason>();
+        services.AddSingleton<HiddenReasonCheck, DesignOptionReason>();
+        services.AddSingleton<HiddenReasonCheck, WorksetReasonProvider>();
+        services.AddSingleton<HiddenReasonCheck, ViewDisciplineHiddenReason>();
+        services.AddSingleton<HiddenReasonCheck, CropRegionReason>();
+        services.AddSingleton<HiddenReasonCheck, AnnotationCropReason>();
+        services.AddSingleton<HiddenReasonCheck, DetailLevelReason>();
+        services.AddSingleton<HiddenReasonCheck, OverrideGraphicsReason>();
+        services.AddSingleton<HiddenReasonCheck, TemporaryHideHiddenReason>();
+        services.AddSingleton<HiddenReasonCheck, ViewTemplateReasonProvider>();
 
         // Diagnosis and fixes
         services.AddSingleton<HiddenReasonAnalyzer>();

@@ -26,7 +26,7 @@ public class WhyHiddenCommand : ExternalCommand
     /// Re-read on each access, so a preference change mid-command can switch language between
     /// messages.
     /// </summary>
-    private static bool UseRussian => UpdatePreferences.UseRussian();
+    private static bool UseRussian => UpdatePreferences.UseRussian;
 
     public override void Execute()
     {
@@ -39,7 +39,7 @@ public class WhyHiddenCommand : ExternalCommand
         var visibilityService = Host.GetService<DiagnosticService>();
 
         // ── Guard: unsupported view type ────────────────────────────────────
-        if (!visibilityService.IsSupportedViewType(activeView.ViewType))
+        if (!visibilityService.IsViewTypeSupported(activeView.ViewType))
         {
             ShowUnsupportedViewMessage(activeView);
             return;
@@ -120,7 +120,7 @@ public class WhyHiddenCommand : ExternalCommand
         var pendingFix = window.ViewModel.PendingFix;
         if (pendingFix is not null)
         {
-            var fixResult = Host.GetService<FixService>().ApplyFix(
+            var fixResult = Host.GetService<FixService>().Apply(
                 doc, elementId, activeView.Id, pendingFix, UseRussian);
 
             if (!fixResult.Succeeded)

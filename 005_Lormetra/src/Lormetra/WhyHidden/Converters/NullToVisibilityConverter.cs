@@ -10,7 +10,7 @@ namespace Lormetra.WhyHidden.Converters;
 /// Input: object (string or any)
 /// Output: System.Windows.Visibility
 /// </summary>
-[ValueConversion(typeof(object), typeof(Autodesk.Revit.DB.Visibility))]
+[ValueConversion(typeof(object), typeof(System.Windows.Visibility))]
 public sealed class NullToVisibilityConverter : IValueConverter
 {
     /// <summary>

@@ -138,7 +138,7 @@ namespace Lormetra.WhyHidden.Mcp
             // For these statuses there is nothing to fix; the status name becomes the outcome and
             // no fix is tried.
             if (diagnosis.Status is DiagnosisStatus.ElementNotFound or DiagnosisStatus.ViewNotFound
-                or DiagnosisStatus.ViewTypeNotSupported)
+                or DiagnosisStatus.UnsupportedView)
             {
                 result.Outcome = diagnosis.Status.ToString();
                 result.Message = diagnosis.Status switch
@@ -172,9 +172,9 @@ namespace Lormetra.WhyHidden.Mcp
                 return result;
             }
 
-            // dryRun is always false here: the rollback of a dry run is done by the surrounding
-            // change, so the fix must really run for the after-diagnosis to see its effect.
-            VisibilityFixResult applied = _fix.Apply(document, elementId, viewId, reason.Fix, dryRun: false);
+            // The fix always really runs: the rollback of a dry run is done by the surrounding
+            // change, so the after-diagnosis sees its effect. Messages are in English, like the tool.
+            VisibilityFixResult applied = _fix.Apply(document, elementId, viewId, reason.Fix, useRussian: false);
             if (!applied.Succeeded)
             {
                 result.Outcome = applied.Status.ToString();

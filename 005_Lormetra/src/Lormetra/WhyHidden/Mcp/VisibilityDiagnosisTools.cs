@@ -285,7 +285,7 @@ namespace Lormetra.WhyHidden.Mcp
         private static bool IsRevealHidden(View view) => view.IsInTemporaryViewMode(TemporaryViewMode.RevealHiddenElements);
 
         private IReadOnlyList<VisibilityDiagnosis> DiagnoseAsIs(Document doc, IReadOnlyList<ElementId> elementIds, ElementId viewId)
-            => _diagnosis.Diagnose(doc, elementIds, new[] { viewId }, false);
+            => _diagnosis.DiagnoseAll(doc, elementIds, new[] { viewId }, false);
 
         // The mode is checked after the rolled-back probe rather than assumed to be back: losing it quietly would
         // change the user's view.

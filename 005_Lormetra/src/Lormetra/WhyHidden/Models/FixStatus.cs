@@ -1,0 +1,11 @@
+namespace Lormetra.WhyHidden.Models;
+
+public enum FixStatus
+{
+    Applied,
+    Failed,
+    ViewNotFound,
+    ElementNotFound,
+    DocumentReadOnly,
+    TransactionAlreadyOpen,
+}
