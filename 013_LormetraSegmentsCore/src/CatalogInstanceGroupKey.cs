@@ -21,7 +21,7 @@ public readonly partial record struct CatalogInstanceGroupKey(
     /// definition lands in one group.
     /// </summary>
     public static CatalogInstanceGroupKey Create(SegmentDefinition definition, Segment segment)
-        => definition.LengthInheritanceMode == LengthInheritanceMode.TypeDriven
+        => definition.LengthInheritanceMode == LengthInheritanceMode.Shared
             ? new CatalogInstanceGroupKey(definition.Id, null, null, null)
             : new CatalogInstanceGroupKey(
                 definition.Id,

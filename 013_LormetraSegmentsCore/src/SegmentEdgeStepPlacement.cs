@@ -120,8 +120,8 @@ public static class SegmentEdgeStepPlacement
 
     private static bool IsEndpointAnchor(SnapAnchorKind kind)
     {
-        return kind is SnapAnchorKind.PlaneCorner
-            or SnapAnchorKind.ExistingSegmentCorner
+        return kind is SnapAnchorKind.Start
+            or SnapAnchorKind.End
             or SnapAnchorKind.HostFaceCorner;
     }
 

@@ -21,7 +21,7 @@ public static class SegmentEffectiveConstructionColor
 
         // As with RAL and image, the placement's own value applies only in own-length mode; with
         // inherited length the type's color is used.
-        return definition.LengthInheritanceMode == LengthInheritanceMode.OwnLength
+        return definition.LengthInheritanceMode == LengthInheritanceMode.Unique
             ? segment.ConstructionColor
             : definition.ConstructionColor;
     }

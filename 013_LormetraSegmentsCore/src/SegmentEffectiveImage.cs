@@ -23,7 +23,7 @@ public static class SegmentEffectiveImage
 
         // Both paths are normalized, so callers always get a path in the same form whichever
         // source it came from.
-        return definition.LengthInheritanceMode == LengthInheritanceMode.OwnLength
+        return definition.LengthInheritanceMode == LengthInheritanceMode.Unique
             ? SegmentImagePath.Normalize(segment.ImagePath)
             : SegmentImagePath.Normalize(definition.ImagePath);
     }

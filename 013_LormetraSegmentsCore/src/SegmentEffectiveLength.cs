@@ -22,7 +22,7 @@ public static class SegmentEffectiveLength
             throw new ArgumentNullException(nameof(definition));
         }
 
-        if (definition.LengthInheritanceMode == LengthInheritanceMode.OwnLength)
+        if (definition.LengthInheritanceMode == LengthInheritanceMode.Unique)
         {
             // A placement length of zero or less counts as unset and falls back to the type's base
             // length, even in own-length mode.

@@ -22,7 +22,7 @@ public static class SegmentEffectiveRal
 
         // The placement's RAL code is used only in own-length mode, and it is returned even when
         // null, with no fallback to the type's code.
-        return definition.LengthInheritanceMode == LengthInheritanceMode.OwnLength
+        return definition.LengthInheritanceMode == LengthInheritanceMode.Unique
             ? segment.RalCode
             : definition.RalCode;
     }

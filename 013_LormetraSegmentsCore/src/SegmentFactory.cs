@@ -19,7 +19,7 @@ public sealed class SegmentFactory : ISegmentFactory
         if (definition is null) throw new ArgumentNullException(nameof(definition));
 
         // Length, paint and image are copied from the catalog definition, while placement geometry
-        // comes from the request; placedAt stays null until the segment is actually placed.
+        // comes from the request; a null creation time stamps the current UTC time.
         return new Segment(
             Guid.NewGuid(),
             request.DefinitionId,
@@ -29,9 +29,9 @@ public sealed class SegmentFactory : ISegmentFactory
             definition.Dimensions.Length,
             request.IsWidthMirrored,
             request.Overlap,
-            placedAt: null,
-            paintCode: definition.RalCode,
-            paintColor: definition.ConstructionColor,
+            createdAtUtc: null,
+            ralCode: definition.RalCode,
+            constructionColor: definition.ConstructionColor,
             sideOffset: request.SideOffset,
             imagePath: definition.ImagePath);
     }

@@ -26,7 +26,7 @@ public static class SegmentImageEditTargets
         if (instances is null) throw new ArgumentNullException(nameof(instances));
 
         // Catalog-driven lengths or an all-instances scope target every instance, ignoring seeds.
-        if (definition.LengthInheritanceMode == LengthInheritanceMode.CatalogToInstance ||
+        if (definition.LengthInheritanceMode == LengthInheritanceMode.Shared ||
             lengthEditScope == Core.Abstractions.LengthEditScope.AllInstances)
         {
             return instances.Select(static s => s.Id).ToList();
@@ -71,6 +71,6 @@ public static class SegmentImageEditTargets
     public static bool ShouldUpdateDefinitionImage(
         LengthInheritanceMode mode,
         Core.Abstractions.LengthEditScope lengthEditScope) =>
-        mode == LengthInheritanceMode.CatalogToInstance ||
+        mode == LengthInheritanceMode.Shared ||
         lengthEditScope is Core.Abstractions.LengthEditScope.DefaultOnly or Core.Abstractions.LengthEditScope.AllInstances;
 }

@@ -19,7 +19,7 @@ public static class SegmentLengthEditContext
         SegmentDefinitionEditRequest request,
         IReadOnlyList<Segment> instances)
     {
-        if (targetMode == LengthInheritanceMode.CatalogToInstance)
+        if (targetMode == LengthInheritanceMode.Shared)
             return currentDefinition.Dimensions.Length;
 
         // A stored preview wins only for scoped group edits; all-instances and default-only scopes
@@ -32,9 +32,9 @@ public static class SegmentLengthEditContext
 
         // Evaluates instance lengths as if the definition were InstanceToCatalog, so
         // instance-specific lengths are compared rather than the catalog value.
-        var projected = currentDefinition.LengthInheritanceMode == LengthInheritanceMode.InstanceToCatalog
+        var projected = currentDefinition.LengthInheritanceMode == LengthInheritanceMode.Unique
             ? currentDefinition
-            : currentDefinition.With(null, null, null, null, null, null, null, null, null, null, LengthInheritanceMode.InstanceToCatalog);
+            : currentDefinition.With(null, null, null, null, null, null, null, null, null, null, LengthInheritanceMode.Unique);
 
         // With no instances, or lengths that differ, the catalog length is shown.
         return instances.Count > 0 && !SegmentLengthModeTransition.HasDistinctInstanceLengths(instances, projected)

@@ -29,7 +29,7 @@ public static class SegmentLengthModeTransition
         => SegmentInstanceModeTransition.ApplySharedToUnique(
             instances,
             lengthFeet,
-            SegmentDefinitionCodeDefaults.DefaultRalCode,
+            SegmentDefinition.DefaultRalCode,
             SegmentDefinition.DefaultConstructionColor);
 
     /// <summary>

@@ -24,7 +24,7 @@ public static class SegmentPaintEditContext
 
         // Applies only when both previous values are present; if either is null the later rules
         // decide.
-        if (request.LengthEditScope is LengthEditScope.SelectedSegments or LengthEditScope.CurrentSegment
+        if (request.LengthEditScope is LengthEditScope.LengthGroup or LengthEditScope.SingleInstance
             && request.PreviousRalForGroupEdit is { } previousRal
             && request.PreviousConstructionColorForGroupEdit is { } previousColor)
         {

@@ -74,8 +74,8 @@ public static class SegmentParameterSyncDecision
         // Unique mode: a changed length limits the edit to this segment, otherwise only type
         // fields change; shared mode edits the type length.
         var scope = currentDefinition.LengthInheritanceMode == LengthInheritanceMode.Unique
-            ? lengthChanged ? LengthEditScope.CurrentSegment : LengthEditScope.ModeOnly
-            : LengthEditScope.SharedLength;
+            ? lengthChanged ? LengthEditScope.SingleInstance : LengthEditScope.DefaultOnly
+            : LengthEditScope.AllInstances;
         var ral = SegmentDefinition.NormalizeRalCode(values.RalCode);
         // Unknown RAL codes keep the type's construction colour.
         var constructionColor = RalColorLookup.TryGetRgb(ral, out var rgb2) ? rgb2 : currentDefinition.ConstructionColor;
@@ -84,17 +84,17 @@ public static class SegmentParameterSyncDecision
             mark: newMark,
             description: string.IsNullOrWhiteSpace(description) ? null : description.Trim(),
             dimensions: dimensions,
-            color: 0,
-            transparency: null,
-            revertImageToDefault: false,
+            transparency: 0,
+            imagePath: null,
+            imagePathSpecified: false,
             unfoldedWidth: string.IsNullOrWhiteSpace(unfoldedWidth) ? null : unfoldedWidth.Trim(),
             scheduleGroup: values.ScheduleGroup,
             ralCode: ral,
             constructionColor: constructionColor,
             lengthInheritanceMode: null,
             lengthEditScope: scope,
-            previousLengthFeet: null,
-            segmentIdsToEdit: scope == LengthEditScope.CurrentSegment ? new[] { segment.Id } : null);
+            previousLengthForGroupEdit: null,
+            targetSegmentIdsForLengthEdit: scope == LengthEditScope.SingleInstance ? new[] { segment.Id } : null);
 
         // With more than one instance, a shared length or paint change affects other pieces, so
         // the caller must confirm first; a single instance edits the type directly.

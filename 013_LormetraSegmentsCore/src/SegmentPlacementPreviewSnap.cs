@@ -49,7 +49,7 @@ public static class SegmentPlacementPreviewSnap
                 context.Value,
                 filteredAnchors,
                 snapOptions);
-            snapResult = new SnapPlacementResult(stepped, didSnap: false, matchedKind: null);
+            snapResult = new SnapPlacementResult(stepped, DidSnap: false, MatchedKind: null);
         }
 
         // Hysteresis runs after the edge step, so it sees the stepped pose rather than the raw

@@ -239,7 +239,7 @@ public sealed class SegmentSnapper : ISegmentSnapper
 
         foreach (SegmentSnapAnchor anchor in anchors)
         {
-            if (anchor.Kind is not (SnapAnchorKind.Edge or SnapAnchorKind.HostFaceEdge))
+            if (anchor.Kind is not (SnapAnchorKind.SideWidthStart or SnapAnchorKind.SideWidthEnd))
                 continue;
 
             // Edge snaps require a direction roughly parallel to the candidate's, within the
@@ -316,7 +316,7 @@ public sealed class SegmentSnapper : ISegmentSnapper
         {
             // Horizontal and level-plan edges ignore the candidate direction. The segment starts
             // at the projection and runs across the edge.
-            if (anchor.Kind is not (SnapAnchorKind.HorizontalEdge or SnapAnchorKind.LevelPlanEdge))
+            if (anchor.Kind is not (SnapAnchorKind.SideLengthStart or SnapAnchorKind.SideLengthEnd))
                 continue;
 
             Point3D projection = SegmentFootprint.ProjectPointOntoSegment(

@@ -34,7 +34,7 @@ public static class SegmentTypeEditLengthScope
         if (targetSegmentIds != null && targetSegmentIds.Count > 1)
             return LengthEditScope.LengthGroup;
 
-        if (loadedLengthInheritanceMode == LengthInheritanceMode.Default)
+        if (loadedLengthInheritanceMode == LengthInheritanceMode.Unique)
             return LengthEditScope.DefaultOnly;
 
         // Unique length on with no targets and a non-Default mode falls back to all instances.
@@ -50,7 +50,7 @@ public static class SegmentTypeEditLengthScope
     {
         // A confirmation is needed only when a Default-mode type is being edited with unique
         // length turned off.
-        return loadedLengthInheritanceMode == LengthInheritanceMode.Default
+        return loadedLengthInheritanceMode == LengthInheritanceMode.Unique
             && !isUniqueLengthEnabled;
     }
 }

@@ -18,7 +18,7 @@ namespace Lormetra.Segments.Core
             double storedLengthFeet,
             double measuredLengthFeet)
         {
-            if (mode != LengthInheritanceMode.UniqueLength)
+            if (mode != LengthInheritanceMode.Unique)
                 return false;
 
             // A zero or negative measurement is treated as unusable, and the stored length is left

@@ -103,14 +103,14 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
                     "Confirm conversion from unique to shared before overwriting per-block values.");
             }
 
-            // The placeholder is filled through the ref argument with the consolidated segments.
+            // The placeholder is filled through the out argument with the consolidated segments.
             IReadOnlyList<Segment> consolidated = null!;
             // From here on, oldDefinition holds the consolidated result, so the new definition's
             // id, kind, colour, picture and schedule group come from it.
             oldDefinition = SegmentInstanceModeTransition.ApplyUniqueToShared(
                 oldDefinition,
                 affectedSegments,
-                ref consolidated);
+                out consolidated);
             affectedSegments = consolidated.ToList();
             foreach (var segment in affectedSegments)
                 _segments.Save(segment);
@@ -228,8 +228,8 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
         {
             _logger.Information(
                 "SegmentDefinitionEditService: applied {LengthScope} length on {Mark} (ref {Reference} mm, targets {TargetCount}): {Changes}",
-                updated.Mark,
                 request.LengthEditScope,
+                updated.Mark,
                 request.PreviousLengthForGroupEdit ?? 0,
                 request.TargetSegmentIdsForLengthEdit?.Count ?? 0,
                 string.Join("; ", lengthLogEntries));
@@ -239,8 +239,8 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
         {
             _logger.Information(
                 "SegmentDefinitionEditService: applied {LengthScope} colour on {Mark} (ref {Reference} -> {New}, targets {TargetCount}): {Changes}",
-                updated.Mark,
                 request.LengthEditScope,
+                updated.Mark,
                 request.PreviousRalForGroupEdit ?? updated.RalCode,
                 request.TargetSegmentIdsForLengthEdit?.Count ?? 0,
                 string.Join("; ", paintLogEntries));
@@ -250,8 +250,8 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
         {
             _logger.Information(
                 "SegmentDefinitionEditService: applied {Scope} picture on {Mark} for {Count} segment(s): {Entries}",
-                updated.Mark,
                 request.LengthEditScope,
+                updated.Mark,
                 imageTargetIds.Count,
                 string.Join("; ", imageLogEntries));
         }
@@ -283,8 +283,8 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
 
         return request.LengthEditScope switch
         {
-            LengthEditScope.All => updated.Dimensions.Length,
-            LengthEditScope.Group or LengthEditScope.Single
+            LengthEditScope.AllInstances => updated.Dimensions.Length,
+            LengthEditScope.LengthGroup or LengthEditScope.SingleInstance
                 when request.TargetSegmentIdsForLengthEdit is { Count: > 0 } targets
                 && targets.Contains(segment.Id) => updated.Dimensions.Length,
             _ => segment.Length
@@ -310,8 +310,8 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
 
         return request.LengthEditScope switch
         {
-            LengthEditScope.All => (normalizedRal, normalizedColor),
-            LengthEditScope.Group or LengthEditScope.Single
+            LengthEditScope.AllInstances => (normalizedRal, normalizedColor),
+            LengthEditScope.LengthGroup or LengthEditScope.SingleInstance
                 when request.TargetSegmentIdsForLengthEdit is { Count: > 0 } targets
                 && targets.Contains(segment.Id) => (normalizedRal, normalizedColor),
             _ => (segment.RalCode, segment.ConstructionColor)

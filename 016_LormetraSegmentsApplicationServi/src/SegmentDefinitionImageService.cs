@@ -86,9 +86,9 @@ namespace Lormetra.Segments.Application.Services
 
             var normalizedPath = SegmentImagePath.Normalize(imagePath);
 
-            // CatalogOnly types keep one image per mark, so a plate edit on one piece updates the
+            // Shared types keep one image per mark, so a plate edit on one piece updates the
             // whole type through the catalog.
-            if (definition.LengthInheritanceMode == LengthInheritanceMode.CatalogOnly)
+            if (definition.LengthInheritanceMode == LengthInheritanceMode.Shared)
                 return UpdateImageForMark(definition.Mark, normalizedPath);
 
             // Only segments of this same type are candidates; the resolver picks the edit targets
@@ -99,7 +99,7 @@ namespace Lormetra.Segments.Application.Services
             var targetIds = SegmentImageEditTargets.Resolve(
                 definition,
                 overlappedSegments,
-                LengthEditScope.MarkType,
+                LengthEditScope.LengthGroup,
                 new[] { segmentId });
 
             return UpdateImageForSegments(targetIds, normalizedPath);

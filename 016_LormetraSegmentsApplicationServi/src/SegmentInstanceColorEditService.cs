@@ -47,7 +47,7 @@ namespace Lormetra.Segments.Application.Services
 
             // Per-piece paint is allowed only on SegmentOverride types; other modes fail before
             // anything is read or saved.
-            if (definition.LengthInheritanceMode != LengthInheritanceMode.SegmentOverride)
+            if (definition.LengthInheritanceMode != LengthInheritanceMode.Unique)
                 throw new InvalidOperationException("Overstyring er bare tilgjengelig for segmenttyper med unntak per segment.");
 
             string normalizedRal = SegmentDefinition.NormalizeRalCode(newRalCode);

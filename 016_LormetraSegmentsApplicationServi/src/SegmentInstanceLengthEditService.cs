@@ -51,7 +51,7 @@ namespace Lormetra.Segments.Application.Services
 
             // Per-piece length is allowed only on SegmentOverride types; other modes fail before
             // any lookup of the group.
-            if (definition.LengthInheritanceMode != LengthInheritanceMode.SegmentOverride)
+            if (definition.LengthInheritanceMode != LengthInheritanceMode.Unique)
                 throw new InvalidOperationException("Overstyring er bare tilgjengelig for segmenttyper med unntak per segment.");
 
             List<Segment> overlappedSegments;

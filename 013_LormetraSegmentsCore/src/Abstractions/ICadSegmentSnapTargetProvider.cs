@@ -11,14 +11,6 @@ public interface ICadSegmentSnapTargetProvider
     IReadOnlyList<SegmentSnapAnchor> GetAnchors(string markId);
 }
 
-public enum SnapAnchorKind
-{
-    Segment,
-    End,
-    Corner,
-    MidLine
-}
-
 public readonly record struct SegmentSnapAnchor(
     SnapAnchorKind Kind,
     Point3D Point,

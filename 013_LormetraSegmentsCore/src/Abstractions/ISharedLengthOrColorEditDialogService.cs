@@ -14,10 +14,3 @@ public readonly record struct SharedLengthOrColorEditDialogResult(
     SharedLengthOrColorEditChoice Choice,
     bool SuppressFurtherPromptsForMark,
     bool OpenHelpRequested = false);
-
-public enum SharedLengthOrColorEditChoice
-{
-    Cancel,
-    EndTextOnly,
-    ApplyToAll
-}

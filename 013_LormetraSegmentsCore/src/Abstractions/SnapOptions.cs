@@ -1,4 +1,3 @@
-using Lormetra.Segments.Domain.Rules;
 using Lormetra.Segments.Domain.ValueObjects;
 
 namespace Lormetra.Segments.Core.Abstractions;

@@ -4,7 +4,7 @@ public static class AgentReportFormatter
 {
 	public static string FormatTypeEdit(bool dryRun, TypeEditOutcome outcome, string mark, int affectedInstances, int overwrittenValues, int deltaCount)
 	{
-		if (outcome != TypeEditOutcome.Applied)
+		if (outcome != TypeEditOutcome.Ready)
 		{
 			// When the edit was not applied, only the outcome enum name is reported, with no
 			// dry-run prefix or counts.

@@ -20,12 +20,12 @@ public sealed class AgentUnits
 	/// <summary>
 	/// The unit label is always Russian: "мм" for millimetres and "м" for every other unit system.
 	/// </summary>
-	public string UnitCode => UnitSystem == LengthUnitSystem.Millimeters ? "мм" : "м";
+	public string UnitCode => UnitSystem == LengthUnitSystem.Metric ? "мм" : "м";
 
 	/// <summary>
 	/// Millimetres show 1 decimal place and metres show 3.
 	/// </summary>
-	public int DisplayDecimals => UnitSystem == LengthUnitSystem.Millimeters ? 1 : 3;
+	public int DisplayDecimals => UnitSystem == LengthUnitSystem.Metric ? 1 : 3;
 
 	public double FeetToDisplay(double feet) => RoundDisplay(_unitService.FeetToDisplay(feet));
 

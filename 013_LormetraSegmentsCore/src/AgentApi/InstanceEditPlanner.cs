@@ -85,11 +85,11 @@ public static class InstanceEditPlanner
             return new InstanceEditPlan(
                 Outcome: InstanceEditOutcome.SegmentNotFound,
                 MissingSegmentIds: missing,
-                RequiredSwitchToUnique: Array.Empty<SegmentDefinition>(),
-                DefinitionEdits: Array.Empty<SegmentDefinitionEditRequest>(),
-                PlateChanges: Array.Empty<InstanceEditChange>(),
+                TypesRequiringUnique: Array.Empty<SegmentDefinition>(),
+                TypesToSwitchToUnique: Array.Empty<SegmentDefinitionEditRequest>(),
+                SegmentChanges: Array.Empty<InstanceEditChange>(),
                 UnchangedSegmentIds: Array.Empty<Guid>(),
-                Reason: "No loaded segment found for id(s): " + string.Join(", ", missing) + ".");
+                Message: "No loaded segment found for id(s): " + string.Join(", ", missing) + ".");
         }
 
         // Every id here is known to exist in segmentsById, but the definition lookup throws
@@ -119,11 +119,11 @@ public static class InstanceEditPlanner
             return new InstanceEditPlan(
                 Outcome: InstanceEditOutcome.RequiresUnique,
                 MissingSegmentIds: Array.Empty<Guid>(),
-                RequiredSwitchToUnique: sharedTouched,
-                DefinitionEdits: Array.Empty<SegmentDefinitionEditRequest>(),
-                PlateChanges: Array.Empty<InstanceEditChange>(),
+                TypesRequiringUnique: sharedTouched,
+                TypesToSwitchToUnique: Array.Empty<SegmentDefinitionEditRequest>(),
+                SegmentChanges: Array.Empty<InstanceEditChange>(),
                 UnchangedSegmentIds: Array.Empty<Guid>(),
-                Reason: "One or more requested segments share their segment with another, "
+                Message: "One or more requested segments share their segment with another, "
                     + "untouched plate (shared segment: " + names + "). Pass "
                     + "switchTypeToUnique=true to peel just those segments off to their own "
                     + "segment(s) before changing their length/color, or drop the shared plates "
@@ -187,10 +187,10 @@ public static class InstanceEditPlanner
             changes.Add(new InstanceEditChange(
                 SegmentId: plate.Id,
                 Mark: def.Mark,
-                LengthChanging: lengthChanges,
+                LengthChanged: lengthChanges,
                 OldLengthFeet: currentLength,
                 NewLengthFeet: newLengthFeet ?? currentLength,
-                ColorChanging: colorChanges,
+                PaintChanged: colorChanges,
                 OldRalCode: currentRal,
                 NewRalCode: targetRal ?? currentRal,
                 OldColor: currentColor,
@@ -205,21 +205,21 @@ public static class InstanceEditPlanner
             return new InstanceEditPlan(
                 Outcome: InstanceEditOutcome.NotApplicable,
                 MissingSegmentIds: Array.Empty<Guid>(),
-                RequiredSwitchToUnique: Array.Empty<SegmentDefinition>(),
-                DefinitionEdits: planDefinitionEdits,
-                PlateChanges: changes,
+                TypesRequiringUnique: Array.Empty<SegmentDefinition>(),
+                TypesToSwitchToUnique: planDefinitionEdits,
+                SegmentChanges: changes,
                 UnchangedSegmentIds: unchangedIds,
-                Reason: "Every requested segment already has the requested length and color — nothing to do.");
+                Message: "Every requested segment already has the requested length and color — nothing to do.");
         }
 
         return new InstanceEditPlan(
             Outcome: InstanceEditOutcome.Ready,
             MissingSegmentIds: Array.Empty<Guid>(),
-            RequiredSwitchToUnique: Array.Empty<SegmentDefinition>(),
-            DefinitionEdits: planDefinitionEdits,
-            PlateChanges: changes,
+            TypesRequiringUnique: Array.Empty<SegmentDefinition>(),
+            TypesToSwitchToUnique: planDefinitionEdits,
+            SegmentChanges: changes,
             UnchangedSegmentIds: unchangedIds,
-            Reason: null);
+            Message: null);
     }
 
     /// <summary>

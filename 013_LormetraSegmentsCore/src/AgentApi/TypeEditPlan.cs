@@ -16,4 +16,4 @@ public sealed record TypeEditPlan(
     bool AffectsAllInstances,
     int TotalInstanceCount,
     int OverwrittenInstanceValueCount,
-    string Message);
+    string? Message = null);

@@ -71,7 +71,7 @@ public static class TypeEditPlanner
 
         // Shared-length types always apply to every instance; Independent types do so only when
         // the input asks for it. This must match the scope rule in BuildRequest.
-        var applyToAll = target.LengthInheritanceMode != LengthInheritanceMode.Independent
+        var applyToAll = target.LengthInheritanceMode != LengthInheritanceMode.Unique
                          || input.ApplyToAllInstances;
         var impact = CountInstanceImpact(target, request, linkedSegments);
 
@@ -146,10 +146,10 @@ public static class TypeEditPlanner
 
         // Same rule as applyToAll in Plan. Only an Independent type edited without
         // ApplyToAllInstances gets PlacedInstanceOnly.
-        var lengthScope = target.LengthInheritanceMode != LengthInheritanceMode.Independent
+        var lengthScope = target.LengthInheritanceMode != LengthInheritanceMode.Unique
                           || input.ApplyToAllInstances
             ? LengthEditScope.AllInstances
-            : LengthEditScope.PlacedInstanceOnly;
+            : LengthEditScope.DefaultOnly;
 
         return new SegmentDefinitionEditRequest(
             target.Id,
@@ -231,7 +231,7 @@ public static class TypeEditPlanner
     {
         // Impact is counted only for Independent types edited for all instances. Shared-length
         // types and placed-only edits always report zero here.
-        if (target.LengthInheritanceMode != LengthInheritanceMode.Independent
+        if (target.LengthInheritanceMode != LengthInheritanceMode.Unique
             || request.LengthEditScope != LengthEditScope.AllInstances
             || linkedSegments.Count == 0)
         {
@@ -240,12 +240,12 @@ public static class TypeEditPlanner
 
         var editContextLength = SegmentLengthEditContext.ResolveEditContextLength(
             target,
-            LengthInheritanceMode.Independent,
+            LengthInheritanceMode.Unique,
             request,
             linkedSegments);
         var (editContextRal, editContextColor) = SegmentPaintEditContext.ResolveEditContextPaint(
             target,
-            LengthInheritanceMode.Independent,
+            LengthInheritanceMode.Unique,
             request,
             linkedSegments);
         var lengthChanged = !DoubleEquals(request.Dimensions.Length, editContextLength);

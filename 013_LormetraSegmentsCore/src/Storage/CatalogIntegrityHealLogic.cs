@@ -182,23 +182,23 @@ namespace Lormetra.Segments.Core.Storage
             // The color is chosen against every definition in the working catalog, rebuilt ones
             // included.
             var paletteColor = SegmentColorPalette.ForNewType(existingDefinitions.Select(d => d.Color));
-            // The mark is trimmed, and a blank description or unfolded width becomes null. Type,
-            // sort order, area code and construction color do not come from the plate, so fixed
+            // The mark is trimmed, and a blank description or unfolded width becomes null. Kind,
+            // transparency, image path and construction color do not come from the plate, so fixed
             // values are used.
             return new SegmentDefinition(
                 id: newId,
                 mark: p.Mark.Trim(),
                 description: string.IsNullOrWhiteSpace(p.Description) ? null : p.Description,
-                type: SegmentType.Item,
+                kind: SegmentType.Generic,
                 dimensions: dims,
                 color: paletteColor,
-                sortOrder: 0,
-                areaCode: null,
+                transparency: 0,
+                imagePath: null,
                 unfoldedWidth: string.IsNullOrWhiteSpace(p.UnfoldedWidth) ? null : p.UnfoldedWidth,
                 scheduleGroup: p.ScheduleGroup,
                 ralCode: p.RalCode,
                 constructionColor: SegmentDefinition.DefaultConstructionColor,    // always start from defaults
-                lengthInheritanceMode: LengthInheritanceMode.Nominal);
+                lengthInheritanceMode: LengthInheritanceMode.Shared);
         }
 
         private static Segment CreateRebuiltSegment(
@@ -226,19 +226,19 @@ namespace Lormetra.Segments.Core.Storage
 
             if (length <= 0) length = definitionParams.Length;
 
-            // placedAt is the planning time, since plates carry no placement time.
+            // The creation time is the planning time, since plates carry no placement time.
             return new Segment(
                 id: segmentId,
                 definitionId: definitionId,
                 startPoint: start,
                 direction: direction,
                 normal: normal,
-                lengthFeet: length,
-                isCut: false,
-                gapToNextFeet: 0.0,
-                placedAt: DateTime.UtcNow,
+                length: length,
+                isWidthMirrored: false,
+                overlap: 0.0,
+                createdAtUtc: DateTime.UtcNow,
                 ralCode: definitionParams.RalCode,
-                colorOverride: SegmentDefinition.DefaultConstructionColor);
+                constructionColor: SegmentDefinition.DefaultConstructionColor);
         }
 
         private static bool TryBuildDimensions(CatalogIntegrityPlateParams p, out Dimensions dims)
