@@ -10,7 +10,7 @@ namespace Lormetra.Segments.Core;
 public static class SegmentLengthEditContext
 {
     /// <summary>
-    /// For a <c>CatalogToInstance</c> target: the catalog length. Otherwise the group-edit preview length
+    /// For a <c>Shared</c> target: the catalog length. Otherwise the group-edit preview length
     /// when given, else the shared instance length when all instances agree, else the catalog length.
     /// </summary>
     public static double ResolveEditContextLength(
@@ -30,7 +30,7 @@ public static class SegmentLengthEditContext
             return preview;
         }
 
-        // Evaluates instance lengths as if the definition were InstanceToCatalog, so
+        // Evaluates instance lengths as if the definition were Unique, so
         // instance-specific lengths are compared rather than the catalog value.
         var projected = currentDefinition.LengthInheritanceMode == LengthInheritanceMode.Unique
             ? currentDefinition

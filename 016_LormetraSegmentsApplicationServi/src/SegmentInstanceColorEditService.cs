@@ -45,7 +45,7 @@ namespace Lormetra.Segments.Application.Services
             var definition = _definitions.FindById(segment.DefinitionId)
                 ?? throw new InvalidOperationException($"Finner ikke segmenttype {segment.DefinitionId}.");
 
-            // Per-piece paint is allowed only on SegmentOverride types; other modes fail before
+            // Per-piece paint is allowed only on Unique types; other modes fail before
             // anything is read or saved.
             if (definition.LengthInheritanceMode != LengthInheritanceMode.Unique)
                 throw new InvalidOperationException("Overstyring er bare tilgjengelig for segmenttyper med unntak per segment.");

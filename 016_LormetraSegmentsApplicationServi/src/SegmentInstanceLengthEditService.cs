@@ -49,7 +49,7 @@ namespace Lormetra.Segments.Application.Services
             var definition = _definitions.FindById(segment.DefinitionId)
                 ?? throw new InvalidOperationException($"Finner ikke segmenttype {segment.DefinitionId}.");
 
-            // Per-piece length is allowed only on SegmentOverride types; other modes fail before
+            // Per-piece length is allowed only on Unique types; other modes fail before
             // any lookup of the group.
             if (definition.LengthInheritanceMode != LengthInheritanceMode.Unique)
                 throw new InvalidOperationException("Overstyring er bare tilgjengelig for segmenttyper med unntak per segment.");

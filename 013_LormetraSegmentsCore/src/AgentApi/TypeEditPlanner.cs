@@ -69,7 +69,7 @@ public static class TypeEditPlanner
                 $"Segment type '{target.Mark}' already has these values.");
         }
 
-        // Shared-length types always apply to every instance; Independent types do so only when
+        // Shared-length types always apply to every instance; Unique types do so only when
         // the input asks for it. This must match the scope rule in BuildRequest.
         var applyToAll = target.LengthInheritanceMode != LengthInheritanceMode.Unique
                          || input.ApplyToAllInstances;
@@ -144,8 +144,8 @@ public static class TypeEditPlanner
             input.WidthFeet ?? target.Dimensions.Width,
             input.ThicknessFeet ?? target.Dimensions.Thickness);
 
-        // Same rule as applyToAll in Plan. Only an Independent type edited without
-        // ApplyToAllInstances gets PlacedInstanceOnly.
+        // Same rule as applyToAll in Plan. Only a Unique type edited without
+        // ApplyToAllInstances gets DefaultOnly.
         var lengthScope = target.LengthInheritanceMode != LengthInheritanceMode.Unique
                           || input.ApplyToAllInstances
             ? LengthEditScope.AllInstances
@@ -229,7 +229,7 @@ public static class TypeEditPlanner
         SegmentDefinitionEditRequest request,
         List<Segment> linkedSegments)
     {
-        // Impact is counted only for Independent types edited for all instances. Shared-length
+        // Impact is counted only for Unique types edited for all instances. Shared-length
         // types and placed-only edits always report zero here.
         if (target.LengthInheritanceMode != LengthInheritanceMode.Unique
             || request.LengthEditScope != LengthEditScope.AllInstances
