@@ -6,6 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using Lormetra.Mcp.Connect;
 using Lormetra.Mcp.Logging;
+using ActivityEvent = Lormetra.Mcp.Connect.ActivityEvent;
 
 namespace Lormetra.Mcp.Revit;
 
@@ -168,6 +169,8 @@ internal sealed partial class AgentModeSettingsWindow : Window
             HistoryScope = Scopes[ScopeBox.SelectedIndex],
         });
     }
+
+    private void OnClose(object sender, RoutedEventArgs e) => Close();
 
     private void OnToggle(object sender, RoutedEventArgs e)
     {

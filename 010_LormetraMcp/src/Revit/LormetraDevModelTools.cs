@@ -159,7 +159,7 @@ namespace Lormetra.Mcp.Revit
             // collected up to that point would not exist.
             if (transaction.Commit() != TransactionStatus.Committed)
             {
-                throw new InvalidOperationException("Revit rolled back the walls of the test model.");
+                throw new System.InvalidOperationException("Revit rolled back the walls of the test model.");
             }
             return ids.ToArray();
         }

@@ -145,13 +145,13 @@ internal sealed class LormetraSnapshotTool : McpTool<SnapshotArguments>
             path: path,
             view: ViewNavigation.Describe(view),
             area: area,
-            width: width,
-            height: height,
+            widthPixels: width,
+            heightPixels: height,
             bytes: new FileInfo(path).Length);
 
         return ToolCallResult.Structured(
             SnapshotResult.Text(result, _limits),
-            structuredContent: result);
+            data: result);
     }
 
     /// <summary>
