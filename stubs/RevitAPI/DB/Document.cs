@@ -35,6 +35,7 @@ public partial class Document : IDisposable
         ["ViewSheet"] = (d, o) => new ViewSheet(d, o),
         ["ViewDrafting"] = (d, o) => new ViewDrafting(d, o),
         ["ViewSchedule"] = (d, o) => new ViewSchedule(d, o),
+        ["ProjectInfo"] = (d, o) => new ProjectInfo(d, o),
     };
 
     private readonly SortedDictionary<long, Element> _elements = new();
@@ -58,6 +59,8 @@ public partial class Document : IDisposable
     public bool IsLinked => Model.Bool(Root, "isLinked");
     public bool IsReadOnly => Model.Bool(Root, "isReadOnly");
     public bool IsWorkshared => Model.Bool(Root, "isWorkshared");
+    public bool IsModelInCloud => Model.Bool(Root, "isModelInCloud");
+    public ProjectInfo? ProjectInformation => _elements.Values.OfType<ProjectInfo>().FirstOrDefault();
     public bool IsFamilyDocument => false;
     public bool IsModified { get; internal set; }
     public bool IsValidObject => Application.Documents.Contains(this);
@@ -109,6 +112,10 @@ public partial class Document : IDisposable
 
     public ModelPath? GetWorksharingCentralModelPath() =>
         IsWorkshared && Model.Str(Root, "centralPath") is { } p ? new ModelPath(p) : null;
+
+    public ModelPath GetCloudModelPath() =>
+        IsModelInCloud && Model.Str(Root, "cloudPath") is { } p ? new ModelPath(p)
+            : throw new Exceptions.InvalidOperationException("The document is not a cloud model.");
 
     public void Save()
     {
@@ -256,7 +263,11 @@ public class WorksetTable
         var node = (_document.Root["worksets"] as JsonArray)?.OfType<JsonObject>()
             .FirstOrDefault(w => w["id"]?.GetValue<int>() == id.IntegerValue)
             ?? throw new Exceptions.ArgumentException("No workset " + id + " in the document.");
-        return new Workset(id, Model.Str(node, "name") ?? id.ToString(), node["visibleByDefault"]?.GetValue<bool>() ?? true);
+        return new Workset(id, Model.Str(node, "name") ?? id.ToString(), node["visibleByDefault"]?.GetValue<bool>() ?? true)
+        {
+            IsOpen = node["isOpen"]?.GetValue<bool>() ?? true,
+            Kind = Model.EnumOr(node, "kind", WorksetKind.UserWorkset),
+        };
     }
 }
 
@@ -266,6 +277,8 @@ public class Workset
     public WorksetId Id { get; }
     public string Name { get; }
     public bool IsVisibleByDefault { get; }
+    public bool IsOpen { get; internal init; } = true;
+    public WorksetKind Kind { get; internal init; } = WorksetKind.UserWorkset;
 }
 
 public class ModelPath

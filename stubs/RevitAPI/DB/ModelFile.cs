@@ -5,7 +5,8 @@
 //   "title": "Sample",                 document title (else the file name)
 //   "isWorkshared": false, "isReadOnly": false,
 //   "activeView": 200,                 id of the view active when the model opens
-//   "worksets": [{"id": 1, "name": "Shared Levels", "visibleByDefault": true}],
+//   "worksets": [{"id": 1, "name": "Shared Levels", "visibleByDefault": true, "isOpen": true, "kind": "UserWorkset"}],
+//   "isModelInCloud": false, "cloudPath": "...", "centralPath": "...",
 //   "categories": [{"id": -9000001, "name": "My Category", "type": "Model"}],   extra categories
 //   "elements": [ {element}, ... ]
 // }
@@ -14,7 +15,7 @@
 // FamilyInstance, ElementType, Level, Phase, PhaseFilter, DesignOption, RevitLinkType,
 // RevitLinkInstance, IndependentTag, TextElement, TextNote, ParameterFilterElement,
 // SelectionFilterElement, DataStorage, View, View3D, ViewPlan, ViewSection, ViewSheet,
-// ViewDrafting or ViewSchedule. Keys an element may have:
+// ViewDrafting, ViewSchedule or ProjectInfo (its "uniqueId" is the project's id). Keys an element may have:
 //   "name", "category" (a BuiltInCategory text such as "OST_Walls", a category id or name),
 //   "type" (type id), "level" (level id), "host" (host id), "ownerView" (view id: view-specific),
 //   "bbox": {"min":[x,y,z],"max":[x,y,z]} (feet), "location": {"point":[x,y,z]} or {"curve":[[..],[..]]},
@@ -50,14 +51,15 @@ public static class ModelFile
         JsonNode.Parse(File.ReadAllText(path), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true })
             ?.AsObject() ?? throw new Exceptions.ArgumentException("The model file " + path + " is empty.");
 
-    internal static JsonObject Empty() => new()
+    /// <summary>Round-tripped through text so its numbers read like a loaded file's (any numeric type).</summary>
+    internal static JsonObject Empty() => JsonNode.Parse(new JsonObject
     {
         ["elements"] = new JsonArray(
             new JsonObject { ["id"] = 1, ["class"] = "Level", ["name"] = "Level 1", ["elevation"] = 0.0 },
             new JsonObject { ["id"] = 2, ["class"] = "Phase", ["name"] = "New Construction", ["sequence"] = 1 },
             new JsonObject { ["id"] = 3, ["class"] = "ViewPlan", ["name"] = "Level 1", ["level"] = 1, ["phase"] = 2 }),
         ["activeView"] = 3,
-    };
+    }.ToJsonString())!.AsObject();
 
     internal static Document Read(Application application, string path)
     {

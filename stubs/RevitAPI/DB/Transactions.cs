@@ -117,6 +117,7 @@ public class TransactionGroup : IDisposable
 {
     private readonly Document _document;
     private Document.Snapshot? _snapshot;
+    private bool _modifiedBefore;
     private TransactionStatus _status = TransactionStatus.Uninitialized;
 
     public TransactionGroup(Document document) : this(document, string.Empty) { }
@@ -136,6 +137,7 @@ public class TransactionGroup : IDisposable
         if (_document.OpenTransaction is not null)
             throw new Exceptions.InvalidOperationException("A transaction group cannot start while a transaction is open.");
         _snapshot = _document.TakeSnapshot();
+        _modifiedBefore = _document.IsModified;
         _document.OpenGroups++;
         return _status = TransactionStatus.Started;
     }
@@ -156,6 +158,7 @@ public class TransactionGroup : IDisposable
         if (_document.OpenTransaction is not null) _document.OpenTransaction.RollBack();
         var (added, modified, deleted) = _document.Diff(_snapshot!);
         _document.Restore(_snapshot!);
+        _document.IsModified = _modifiedBefore;
         End(TransactionStatus.RolledBack);
         // What the group undoes: its added elements are deleted again and its deleted ones come back.
         if (added.Count + modified.Count + deleted.Count > 0)

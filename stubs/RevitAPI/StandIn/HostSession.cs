@@ -66,6 +66,15 @@ public sealed class HostSession
         return ui;
     }
 
+    /// <summary>Creates a new model, not saved yet (no path), and makes it the active document.</summary>
+    public UIDocument NewModel(string templateFileName = "")
+    {
+        var document = Application.NewProjectDocument(templateFileName);
+        var ui = _uiDocuments[document] = new UIDocument(this, document);
+        _active = document;
+        return ui;
+    }
+
     /// <summary>Raises ControlledApplication.ApplicationInitialized, once every add-in has started.</summary>
     public void Initialized() => Controlled.RaiseApplicationInitialized();
 

@@ -70,12 +70,6 @@ public class UIApplication
     public DockablePane GetDockablePane(DockablePaneId id) => Session.Pane(id);
 }
 
-public class AddInId
-{
-    public AddInId(Guid guid) { Guid = guid; }
-    public Guid Guid { get; }
-    public Guid GetGUID() => Guid;
-}
 
 public class Rectangle
 {

@@ -118,7 +118,6 @@ public class RibbonPanel
     {
         TabName = tabName;
         Name = name;
-        Title = name;
         Source = new Autodesk.Windows.RibbonPanel(name, this);
         Source.Source.Id = "CustomCtrl_%" + tabName + "%" + name;
     }

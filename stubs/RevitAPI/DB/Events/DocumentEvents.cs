@@ -50,10 +50,6 @@ public class DocumentChangedEventArgs : RevitAPIEventArgs
     public bool IsChangeTriggered(ElementId id, ChangeType type) => _added.Contains(id) || _modified.Contains(id);
 }
 
-public class ChangeType
-{
-    public static ChangeType ConcatenateChangeTypes(ChangeType a, ChangeType b) => a;
-}
 
 public class FailuresProcessingEventArgs : RevitAPIEventArgs
 {
