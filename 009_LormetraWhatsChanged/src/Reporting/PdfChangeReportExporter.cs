@@ -4,10 +4,10 @@ using Lormetra.WhatsChanged.Core.Interfaces;
 using Lormetra.WhatsChanged.Core.Localization;
 using Lormetra.WhatsChanged.Core.Models;
 
-using MigraDoc.DocumentObjectModel;
-using MigraDoc.DocumentObjectModel.Shapes;
-using MigraDoc.DocumentObjectModel.Tables;
-using MigraDoc.Rendering;
+using MigraDocCore.DocumentObjectModel;
+using MigraDocCore.DocumentObjectModel.Shapes;
+using MigraDocCore.DocumentObjectModel.Tables;
+using MigraDocCore.Rendering;
 
 namespace Lormetra.WhatsChanged.Reporting
 {
@@ -82,7 +82,7 @@ namespace Lormetra.WhatsChanged.Reporting
 
             Table metaTable = section.AddTable();
             metaTable.Style = "MetaTable";
-            metaTable.Borders.Color = MigraDoc.DocumentObjectModel.Color.FromRgb(226, 232, 240);
+            metaTable.Borders.Color = new MigraDocCore.DocumentObjectModel.Color(226, 232, 240);
             metaTable.Borders.Width = 0.5;
             metaTable.AddColumn(Unit.FromCentimeter(4.5));
             metaTable.AddColumn(Unit.FromCentimeter(8.5));
@@ -107,7 +107,7 @@ namespace Lormetra.WhatsChanged.Reporting
 
             Table table = section.AddTable();
             table.Style = "ChangesTable";
-            table.Borders.Color = MigraDoc.DocumentObjectModel.Color.FromRgb(226, 232, 240);
+            table.Borders.Color = new MigraDocCore.DocumentObjectModel.Color(226, 232, 240);
             table.Borders.Width = 0.5;
             table.AddColumn(Unit.FromCentimeter(5.0));
             table.AddColumn(Unit.FromCentimeter(3.5));
@@ -118,7 +118,7 @@ namespace Lormetra.WhatsChanged.Reporting
             Row headerRow = table.AddRow();
             // Heading rows are repeated by MigraDoc at the top of every page the table spans.
             headerRow.HeadingFormat = true;
-            headerRow.Shading.Color = MigraDoc.DocumentObjectModel.Color.FromRgb(242, 244, 247);
+            headerRow.Shading.Color = new MigraDocCore.DocumentObjectModel.Color(242, 244, 247);
             headerRow.Format.Font.Bold = true;
             headerRow.Format.Font.Size = 8.5;
             headerRow.Cells[0].AddParagraph(strings.ColumnDocument);
@@ -144,7 +144,7 @@ namespace Lormetra.WhatsChanged.Reporting
 
                 if (alternate)
                 {
-                    tableRow.Shading.Color = MigraDoc.DocumentObjectModel.Color.FromRgb(248, 250, 252);
+                    tableRow.Shading.Color = new MigraDocCore.DocumentObjectModel.Color(248, 250, 252);
                 }
 
                 tableRow.Cells[0].AddParagraph(row.Document);
@@ -174,10 +174,10 @@ namespace Lormetra.WhatsChanged.Reporting
             Row row = table.AddRow();
             row.Format.Font.Size = 8;
             row.Cells[0].AddParagraph(label1).Format.Font.Bold = true;
-            row.Cells[0].Shading.Color = MigraDoc.DocumentObjectModel.Color.FromRgb(248, 250, 252);
+            row.Cells[0].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(248, 250, 252);
             row.Cells[1].AddParagraph(val1);
             row.Cells[2].AddParagraph(label2).Format.Font.Bold = true;
-            row.Cells[2].Shading.Color = MigraDoc.DocumentObjectModel.Color.FromRgb(248, 250, 252);
+            row.Cells[2].Shading.Color = new MigraDocCore.DocumentObjectModel.Color(248, 250, 252);
             row.Cells[3].AddParagraph(val2);
         }
 
@@ -189,7 +189,7 @@ namespace Lormetra.WhatsChanged.Reporting
             {
                 normal.Font.Name = "Arial";
                 normal.Font.Size = 8.5;
-                normal.Font.Color = MigraDoc.DocumentObjectModel.Color.FromRgb(30, 41, 59);
+                normal.Font.Color = new MigraDocCore.DocumentObjectModel.Color(30, 41, 59);
             }
 
             // ReportTitle derives from Normal, so it inherits the Arial font and overrides only
@@ -197,7 +197,7 @@ namespace Lormetra.WhatsChanged.Reporting
             Style title = document.Styles.AddStyle("ReportTitle", "Normal");
             title.Font.Size = 14;
             title.Font.Bold = true;
-            title.Font.Color = MigraDoc.DocumentObjectModel.Color.FromRgb(15, 23, 42);
+            title.Font.Color = new MigraDocCore.DocumentObjectModel.Color(15, 23, 42);
         }
     }
 }
