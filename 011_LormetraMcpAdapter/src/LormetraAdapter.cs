@@ -9,6 +9,7 @@ using Lormetra.Mcp.Adapter.Timeline;
 using Lormetra.Mcp.Adapter.UiRead;
 using Lormetra.Mcp.Connect;
 using Lormetra.Mcp.Logging;
+using ActivityEvent = Lormetra.Mcp.Connect.ActivityEvent;
 
 namespace Lormetra.Mcp.Adapter;
 

@@ -43,7 +43,7 @@ internal enum MainThreadCheck
 /// </summary>
 internal enum RevitState
 {
-    Responsive,
+    Running,
     Busy,
     ModalDialog,
     NotResponding,

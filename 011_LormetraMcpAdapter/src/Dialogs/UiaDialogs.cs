@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using Lormetra.Mcp.Adapter.Screenshots;
 
 namespace Lormetra.Mcp.Adapter.Dialogs;
 

@@ -18,7 +18,11 @@ internal static class PipeCatalog
 
    /// <summary>
    /// Lists every pipe on the local machine as bare names, without the \\.\pipe\ prefix.
+   /// Where the Windows pipe namespace does not exist, .NET's named pipes are socket files
+   /// <c>CoreFxPipe_&lt;name&gt;</c> in the temporary folder, and those are listed instead.
    /// </summary>
    public static IEnumerable<string> ListSystemPipes() =>
-       Directory.GetFiles(@"\\.\pipe\").Select(Path.GetFileName!).OfType<string>();
+       OperatingSystem.IsWindows()
+           ? Directory.GetFiles(@"\\.\pipe\").Select(Path.GetFileName!).OfType<string>()
+           : Directory.GetFiles(Path.GetTempPath(), "CoreFxPipe_*").Select(f => Path.GetFileName(f)["CoreFxPipe_".Length..]);
 }

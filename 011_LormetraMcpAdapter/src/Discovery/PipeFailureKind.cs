@@ -6,6 +6,9 @@ internal enum PipeFailureKind
     /// <summary>Invalid wire protocol, unintelligible answer, or reply too large: a broken counterpart.</summary>
     IncompatibleProtocol,
 
+    /// <summary>The plugin answered, but offers no protocol version this adapter speaks.</summary>
+    IncompatibleVersion,
+
     /// <summary>No pipe under that name (anymore): the process is gone or not responding yet.</summary>
     Refused,
 

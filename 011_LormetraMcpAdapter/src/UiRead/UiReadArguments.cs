@@ -25,7 +25,7 @@ internal static class UiReadArguments
         if (arguments is null || arguments.Value.ValueKind is JsonValueKind.Undefined or JsonValueKind.Null)
         {
             return new UiReadRequest(
-                Window: null, WindowHandle: null, Root: null, Depth: DefaultDepth, ReadValues: false, ProcessId: null);
+                Title: null, Handle: null, Root: null, Depth: DefaultDepth, Values: false, RevitProcessId: null);
         }
 
         var raw = arguments.Value;
