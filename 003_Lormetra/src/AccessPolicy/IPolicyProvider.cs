@@ -1,4 +1,5 @@
 using System;
+using Lormetra.ModelGuard.Core.Localization;
 
 namespace AccessPolicy;
 
@@ -10,17 +11,19 @@ public interface IPolicyProvider
     /// <summary>
     /// Gets the current policy scope.
     /// </summary>
-    PolicyScope? Current { get; }
+    UiLanguage Current { get; }
 
     /// <summary>
     /// Gets a value indicating whether the provider is ready.
     /// </summary>
-    bool IsReady { get; }
+    bool IsReady();
 
     /// <summary>
-    /// Raised when the provider state changes.
+    /// Adds or removes a handler called when the provider state changes.
     /// </summary>
-    event EventHandler? StateChanged;
+    void AddStateChanged(EventHandler handler);
+
+    void RemoveStateChanged(EventHandler handler);
 
     /// <summary>
     /// Enables or disables the provider.
@@ -33,7 +36,7 @@ public interface IPolicyProvider
     /// </summary>
     /// <param name="scope">Scope to apply.</param>
     /// <param name="notify">Whether listeners are notified.</param>
-    void Apply(PolicyScope? scope, bool notify = true);
+    void Apply(UiLanguage scope, bool notify = true);
 
     /// <summary>
     /// Returns the localized text for a key.

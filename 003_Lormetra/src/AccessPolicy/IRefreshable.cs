@@ -6,9 +6,9 @@ namespace AccessPolicy;
 public interface IRefreshable
 {
     /// <summary>
-    /// Refreshes the component.
+    /// Starts the component's watching; Reload undoes it.
     /// </summary>
-    void Refresh();
+    void Initialize();
 
     /// <summary>
     /// Reloads the component.

@@ -1,4 +1,5 @@
 using Localization;
+using Lormetra.ModelGuard.Core.Localization;
 using System;
 
 namespace AccessPolicy
@@ -11,7 +12,7 @@ namespace AccessPolicy
         /// </summary>
         public static string Translate(string key)
         {
-            if (!StringTables.PrimaryTable().TryGetValue(key, out var value))
+            if (!UiStringCatalog.English.TryGetValue(key, out var value))
             {
                 return key;
             }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Lormetra.ModelGuard.Core.Policies;
 using Localization;
+using Lormetra.ModelGuard.Core.Localization;
 
 namespace AccessPolicy;
 
@@ -61,7 +62,7 @@ public static class PolicyContext
         // the text.
         if (text == null)
         {
-            if (!StringTables.PrimaryTable().TryGetValue(key, out var value))
+            if (!UiStringCatalog.English.TryGetValue(key, out var value))
             {
                 // With no translator text and no table entry, the raw key is shown.
                 return key;

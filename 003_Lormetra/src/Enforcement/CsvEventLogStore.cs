@@ -17,12 +17,12 @@ public sealed class CsvEventLogStore : IEventLog
     private static readonly string Header = "Timestamp,UserName,MachineName,PolicyId,PolicyMode,Result,Justification,Details";
     private static readonly Encoding Utf8NoBom = new UTF8Encoding(false);
     private readonly ConfigurationService _configuration;
-    private readonly IDirectoryService _directoryService;
+    private readonly IFileStorageService _directoryService;
     private readonly object _sync;
 
     public CsvEventLogStore(
         ConfigurationService configuration,
-        IDirectoryService directoryService)
+        IFileStorageService directoryService)
     {
         _configuration = configuration;
         _directoryService = directoryService;
@@ -31,7 +31,7 @@ public sealed class CsvEventLogStore : IEventLog
 
     public void Append(EventLogEntry entry)
     {
-        var path = _configuration.EventLogPath;
+        var path = _configuration.GetLogFilePath();
         // No configured path means logging is off, not an error.
         if (string.IsNullOrWhiteSpace(path))
         {
@@ -62,7 +62,7 @@ public sealed class CsvEventLogStore : IEventLog
                     var directory = Path.GetDirectoryName(path);
                     if (!string.IsNullOrEmpty(directory))
                     {
-                        _directoryService.CreateDirectory(directory);
+                        _directoryService.EnsureDirectory(directory);
                     }
 
                     // FileShare.ReadWrite lets other sessions append to and read the shared log
@@ -94,7 +94,7 @@ public sealed class CsvEventLogStore : IEventLog
                 }
                 catch (Exception ex)
                 {
-                    ErrorReporter.Log(ex, path, StringTable.LookupString1032(), 72, StringTable.LookupString1033());
+                    ErrorReporter.Report(ex, path, StringTable.LookupString1032(), 72, StringTable.LookupString1033());
                     return;
                 }
             }
@@ -103,7 +103,7 @@ public sealed class CsvEventLogStore : IEventLog
 
     public IReadOnlyList<EventLogEntry> ReadRecent(int maxRows = 500)
     {
-        var path = _configuration.EventLogPath;
+        var path = _configuration.GetLogFilePath();
         if (string.IsNullOrWhiteSpace(path) || !_directoryService.FileExists(path))
         {
             return Array.Empty<EventLogEntry>();
@@ -139,7 +139,7 @@ public sealed class CsvEventLogStore : IEventLog
         }
         catch (Exception ex)
         {
-            ErrorReporter.Log(ex, path, StringTable.LookupString1034(), 112, StringTable.LookupString1033());
+            ErrorReporter.Report(ex, path, StringTable.LookupString1034(), 112, StringTable.LookupString1033());
             return Array.Empty<EventLogEntry>();
         }
     }

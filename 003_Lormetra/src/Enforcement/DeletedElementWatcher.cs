@@ -17,11 +17,11 @@ public sealed class DeletedElementWatcher : PluginBase
 {
     public string GetTitle() => StringTable.Text107();
 
-    public string GetDisplayName() => PolicyContext.GetDisplayName(GetTitle());
+    public string GetDisplayName() => PolicyContext.Translate(GetTitle());
 
-    public string GetDescription() => PolicyContext.GetDescription(GetTitle());
+    public string GetDescription() => PolicyContext.TranslateDirect(GetTitle());
 
-    public void Register(DocumentGuardBase guard)
+    public void Attach(DocumentGuardBase guard)
     {
         guard.RegisterRefresh(KnownLevelGrids.RefreshFromObject);
         guard.RegisterCheck(GetTitle(), Evaluate);
@@ -29,7 +29,7 @@ public sealed class DeletedElementWatcher : PluginBase
 
     private CacheSettings? Evaluate(ChangeContext context)
     {
-        if (context.GetArgs() is not DocumentChangedEventArgs args)
+        if (context.EventArgs is not DocumentChangedEventArgs args)
         {
             return null;
         }
@@ -40,7 +40,7 @@ public sealed class DeletedElementWatcher : PluginBase
             return null;
         }
 
-        if (context.GetOperation() == ChangeOperation.Undo)
+        if (context.UndoAction == ChangeOperation.Undo)
         {
             // After an undo, removed elements can come back, so the known set is rebuilt instead
             // of being compared.
@@ -67,7 +67,7 @@ public sealed class DeletedElementWatcher : PluginBase
 
         // The known set is updated before the early returns so that it follows every change that
         // is not an undo.
-        KnownLevelGrids.UpdateOnChange(document, args, context.GetOperation());
+        KnownLevelGrids.UpdateOnChange(document, args, context.UndoAction);
 
         if (removed.Count == 0 || addedCount >= removed.Count)
         {
@@ -75,7 +75,7 @@ public sealed class DeletedElementWatcher : PluginBase
         }
 
         var alert = new CacheSettings { Name = GetTitle(), Policy = AlertStyle.Block };
-        alert.SetLabel(PolicyContext.Instance?.Localize(StringTable.Text68()) ?? StringTable.Text69());
+        alert.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.Text68()) ?? StringTable.Text69());
         // The tag holds the net loss. For example, three removed and one added gives 2.
         alert.SetTag(string.Format(StringTable.LookupString966(), removed.Count - addedCount));
         return alert;

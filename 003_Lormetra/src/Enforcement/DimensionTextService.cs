@@ -34,7 +34,7 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 
 	public string Fingerprint => global::AccessPolicy.PolicyContext.TranslateDirect(Title);
 
-	public void Register(global::App.Updates.DocumentGuardBase guard)
+	public void Attach(global::App.Updates.DocumentGuardBase guard)
 	{
 		guard.A(new global::System.Action<object>(HandleDocument));
 		guard.A(Title, new global::System.Func<global::App.Updates.ChangeContext, global::App.Updates.CacheSettings>(this.Evaluate));
@@ -82,6 +82,27 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 		}
 	}
 
+	/// <summary>
+	/// Records the dimensions' current signatures as the known state, so later checks compare
+	/// against what was accepted; a dimension with no override drops out of the known state.
+	/// </summary>
+	internal static void StoreSignatures(global::Autodesk.Revit.DB.Document document, global::System.Collections.Generic.IEnumerable<global::Autodesk.Revit.DB.ElementId> ids)
+	{
+		global::System.Collections.Generic.Dictionary<global::Autodesk.Revit.DB.ElementId, string> overrides = KnownOverrides.GetOrAdd(document, (global::Autodesk.Revit.DB.Document _) => new global::System.Collections.Generic.Dictionary<global::Autodesk.Revit.DB.ElementId, string>());
+		foreach (global::Autodesk.Revit.DB.ElementId id in ids)
+		{
+			string signature = document.GetElement(id) is global::Autodesk.Revit.DB.Dimension dimension ? global::App.Updates.DimensionOverrides.GetSignature(dimension) : null;
+			if (string.IsNullOrEmpty(signature))
+			{
+				overrides.Remove(id);
+			}
+			else
+			{
+				overrides[id] = signature;
+			}
+		}
+	}
+
 	private global::App.Updates.CacheSettings CreateAlert(global::Autodesk.Revit.DB.ElementId firstId, global::System.Collections.Generic.IReadOnlyList<global::Autodesk.Revit.DB.ElementId> ids)
 	{
 		global::App.Updates.CacheSettings settings = new global::App.Updates.CacheSettings
@@ -89,7 +110,7 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 			Name = Title,
 			Policy = global::App.Updates.AlertStyle.RequireJustification
 		};
-		settings.SetLabel(global::AccessPolicy.PolicyContext.CustomTranslator?.A(global::Localization.StringTable.GetCachedString515()) ?? global::Localization.StringTable.GetCachedString516());
+		settings.SetLabel(global::AccessPolicy.PolicyContext.CustomTranslator?.Localize(global::Localization.StringTable.GetCachedString515()) ?? global::Localization.StringTable.GetCachedString516());
 		// The tag names only the first id; the full set goes in the payload.
 		settings.SetTag(string.Format(global::Localization.StringTable.LookupString984(), global::App.Updates.ElementIdConverter.ToLongValue(firstId)));
 		settings.Payload = ids.ToList();
@@ -98,7 +119,7 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 
 	private global::App.Updates.CacheSettings Evaluate(global::App.Updates.ChangeContext context)
 	{
-		global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs documentChangedEventArgs = context.First() as global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs;
+		global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs documentChangedEventArgs = context.EventArgs as global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs;
 		if (documentChangedEventArgs == null)
 		{
 			return null;
@@ -106,7 +127,7 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 		global::Autodesk.Revit.DB.Document document = documentChangedEventArgs.GetDocument();
 		// After an undo the restored values become the new baseline, so undoing an override never
 		// raises an alert.
-		if (context.Link() == global::App.Updates.ChangeOperation.Undo)
+		if (context.UndoAction == global::App.Updates.ChangeOperation.Undo)
 		{
 			Rebaseline(document);
 			return null;

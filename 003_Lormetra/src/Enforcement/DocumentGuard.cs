@@ -15,7 +15,7 @@ namespace Enforcement
     /// <summary>
     /// Bridges Revit's event hooks to the guard modules.
     /// </summary>
-    public sealed class DocumentGuard : DocumentGuardBase
+    public sealed partial class DocumentGuard : DocumentGuardBase
     {
         private static readonly Dictionary<string, PostableCommand> CommandKeyMap =
             new Dictionary<string, PostableCommand>(StringComparer.Ordinal)
@@ -26,7 +26,7 @@ namespace Enforcement
 
         private DialogBase _dialogs;
         private IEventLog _eventLog;
-        private AdministratorAuthorizer _authorizer;
+        private IAuthorizationService _authorizer;
         private IPolicyProvider _policyProvider;
 
         private readonly List<(string Id, Func<ChangeContext, CacheSettings?> Handler)> _handlers;
@@ -111,7 +111,7 @@ namespace Enforcement
         public DocumentGuard(
             DialogBase dialogs,
             IEventLog eventLog,
-            AdministratorAuthorizer authorizer,
+            IAuthorizationService authorizer,
             IPolicyProvider policyProvider)
         {
             _dialogs = dialogs;
@@ -1568,13 +1568,13 @@ namespace Enforcement
                 }
                 // Asks Revit to raise Idling again at once, so queued justifications are prompted
                 // without waiting for user input.
-                if (_justifications.Count() > 0)
+                if (_justifications.Count > 0)
                 {
                     e.SetRaiseWithoutDelay();
                 }
                 return;
             }
-            if (_justifications.Count() == 0)
+            if (_justifications.Count == 0)
             {
                 return;
             }
@@ -1665,7 +1665,7 @@ namespace Enforcement
             {
                 _eventLog.Append(new EventLogEntry
                 {
-                    UserName = _authorizer.GetCurrentUserName(),
+                    UserName = _authorizer.CurrentUserName,
                     PolicyId = entry.PolicyId,
                     PolicyMode = entry.PolicyMode,
                     Result = entry.WasAccepted ? StringTable.LookupString954() : StringTable.LookupString953(),
@@ -1794,7 +1794,7 @@ namespace Enforcement
                     }
                     foreach (ElementId elementId in elementIds)
                     {
-                        string signature = DimensionTextService.GetStoredSignature(document, elementId);
+                        string signature = DimensionTextService.ReadBaseline(document, elementId);
                         if (document.GetElement(elementId) is Dimension dimension)
                         {
                             DimensionOverrides.ResetOverrides(dimension, signature);

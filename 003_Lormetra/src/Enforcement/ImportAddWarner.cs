@@ -16,11 +16,11 @@ namespace Enforcement
     {
         public string Name => StringTable.Text109();
 
-        public string DisplayName => PolicyContext.A(Name);
+        public string DisplayName => PolicyContext.Translate(Name);
 
-        public string Description => PolicyContext.dii(Name);
+        public string Description => PolicyContext.TranslateDirect(Name);
 
-        public void Register(DocumentGuardBase guard)
+        public void Attach(DocumentGuardBase guard)
         {
             guard.A(Name, DeleteWarning);
         }
@@ -32,18 +32,18 @@ namespace Enforcement
                 Name = Name,
                 Policy = AlertStyle.Block
             };
-            warning.SetLabel(PolicyContext.A?.A(StringTable.GetCachedString521()) ?? StringTable.GetCachedString522());
+            warning.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.GetCachedString521()) ?? StringTable.GetCachedString522());
             warning.SetTag(StringTable.LookupString993());
             return warning;
         }
 
         private CacheSettings? DeleteWarning(ChangeContext context)
         {
-            if (context.A() is not DocumentChangedEventArgs args)
+            if (context.EventArgs is not DocumentChangedEventArgs args)
                 return null;
 
             // Undo is ignored so that undoing a removal does not warn about a restored import.
-            if (context.b() == ChangeOperation.Undo)
+            if (context.UndoAction == ChangeOperation.Undo)
                 return null;
 
             Document document = args.GetDocument();

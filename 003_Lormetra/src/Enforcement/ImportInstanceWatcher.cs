@@ -6,7 +6,7 @@ using AccessPolicy;
 using App.Updates;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.DB.Events;
-using B;
+
 using Localization;
 
 namespace Enforcement
@@ -22,11 +22,11 @@ namespace Enforcement
 
         public string Name => StringTable.Text103();
 
-        public string DisplayName => PolicyContext.A(Name);
+        public string DisplayName => PolicyContext.Translate(Name);
 
-        public string Description => PolicyContext.dii(Name);
+        public string Description => PolicyContext.TranslateDirect(Name);
 
-        public void Register(DocumentGuardBase guard)
+        public void Attach(DocumentGuardBase guard)
         {
             // Document events seed the known set so later changes have a baseline.
             guard.A(OnDocumentEvent);
@@ -53,7 +53,7 @@ namespace Enforcement
                 Name = Name,
                 Policy = AlertStyle.Block
             };
-            warning.SetLabel(PolicyContext.A?.A(StringTable.GetCachedString519()) ?? StringTable.GetCachedString520());
+            warning.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.GetCachedString519()) ?? StringTable.GetCachedString520());
             // The number of added elements is formatted into the warning tag.
             warning.SetTag(string.Format(StringTable.LookupString985(), addedCount));
             return warning;
@@ -80,8 +80,8 @@ namespace Enforcement
                     if (string.IsNullOrWhiteSpace(transactionName))
                         continue;
 
-                    if (CharSearch.A(transactionName, StringTable.LookupString986(), StringComparison.OrdinalIgnoreCase) ||
-                        CharSearch.A(transactionName, StringTable.LookupString987(), StringComparison.OrdinalIgnoreCase))
+                    if ((transactionName ?? string.Empty).Contains(StringTable.LookupString986(), StringComparison.OrdinalIgnoreCase) ||
+                        (transactionName ?? string.Empty).Contains(StringTable.LookupString987(), StringComparison.OrdinalIgnoreCase))
                         return true;
                 }
             }
@@ -134,8 +134,8 @@ namespace Enforcement
                     if (string.IsNullOrWhiteSpace(transactionName))
                         continue;
 
-                    if (CharSearch.A(transactionName, StringTable.LookupString990(), StringComparison.OrdinalIgnoreCase) ||
-                        CharSearch.A(transactionName, StringTable.LookupString991(), StringComparison.OrdinalIgnoreCase))
+                    if ((transactionName ?? string.Empty).Contains(StringTable.LookupString990(), StringComparison.OrdinalIgnoreCase) ||
+                        (transactionName ?? string.Empty).Contains(StringTable.LookupString991(), StringComparison.OrdinalIgnoreCase))
                         return true;
                 }
             }
@@ -162,14 +162,14 @@ namespace Enforcement
 
         private CacheSettings? DeleteWarning(ChangeContext context)
         {
-            if (context.A() is not DocumentChangedEventArgs args)
+            if (context.EventArgs is not DocumentChangedEventArgs args)
                 return null;
 
             Document document = args.GetDocument();
 
             // After an undo the stored set may no longer match the model, so it is rebuilt from
             // the database and no warning is given.
-            if (context.b() == ChangeOperation.Undo)
+            if (context.UndoAction == ChangeOperation.Undo)
             {
                 InitializeForDocument(document);
                 return null;

@@ -19,7 +19,7 @@ public sealed class InPlaceFamilyWatcher : global::App.Updates.PluginBase
 
 	public string Fingerprint => global::AccessPolicy.PolicyContext.TranslateDirect(Title);
 
-	public void Register(global::App.Updates.DocumentGuardBase guard)
+	public void Attach(global::App.Updates.DocumentGuardBase guard)
 	{
 		guard.A(Title, global::Localization.StringTable.LookupString963());
 		guard.A(Title, global::Localization.StringTable.LookupString964());
@@ -33,7 +33,7 @@ public sealed class InPlaceFamilyWatcher : global::App.Updates.PluginBase
 			Name = Title,
 			Policy = global::App.Updates.AlertStyle.RequireJustification
 		};
-		settings.SetLabel(global::AccessPolicy.PolicyContext.CustomTranslator?.A(global::Localization.StringTable.GetCachedString517()) ?? global::Localization.StringTable.GetCachedString518());
+		settings.SetLabel(global::AccessPolicy.PolicyContext.CustomTranslator?.Localize(global::Localization.StringTable.GetCachedString517()) ?? global::Localization.StringTable.GetCachedString518());
 		settings.SetTag(global::Localization.StringTable.LookupString994() + familyName);
 		return settings;
 	}
@@ -41,11 +41,11 @@ public sealed class InPlaceFamilyWatcher : global::App.Updates.PluginBase
 	private global::App.Updates.CacheSettings Evaluate(global::App.Updates.ChangeContext context)
 	{
 		// Only document-changed events are checked; anything else yields no alert.
-		if (!(context.First() is global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs documentChangedEventArgs))
+		if (!(context.EventArgs is global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs documentChangedEventArgs))
 		{
 			return null;
 		}
-		if (context.Link() == global::App.Updates.ChangeOperation.Undo)
+		if (context.UndoAction == global::App.Updates.ChangeOperation.Undo)
 		{
 			// Undo can bring back a deleted in-place family; that is not treated as a new
 			// creation.

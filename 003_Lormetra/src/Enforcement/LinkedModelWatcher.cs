@@ -27,11 +27,11 @@ public sealed class LinkedModelWatcher : PluginBase
 
     public string GetTitle() => StringTable.Text108();
 
-    public string GetDisplayName() => PolicyContext.GetDisplayName(GetTitle());
+    public string GetDisplayName() => PolicyContext.Translate(GetTitle());
 
-    public string GetDescription() => PolicyContext.GetDescription(GetTitle());
+    public string GetDescription() => PolicyContext.TranslateDirect(GetTitle());
 
-    public void Register(DocumentGuardBase guard)
+    public void Attach(DocumentGuardBase guard)
     {
         guard.RegisterRefresh(RefreshFromObject);
         guard.RegisterCheck(GetTitle(), Evaluate);
@@ -102,14 +102,14 @@ public sealed class LinkedModelWatcher : PluginBase
     private CacheSettings CreateAlert(int removedCount)
     {
         var alert = new CacheSettings { Name = GetTitle(), Policy = AlertStyle.Block };
-        alert.SetLabel(PolicyContext.Instance?.Localize(StringTable.Text77()) ?? StringTable.Text78());
+        alert.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.Text77()) ?? StringTable.Text78());
         alert.SetTag(string.Format(StringTable.LookupString967(), removedCount));
         return alert;
     }
 
     private CacheSettings? Evaluate(ChangeContext context)
     {
-        if (context.GetArgs() is not DocumentChangedEventArgs args)
+        if (context.EventArgs is not DocumentChangedEventArgs args)
         {
             return null;
         }
@@ -120,7 +120,7 @@ public sealed class LinkedModelWatcher : PluginBase
             return null;
         }
 
-        if (context.GetOperation() == ChangeOperation.Undo)
+        if (context.UndoAction == ChangeOperation.Undo)
         {
             RefreshKnownLinks(document);
             return null;

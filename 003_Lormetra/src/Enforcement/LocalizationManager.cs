@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using AccessPolicy;
+using Lormetra.ModelGuard.Core.Localization;
 
 namespace Enforcement;
 
@@ -8,33 +9,37 @@ public sealed class LocalizationManager : IPolicyProvider
 {
     private readonly UiPreferencesStore _preferences = new UiPreferencesStore(null);
 
-    private Language _current;
+    private UiLanguage _current;
 
-    public Language Current => _current;
+    public UiLanguage Current => _current;
 
     /// <summary>
     /// True only for Russian, which selects the secondary table in Localize.
     /// </summary>
-    public bool IsReady => _current == Language.Russian;
+    public bool IsReady() => _current == UiLanguage.Russian;
 
     public event EventHandler? StateChanged;
+
+    public void AddStateChanged(EventHandler handler) => StateChanged += handler;
+
+    public void RemoveStateChanged(EventHandler handler) => StateChanged -= handler;
 
     public void SetEnabled(bool isRussian)
     {
         // A saved preference overrides the caller's flag; this sets up initial state without
         // saving it or raising StateChanged.
-        var target = _preferences.GetLanguage() ?? (isRussian ? Language.Russian : Language.English);
+        var target = _preferences.GetLanguage() ?? (isRussian ? UiLanguage.Russian : UiLanguage.English);
         SetLanguage(target, persist: false, raiseChanged: false);
     }
 
-    public void Apply(Language language, bool persist = true)
+    public void Apply(UiLanguage language, bool persist = true)
     {
         SetLanguage(language, persist, true);
     }
 
     public string Localize(string key)
     {
-        var source = IsReady ? StringTables.SecondaryTable : StringTables.PrimaryTable;
+        var source = IsReady() ? UiStringCatalog.Russian : UiStringCatalog.English;
         // Empty translations count as missing. Lookup falls back to the primary table, then to the
         // key itself, so callers always get text.
         if (source.TryGetValue(key, out var value) && !string.IsNullOrEmpty(value))
@@ -42,7 +47,7 @@ public sealed class LocalizationManager : IPolicyProvider
             return value;
         }
 
-        if (StringTables.PrimaryTable.TryGetValue(key, out var fallback) && !string.IsNullOrEmpty(fallback))
+        if (UiStringCatalog.English.TryGetValue(key, out var fallback) && !string.IsNullOrEmpty(fallback))
         {
             return fallback;
         }
@@ -65,7 +70,7 @@ public sealed class LocalizationManager : IPolicyProvider
         }
     }
 
-    private void SetLanguage(Language language, bool persist, bool raiseChanged)
+    private void SetLanguage(UiLanguage language, bool persist, bool raiseChanged)
     {
         _current = language;
         if (persist)

@@ -17,15 +17,15 @@ namespace Enforcement
 
         public string ReadNormalizedSetting()
         {
-            return PolicyContext.Normalize(this.ReadSettingValue());
+            return PolicyContext.Translate(this.ReadSettingValue());
         }
 
         public string ReadDisplaySetting()
         {
-            return PolicyContext.ToDisplayText(this.ReadSettingValue());
+            return PolicyContext.TranslateDirect(this.ReadSettingValue());
         }
 
-        public void ApplySetting(DocumentGuardBase guard)
+        public void Attach(DocumentGuardBase guard)
         {
         }
     }

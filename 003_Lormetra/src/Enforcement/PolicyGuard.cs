@@ -17,7 +17,7 @@ namespace Enforcement
     public sealed class PolicyGuard : IRefreshable
     {
         private readonly ConfigurationService _configurationService;
-        private readonly AdministratorAuthorizer _administratorAuthorizer;
+        private readonly IAuthorizationService _administratorAuthorizer;
         private readonly IEventLog _eventLog;
         private readonly DialogBase _dialog;
         private readonly DocumentGuardBase _documentGuard;
@@ -35,7 +35,7 @@ namespace Enforcement
 
         public PolicyGuard(
             ConfigurationService configurationService,
-            AdministratorAuthorizer administratorAuthorizer,
+            IAuthorizationService administratorAuthorizer,
             IEventLog eventLog,
             DialogBase dialog,
             IEnumerable<PluginBase> policies,
@@ -57,7 +57,7 @@ namespace Enforcement
         /// Enforcement needs both a licensed state and an active configuration; when false, every
         /// check below falls through and nothing is blocked.
         /// </summary>
-        private bool IsPolicyEnforcementActive => PolicyEnforcement.IsActive(_licenseManager.State.IsLicensed, _configurationService.GetState());
+        private bool IsPolicyEnforcementActive => PolicyEnforcement.IsActive(_licenseManager.State.IsLicensed, _configurationService.State);
 
         private string Localize(string value)
             => _policyProvider.Localize(value);
@@ -70,10 +70,10 @@ namespace Enforcement
         /// whitespace text give the default.
         /// </summary>
         private static string LocalizeSetting(
-            PolicyRule? settings,
+            PolicySettings? settings,
             string localizedDefault)
         {
-            var customText = settings?.GetStringValue();
+            var customText = settings?.GetNotificationMessage();
 
             return !string.IsNullOrWhiteSpace(customText)
                 ? customText
@@ -149,22 +149,22 @@ namespace Enforcement
             if (!IsPolicyEnforcementActive)
                 return false;
 
-            return _configurationService.Current?.FindPolicy(settingKey)?.Mode == mode;
+            return _configurationService.Current?.GetPolicy(settingKey)?.Mode == mode;
         }
 
         private bool IsPathApproved(string path)
         {
-            var rule = _configurationService.Current?.FindPolicy(StringTable.Text110());
+            var rule = _configurationService.Current?.GetPolicy(StringTable.Text110());
             // With no rule or no list, the approved list is empty and the path is judged against
             // nothing.
-            IReadOnlyList<string> approvedPaths = rule?.GetListValue(StringTable.LookupString779()) ?? Array.Empty<string>();
-            return PathPolicy.IsPathApproved(path, approvedPaths);
+            IReadOnlyList<string> approvedPaths = rule?.GetStringList(StringTable.LookupString779()) ?? Array.Empty<string>();
+            return ApprovedPathMatcher.IsUnderApprovedPath(path, approvedPaths);
         }
 
         private void OnPathBlocked(string path, string title)
         {
-            var displayName = PolicyContext.GetDisplayName(StringTable.Text110());
-            var text = LocalizeSetting(_configurationService.Current?.FindPolicy(StringTable.Text110()), Localize(StringTable.GetCachedString523()));
+            var displayName = PolicyContext.Translate(StringTable.Text110());
+            var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text110()), Localize(StringTable.GetCachedString523()));
             // The message names the path only when there is one; a blank path leaves just the
             // title.
             var details = string.IsNullOrWhiteSpace(path)
@@ -173,7 +173,7 @@ namespace Enforcement
 
             _eventLog.Append(new EventLogEntry
             {
-                UserName = _administratorAuthorizer.GetUserName(),
+                UserName = _administratorAuthorizer.CurrentUserName,
                 PolicyId = StringTable.Text110(),
                 PolicyMode = PolicyMode.StrictBlock.ToString(),
                 Result = StringTable.LookupString1012(),
@@ -200,7 +200,7 @@ namespace Enforcement
                 return;
             }
 
-            var rule = configuration.FindPolicy(StringTable.Text110());
+            var rule = configuration.GetPolicy(StringTable.Text110());
             if (rule is null || rule.Mode != PolicyMode.Justify)
             {
                 return;
@@ -213,18 +213,18 @@ namespace Enforcement
                 return;
             }
 
-            var displayName = PolicyContext.GetDisplayName(rule.PolicyId);
+            var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, Localize(StringTable.GetCachedString523()));
-            var reasonRequired = rule.GetJustificationEscalated();
+            var reasonRequired = rule.RequiresJustification();
             // The countdown applies only when a reason is required; otherwise it is zero. 10 is
             // the value passed when the rule gives none.
-            var justificationSeconds = reasonRequired ? rule.GetJustificationSeconds(10) : 0;
+            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
             var details = string.IsNullOrWhiteSpace(path)
                 ? string.Concat(StringTable.LookupString1015(), title)
                 : string.Concat(StringTable.LookupString1014(), title, StringTable.LookupString1010(), path);
 
             var context = new ChangeContext { Document = document };
-            _documentGuard.ShowJustification(context, rule.PolicyId, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, false);
+            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, false);
         }
 
         private bool RequestGuardEditModeJustification()
@@ -234,27 +234,27 @@ namespace Enforcement
                 return false;
             }
 
-            var rule = _configurationService.Current?.FindPolicy(StringTable.Text104());
+            var rule = _configurationService.Current?.GetPolicy(StringTable.Text104());
             if (rule is null || rule.Mode != PolicyMode.Justify)
             {
                 return false;
             }
 
-            var displayName = PolicyContext.GetDisplayName(StringTable.Text104());
+            var displayName = PolicyContext.Translate(StringTable.Text104());
             var text = LocalizeSetting(rule, Localize(StringTable.GetCachedString513()));
-            var reasonRequired = rule.GetJustificationEscalated();
-            var justificationSeconds = reasonRequired ? rule.GetJustificationSeconds(10) : 0;
+            var reasonRequired = rule.RequiresJustification();
+            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
 
             // Cancelling the dialog returns false and writes no audit entry, so only accepted
             // justifications are logged.
-            if (!_dialog.TryGetJustification(displayName, text, justificationSeconds, reasonRequired, out var reason))
+            if (!_dialog.PromptJustification(displayName, text, justificationSeconds, reasonRequired, out var reason))
             {
                 return false;
             }
 
             _eventLog.Append(new EventLogEntry
             {
-                UserName = _administratorAuthorizer.GetUserName(),
+                UserName = _administratorAuthorizer.CurrentUserName,
                 PolicyId = StringTable.Text104(),
                 PolicyMode = PolicyMode.Justify.ToString(),
                 Result = reasonRequired ? StringTable.LookupString954() : StringTable.LookupString953(),
@@ -267,12 +267,12 @@ namespace Enforcement
 
         private void LogGuardEditModeBlocked()
         {
-            var displayName = PolicyContext.GetDisplayName(StringTable.Text104());
-            var text = LocalizeSetting(_configurationService.Current?.FindPolicy(StringTable.Text104()), Localize(StringTable.GetCachedString513()));
+            var displayName = PolicyContext.Translate(StringTable.Text104());
+            var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text104()), Localize(StringTable.GetCachedString513()));
 
             _eventLog.Append(new EventLogEntry
             {
-                UserName = _administratorAuthorizer.GetUserName(),
+                UserName = _administratorAuthorizer.CurrentUserName,
                 PolicyId = StringTable.Text104(),
                 PolicyMode = PolicyMode.StrictBlock.ToString(),
                 Result = StringTable.LookupString1012(),
@@ -289,7 +289,7 @@ namespace Enforcement
         {
             _eventLog.Append(new EventLogEntry
             {
-                UserName = _administratorAuthorizer.GetUserName(),
+                UserName = _administratorAuthorizer.CurrentUserName,
                 PolicyId = StringTable.Text104(),
                 PolicyMode = PolicyMode.StrictBlock.ToString(),
                 Result = StringTable.LookupString1012(),
@@ -299,12 +299,12 @@ namespace Enforcement
 
         private void OnBlockedKeysBlocked(object document)
         {
-            var displayName = PolicyContext.GetDisplayName(StringTable.Text106());
-            var text = LocalizeSetting(_configurationService.Current?.FindPolicy(StringTable.Text106()), Localize(StringTable.GetCachedString515()));
+            var displayName = PolicyContext.Translate(StringTable.Text106());
+            var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text106()), Localize(StringTable.GetCachedString515()));
 
             _eventLog.Append(new EventLogEntry
             {
-                UserName = _administratorAuthorizer.GetUserName(),
+                UserName = _administratorAuthorizer.CurrentUserName,
                 PolicyId = StringTable.Text106(),
                 PolicyMode = PolicyMode.StrictBlock.ToString(),
                 Result = StringTable.LookupString1012(),
@@ -331,16 +331,16 @@ namespace Enforcement
                 return;
             }
 
-            var rule = configuration.FindPolicy(StringTable.Text106());
+            var rule = configuration.GetPolicy(StringTable.Text106());
             if (rule is null || rule.Mode != PolicyMode.Justify)
             {
                 return;
             }
 
-            var displayName = PolicyContext.GetDisplayName(rule.PolicyId);
+            var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, Localize(StringTable.GetCachedString515()));
-            var reasonRequired = rule.GetJustificationEscalated();
-            var justificationSeconds = reasonRequired ? rule.GetJustificationSeconds(10) : 0;
+            var reasonRequired = rule.RequiresJustification();
+            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
             // Lists every element in the details text, so the audit entry grows with the selection
             // size.
             var details = elements.Count > 0
@@ -350,17 +350,17 @@ namespace Enforcement
             var context = new ChangeContext { Document = document };
             // ClearDimensionText is used as the action instead of Undo, and the elements are
             // passed along so that action can reach them.
-            _documentGuard.ShowJustification(context, rule.PolicyId, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.ClearDimensionText, _ => { }, elements, true);
+            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.ClearDimensionText, _ => { }, elements, true);
         }
 
         private void OnProtectedOutsideEditModeBlocked(object document, IReadOnlyList<object> elements)
         {
-            var displayName = PolicyContext.GetDisplayName(StringTable.Text107());
-            var text = LocalizeSetting(_configurationService.Current?.FindPolicy(StringTable.Text107()), Localize(StringTable.Text68()));
+            var displayName = PolicyContext.Translate(StringTable.Text107());
+            var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text107()), Localize(StringTable.Text68()));
 
             _eventLog.Append(new EventLogEntry
             {
-                UserName = _administratorAuthorizer.GetUserName(),
+                UserName = _administratorAuthorizer.CurrentUserName,
                 PolicyId = StringTable.Text107(),
                 PolicyMode = PolicyMode.StrictBlock.ToString(),
                 Result = StringTable.LookupString1012(),
@@ -385,7 +385,7 @@ namespace Enforcement
                 return;
             }
 
-            var rule = configuration.FindPolicy(StringTable.Text107());
+            var rule = configuration.GetPolicy(StringTable.Text107());
             if (rule is null || rule.Mode != PolicyMode.Justify)
             {
                 return;
@@ -396,26 +396,26 @@ namespace Enforcement
                 return;
             }
 
-            var displayName = PolicyContext.GetDisplayName(rule.PolicyId);
+            var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, Localize(StringTable.Text68()));
-            var reasonRequired = rule.GetJustificationEscalated();
-            var justificationSeconds = reasonRequired ? rule.GetJustificationSeconds(10) : 0;
+            var reasonRequired = rule.RequiresJustification();
+            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
             var details = elements.Count > 0
                 ? string.Format(StringTable.LookupString966(), elements.Count)
                 : StringTable.LookupString1023();
 
             var context = new ChangeContext { Document = document };
-            _documentGuard.ShowJustification(context, rule.PolicyId, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, true);
+            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, true);
         }
 
         private void OnGraphicsEditBlocked(object document, IReadOnlyList<object> elements)
         {
-            var displayName = PolicyContext.GetDisplayName(StringTable.Text108());
-            var text = LocalizeSetting(_configurationService.Current?.FindPolicy(StringTable.Text108()), Localize(StringTable.Text77()));
+            var displayName = PolicyContext.Translate(StringTable.Text108());
+            var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text108()), Localize(StringTable.Text77()));
 
             _eventLog.Append(new EventLogEntry
             {
-                UserName = _administratorAuthorizer.GetUserName(),
+                UserName = _administratorAuthorizer.CurrentUserName,
                 PolicyId = StringTable.Text108(),
                 PolicyMode = PolicyMode.StrictBlock.ToString(),
                 Result = StringTable.LookupString1012(),
@@ -440,7 +440,7 @@ namespace Enforcement
                 return;
             }
 
-            var rule = configuration.FindPolicy(StringTable.Text108());
+            var rule = configuration.GetPolicy(StringTable.Text108());
             if (rule is null || rule.Mode != PolicyMode.Justify)
             {
                 return;
@@ -451,16 +451,16 @@ namespace Enforcement
                 return;
             }
 
-            var displayName = PolicyContext.GetDisplayName(rule.PolicyId);
+            var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, Localize(StringTable.Text77()));
-            var reasonRequired = rule.GetJustificationEscalated();
-            var justificationSeconds = reasonRequired ? rule.GetJustificationSeconds(10) : 0;
+            var reasonRequired = rule.RequiresJustification();
+            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
             var details = elements.Count > 0
                 ? string.Format(StringTable.LookupString967(), elements.Count)
                 : StringTable.LookupString1026();
 
             var context = new ChangeContext { Document = document };
-            _documentGuard.ShowJustification(context, rule.PolicyId, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, true);
+            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, true);
         }
 
         /// <summary>
@@ -493,7 +493,7 @@ namespace Enforcement
                 return;
             }
 
-            var rule = configuration.FindPolicy(StringTable.Text104());
+            var rule = configuration.GetPolicy(StringTable.Text104());
             if (rule is null || rule.Mode == PolicyMode.Disabled)
             {
                 ResetGuardEditMode(document);
@@ -543,13 +543,13 @@ namespace Enforcement
                 return;
             }
 
-            var rule = configuration.FindPolicy(args.PolicyId);
+            var rule = configuration.GetPolicy(args.PolicyId);
             if (rule is null || rule.Mode == PolicyMode.Disabled)
             {
                 return;
             }
 
-            var displayName = PolicyContext.GetDisplayName(rule.PolicyId);
+            var displayName = PolicyContext.Translate(rule.Id);
             // Text105 commands get their own default message; every other command rule shares one.
             var fallbackText = args.PolicyId == StringTable.Text105()
                 ? Localize(StringTable.GetCachedString517())
@@ -562,8 +562,8 @@ namespace Enforcement
             {
                 _eventLog.Append(new EventLogEntry
                 {
-                    UserName = _administratorAuthorizer.GetUserName(),
-                    PolicyId = rule.PolicyId,
+                    UserName = _administratorAuthorizer.CurrentUserName,
+                    PolicyId = rule.Id,
                     PolicyMode = rule.Mode.ToString(),
                     Result = StringTable.LookupString1012(),
                     Details = string.Concat(StringTable.LookupString1028(), args.Details)
@@ -575,12 +575,12 @@ namespace Enforcement
 
             if (rule.Mode == PolicyMode.Justify)
             {
-                var reasonRequired = rule.GetJustificationEscalated();
-                var justificationSeconds = reasonRequired ? rule.GetJustificationSeconds(10) : 0;
+                var reasonRequired = rule.RequiresJustification();
+                var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
 
                 // Declining the justification cancels the command, so Justify mode never lets an
                 // action through without an accepted dialog.
-                if (!_dialog.TryGetJustification(displayName, text, justificationSeconds, reasonRequired, out var reason))
+                if (!_dialog.PromptJustification(displayName, text, justificationSeconds, reasonRequired, out var reason))
                 {
                     args.SetCancelled(true);
                     return;
@@ -588,8 +588,8 @@ namespace Enforcement
 
                 _eventLog.Append(new EventLogEntry
                 {
-                    UserName = _administratorAuthorizer.GetUserName(),
-                    PolicyId = rule.PolicyId,
+                    UserName = _administratorAuthorizer.CurrentUserName,
+                    PolicyId = rule.Id,
                     PolicyMode = rule.Mode.ToString(),
                     Result = reasonRequired ? StringTable.LookupString954() : StringTable.LookupString953(),
                     Justification = reason,
@@ -627,7 +627,7 @@ namespace Enforcement
             // With enforcement off, the configuration is null, so every rule below reads as
             // disabled and only the Text104 release runs.
             var configuration = IsPolicyEnforcementActive ? _configurationService.Current : null;
-            var isUndoOrRedo = TransactionHelper.IsUndoOrRedo(context.GetOperation());
+            var isUndoOrRedo = TransactionHelper.IsUndoOrRedo(context.UndoAction);
 
             foreach (var (policyId, detector) in _documentGuard.GetDetectors())
             {
@@ -649,7 +649,7 @@ namespace Enforcement
                     continue;
                 }
 
-                var rule = configuration?.FindPolicy(policyId);
+                var rule = configuration?.GetPolicy(policyId);
                 if (rule is null || rule.Mode == PolicyMode.Disabled)
                 {
                     // A disabled edit-mode rule still releases the document, so nothing stays held
@@ -712,17 +712,17 @@ namespace Enforcement
         /// StrictBlock logs and shows the block right away; Justify leaves logging to the
         /// justification flow. Disabled is never passed here.
         /// </summary>
-        private void ApplyRule(PolicyRule rule, CacheSettings detection, ChangeContext context)
+        private void ApplyRule(PolicySettings rule, CacheSettings detection, ChangeContext context)
         {
-            var displayName = PolicyContext.GetDisplayName(rule.PolicyId);
+            var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, detection.GetLabel());
 
             if (rule.Mode == PolicyMode.StrictBlock)
             {
                 _eventLog.Append(new EventLogEntry
                 {
-                    UserName = _administratorAuthorizer.GetUserName(),
-                    PolicyId = rule.PolicyId,
+                    UserName = _administratorAuthorizer.CurrentUserName,
+                    PolicyId = rule.Id,
                     PolicyMode = rule.Mode.ToString(),
                     Result = StringTable.LookupString1012(),
                     Details = detection.GetTag()
@@ -733,15 +733,15 @@ namespace Enforcement
 
             if (rule.Mode == PolicyMode.Justify)
             {
-                var reasonRequired = rule.GetJustificationEscalated();
-                var justificationSeconds = reasonRequired ? rule.GetJustificationSeconds(10) : 0;
+                var reasonRequired = rule.RequiresJustification();
+                var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
                 // Text106 clears the dimension text instead of undoing, matching
                 // OnBlockedKeysJustify.
-                var undoAction = rule.PolicyId == StringTable.Text106()
+                var undoAction = rule.Id == StringTable.Text106()
                     ? JustificationAction.ClearDimensionText
                     : JustificationAction.Undo;
 
-                _documentGuard.ShowJustification(context, rule.PolicyId, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, detection.GetTag(), undoAction, _ => { }, detection.Payload, false);
+                _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, detection.GetTag(), undoAction, _ => { }, detection.Payload, false);
             }
         }
 

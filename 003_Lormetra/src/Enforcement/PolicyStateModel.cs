@@ -6,17 +6,23 @@ namespace Enforcement
 {
     public sealed class PolicyStateModel : ConfigurationApplier
     {
-        public ConfigurationState CurrentPolicy { get; private set; }
+        public ConnectionState CurrentPolicy { get; private set; }
 
         public string? StatusText { get; private set; }
 
         public event EventHandler? StateChanged;
 
+        public ConnectionState GetState() => CurrentPolicy;
+
+        public void AddStateChanged(EventHandler handler) => StateChanged += handler;
+
+        public void RemoveStateChanged(EventHandler handler) => StateChanged -= handler;
+
         /// <summary>
         /// StateChanged is raised once when either the policy state or the status text changes, and
         /// only after both have been stored.
         /// </summary>
-        public void ApplyState(ConnectionSnapshot snapshot)
+        public void Apply(ConnectionSnapshot snapshot)
         {
             // Inequality is written as !(==), so the type's own equality operator decides what
             // counts as a change.

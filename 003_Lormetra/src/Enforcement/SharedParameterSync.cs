@@ -31,11 +31,11 @@ public sealed class SharedParameterSync : PluginBase
 
     public string CacheKey => StringTable.Text104();
 
-    public string SanitizedKey => PolicyContext.Sanitize(CacheKey);
+    public string SanitizedKey => PolicyContext.Translate(CacheKey);
 
-    public string ComparisonKey => PolicyContext.ToComparisonKey(CacheKey);
+    public string ComparisonKey => PolicyContext.TranslateDirect(CacheKey);
 
-    public void Subscribe(DocumentGuardBase host)
+    public void Attach(DocumentGuardBase host)
     {
         host.DeferToPostEvent(static document =>
         {
@@ -50,14 +50,14 @@ public sealed class SharedParameterSync : PluginBase
 
     private static CacheSettings? HandleChange(DocumentGuardBase host, ChangeContext context)
     {
-        if (context.GetEventArgs() is not DocumentChangedEventArgs args) return null;
+        if (context.EventArgs is not DocumentChangedEventArgs args) return null;
 
         var document = args.GetDocument();
         if (document.IsFamilyDocument) return null;
 
         // After an undo the bindings are taken as the new baseline rather than compared, so
         // undoing a restore or removal is never itself blocked.
-        if (context.GetOperation() == ChangeOperation.Undo)
+        if (context.UndoAction == ChangeOperation.Undo)
         {
             StoreSnapshot(document);
             host.DeferToPostEvent(document);
@@ -168,7 +168,7 @@ public sealed class SharedParameterSync : PluginBase
         var first = batch[0];
         var fail = new CacheSettings { Name = StringTable.Text104(), Policy = AlertStyle.Block };
 
-        fail.SetLabel(PolicyContext.Current?.Translate(StringTable.GetCachedString513()) ?? StringTable.GetCachedString514());
+        fail.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.GetCachedString513()) ?? StringTable.GetCachedString514());
         fail.SetTag(string.Format(StringTable.LookupString970(), first.Guid));
         fail.Payload = batch;
 

@@ -16,7 +16,7 @@ public enum LanguageType
 
 public enum ProductType { Unknown = 0, Revit = 1 }
 
-public class Application
+public partial class Application
 {
     private readonly List<Document> _documents = [];
     private int _closedCount;
@@ -96,7 +96,7 @@ public class Application
 }
 
 /// <summary>The application as an add-in sees it at startup: the same events, plus ApplicationInitialized.</summary>
-public class ControlledApplication
+public partial class ControlledApplication
 {
     internal ControlledApplication(Application application) { App = application; }
 

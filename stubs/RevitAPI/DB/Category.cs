@@ -7,7 +7,7 @@ using System.Text.RegularExpressions;
 
 namespace Autodesk.Revit.DB;
 
-public class Category
+public partial class Category
 {
     internal Category(ElementId id, string name, BuiltInCategory builtIn, CategoryType type)
     {

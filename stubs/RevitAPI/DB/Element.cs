@@ -162,7 +162,7 @@ public class Wall : Element
         Enum.TryParse<Structure.StructuralWallUsage>(Model.Str(Data, "structuralUsage"), out var u) ? u : Structure.StructuralWallUsage.NonBearing;
 }
 
-public class FamilyInstance : Element
+public partial class FamilyInstance : Element
 {
     internal FamilyInstance(Document document, JsonObject data) : base(document, data) { }
     public Element? Host => Document.GetElement(Model.Id(Data, "host"));

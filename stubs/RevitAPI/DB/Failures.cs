@@ -8,6 +8,27 @@ public class FailureDefinitionId
     public Guid Guid { get; }
 }
 
+/// <summary>A failure the add-in defines at startup; each id can be defined once per session.</summary>
+public class FailureDefinition
+{
+    private static readonly Dictionary<Guid, FailureDefinition> Defined = new();
+
+    private FailureDefinition(FailureDefinitionId id, FailureSeverity severity, string message)
+    {
+        Id = id; Severity = severity; Message = message;
+    }
+
+    internal FailureDefinitionId Id { get; }
+    internal FailureSeverity Severity { get; }
+    internal string Message { get; }
+
+    public static FailureDefinition CreateFailureDefinition(FailureDefinitionId id, FailureSeverity severity, string messageString)
+    {
+        if (Defined.ContainsKey(id.Guid)) throw new Exceptions.ArgumentException("The failure definition id is already used.");
+        return Defined[id.Guid] = new FailureDefinition(id, severity, messageString);
+    }
+}
+
 public class FailureMessage
 {
     public FailureMessage(FailureDefinitionId id) { FailureDefinitionId = id; }

@@ -2,7 +2,7 @@
 // their text overrides, import and CAD link elements, families, groups, shared parameter
 // elements). Like every element, each keeps its state in its JSON object in the model file:
 // "valueOverride" and "segments" [{"valueOverride"}] on a Dimension, "isLinked" on an
-// ImportInstance, "isExternalFileReference" on a CADLinkType, "isInPlace" on a Family, "guid",
+// ImportInstance, "isExternalFileReference" on a CADLinkType, "isInPlace" on a Family, "family" on a FamilySymbol, "guid",
 // "name", "dataType" and "group" on a SharedParameterElement.
 using System.Collections;
 using System.Text.Json.Nodes;
@@ -21,6 +21,7 @@ public partial class Document
         Kinds["Group"] = (d, o) => new Group(d, o);
         Kinds["GroupType"] = (d, o) => new GroupType(d, o);
         Kinds["SharedParameterElement"] = (d, o) => new SharedParameterElement(d, o);
+        Kinds["FamilySymbol"] = (d, o) => new FamilySymbol(d, o);
     }
 }
 
@@ -86,6 +87,18 @@ public class Family : Element
 {
     internal Family(Document document, JsonObject data) : base(document, data) { }
     public bool IsInPlace => Model.Bool(Data, "isInPlace");
+}
+
+/// <summary>A family's type; "family" in the model file is the family's id.</summary>
+public class FamilySymbol : ElementType
+{
+    internal FamilySymbol(Document document, JsonObject data) : base(document, data) { }
+    public Family? Family => Document.GetElement(Model.Id(Data, "family")) as Family;
+}
+
+public partial class FamilyInstance
+{
+    public FamilySymbol? Symbol => Document.GetElement(GetTypeId()) as FamilySymbol;
 }
 
 public class Group : Element

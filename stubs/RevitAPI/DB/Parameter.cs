@@ -161,7 +161,7 @@ public class Parameter
         new(element, new JsonObject { ["v"] = value.Value }, "v", name, bip, StorageType.ElementId);
 }
 
-public class Definition
+public partial class Definition
 {
     internal Definition(string name, BuiltInParameter builtIn) { Name = name; BuiltInParameter = builtIn; }
     public string Name { get; }

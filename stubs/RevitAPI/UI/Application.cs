@@ -8,7 +8,7 @@ using RevitStandIn;
 
 namespace Autodesk.Revit.UI;
 
-public class UIControlledApplication
+public partial class UIControlledApplication
 {
     internal UIControlledApplication(HostSession session) { Session = session; }
 
@@ -32,7 +32,7 @@ public class UIControlledApplication
     public DockablePane GetDockablePane(DockablePaneId id) => Session.Pane(id);
 }
 
-public class UIApplication
+public partial class UIApplication
 {
     internal UIApplication(HostSession session) { Session = session; }
 

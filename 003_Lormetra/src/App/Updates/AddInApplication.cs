@@ -46,7 +46,7 @@ namespace App.Updates
         public void Start(UIControlledApplication application)
         {
             this.documentGuard.Initialize(application);
-            this.refreshable.StartWatching();
+            this.refreshable.Initialize();
             // The initial configuration is applied before the publisher starts, so its immediate
             // first publish reports the resolved state.
             ConnectionSnapshot initialResult = this.ConnectInitialConfiguration();
@@ -62,18 +62,18 @@ namespace App.Updates
             if (!this.connectionService.IsConfigured())
             {
                 var result = new ConnectionSnapshot();
-                result.Complete(ConfigurationState.NotConfigured);
+                result.Complete(ConnectionState.NotConfigured);
                 return result;
             }
 
             // A subscription failure leaves the add-in in SafeMode with a failure message instead
             // of aborting startup.
-            try { return this.configurationService.EnsureSubscription(); }
+            try { return ConnectionSnapshot.From(this.configurationService.Load()); }
             catch (Exception ex)
             {
                 ErrorReporter.Report(ex, null, Localization.StringTable.Text35(), 52, Localization.StringTable.Text36());
                 ConnectionSnapshot result = new ConnectionSnapshot();
-                result.Complete(ConfigurationState.SafeMode);
+                result.Complete(ConnectionState.SafeMode);
                 result.Fail(Localization.StringTable.Text37());
                 return result;
             }
@@ -139,7 +139,7 @@ namespace App.Updates
             // subscription even when it isn't shown.
             this.DetachPromptOnIdle();
 
-            if (this.configurationApplier.GetState() != ConfigurationState.NotConfigured) return;
+            if (this.configurationApplier.GetState() != ConnectionState.NotConfigured) return;
 
             if (!MessageDialog.ShowConfirm(
                     this.policyProvider.Localize(Localization.StringTable.Text40()),

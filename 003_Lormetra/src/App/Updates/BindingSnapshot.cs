@@ -9,7 +9,16 @@ namespace App.Updates
     /// </summary>
     internal sealed class BindingSnapshot
     {
-        public Guid Id {
+        public Guid Guid {
+            get {
+                return this.guid;
+            }
+            set {
+                this.guid = value;
+            }
+        }
+
+        public long Id {
             get {
                 return this.id;
             }
@@ -18,60 +27,49 @@ namespace App.Updates
             }
         }
 
-        public long Sequence {
+        public bool IsInstance {
             get {
-                return this.sequence;
+                return this.isInstance;
             }
             set {
-                this.sequence = value;
-            }
-        }
-
-        public bool IsActive {
-            get {
-                return this.isActive;
-            }
-            set {
-                this.isActive = value;
+                this.isInstance = value;
             }
         }
 
         /// <summary>
-        /// Values stays null until set. The setter keeps the caller's list reference without
+        /// CategoryIds stays null until set. The setter keeps the caller's list reference without
         /// copying it, so later changes to that list show through here.
         /// </summary>
-        public IReadOnlyList<long> Values {
+        public IReadOnlyList<long> CategoryIds {
             get {
-                return this.values;
+                return this.categoryIds;
             }
             set {
-                this.values = value;
+                this.categoryIds = value;
             }
         }
 
-        public string Title {
-            get {
-                return this.title;
-            }
-            set {
-                this.title = value;
-            }
+        public string GetName() {
+            return this.name;
         }
 
-        public string Description {
-            get {
-                return this.description;
-            }
-            set {
-                this.description = value;
-            }
+        public void SetName(string value) {
+            this.name = value;
         }
 
-        private Guid id;
-        private long sequence;
-        private bool isActive;
-        private IReadOnlyList<long> values;
-        private string title;
-        private string description;
+        public string GetGroupTypeId() {
+            return this.groupTypeId;
+        }
+
+        public void SetGroupTypeId(string value) {
+            this.groupTypeId = value;
+        }
+
+        private Guid guid;
+        private long id;
+        private bool isInstance;
+        private IReadOnlyList<long> categoryIds;
+        private string name;
+        private string groupTypeId;
     }
 }

@@ -3,14 +3,14 @@ namespace App.Updates
     public sealed class ChangeContext
     {
         /// <summary>
-        /// First, Tag and Second are untyped and default to null.
+        /// EventArgs, Document and Sender are untyped and default to null.
         /// </summary>
-        public object First { get; set; }
+        public object EventArgs { get; set; }
 
-        public object Tag { get; set; }
+        public object Document { get; set; }
 
-        public object Second { get; set; }
+        public object Sender { get; set; }
 
-        public ChangeOperation Link { get; set; }
+        public ChangeOperation UndoAction { get; set; }
     }
 }

@@ -17,10 +17,10 @@ public sealed class ClientStateReader
     /// </summary>
     private static readonly TimeSpan InactiveThreshold = TimeSpan.FromMinutes(5);
 
-    private readonly ConfigurationProvider _appSettings;
-    private readonly ClientStateWriter _fileStore;
+    private readonly ConfigurationService _appSettings;
+    private readonly IFileStorageService _fileStore;
 
-    public ClientStateReader(ConfigurationProvider appSettings, ClientStateWriter fileStore)
+    public ClientStateReader(ConfigurationService appSettings, IFileStorageService fileStore)
     {
         _appSettings = appSettings;
         _fileStore = fileStore;
@@ -28,7 +28,7 @@ public sealed class ClientStateReader
 
     public IReadOnlyList<ClientStateDocument> GetActiveClients()
     {
-        var userStatePath = _appSettings.GetUserStatePath();
+        var userStatePath = _appSettings.GetClientsFolderPath();
 
         // A missing or blank state path, or a missing folder, gives an empty list rather than an
         // error.
@@ -41,13 +41,13 @@ public sealed class ClientStateReader
 
         var clients = new List<ClientStateDocument>();
 
-        foreach (var file in _fileStore.EnumerateFiles(userStatePath, "*.json"))
+        foreach (var file in _fileStore.GetFiles(userStatePath, "*.json"))
         {
             try
             {
                 // Files that cannot be read as a client state, or that read as null, are skipped
                 // without being reported.
-                if (!JsonSerialization.TryDeserialize<ClientStateDocument>(_fileStore.ReadAllText(file), out var client) || client == null)
+                if (!ConfigurationJsonSerializer.TryDeserialize<ClientStateDocument>(_fileStore.ReadAllText(file), out var client) || client == null)
                 {
                     continue;
                 }

@@ -2,15 +2,22 @@ namespace App.Updates
 {
     public sealed class CommandGuardArgs
     {
-        public string Name { get; set; }
+        public string PolicyId { get; set; }
 
-        public string Description { get; set; }
+        public string CommandKey { get; set; }
+
+        public string Details { get; set; }
 
         /// <summary>
-        /// Data is untyped; readers must cast it to whatever the sender stored.
+        /// Document is untyped; readers must cast it to whatever the sender stored.
         /// </summary>
-        public object Data { get; set; }
+        public object Document { get; set; }
 
-        public bool IsActive { get; set; }
+        public bool Cancel { get; set; }
+
+        public void SetCancelled(bool cancel)
+        {
+            this.Cancel = cancel;
+        }
     }
 }

@@ -1,19 +1,19 @@
-using AccessPolicy;
+using Lormetra.ModelGuard.Core.Services;
 
 namespace App.Updates
 {
     public sealed class ConnectionSnapshot
     {
-        public AccessConfiguration Header { get; set; }
+        public ConfigurationDocument Header { get; set; }
 
-        public ConfigurationState Body { get; set; }
+        public ConnectionState State { get; set; }
 
-        public string Title { get; set; }
+        public string StatusText { get; set; }
 
         public string Label { get; set; }
 
         /// <summary>
-        /// True whenever Header is non-null; Body may still be null when this is true.
+        /// True whenever Header is non-null; StatusText may still be null when this is true.
         /// </summary>
         public bool CategoryAttribute
         {
@@ -21,6 +21,24 @@ namespace App.Updates
             {
                 return this.Header != null;
             }
+        }
+
+        public void Complete(ConnectionState state)
+        {
+            this.State = state;
+        }
+
+        public void Fail(string statusText)
+        {
+            this.StatusText = statusText;
+        }
+
+        /// <summary>
+        /// The outcome of a configuration load: its document, state and error key.
+        /// </summary>
+        public static ConnectionSnapshot From(ConfigurationLoadResult result)
+        {
+            return new ConnectionSnapshot { Header = result.Document, State = result.State, StatusText = result.ErrorMessage };
         }
     }
 }

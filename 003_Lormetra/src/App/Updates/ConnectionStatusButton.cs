@@ -83,10 +83,10 @@ public sealed class ConnectionStatusButton
         }
 
         // Applied directly only while no external event exists.
-        ApplyState(_connectionStateManager.GetCurrentState());
+        ApplyState(_connectionStateManager.GetState());
     }
 
-    private void ApplyState(ConfigurationState state)
+    private void ApplyState(ConnectionState state)
     {
         if (_pushButton == null)
         {
@@ -106,13 +106,13 @@ public sealed class ConnectionStatusButton
         }
     }
 
-    private static (string SmallImage, string LargeImage) GetIcons(ConfigurationState state)
+    private static (string SmallImage, string LargeImage) GetIcons(ConnectionState state)
     {
         switch (state)
         {
-            case ConfigurationState.Connected:
+            case ConnectionState.Connected:
                 return (StringTable.Text51(), StringTable.Text52());
-            case ConfigurationState.CachedConfiguration:
+            case ConnectionState.CachedConfiguration:
                 return (StringTable.Text53(), StringTable.Text54());
             // Any other state, including SafeMode and NotConfigured, uses the third icon pair.
             default:
@@ -120,21 +120,21 @@ public sealed class ConnectionStatusButton
         }
     }
 
-    private string BuildToolTip(ConfigurationState state)
+    private string BuildToolTip(ConnectionState state)
     {
         string status;
         switch (state)
         {
-            case ConfigurationState.Connected:
+            case ConnectionState.Connected:
                 status = _localization.Localize(StringTable.Text57());
                 break;
-            case ConfigurationState.CachedConfiguration:
+            case ConnectionState.CachedConfiguration:
                 status = _localization.Localize(StringTable.Text58());
                 break;
-            case ConfigurationState.SafeMode:
+            case ConnectionState.SafeMode:
                 status = _localization.Localize(StringTable.Text59());
                 break;
-            case ConfigurationState.NotConfigured:
+            case ConnectionState.NotConfigured:
                 status = _localization.Localize(StringTable.Text60());
                 break;
             default:
@@ -160,7 +160,7 @@ public sealed class ConnectionStatusButton
         {
             // The state is read again when the event runs, not when it was raised, so the latest
             // state is always the one shown.
-            _owner.ApplyState(_owner._connectionStateManager.GetCurrentState());
+            _owner.ApplyState(_owner._connectionStateManager.GetState());
         }
 
         public string GetName() => StringTable.LookupString965();

@@ -14,7 +14,7 @@ internal static class DimensionOverrides
     /// </summary>
     public static string GetSignature(Autodesk.Revit.DB.Dimension dimension)
     {
-        try { return SignatureSegments.Build(ReadOverrides(dimension)); }
+        try { return SignatureSegments.ComputeSignature(ReadOverrides(dimension)); }
         catch (Exception exception) { ErrorReporter.Report(exception, null, StringTable.Text84(), 22, StringTable.Text85()); return string.Empty; }
     }
 
@@ -45,7 +45,7 @@ internal static class DimensionOverrides
 
     private static IReadOnlyList<string?> ReadOverrides(Autodesk.Revit.DB.Dimension dimension)
     {
-        if (!HasSegments(dimension)) return new SingleItemList<string?>(TryGet(() => dimension.ValueOverride));
+        if (!HasSegments(dimension)) return new[] { TryGet(() => dimension.ValueOverride) };
         var result = new List<string?>();
         foreach (DimensionSegment s in dimension.Segments) result.Add(s.ValueOverride);
         return result;

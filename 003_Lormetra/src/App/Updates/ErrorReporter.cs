@@ -5,6 +5,7 @@ using AccessPolicy;
 using Localization;
 using Serilog;
 using Serilog.Core;
+using Lormetra.ModelGuard.Core.Diagnostics;
 
 namespace App.Updates;
 
@@ -13,7 +14,7 @@ internal static class ErrorReporter
     /// <summary>
     /// Throttle state is kept per caller key for the life of the process.
     /// </summary>
-    private static readonly PowerOfTenCounter Throttle = new();
+    private static readonly OccurrenceThrottle Throttle = new();
 
     private static ILogger _logger = Logger.None;
 
@@ -40,7 +41,7 @@ internal static class ErrorReporter
                 Path.GetFileNameWithoutExtension(file), member, line);
 
             // Repeats from the same caller are throttled; 0 means this occurrence is not logged.
-            var repeats = Throttle.NextPowerOfTenIndex(caller);
+            var repeats = Throttle.Register(caller);
             if (repeats == 0)
                 return;
 

@@ -15,7 +15,7 @@ internal static class InitialConfigurationLocator
 
     public static string? FindExecutablePath()
     {
-        var path = CachePaths.GetInitialConfigurationPath();
+        var path = PathConstants.InitialConfigurationExePath;
         return IsPluginFolder(path) ? path : null;
     }
 

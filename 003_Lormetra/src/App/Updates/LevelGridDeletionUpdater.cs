@@ -45,7 +45,7 @@ public sealed class LevelGridDeletionUpdater : IUpdater
 
     public static void RegisterFailureDefinition()
     {
-        var resolutionMessage = PolicyContext.Instance?.Localize(StringTable.Text68())
+        var resolutionMessage = PolicyContext.CustomTranslator?.Localize(StringTable.Text68())
             ?? StringTable.Text69();
 
         try

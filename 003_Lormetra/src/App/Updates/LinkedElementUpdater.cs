@@ -46,7 +46,7 @@ public sealed class LinkedElementUpdater : IUpdater
 
     public static void RegisterFailureDefinition()
     {
-        var resolutionMessage = PolicyContext.Instance?.Localize(StringTable.Text77())
+        var resolutionMessage = PolicyContext.CustomTranslator?.Localize(StringTable.Text77())
             ?? StringTable.Text78();
 
         try

@@ -290,18 +290,18 @@ namespace App.Updates
     {
         private static readonly TimeSpan Interval = TimeSpan.FromSeconds(45);
         private readonly ConfigurationService configurationService;
-        private readonly SessionBase session;
-        private readonly AdministratorAuthorizer userResolver;
-        private readonly IDirectoryService directoryService;
+        private readonly IClientIdentityService session;
+        private readonly IAuthorizationService userResolver;
+        private readonly IFileStorageService directoryService;
         private readonly ConfigurationApplier configurationApplier;
         private Timer timer;
         private int publishing;
 
         public ClientStatePublisher(
             ConfigurationService configurationService,
-            SessionBase session,
-            AdministratorAuthorizer userResolver,
-            IDirectoryService directoryService,
+            IClientIdentityService session,
+            IAuthorizationService userResolver,
+            IFileStorageService directoryService,
             ConfigurationApplier configurationApplier)
         {
             this.configurationService = configurationService;
@@ -347,35 +347,35 @@ namespace App.Updates
             if (Interlocked.Exchange(ref this.publishing, 1) == 1) return;
             try
             {
-                string clientsDirectory = this.configurationService.GetClientsDirectory();
+                string clientsDirectory = this.configurationService.GetClientsFolderPath();
                 // No clients directory is configured, so nothing is published. The guard is still
                 // released by finally.
                 if (string.IsNullOrWhiteSpace(clientsDirectory)) return;
 
-                this.directoryService.EnsureStateDirectory(clientsDirectory);
+                this.directoryService.EnsureDirectory(clientsDirectory);
 
-                Guid clientId = this.session.LoadOrCreateClientId();
-                AccessConfiguration cachedConfiguration = this.configurationService.Current;
-                ConfigurationState runtimeMode = this.configurationService.GetState();
+                Guid clientId = this.session.GetOrCreateClientId();
+                ConfigurationDocument cachedConfiguration = this.configurationService.Current;
+                ConnectionState runtimeMode = this.configurationService.State;
 
                 var document = new ClientStateDocument
                 {
                     ClientId = clientId.ToString(),
-                    UserName = this.userResolver.GetCurrentUserName(),
+                    UserName = this.userResolver.CurrentUserName,
                     MachineName = Environment.MachineName,
                     RevitVersion = global::Lormetra.ModelGuard.Host.RevitVersion,
                     PluginVersion = AddInApplication.GetPluginVersion(),
                     ConfigurationId = cachedConfiguration?.ConfigurationId ?? string.Empty,
                     ConnectionState = runtimeMode.ToString(),
                     LastActivityUtc = DateTime.UtcNow,
-                    IsUsingLocalCache = runtimeMode == ConfigurationState.CachedConfiguration
+                    IsUsingLocalCache = runtimeMode == ConnectionState.CachedConfiguration
                 };
 
                 string statePath = Path.Combine(clientsDirectory, string.Format(Localization.StringTable.Text44(), clientId));
-                string json = JsonSerialization.Serialize(document);
+                string json = ConfigurationJsonSerializer.Serialize(document);
                 // Each client has its own file named by its id, so clients never overwrite each
                 // other's state.
-                this.directoryService.WriteStateAtomic(statePath, json);
+                this.directoryService.WriteAllTextAtomic(statePath, json);
             }
             catch (Exception ex)
             {
@@ -423,7 +423,7 @@ namespace App.Updates
             {
                 // Refresh and apply run under the overlap guard, so a slow refresh makes later
                 // ticks skip rather than stack.
-                this.configurationApplier.Apply(this.configurationService.RefreshSubscription());
+                this.configurationApplier.Apply(ConnectionSnapshot.From(this.configurationService.ReloadFromNetwork()));
             }
             catch (Exception ex)
             {

@@ -41,7 +41,7 @@ public class DocumentChangedEventArgs : RevitAPIEventArgs
 
     public UndoOperation Operation { get; }
     public Document GetDocument() => _document;
-    public ICollection<string> GetTransactionNames() => _names.ToList();
+    public IList<string> GetTransactionNames() => _names.ToList();
     public ICollection<ElementId> GetAddedElementIds() => _added.ToList();
     public ICollection<ElementId> GetModifiedElementIds() => _modified.ToList();
     public ICollection<ElementId> GetDeletedElementIds() => _deleted.ToList();

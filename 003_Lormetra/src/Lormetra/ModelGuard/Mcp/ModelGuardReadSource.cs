@@ -13,7 +13,7 @@ namespace Lormetra.ModelGuard.Mcp
     /// </summary>
     public sealed class ModelGuardReadSource : IModelGuardReadSource
     {
-        public ModelGuardReadSource(ConfigurationService configuration, AdministratorAuthorizer authorization, Func<LicenseInfo> license, string pluginVersion, string revitVersion)
+        public ModelGuardReadSource(ConfigurationService configuration, IAuthorizationService authorization, Func<LicenseInfo> license, string pluginVersion, string revitVersion)
         {
             this.configurationService = configuration;
             this.authorizer = authorization;
@@ -22,11 +22,11 @@ namespace Lormetra.ModelGuard.Mcp
             this.revitVersion = revitVersion;
         }
 
-        public ConfigurationState State
+        public ConnectionState State
         {
             get
             {
-                return this.configurationService.GetState();
+                return this.configurationService.State;
             }
         }
 
@@ -65,8 +65,8 @@ namespace Lormetra.ModelGuard.Mcp
         {
             get
             {
-                AccessConfiguration configuration = this.configurationService.Current;
-                return configuration != null && this.authorizer.IsAuthorized(configuration.Administrators);
+                ConfigurationDocument configuration = this.configurationService.Current;
+                return configuration != null && this.authorizer.IsAdministrator(configuration.Administrators);
             }
         }
 
@@ -99,14 +99,14 @@ namespace Lormetra.ModelGuard.Mcp
         /// policy list is copied with ToArray before iterating; a null configuration gives a null
         /// snapshot.
         /// </summary>
-        private static ConfigurationSnapshot Copy(AccessConfiguration document)
+        private static ConfigurationSnapshot Copy(ConfigurationDocument document)
         {
             if (document == null)
             {
                 return null;
             }
             List<PolicySnapshot> list = new List<PolicySnapshot>();
-            foreach (PolicyRule rule in document.Policies.ToArray<PolicyRule>())
+            foreach (PolicySettings rule in document.Policies.ToArray<PolicySettings>())
             {
                 list.Add(new PolicySnapshot
                 {
@@ -127,7 +127,7 @@ namespace Lormetra.ModelGuard.Mcp
 
         private ConfigurationService configurationService;
 
-        private AdministratorAuthorizer authorizer;
+        private IAuthorizationService authorizer;
 
         private Func<LicenseInfo> licenseProvider;
 

@@ -23,7 +23,7 @@ namespace Lormetra.ModelGuard.Mcp
         /// Registration requires every tool name to be in this list and the tool count to equal its
         /// length, so adding a tool means updating both places.
         /// </summary>
-        public static IReadOnlyList<string> Allowed { get; } = new ReadOnlyList<string>(new string[]
+        public static IReadOnlyList<string> Allowed { get; } = new System.Collections.ObjectModel.ReadOnlyCollection<string>(new string[]
         {
             "modelguard_get_status",
             "modelguard_list_policies",

@@ -16,7 +16,7 @@ namespace Lormetra.ModelGuard.Mcp
     {
         public static IReadOnlyList<IMcpTool> CreateAll(IModelGuardReadModel model)
         {
-            return new ReadOnlyList<IMcpTool>(new IMcpTool[]
+            return new System.Collections.ObjectModel.ReadOnlyCollection<IMcpTool>(new IMcpTool[]
             {
                 new GetStatusTool(model),
                 new ListPoliciesTool(model),
@@ -198,7 +198,7 @@ namespace Lormetra.ModelGuard.Mcp
             bool flag = policyDetail == null;
             if (flag)
             {
-                return ToolCallResult.Error("Unknown policy '" + arguments.PolicyId + "'. Valid ids: " + string.Join(", ", KnownPolicies.GetIds()) + ".");
+                return ToolCallResult.Error("Unknown policy '" + arguments.PolicyId + "'. Valid ids: " + string.Join(", ", PolicyIds.All) + ".");
             }
             // A detail without a policy carries only a reason, for example when rules are
             // unavailable.
@@ -208,7 +208,7 @@ namespace Lormetra.ModelGuard.Mcp
 
         private static string IdList()
         {
-            return "[" + string.Join(",", from id in KnownPolicies.GetIds()
+            return "[" + string.Join(",", from id in PolicyIds.All
                 select "\"" + id + "\"") + "]";
         }
     }

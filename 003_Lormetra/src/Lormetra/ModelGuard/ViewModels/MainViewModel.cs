@@ -14,7 +14,9 @@ using CommunityToolkit.Mvvm.Input;
 using App.Updates;
 using AccessPolicy;
 using Lormetra.ModelGuard.Core.Configuration;
+using Lormetra.ModelGuard.Core.Localization;
 using Lormetra.ModelGuard.Core.Logging;
+using EventLogEntry = Lormetra.ModelGuard.Core.Logging.EventLogEntry;
 using Lormetra.ModelGuard.Core.Policies;
 using Lormetra.Licensing;
 
@@ -31,7 +33,7 @@ namespace Lormetra.ModelGuard.ViewModels
         private static readonly Brush ProblemStatusBrush = CreateFrozenBrush("#FFC62828");
         private readonly ConfigurationService _configurationService;
         private readonly ConnectionService _connectionService;
-        private readonly AdministratorAuthorizer _authorizationService;
+        private readonly IAuthorizationService _authorizationService;
         private readonly ConfigurationApplier _connectionStateManager;
         private readonly IEventLog _eventLogService;
         private readonly ClientStateReader _terminalService;
@@ -95,8 +97,8 @@ namespace Lormetra.ModelGuard.ViewModels
         /// the state is not configured.
         /// </summary>
         public bool ShowConnectionWarning =>
-            _configurationService.GetConnectionState() is
-                ConfigurationState.CachedConfiguration or ConfigurationState.SafeMode;
+            _configurationService.State is
+                ConnectionState.CachedConfiguration or ConnectionState.SafeMode;
 
         /// <summary>
         /// The getter reads _localization.IsReady() directly.
@@ -111,8 +113,8 @@ namespace Lormetra.ModelGuard.ViewModels
                 if (value == IsRussianSelected)
                     return;
                 _localization.Apply(value
-                    ? Language.Russian
-                    : Language.English, true);
+                    ? UiLanguage.Russian
+                    : UiLanguage.English, true);
             }
         }
 
@@ -239,10 +241,10 @@ namespace Lormetra.ModelGuard.ViewModels
         /// Any state other than connected or cached, including safe mode and not configured, gets
         /// the problem colour.
         /// </summary>
-        public Brush OverviewConnectionStatusBrush => _configurationService.GetConnectionState() switch
+        public Brush OverviewConnectionStatusBrush => _configurationService.State switch
         {
-            ConfigurationState.Connected => ConnectedStatusBrush,
-            ConfigurationState.CachedConfiguration => CachedStatusBrush,
+            ConnectionState.Connected => ConnectedStatusBrush,
+            ConnectionState.CachedConfiguration => CachedStatusBrush,
             _ => ProblemStatusBrush
         };
         public string RulesIntro => T("Rules_Intro");
@@ -345,7 +347,7 @@ namespace Lormetra.ModelGuard.ViewModels
         /// </summary>
         private void OnLanguageChanged(object? sender, EventArgs e)
         {
-            PolicyContext.Localize(_policyModeOptions);
+            PolicyContext.ApplyDisplayNames(_policyModeOptions);
             foreach (var policy in Policies)
                 policy.RefreshLocalized();
 
@@ -368,7 +370,7 @@ namespace Lormetra.ModelGuard.ViewModels
         public MainViewModel(
             ConfigurationService configurationService,
             ConnectionService connectionService,
-            AdministratorAuthorizer authorizationService,
+            IAuthorizationService authorizationService,
             ConfigurationApplier connectionStateManager,
             IEventLog eventLogService,
             ClientStateReader terminalService,
@@ -390,7 +392,7 @@ namespace Lormetra.ModelGuard.ViewModels
             // can always be loaded and saved.
             _uiPreferencesStore = uiPreferencesStore ?? new UiPreferencesStore(null);
             _updateChecksEnabled = _uiPreferencesStore.LoadUpdateChecksEnabled();
-            _policyModeOptions = PolicyContext.BuildAll();
+            _policyModeOptions = PolicyContext.GetModeOptions();
             Policies = new ObservableCollection<PolicyEditorItem>();
             PolicyPresets = new ObservableCollection<PolicyPreset>();
             Administrators = new ObservableCollection<string>();
@@ -433,22 +435,22 @@ namespace Lormetra.ModelGuard.ViewModels
         /// </summary>
         private void Refresh()
         {
-            var state = _configurationService.RefreshState();
-            _connectionStateManager.UpdateFromSnapshot(state);
+            var state = ConnectionSnapshot.From(_configurationService.Load());
+            _connectionStateManager.Apply(state);
 
-            var document = _configurationService.Document;
+            var document = _configurationService.Current;
             // Without a loaded document nobody is treated as an administrator, so every admin-only
             // command and section is hidden or disabled.
             IsAdministrator = document is not null && _authorizationService.IsAdministrator(document.Administrators);
             // Editing is allowed only while connected. With a cached configuration or in safe mode
             // the data is shown but the edit commands stay disabled.
-            CanEditConfiguration = _configurationService.GetConnectionState() == ConfigurationState.Connected;
-            ConnectionStateText = _configurationService.GetConnectionState().ToString();
+            CanEditConfiguration = _configurationService.State == ConnectionState.Connected;
+            ConnectionStateText = _configurationService.State.ToString();
             RefreshLocalizedStateTexts();
 
-            ConfigurationRootPath = _configurationService.ConfigRootPath ?? string.Empty;
-            ConfigurationPath = _configurationService.CurrentConfigurationPath ?? string.Empty;
-            CurrentUserName = _authorizationService.GetCurrentUserName();
+            ConfigurationRootPath = _configurationService.ConfigurationRootPath ?? string.Empty;
+            ConfigurationPath = _configurationService.ConfigurationPath ?? string.Empty;
+            CurrentUserName = _authorizationService.CurrentUserName;
             PluginVersion = AddInApplication.GetPluginVersion();
             RevitVersion = Host.RevitVersion;
             ConfigurationId = document?.ConfigurationId ?? string.Empty;
@@ -457,8 +459,8 @@ namespace Lormetra.ModelGuard.ViewModels
             // stays empty when no document is loaded.
             LastUpdatedUtc = document?.UpdatedAtUtc.ToString("u") ?? string.Empty;
             // Either the cached configuration file or the marker file counts as a local cache.
-            HasLocalCache = File.Exists(CachePaths.GetCacheConfigurationPath())
-                            || File.Exists(CachePaths.GetCacheMarkerPath());
+            HasLocalCache = File.Exists(PathConstants.CachedSettingsFilePath)
+                            || File.Exists(PathConstants.LegacyCachedSettingsFilePath);
             AdministratorDisplay = IsAdministrator ? T("Common_Yes") : T("Common_No");
             LocalCacheDisplay = HasLocalCache ? T("Common_Yes") : T("Common_No");
             // Resets the connection path editor to the path currently in use, which discards any
@@ -478,7 +480,7 @@ namespace Lormetra.ModelGuard.ViewModels
             // than showing stale rules.
             Policies.Clear();
             if (document is not null)
-                foreach (var policy in document.Policies.OrderBy(p => p.PolicyId))
+                foreach (var policy in document.Policies.OrderBy(p => p.Id))
                     Policies.Add(new PolicyEditorItem(policy, _policyModeOptions));
 
             ReloadPolicyPresets(document);
@@ -500,8 +502,8 @@ namespace Lormetra.ModelGuard.ViewModels
             ApplyLogFilter();
 
             // A state error always wins over the ready text, including in the Log section.
-            if (state.ErrorMessage is not null)
-                StatusMessage = LocalizeMaybe(state.ErrorMessage) ?? state.ErrorMessage;
+            if (state.StatusText is not null)
+                StatusMessage = LocalizeMaybe(state.StatusText) ?? state.StatusText;
             else if (!string.Equals(SelectedSection, "Log", StringComparison.Ordinal))
                 StatusMessage = T("Status_Ready");
 
@@ -519,7 +521,7 @@ namespace Lormetra.ModelGuard.ViewModels
         /// <summary>
         /// Only named presets are listed, sorted by name ignoring case in the current culture.
         /// </summary>
-        private void ReloadPolicyPresets(AccessConfiguration? document)
+        private void ReloadPolicyPresets(ConfigurationDocument? document)
         {
             PolicyPresets.Clear();
             if (document?.PolicyPresets is not null)
@@ -557,8 +559,8 @@ namespace Lormetra.ModelGuard.ViewModels
 
             // In safe mode an administrator sees only Overview and Connection, so the connection
             // can still be repaired while the editing sections stay hidden.
-            var safeMode = _configurationService.GetConnectionState() == ConfigurationState.SafeMode;
-            var document = _configurationService.Document;
+            var safeMode = _configurationService.State == ConnectionState.SafeMode;
+            var document = _configurationService.Current;
 
             if (IsAdministrator)
             {
@@ -573,7 +575,7 @@ namespace Lormetra.ModelGuard.ViewModels
                 NavigationSections.Add(Nav("Connection", "Nav_Connection"));
             }
             else if (Core.AgentRead.RulesAccess.IsAvailable(
-                         _configurationService.GetConnectionState(),
+                         _configurationService.State,
                          document is not null))
             {
                 // Non-administrators get Rules right after Overview. At this point the list holds
@@ -618,7 +620,7 @@ namespace Lormetra.ModelGuard.ViewModels
 
         private void RefreshLocalizedStateTexts()
         {
-            var state = _configurationService.GetConnectionState();
+            var state = _configurationService.State;
             ConnectionStateDisplay = GetConnectionStateDisplay(state);
             ConnectionStateHint = GetConnectionStateHint(state);
             AdministratorDisplay = IsAdministrator ? T("Common_Yes") : T("Common_No");
@@ -767,20 +769,20 @@ namespace Lormetra.ModelGuard.ViewModels
             }
         }
 
-        private string GetConnectionStateDisplay(ConfigurationState state) => state switch
+        private string GetConnectionStateDisplay(ConnectionState state) => state switch
         {
-            ConfigurationState.Connected => T("ConnState_Connected"),
-            ConfigurationState.CachedConfiguration => T("ConnState_Cached"),
-            ConfigurationState.SafeMode => T("ConnState_SafeMode"),
-            ConfigurationState.NotConfigured => T("ConnState_NotConfigured"),
+            ConnectionState.Connected => T("ConnState_Connected"),
+            ConnectionState.CachedConfiguration => T("ConnState_Cached"),
+            ConnectionState.SafeMode => T("ConnState_SafeMode"),
+            ConnectionState.NotConfigured => T("ConnState_NotConfigured"),
             _ => state.ToString()
         };
 
-        private string GetConnectionStateHint(ConfigurationState state) => state switch
+        private string GetConnectionStateHint(ConnectionState state) => state switch
         {
-            ConfigurationState.CachedConfiguration => T("ConnHint_Cached"),
-            ConfigurationState.SafeMode => T("ConnHint_SafeMode"),
-            ConfigurationState.NotConfigured => T("ConnHint_NotConfigured"),
+            ConnectionState.CachedConfiguration => T("ConnHint_Cached"),
+            ConnectionState.SafeMode => T("ConnHint_SafeMode"),
+            ConnectionState.NotConfigured => T("ConnHint_NotConfigured"),
             _ => string.Empty
         };
 
@@ -788,21 +790,21 @@ namespace Lormetra.ModelGuard.ViewModels
         {
             // A missing document means there is nothing to save into, and the command does
             // nothing.
-            var document = _configurationService.Document;
+            var document = _configurationService.Current;
             if (document is null)
                 return;
 
             // Replaces the document's rules with the current editor contents in full, so rules
             // removed from the editor are removed from the document too.
             document.Policies = Policies.Select(p => p.ToSettings()).ToList();
-            document.UpdatedBy = _authorizationService.GetCurrentUserName();
-            var result = _configurationService.SaveConfiguration(document, document.Version);
-            if (result.Success)
+            document.UpdatedBy = _authorizationService.CurrentUserName;
+            var result = _configurationService.Save(document, document.Version);
+            if (result.IsSuccess)
                 LogAdminAction("ConfigurationSaved", T("LogDetails_PolicySettingsUpdated"));
 
             // The message is computed before Refresh and assigned after it. Refresh itself
             // overwrites StatusMessage with the ready text, the state error or the log count.
-            var message = result.Success ? T("Status_PoliciesSaved") : LocalizeMaybe(result.Error) ?? T("Status_UnableSavePolicies");
+            var message = result.IsSuccess ? T("Status_PoliciesSaved") : LocalizeMaybe(result.ErrorMessage) ?? T("Status_UnableSavePolicies");
             // Refresh rebuilds the editor from the saved document, so the editor shows what was
             // actually persisted.
             Refresh();
@@ -828,9 +830,9 @@ namespace Lormetra.ModelGuard.ViewModels
 
             // Applying a preset changes only the editor. Nothing is saved until the policies are
             // saved, and rules unknown to this build are filtered out first.
-            var materialized = ConfigurationFactory.FilterKnownPolicies(preset.Policies);
+            var materialized = DefaultConfigurationFactory.BuildPoliciesFromPreset(preset.Policies);
             Policies.Clear();
-            foreach (var policy in materialized.OrderBy(p => p.PolicyId))
+            foreach (var policy in materialized.OrderBy(p => p.Id))
                 Policies.Add(new PolicyEditorItem(policy, _policyModeOptions));
 
             OnPropertyChanged(nameof(HasPolicies));
@@ -840,7 +842,7 @@ namespace Lormetra.ModelGuard.ViewModels
 
         private void SavePolicyPresetAs()
         {
-            var document = _configurationService.Document;
+            var document = _configurationService.Current;
             if (document is null)
                 return;
 
@@ -887,31 +889,31 @@ namespace Lormetra.ModelGuard.ViewModels
             var materialized = Policies.Select(p => p.ToSettings()).ToList();
             // The preset gets cloned rules, so later edits in the editor never reach the stored
             // preset through shared instances.
-            var retained = materialized.Select(ConfigurationFactory.ClonePolicy).ToList();
+            var retained = materialized.Select(DefaultConfigurationFactory.ClonePolicy).ToList();
             document.PolicyPresets.Add(new PolicyPreset
             {
                 Name = name.Trim(),
                 Policies = retained
             });
 
-            document.UpdatedBy = _authorizationService.GetCurrentUserName();
+            document.UpdatedBy = _authorizationService.CurrentUserName;
             _preferredPresetName = name.Trim();
-            var result = _configurationService.SaveConfiguration(document, document.Version);
-            if (result.Success)
+            var result = _configurationService.Save(document, document.Version);
+            if (result.IsSuccess)
                 LogAdminAction("PolicyPresetSaved", $"{T("LogDetails_PolicyPresetSaved")} {name.Trim()}");
 
-            var message = result.Success ? T("Status_PresetSaved") : LocalizeMaybe(result.Error) ?? T("Status_UnableSavePreset");
+            var message = result.IsSuccess ? T("Status_PresetSaved") : LocalizeMaybe(result.ErrorMessage) ?? T("Status_UnableSavePreset");
             Refresh();
             // On success, puts back the editor contents captured before Refresh. On failure, the
             // editor keeps what Refresh loaded from the document.
-            if (result.Success)
+            if (result.IsSuccess)
                 RestorePolicyEditor(materialized);
             StatusMessage = message;
         }
 
         private void DeletePolicyPreset()
         {
-            var document = _configurationService.Document;
+            var document = _configurationService.Current;
             var selected = SelectedPolicyPreset;
             if (document is null || selected is null)
                 return;
@@ -937,27 +939,27 @@ namespace Lormetra.ModelGuard.ViewModels
             // the current unsaved editor state is captured first and restored after a successful
             // save.
             var materialized = Policies.Select(p => p.ToSettings()).ToList();
-            document.UpdatedBy = _authorizationService.GetCurrentUserName();
+            document.UpdatedBy = _authorizationService.CurrentUserName;
             // Clears the preferred name so the reload does not try to reselect the deleted preset.
             _preferredPresetName = null;
-            var result = _configurationService.SaveConfiguration(document, document.Version);
-            if (result.Success)
+            var result = _configurationService.Save(document, document.Version);
+            if (result.IsSuccess)
                 LogAdminAction("PolicyPresetDeleted", $"{T("LogDetails_PolicyPresetDeleted")} {selected.Name}");
 
-            var message = result.Success ? T("Status_PresetDeleted") : LocalizeMaybe(result.Error) ?? T("Status_UnableDeletePreset");
+            var message = result.IsSuccess ? T("Status_PresetDeleted") : LocalizeMaybe(result.ErrorMessage) ?? T("Status_UnableDeletePreset");
             Refresh();
-            if (result.Success)
+            if (result.IsSuccess)
                 RestorePolicyEditor(materialized);
             StatusMessage = message;
         }
 
         /// <summary>
-        /// Rebuilds the editor from the given rules in PolicyId order, the same order Refresh uses.
+        /// Rebuilds the editor from the given rules in Id order, the same order Refresh uses.
         /// </summary>
-        private void RestorePolicyEditor(IEnumerable<PolicyRule> policies)
+        private void RestorePolicyEditor(IEnumerable<PolicySettings> policies)
         {
             Policies.Clear();
-            foreach (var policy in policies.OrderBy(p => p.PolicyId))
+            foreach (var policy in policies.OrderBy(p => p.Id))
                 Policies.Add(new PolicyEditorItem(policy, _policyModeOptions));
 
             OnPropertyChanged(nameof(HasPolicies));
@@ -975,13 +977,13 @@ namespace Lormetra.ModelGuard.ViewModels
                 return;
             // Normalization happens before the duplicate check, so the check compares normalized
             // forms.
-            if (!AccountValidator.TryNormalize(NewAdministrator, out var account))
+            if (!AdministratorRules.TryNormalizeAccountName(NewAdministrator, out var account))
             {
                 StatusMessage = T("Status_InvalidAccountName");
                 return;
             }
 
-            var document = _configurationService.Document;
+            var document = _configurationService.Current;
             if (document is null)
                 return;
 
@@ -991,13 +993,13 @@ namespace Lormetra.ModelGuard.ViewModels
             if (!document.Administrators.Any(a => string.Equals(a, account, StringComparison.OrdinalIgnoreCase)))
             {
                 document.Administrators.Add(account);
-                document.UpdatedBy = _authorizationService.GetCurrentUserName();
-                var result = _configurationService.SaveConfiguration(document, document.Version);
-                if (result.Success)
+                document.UpdatedBy = _authorizationService.CurrentUserName;
+                var result = _configurationService.Save(document, document.Version);
+                if (result.IsSuccess)
                     LogAdminAction("AdministratorAdded", account);
-                statusMessage = result.Success
+                statusMessage = result.IsSuccess
                     ? T("Status_AdministratorAdded")
-                    : LocalizeMaybe(result.Error) ?? T("Status_UnableAddAdministrator");
+                    : LocalizeMaybe(result.ErrorMessage) ?? T("Status_UnableAddAdministrator");
             }
 
             // The inputs are cleared whether or not the account was new or the save succeeded.
@@ -1019,13 +1021,13 @@ namespace Lormetra.ModelGuard.ViewModels
             if (string.IsNullOrWhiteSpace(target))
                 return;
 
-            var document = _configurationService.Document;
+            var document = _configurationService.Current;
             if (document is null)
                 return;
 
             // This check runs before the confirmation dialog, so the user is never asked to
             // confirm a removal that would be refused.
-            if (!AccountValidator.CanRemove(document.Administrators, target))
+            if (!AdministratorRules.CanRemove(document.Administrators, target))
             {
                 StatusMessage = T("Status_CannotRemoveLastAdministrator");
                 return;
@@ -1042,14 +1044,14 @@ namespace Lormetra.ModelGuard.ViewModels
             // Removes every case-insensitive match, so entries that differ only in case are all
             // removed together.
             document.Administrators.RemoveAll(a => string.Equals(a, target, StringComparison.OrdinalIgnoreCase));
-            document.UpdatedBy = _authorizationService.GetCurrentUserName();
-            var result = _configurationService.SaveConfiguration(document, document.Version);
-            if (result.Success)
+            document.UpdatedBy = _authorizationService.CurrentUserName;
+            var result = _configurationService.Save(document, document.Version);
+            if (result.IsSuccess)
                 LogAdminAction("AdministratorRemoved", target);
 
-            var message = result.Success
+            var message = result.IsSuccess
                 ? T("Status_AdministratorRemoved")
-                : LocalizeMaybe(result.Error) ?? T("Status_UnableRemoveAdministrator");
+                : LocalizeMaybe(result.ErrorMessage) ?? T("Status_UnableRemoveAdministrator");
 
             NewAdministrator = string.Empty;
             SelectedAdministrator = string.Empty;
@@ -1066,20 +1068,20 @@ namespace Lormetra.ModelGuard.ViewModels
             if (string.IsNullOrWhiteSpace(NewConfigurationPath))
                 return;
 
-            if (!_configurationService.ValidateConfigurationPath(NewConfigurationPath, out var validationFailure))
+            if (!_configurationService.ValidateConfigurationFile(NewConfigurationPath, out var validationFailure))
             {
                 StatusMessage = LocalizeMaybe(validationFailure) ?? T("Status_InvalidConfigurationFile");
                 return;
             }
 
-            var configRoot = CachePaths.ResolveConfigurationDirectory(NewConfigurationPath);
+            var configRoot = PathConstants.GetConfigurationRootPath(NewConfigurationPath);
             if (configRoot is null)
             {
                 StatusMessage = T("Status_InvalidConfigurationFile");
                 return;
             }
 
-            if (!_configurationService.ValidateConfigRootPath(configRoot, out var rootFailure))
+            if (!_configurationService.TestRuntimeWriteAccess(configRoot, out var rootFailure))
             {
                 // Falls back to the raw root failure text, and then to the generic text only when
                 // there is no failure text at all.
@@ -1100,8 +1102,8 @@ namespace Lormetra.ModelGuard.ViewModels
 
             // Re-reads the state and pushes it to the applier before Refresh, so the Refresh that
             // follows already sees the new connection.
-            var state = _configurationService.RefreshState();
-            _connectionStateManager.UpdateFromSnapshot(state);
+            var state = ConnectionSnapshot.From(_configurationService.Load());
+            _connectionStateManager.Apply(state);
             // Logged after the state refresh, so the entry is written through the event log
             // configured for the new connection.
             LogAdminAction("ConnectionPathUpdated", NewConfigurationPath);
@@ -1143,7 +1145,7 @@ namespace Lormetra.ModelGuard.ViewModels
             if (string.IsNullOrWhiteSpace(folder))
                 return;
 
-            var settingsPath = CachePaths.GetSettingsPath(folder);
+            var settingsPath = PathConstants.GetSettingsFilePath(folder);
             if (!File.Exists(settingsPath))
             {
                 // The two extra arguments are file and folder names inserted into the localized
@@ -1222,7 +1224,7 @@ namespace Lormetra.ModelGuard.ViewModels
             // message set it afterwards.
             if (LogEntries.Count == 0)
             {
-                var logPath = _configurationService.GetLogPath();
+                var logPath = _configurationService.GetLogFilePath();
                 StatusMessage = string.IsNullOrWhiteSpace(logPath)
                     ? T("Status_LogNoEntriesUnconfigured")
                     : _localization.FormatText("Status_LogNoEntriesWithPath", logPath);
@@ -1242,13 +1244,13 @@ namespace Lormetra.ModelGuard.ViewModels
             // The search text is trimmed, so leading or trailing spaces typed into the box do not
             // prevent a match.
             var search = LogSearchText.Trim();
-            return B.CharSearch.Contains(entry.UserName, search, StringComparison.OrdinalIgnoreCase)
-                || B.CharSearch.Contains(entry.MachineName, search, StringComparison.OrdinalIgnoreCase)
-                || B.CharSearch.Contains(entry.PolicyId, search, StringComparison.OrdinalIgnoreCase)
-                || B.CharSearch.Contains(entry.PolicyMode, search, StringComparison.OrdinalIgnoreCase)
-                || B.CharSearch.Contains(entry.Result, search, StringComparison.OrdinalIgnoreCase)
-                || B.CharSearch.Contains(entry.Details, search, StringComparison.OrdinalIgnoreCase)
-                || B.CharSearch.Contains(entry.Justification, search, StringComparison.OrdinalIgnoreCase);
+            return (entry.UserName ?? string.Empty).Contains(search, StringComparison.OrdinalIgnoreCase)
+                || (entry.MachineName ?? string.Empty).Contains(search, StringComparison.OrdinalIgnoreCase)
+                || (entry.PolicyId ?? string.Empty).Contains(search, StringComparison.OrdinalIgnoreCase)
+                || (entry.PolicyMode ?? string.Empty).Contains(search, StringComparison.OrdinalIgnoreCase)
+                || (entry.Result ?? string.Empty).Contains(search, StringComparison.OrdinalIgnoreCase)
+                || (entry.Details ?? string.Empty).Contains(search, StringComparison.OrdinalIgnoreCase)
+                || (entry.Justification ?? string.Empty).Contains(search, StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
@@ -1259,7 +1261,7 @@ namespace Lormetra.ModelGuard.ViewModels
         {
             _eventLogService.Append(new EventLogEntry
             {
-                UserName = _authorizationService.GetCurrentUserName(),
+                UserName = _authorizationService.CurrentUserName,
                 PolicyId = "admin",
                 PolicyMode = "Admin",
                 Result = result,
@@ -1405,8 +1407,8 @@ namespace Lormetra.ModelGuard.ViewModels
             // A language chosen in the license window is applied to the whole add-in through the
             // shared provider.
             win.LanguageChanged += (_, isRu) => _localization.Apply(isRu
-                ? Language.Russian
-                : Language.English, true);
+                ? UiLanguage.Russian
+                : UiLanguage.English, true);
             win.ShowDialog();
             // The license may have changed in the dialog, so all license-bound properties are
             // re-raised after it closes.

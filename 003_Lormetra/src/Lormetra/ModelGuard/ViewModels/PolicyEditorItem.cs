@@ -9,6 +9,7 @@ using System.IO;
 using System.Windows.Media;
 using AccessPolicy;
 using App.Updates;
+using Lormetra.ModelGuard.Core.Localization;
 
 namespace Lormetra.ModelGuard.ViewModels
 {
@@ -29,12 +30,12 @@ namespace Lormetra.ModelGuard.ViewModels
         private int _minJustificationLength;
         private string _selectedApprovedPath;
 
-        public PolicyEditorItem(PolicyRule settings, IReadOnlyList<PolicyModeOption> modeOptions)
+        public PolicyEditorItem(PolicySettings settings, IReadOnlyList<PolicyModeOption> modeOptions)
         {
-            Id = settings.RuleId;
+            Id = settings.Id;
             _modeOptions = modeOptions;
-            _displayName = PolicyContext.GetDisplayName(settings.RuleId);
-            _description = PolicyContext.GetDescription(settings.RuleId);
+            _displayName = PolicyContext.Translate(settings.Id);
+            _description = PolicyContext.TranslateDirect(settings.Id);
             _mode = settings.Mode;
             // Throws when no option matches the rule's mode, so the options passed in must cover
             // every mode a stored rule can carry.
@@ -43,14 +44,14 @@ namespace Lormetra.ModelGuard.ViewModels
             // Copied so that edits never write into the source rule's dictionary; keys the editor
             // does not own are kept and passed through on save.
             Parameters = new Dictionary<string, object>(settings.Parameters);
-            _notificationMessage = settings.GetStringParam();
+            _notificationMessage = settings.GetNotificationMessage();
             // The toggle starts on only when a stored message has visible text.
             _useCustomNotification = !string.IsNullOrWhiteSpace(_notificationMessage);
-            _requireJustification = settings.GetBoolParam();
+            _requireJustification = settings.RequiresJustification();
             // The 10 is the fallback minimum length when the rule carries no value.
-            _minJustificationLength = settings.GetIntParam(10);
+            _minJustificationLength = settings.GetMinJustificationLength(10);
 
-            ApprovedPaths = new ObservableCollection<string>(settings.GetStringListParam("approvedPaths"));
+            ApprovedPaths = new ObservableCollection<string>(settings.GetStringList("approvedPaths"));
             AddApprovedPathCommand = new RelayCommand(AddApprovedPath);
             // Remove is enabled only while a non-blank path is selected.
             RemoveApprovedPathCommand = new RelayCommand(RemoveApprovedPath, () => !string.IsNullOrWhiteSpace(SelectedApprovedPath));
@@ -159,16 +160,16 @@ namespace Lormetra.ModelGuard.ViewModels
         }
 
         /// <summary>
-        /// Only Warn and StrictAllow offer a custom notification.
+        /// Only Justify and StrictBlock show a notification, so only they offer a custom one.
         /// </summary>
         public bool ShowCustomNotificationToggle =>
-            Mode == PolicyMode.Warn || Mode == PolicyMode.StrictAllow;
+            Mode == PolicyMode.Justify || Mode == PolicyMode.StrictBlock;
 
         public bool ShowNotificationMessage => ShowCustomNotificationToggle && UseCustomNotification;
         public bool ShowJustifyParameters => Mode == PolicyMode.Justify;
         public bool ShowMinJustificationLength => Mode == PolicyMode.Justify && RequireJustification;
 
-        public string ModeEffect => PolicyContext.GetModeEffect(Mode, RequireJustification);
+        public string ModeEffect => PolicyContext.Translate(Mode, RequireJustification);
 
         public Brush ModeIndicatorBrush
         {
@@ -192,15 +193,15 @@ namespace Lormetra.ModelGuard.ViewModels
         /// <summary>
         /// Frozen brushes can be shared by all rows and used from any thread.
         /// </summary>
-        private static readonly Brush AllowedBrush = CreateFrozenBrush(PolicyContext.GetModeColor(PolicyMode.Disabled));
-        private static readonly Brush JustifyBrush = CreateFrozenBrush(PolicyContext.GetModeColor(PolicyMode.Justify));
-        private static readonly Brush BlockedBrush = CreateFrozenBrush(PolicyContext.GetModeColor(PolicyMode.StrictBlock));
+        private static readonly Brush AllowedBrush = CreateFrozenBrush(PolicyContext.GetModeLabel(PolicyMode.Disabled));
+        private static readonly Brush JustifyBrush = CreateFrozenBrush(PolicyContext.GetModeLabel(PolicyMode.Justify));
+        private static readonly Brush BlockedBrush = CreateFrozenBrush(PolicyContext.GetModeLabel(PolicyMode.StrictBlock));
         private static readonly Brush FallbackBrush = CreateFrozenBrush("#FF555555");
 
         public void RefreshLocalized()
         {
-            _displayName = PolicyContext.GetDisplayName(Id);
-            _description = PolicyContext.GetDescription(Id);
+            _displayName = PolicyContext.Translate(Id);
+            _description = PolicyContext.TranslateDirect(Id);
             OnPropertyChanged(nameof(DisplayName));
             OnPropertyChanged(nameof(Description));
             // Effect text and mode-option strings depend on the language
@@ -214,7 +215,7 @@ namespace Lormetra.ModelGuard.ViewModels
         /// The three owned keys are always written, even when the current mode hides them; approved
         /// paths are written only for the approved-paths rule.
         /// </summary>
-        public PolicyRule ToSettings()
+        public PolicySettings ToSettings()
         {
             // A message is saved only while the toggle is on, and it is trimmed.
             var notification = UseCustomNotification ? (NotificationMessage ?? string.Empty).Trim() : string.Empty;
@@ -226,7 +227,7 @@ namespace Lormetra.ModelGuard.ViewModels
             };
             if (ShowApprovedPathsEditor)
                 parameters["approvedPaths"] = ApprovedPaths.ToList();
-            return new PolicyRule { RuleId = Id, Mode = Mode, Parameters = parameters };
+            return new PolicySettings { Id = Id, Mode = Mode, Parameters = parameters };
         }
 
         private void AddApprovedPath()
@@ -253,8 +254,8 @@ namespace Lormetra.ModelGuard.ViewModels
         {
             // Lookup order: current context, then the primary table, then the key itself, so a
             // label is never null.
-            return PolicyContext.Current?.GetString(key)
-                   ?? (StringTables.PrimaryTable().TryGetValue(key, out var s) ? s : key);
+            return PolicyContext.CustomTranslator?.Localize(key)
+                   ?? (UiStringCatalog.English.TryGetValue(key, out var s) ? s : key);
         }
 
         private static Brush CreateFrozenBrush(string hex)

@@ -38,7 +38,7 @@ public static class AgentActions
     {
         // Returns the id as spelled in KnownPolicies, so callers can compare it exactly
         // afterwards.
-        return KnownPolicies.GetAll().FirstOrDefault(id =>
+        return PolicyIds.All.FirstOrDefault(id =>
             string.Equals(id, policyId?.Trim(), StringComparison.OrdinalIgnoreCase));
     }
 }

@@ -51,15 +51,15 @@ public sealed class PolicySnapshot
 public static class PolicyEnforcement
 {
     /// <summary>Returns true when predictions may claim enforcement posture.</summary>
-    public static bool IsActive(bool licensed, ConfigurationState state)
-        => licensed && state != ConfigurationState.NotConnected && state != ConfigurationState.SafeMode;
+    public static bool IsActive(bool licensed, ConnectionState state)
+        => licensed && state != ConnectionState.NotConfigured && state != ConnectionState.SafeMode;
 
     /// <summary>
     /// A user-facing sentence explaining why policies are not enforced, or null when enforcement is active.
     /// Distinguishes the causes the license page can show: unlicensed, not connected (no configuration yet —
     /// usually before the first refresh), and safe mode (configuration cache missing).
     /// </summary>
-    public static string? InactiveReason(bool licensed, ConfigurationState state)
+    public static string? InactiveReason(bool licensed, ConnectionState state)
     {
         // Returns null when enforced, so callers can use a non-null result as the signal to show a
         // reason.
@@ -73,7 +73,7 @@ public static class PolicyEnforcement
 
         // Here the license is active and IsActive was false, so the state is NotConnected or
         // SafeMode; anything but SafeMode is therefore NotConnected.
-        if (state != ConfigurationState.SafeMode)
+        if (state != ConnectionState.SafeMode)
             return "This computer is not connected to a ModelGuard configuration yet, so policies are not enforced.";
 
         // Only SafeMode with an active license reaches this message.
@@ -86,12 +86,12 @@ public static class PolicyEnforcement
 public static class RulesAccess
 {
     /// <summary>True when the rules tool may be offered: a configuration is loaded and not safe mode.</summary>
-    public static bool IsAvailable(ConfigurationState state, bool hasConfiguration)
-        => hasConfiguration && state != ConfigurationState.SafeMode;
+    public static bool IsAvailable(ConnectionState state, bool hasConfiguration)
+        => hasConfiguration && state != ConnectionState.SafeMode;
 
     /// <summary>A user-facing reason when rules are unavailable (no configuration, or safe mode).</summary>
-    public static string UnavailableReason(ConfigurationState state)
-        => state == ConfigurationState.SafeMode
+    public static string UnavailableReason(ConnectionState state)
+        => state == ConnectionState.SafeMode
             ? "Rules are hidden in safe mode: the configuration cannot be loaded."
             : "No configuration is loaded: this computer is not connected to a ModelGuard configuration yet.";
 }

@@ -6,6 +6,9 @@ namespace Lormetra.ModelGuard.Core.AgentRead;
 /// </summary>
 public interface IModelGuardReadModel
 {
+    /// <summary>The licence state the tools are gated on.</summary>
+    LicenseInfo GetLicense();
+
     /// <summary>Connection state, license state, configuration metadata, plugin and Revit version.</summary>
     StatusResult GetStatus();
 

@@ -1,7 +1,7 @@
 using System.Globalization;
 using AccessPolicy;
 using Lormetra.ModelGuard.Core.Configuration;
-using Lormetra.ModelGuard.Core.Policy;
+
 
 namespace Lormetra.ModelGuard.Core.AgentRead;
 
@@ -42,7 +42,7 @@ public sealed class ModelGuardReadModel : IModelGuardReadModel
     {
         // Reads state, configuration and licence once so the whole result reflects one snapshot of
         // the source.
-        ConfigurationState state = source.State;
+        ConnectionState state = source.State;
         ConfigurationSnapshot? configuration = source.Configuration;
         LicenseInfo license = source.License;
 
@@ -65,7 +65,7 @@ public sealed class ModelGuardReadModel : IModelGuardReadModel
 
     public RulesResult GetRules()
     {
-        ConfigurationState state = source.State;
+        ConnectionState state = source.State;
         ConfigurationSnapshot? configuration = source.Configuration;
 
         if (!RulesAccess.IsAvailable(state, configuration is not null))
@@ -91,7 +91,7 @@ public sealed class ModelGuardReadModel : IModelGuardReadModel
             return null;
         }
 
-        ConfigurationState state = source.State;
+        ConnectionState state = source.State;
         ConfigurationSnapshot? configuration = source.Configuration;
         if (!RulesAccess.IsAvailable(state, configuration is not null))
         {
@@ -132,7 +132,7 @@ public sealed class ModelGuardReadModel : IModelGuardReadModel
             return null;
         }
 
-        ConfigurationState state = source.State;
+        ConnectionState state = source.State;
         ConfigurationSnapshot? configuration = source.Configuration;
         var licensed = source.License.Licensed;
 
@@ -252,15 +252,15 @@ public sealed class ModelGuardReadModel : IModelGuardReadModel
             : Array.Empty<string>();
     }
 
-    private static string Meaning(ConfigurationState state)
+    private static string Meaning(ConnectionState state)
     {
         return state switch
         {
-            ConfigurationState.Connected =>
+            ConnectionState.Connected =>
                 "Connected to the shared configuration; policies come from the network copy.",
-            ConfigurationState.CachedConfiguration =>
+            ConnectionState.CachedConfiguration =>
                 "The shared configuration is unavailable; ModelGuard uses the last successfully loaded local copy. Policies are still enforced.",
-            ConfigurationState.SafeMode =>
+            ConnectionState.SafeMode =>
                 "Safe mode: the configuration cannot be loaded and there is no local copy. Policies are not enforced.",
             _ =>
                 "This computer is not connected to a configuration yet. Policies are not enforced.",

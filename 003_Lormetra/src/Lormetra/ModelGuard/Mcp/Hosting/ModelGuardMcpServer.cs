@@ -29,7 +29,7 @@ namespace Lormetra.ModelGuard.Mcp.Hosting
                 LicenseManager licensing = Host.GetService<LicenseManager>();
                 // The license is read through a delegate, so each tool call sees the current state
                 // instead of the state at startup.
-                ModelGuardReadModel model = new ModelGuardReadModel(new ModelGuardReadSource(Host.GetService<ConfigurationService>(), Host.GetService<AdministratorAuthorizer>(), () => ModelGuardMcpServer.ToLicenseInfo(licensing.State), AddInApplication.GetPluginVersion(), Host.RevitVersion));
+                ModelGuardReadModel model = new ModelGuardReadModel(new ModelGuardReadSource(Host.GetService<ConfigurationService>(), Host.GetService<IAuthorizationService>(), () => ModelGuardMcpServer.ToLicenseInfo(licensing.State), AddInApplication.GetPluginVersion(), Host.RevitVersion));
                 // Register throws before Start if any tool fails verification, so the server never
                 // runs with a refused tool.
                 ModelGuardTools.Register(mcpHost, model);

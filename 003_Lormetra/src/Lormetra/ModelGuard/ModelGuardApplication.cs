@@ -1,0 +1,108 @@
+using System;
+using System.IO;
+using App.Updates;
+using Lormetra.Mcp.Hosting;
+using Lormetra.Mcp.Revit;
+using Lormetra.ModelGuard.Commands;
+using Lormetra.ModelGuard.Mcp.Hosting;
+using Nice3point.Revit.Extensions.UI;
+using Nice3point.Revit.Toolkit.External;
+
+namespace Lormetra.ModelGuard;
+
+/// <summary>
+///     Application entry point: services, the failure definitions, the ribbon (status button that
+///     opens the hub, agent mode), configuration and policy guards, and the AI agent server.
+/// </summary>
+public class ModelGuardApplication : ExternalApplication
+{
+    private const string AppStoreMarkerFileName = "Lormetra.ModelGuard.appstore";
+
+    /// <summary>Revit agent mode controller.</summary>
+    internal static AgentModeController? AgentMode { get; private set; }
+
+    /// <summary>True when this is an App Store build (marker file present); update checks are then skipped.</summary>
+    internal static bool IsAppStorePackage { get; private set; }
+
+    private AddInApplication? _addIn;
+    private McpHost? _mcpHost;
+
+    public override void OnStartup()
+    {
+        Host.Start(Application.ControlledApplication.VersionNumber);
+        IsAppStorePackage = IsAppStoreBuild();
+
+        // The host accepts failure definitions only while add-ins start.
+        LevelGridDeletionUpdater.RegisterFailureDefinition();
+        LinkedElementUpdater.RegisterFailureDefinition();
+
+        if (!IsAppStorePackage) AddAgentModeButton();
+        CreateRibbon();
+
+        // Each part is started on its own: a failure is logged and the parts already started keep
+        // working.
+        try
+        {
+            _addIn = Host.GetService<AddInApplication>();
+            _addIn.Start(Application);
+            _addIn.SubscribeIdling(Application);
+        }
+        catch (Exception ex)
+        {
+            ErrorReporter.GetLogger().Error(ex, "ModelGuard policies could not start");
+        }
+
+        if (!IsAppStorePackage) _mcpHost = ModelGuardMcpServer.Start(Application);
+    }
+
+    public override void OnShutdown()
+    {
+        _mcpHost?.Stop();
+        _addIn?.Stop();
+        Host.GetService<ConnectionStatusButton>().Release();
+        AgentMode?.Dispose();
+        AgentMode = null;
+    }
+
+    private void AddAgentModeButton()
+    {
+        AgentMode = McpRevitHost.AddAgentModeButton(
+            Application,
+            new AgentModeOptions("modelguard", typeof(AgentModeCommand), typeof(AgentModeAvailability))
+            {
+                TabName = "Lormetra",
+                SettingsCommandType = typeof(AgentModeSettingsCommand),
+                AdapterLocations = AiAgentSetup.DevelopmentAdapterLocations(),
+            });
+    }
+
+    private void CreateRibbon()
+    {
+        var panel = IsAppStorePackage
+            ? Application.CreatePanel("Lormetra.ModelGuard")
+            : Application.CreatePanel("ModelGuard", "Lormetra");
+        var button = panel.AddPushButton<OpenHubCommand>("Model\nGuard");
+        try
+        {
+            // Icons and tooltip follow the configuration state from here on.
+            Host.GetService<ConnectionStatusButton>().Initialize(button, Application);
+        }
+        catch (Exception ex)
+        {
+            ErrorReporter.GetLogger().Error(ex, "ModelGuard status button could not show its state");
+        }
+    }
+
+    private static bool IsAppStoreBuild()
+    {
+        try
+        {
+            var dir = Path.GetDirectoryName(typeof(ModelGuardApplication).Assembly.Location);
+            return !string.IsNullOrEmpty(dir) && File.Exists(Path.Combine(dir!, AppStoreMarkerFileName));
+        }
+        catch
+        {
+            return false;
+        }
+    }
+}
