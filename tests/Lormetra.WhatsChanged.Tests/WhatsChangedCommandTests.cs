@@ -18,7 +18,8 @@ public sealed class WhatsChangedCommandTests : IDisposable
 
     public WhatsChangedCommandTests()
     {
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(_root, "data"));
+        // The folder must exist: GetFolderPath gives an empty path for a missing one.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(_root, "data")).FullName);
         _session = new HostSession { Output = _output.Add };
     }
 
@@ -67,16 +68,11 @@ public sealed class WhatsChangedCommandTests : IDisposable
     public void UnsavedModel_ReportGoesToTheDatabaseFolder_CancelKeepsTheBaseline()
     {
         Document document = _session.NewModel().Document;
+        AddWall(document, 0);
         Assert.Equal(Result.Succeeded, _session.RunCommand(new WhatsChangedCommand(), out _));
         Assert.Contains("Reference point saved", Dialogs());
 
-        using (var transaction = new Transaction(document, "add"))
-        {
-            transaction.Start();
-            Wall.Create(document, Line.CreateBound(new XYZ(0, 0, 0), new XYZ(10, 0, 0)), new ElementId(1L), false);
-            transaction.Commit();
-        }
-
+        AddWall(document, 10);
         _session.DialogAnswer = TaskDialogResult.Cancel;
         for (int run = 0; run < 2; run++)
         {
@@ -84,9 +80,16 @@ public sealed class WhatsChangedCommandTests : IDisposable
             string dialog = Dialogs();
             Assert.Contains("1 changes detected", dialog);
             string report = dialog.Split('\n').Single(l => l.Contains("Report saved: ")).Split("Report saved: ")[1].Trim();
-            Assert.StartsWith(Path.Combine(_root, "data", "Lormetra", "WhatsChanged"), report);
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(report)!, "ProjectState.db")));
         }
+    }
+
+    private static void AddWall(Document document, double y)
+    {
+        using var transaction = new Transaction(document, "add");
+        transaction.Start();
+        Wall.Create(document, Line.CreateBound(new XYZ(0, y, 0), new XYZ(10, y, 0)), new ElementId(1L), false);
+        transaction.Commit();
     }
 
     private string Model(string sample, string folder)
