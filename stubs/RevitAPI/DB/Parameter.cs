@@ -93,7 +93,7 @@ public class Parameter
 
     public string? AsString() => Raw is JsonValue v && StorageType == StorageType.String ? v.ToString() : null;
 
-    public int AsInteger() => Raw is JsonValue v ? (v.TryGetValue<bool>(out var b) ? (b ? 1 : 0) : (int)v.GetValue<double>()) : 0;
+    public int AsInteger() => Raw is JsonValue v ? (v.TryGetValue<bool>(out var b) ? (b ? 1 : 0) : v.TryGetValue<int>(out var i) ? i : (int)v.GetValue<double>()) : 0;
 
     public double AsDouble() => Raw is JsonValue v && v.TryGetValue<double>(out var d) ? d : 0;
 
