@@ -43,7 +43,7 @@ public sealed class WhatsChangedCommandTests : IDisposable
         string dialog = Dialogs();
         Assert.Contains("3 changes detected", dialog);
         Assert.Contains("1 added, 1 modified, 1 deleted", dialog);
-        string report = dialog.Split('\n').Single(l => l.Contains("Report saved: ")).Split("Report saved: ")[1].Trim();
+        string report = ReportPath(dialog);
         using (var pdf = PdfDocument.Open(report))
         {
             string text = string.Join(" ", pdf.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
@@ -79,9 +79,26 @@ public sealed class WhatsChangedCommandTests : IDisposable
             Assert.Equal(Result.Succeeded, _session.RunCommand(new WhatsChangedCommand(), out _));
             string dialog = Dialogs();
             Assert.Contains("1 changes detected", dialog);
-            string report = dialog.Split('\n').Single(l => l.Contains("Report saved: ")).Split("Report saved: ")[1].Trim();
+            string report = ReportPath(dialog);
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(report)!, "ProjectState.db")));
         }
+    }
+
+    [Fact]
+    public void WorksharedModelWithClosedWorkset_WarnsThatTheListMayBeIncomplete()
+    {
+        string path = Path.Combine(_root, "shared.json");
+        File.WriteAllText(path, """
+            {"isWorkshared": true, "centralPath": "//server/central.json",
+             "worksets": [{"id": 1, "name": "Shared Levels"}, {"id": 2, "name": "Furniture", "isOpen": false}],
+             "elements": [{"id": 1, "class": "Level", "name": "Level 1"},
+                          {"id": 20, "class": "Wall", "category": "OST_Walls", "level": 1, "workset": 1}]}
+            """);
+        Assert.Equal(Result.Succeeded, Run(path));
+        string dialog = Dialogs();
+        Assert.Contains("Reference point saved", dialog);
+        Assert.Contains("Not all worksets are open", dialog);
+        Assert.Contains("Closed: Furniture.", dialog);
     }
 
     private static void AddWall(Document document, double y)
@@ -105,6 +122,9 @@ public sealed class WhatsChangedCommandTests : IDisposable
         _session.OpenModel(modelPath);
         return _session.RunCommand(new WhatsChangedCommand(), out _);
     }
+
+    private static string ReportPath(string dialog) =>
+        dialog.Split('\n').Single(l => l.Contains("Report saved: ")).Split("Report saved: ")[1].Trim();
 
     /// <summary>The dialog texts printed since the last call.</summary>
     private string Dialogs()
