@@ -18,6 +18,13 @@ internal sealed record PluginMcpSettings
 /// </summary>
 internal sealed record McpSettings
 {
+    /// <summary>
+    /// Declared before <see cref="Default"/>: static initializers run in order, and the default
+    /// settings take this map.
+    /// </summary>
+    private static readonly IReadOnlyDictionary<string, PluginMcpSettings> EmptyPlugins =
+        new Dictionary<string, PluginMcpSettings>(StringComparer.OrdinalIgnoreCase);
+
     /// <summary>The default settings.</summary>
     public static McpSettings Default { get; } = new();
 
@@ -38,9 +45,6 @@ internal sealed record McpSettings
 
     /// <summary>Default History retention, days.</summary>
     public const int DefaultHistoryRetentionDays = 7;
-
-    private static readonly IReadOnlyDictionary<string, PluginMcpSettings> EmptyPlugins =
-        new Dictionary<string, PluginMcpSettings>(StringComparer.OrdinalIgnoreCase);
 
     /// <summary>Whether data-use notifications appear at all.</summary>
     public McpToastMode ToastMode { get; init; } = McpToastMode.Default;
