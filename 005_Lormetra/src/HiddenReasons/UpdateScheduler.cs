@@ -126,6 +126,12 @@ internal sealed class UpdateScheduler : IDisposable
     }
 
     /// <summary>
+    /// The setting that points the checks at another manifest address (https, or http on this
+    /// machine); unset, the Updater asks the vendor's host.
+    /// </summary>
+    internal const string ManifestUrlVariable = "LORMETRA_UPDATE_MANIFEST_URL";
+
+    /// <summary>
     /// Enabled is always true; turning checks off is handled before this point, in RunCheck.
     /// </summary>
     private UpdateCheckOptions Options(
@@ -136,5 +142,6 @@ internal sealed class UpdateScheduler : IDisposable
             RevitVersion = revitVersion,
             Force = force,
             Enabled = true,
+            ManifestUrl = System.Environment.GetEnvironmentVariable(ManifestUrlVariable),
         };
 }
