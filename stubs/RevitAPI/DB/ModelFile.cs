@@ -2,6 +2,7 @@
 // takes the place of the host's model files. The format is the stand-in's own:
 //
 // {
+//   "_about": "...",                   ignored (a note on what the file is)
 //   "title": "Sample",                 document title (else the file name)
 //   "isWorkshared": false, "isReadOnly": false,
 //   "activeView": 200,                 id of the view active when the model opens
