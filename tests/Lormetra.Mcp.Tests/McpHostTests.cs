@@ -236,6 +236,30 @@ public sealed class McpHostTests : IClassFixture<McpHostFixture>
     }
 
     [Fact]
+    public void RevitChange_rolls_a_dry_run_back_and_keeps_a_real_one()
+    {
+        // A session of its own, so the shared model keeps its wall.
+        var path = Path.Combine(_fixture.Folder, "change.json");
+        File.Copy(Path.Combine(_fixture.Folder, "model.json"), path);
+        var document = new HostSession { Output = _ => { } }.OpenModel(path).Document;
+        var wall = new ElementId(100L);
+        int Delete()
+        {
+            using var transaction = new Transaction(document, "Delete wall");
+            transaction.Start();
+            int deleted = document.Delete(wall).Count;
+            transaction.Commit();
+            return deleted;
+        }
+
+        Assert.Equal(1, RevitChange.Run(document, "Dry run", dryRun: true, Delete));
+        Assert.NotNull(document.GetElement(wall));
+
+        Assert.Equal(1, RevitChange.Run(document, "Delete wall", dryRun: false, Delete));
+        Assert.Null(document.GetElement(wall));
+    }
+
+    [Fact]
     public void A_line_over_16_MiB_is_refused_and_the_connection_stays_open()
     {
         using var client = PipeClient.Hello(_fixture.Host.PipeName);
