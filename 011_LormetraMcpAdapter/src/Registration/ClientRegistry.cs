@@ -65,7 +65,7 @@ internal sealed class ClientRegistry
         }
 
         var servers = config["mcpServers"] as JsonObject;
-        var registered = (servers?[ServerName] as JsonObject)?["command"]?.GetValue<string>();
+        var registered = (servers?[ServerName] as JsonObject)?["command"] is JsonValue entry && entry.TryGetValue<string>(out var text) ? text : null;
         var state = State(registered);
         var changed = false;
         if (command == RegistrationCommand.Register && state != RegistrationState.Registered)

@@ -67,7 +67,15 @@ internal sealed class ToolRouter
         if (endpoint is not null) return (endpoint.Info.ProcessId, endpoint.Info.PluginId);
         if (requested is { } wanted) return ((int)wanted, "lormetra");
         var processes = plugins.Select(p => p.Info.ProcessId).Distinct().ToArray();
-        return (processes.Length == 0 ? null : RevitSelector.Select(processes, null, _order).ProcessId, "lormetra");
+        try
+        {
+            return (processes.Length == 0 ? null : RevitSelector.Select(processes, null, _order).ProcessId, "lormetra");
+        }
+        catch (Exception error) when (error is not OperationCanceledException)
+        {
+            // Only the feed's label is lost; the call itself goes on.
+            return (null, "lormetra");
+        }
     }
 
     private (IPluginEndpoint? Endpoint, string? Error) Choose(IReadOnlyList<IPluginEndpoint> plugins, IReadOnlySet<string> knownTools,
@@ -87,7 +95,16 @@ internal sealed class ToolRouter
                 ? $"Revit {wanted.ToString(CultureInfo.InvariantCulture)} has no Lormetra plugin with the tool {name}; it is served by Revit {string.Join(", ", processes)}."
                 : RevitSelector.NoSuchInstance(wanted, plugins.Select(p => p.Info.ProcessId).Distinct().ToArray()));
         }
-        var processId = RevitSelector.Select(processes, requested, _order).ProcessId;
+        int? processId;
+        try
+        {
+            processId = RevitSelector.Select(processes, requested, _order).ProcessId;
+        }
+        catch (Exception error) when (error is not OperationCanceledException)
+        {
+            // The window order is an operating-system service; where it fails the client must choose.
+            return (null, $"Revit {string.Join(", ", processes.Order())} all serve {name}, and which of them was active last could not be told ({error.Message}). Pass revitProcessId from lormetra_list_revit_instances.");
+        }
         // The shared lormetra_* tools are served by every plugin of a Revit: the newest library answers.
         var endpoint = serving.Where(p => p.Info.ProcessId == processId)
             .OrderByDescending(p => ToolAggregator.ParseVersion(p.Info.LormetraMcpVersion)).First();
