@@ -7,7 +7,7 @@ using System.Text.Json;
 
 namespace DirectShapeImages
 {
-    public sealed class UserSettingsStore : Model.ISettingsProvider
+    public sealed class UserSettingsStore : Lormetra.Segments.Core.Abstractions.IUserSettingsStore
     {
         private readonly string _settingsPath;
 
@@ -63,7 +63,7 @@ namespace DirectShapeImages
             WriteIndented = true
         };
 
-        public UserSettings GetSettings()
+        public UserSettings Load()
         {
             if (!File.Exists(_settingsPath))
                 return new UserSettings();
@@ -87,7 +87,7 @@ namespace DirectShapeImages
             }
         }
 
-        public void SetSettings(UserSettings settings)
+        public void Save(UserSettings settings)
         {
             try
             {
@@ -97,7 +97,7 @@ namespace DirectShapeImages
 
                 string json = JsonSerializer.Serialize(settings, JsonOptions);
                 // The whole file is rewritten on every save; a failure part-way can leave a
-                // truncated file, which GetSettings then reads as defaults.
+                // truncated file, which Load then reads as defaults.
                 File.WriteAllText(_settingsPath, json);
             }
             catch

@@ -221,19 +221,19 @@ public sealed class EnglishPluginStrings : IPluginStrings
 
     /// <inheritdoc />
     public string TypeEditScopeHint(int count) =>
-        TypeEditScopeHint(Core.Abstractions.TypeEditNotificationKind.AllInstancesOfType, count);
+        TypeEditScopeHint(Core.Abstractions.TypeEditNotificationKind.AllInstances, count);
 
     /// <inheritdoc />
     public string TypeEditScopeHint(Core.Abstractions.TypeEditNotificationKind kind, int count) =>
         kind switch
         {
-            Core.Abstractions.TypeEditNotificationKind.SelectedInstance =>
+            Core.Abstractions.TypeEditNotificationKind.SingleInstance =>
                 "Length and color apply to the selected segment.",
-            Core.Abstractions.TypeEditNotificationKind.SelectedInstances =>
+            Core.Abstractions.TypeEditNotificationKind.LengthGroup =>
                 count > 0
                     ? $"Length and color apply to the selected segments (currently: {count})."
                     : "Length and color apply to the selected segments.",
-            Core.Abstractions.TypeEditNotificationKind.UniqueParentLengthAndRal =>
+            Core.Abstractions.TypeEditNotificationKind.DefaultOnly =>
                 "Length and color on the parent row apply only to new segments. To change existing ones, select a nested variant or a segment in the model.",
             _ =>
                 count > 0
@@ -661,7 +661,7 @@ public sealed class EnglishPluginStrings : IPluginStrings
 
     /// <inheritdoc />
     public string ConfirmTypeEditAffectsElements(string mark, int count) =>
-        ConfirmTypeEditAffectsElements(mark, Core.Abstractions.TypeEditNotificationKind.AllInstancesOfType, count);
+        ConfirmTypeEditAffectsElements(mark, Core.Abstractions.TypeEditNotificationKind.AllInstances, count);
 
     /// <inheritdoc />
     public string ConfirmTypeEditAffectsElements(
@@ -670,11 +670,11 @@ public sealed class EnglishPluginStrings : IPluginStrings
         int count) =>
         kind switch
         {
-            Core.Abstractions.TypeEditNotificationKind.SelectedInstance =>
+            Core.Abstractions.TypeEditNotificationKind.SingleInstance =>
                 $"Save changes to type '{mark}'? The selected segment will be updated.",
-            Core.Abstractions.TypeEditNotificationKind.SelectedInstances =>
+            Core.Abstractions.TypeEditNotificationKind.LengthGroup =>
                 $"Save changes to type '{mark}'? The selected segments will be updated ({count}).",
-            Core.Abstractions.TypeEditNotificationKind.UniqueParentLengthAndRal =>
+            Core.Abstractions.TypeEditNotificationKind.DefaultOnly =>
                 $"Save changes to type '{mark}'? Length and color apply only to new segments; existing plates will not change. " +
                 "To change existing ones, select a nested variant or a segment in the model.",
             _ =>
@@ -902,13 +902,13 @@ public sealed class EnglishPluginStrings : IPluginStrings
     public string GetSnapKindLabel(Core.Abstractions.SnapAnchorKind kind) =>
         kind switch
         {
-            Core.Abstractions.SnapAnchorKind.SegmentEndA => "segment end",
-            Core.Abstractions.SnapAnchorKind.SegmentEndB => "segment end",
-            Core.Abstractions.SnapAnchorKind.ButtEndA => "butt end",
-            Core.Abstractions.SnapAnchorKind.ButtEndB => "butt end",
-            Core.Abstractions.SnapAnchorKind.JunctionA => "T-joint",
-            Core.Abstractions.SnapAnchorKind.JunctionB => "T-joint",
-            Core.Abstractions.SnapAnchorKind.Corner => "panel corner",
+            Core.Abstractions.SnapAnchorKind.Start => "segment end",
+            Core.Abstractions.SnapAnchorKind.End => "segment end",
+            Core.Abstractions.SnapAnchorKind.SideWidthStart => "butt end",
+            Core.Abstractions.SnapAnchorKind.SideWidthEnd => "butt end",
+            Core.Abstractions.SnapAnchorKind.SideLengthStart => "T-joint",
+            Core.Abstractions.SnapAnchorKind.SideLengthEnd => "T-joint",
+            Core.Abstractions.SnapAnchorKind.HostFaceCorner => "panel corner",
             _ => kind.ToString()
         };
 

@@ -103,21 +103,21 @@ public sealed class RussianPluginStrings : IPluginStrings
     /// without the count.
     /// </summary>
     public string TypeEditScopeHint(int count) =>
-        TypeEditScopeHint(TypeEditNotificationKind.Type, count);
+        TypeEditScopeHint(TypeEditNotificationKind.AllInstances, count);
 
     /// <summary>
-    /// The default arm covers TypeEditNotificationKind.Type and any other value. For the two
+    /// The default arm covers TypeEditNotificationKind.AllInstances and any other value. For the two
     /// count-bearing texts, the number is shown only when count &gt; 0; otherwise the sentence has
     /// no parenthesis.
     /// </summary>
     public string TypeEditScopeHint(TypeEditNotificationKind kind, int count) =>
         kind switch
         {
-            TypeEditNotificationKind.Instance => "Длина и цвет применятся к выбранному сегменту.",
-            TypeEditNotificationKind.SelectedInstances => count > 0
+            TypeEditNotificationKind.SingleInstance => "Длина и цвет применятся к выбранному сегменту.",
+            TypeEditNotificationKind.LengthGroup => count > 0
                 ? $"Длина и цвет применятся к выбранным сегментам (сейчас: {count})."
                 : "Длина и цвет применятся к выбранным сегментам.",
-            TypeEditNotificationKind.NewInstances => "Длина и цвет на родительской строке — только для новых сегментов. Чтобы изменить существующие, выберите вложенный вариант или сегмент в модели.",
+            TypeEditNotificationKind.DefaultOnly => "Длина и цвет на родительской строке — только для новых сегментов. Чтобы изменить существующие, выберите вложенный вариант или сегмент в модели.",
             _ => count > 0
                 ? $"Изменения применятся ко всем сегментам этого типа (сейчас: {count})."
                 : "Изменения применятся ко всем сегментам этого типа.",
@@ -335,7 +335,7 @@ public sealed class RussianPluginStrings : IPluginStrings
     /// segments of the type with the given count.
     /// </summary>
     public string ConfirmTypeEditAffectsElements(string mark, int count) =>
-        ConfirmTypeEditAffectsElements(mark, TypeEditNotificationKind.Type, count);
+        ConfirmTypeEditAffectsElements(mark, TypeEditNotificationKind.AllInstances, count);
 
     /// <summary>
     /// The default arm handles Type and any unlisted kind. Instance and NewInstances ignore count,
@@ -344,9 +344,9 @@ public sealed class RussianPluginStrings : IPluginStrings
     public string ConfirmTypeEditAffectsElements(string mark, TypeEditNotificationKind kind, int count) =>
         kind switch
         {
-            TypeEditNotificationKind.Instance => $"Сохранить изменения типа '{mark}'? Будет обновлён выбранный сегмент.",
-            TypeEditNotificationKind.SelectedInstances => $"Сохранить изменения типа '{mark}'? Будут обновлены выбранные сегменты ({count}).",
-            TypeEditNotificationKind.NewInstances => $"Сохранить изменения типа '{mark}'? Длина и цвет применятся только к новым сегментам; существующие пластины не изменятся. Чтобы изменить существующие, выберите вложенный вариант или сегмент в модели.",
+            TypeEditNotificationKind.SingleInstance => $"Сохранить изменения типа '{mark}'? Будет обновлён выбранный сегмент.",
+            TypeEditNotificationKind.LengthGroup => $"Сохранить изменения типа '{mark}'? Будут обновлены выбранные сегменты ({count}).",
+            TypeEditNotificationKind.DefaultOnly => $"Сохранить изменения типа '{mark}'? Длина и цвет применятся только к новым сегментам; существующие пластины не изменятся. Чтобы изменить существующие, выберите вложенный вариант или сегмент в модели.",
             _ => $"Сохранить изменения типа '{mark}'? Будут обновлены все сегменты этого типа ({count}).",
         };
     /// <summary>
@@ -477,10 +477,10 @@ public sealed class RussianPluginStrings : IPluginStrings
     {
         return kind switch
         {
-            SnapAnchorKind.StartEdge or SnapAnchorKind.EndEdge => "конец сегмента",
-            SnapAnchorKind.StartSide or SnapAnchorKind.EndSide => "торец",
-            SnapAnchorKind.StartTee or SnapAnchorKind.EndTee => "T-стык",
-            SnapAnchorKind.PanelCorner => "угол панели",
+            SnapAnchorKind.Start or SnapAnchorKind.End => "конец сегмента",
+            SnapAnchorKind.SideWidthStart or SnapAnchorKind.SideWidthEnd => "торец",
+            SnapAnchorKind.SideLengthStart or SnapAnchorKind.SideLengthEnd => "T-стык",
+            SnapAnchorKind.HostFaceCorner => "угол панели",
             _ => kind.ToString()
         };
     }

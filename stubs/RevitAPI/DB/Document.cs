@@ -35,6 +35,7 @@ public partial class Document : IDisposable
         ["ViewSheet"] = (d, o) => new ViewSheet(d, o),
         ["ViewDrafting"] = (d, o) => new ViewDrafting(d, o),
         ["ViewSchedule"] = (d, o) => new ViewSchedule(d, o),
+        ["DirectShape"] = (d, o) => new DirectShape(d, o),
         ["ProjectInfo"] = (d, o) => new ProjectInfo(d, o),
     };
 

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using Core;
 using Resources;
 using System;
 
@@ -16,6 +15,6 @@ public static class DocumentKey
 
         // The key includes the instance hash code, so it is tied to this Document object rather
         // than its file alone.
-        return DocumentKeyHasher.Hash(document.PathName, document.Title, document.GetHashCode());
+        return Lormetra.Segments.Core.DocumentKey.Build(document.PathName, document.Title, document.GetHashCode());
     }
 }

@@ -31,7 +31,7 @@ public static class ParameterSyncRevertToastText
                     break;
                 // InvalidLength is split into one reason per non-positive dimension. If all three
                 // are positive, the length reason is still used so the revert is never silent.
-                case SegmentParameterSyncRevertReason.InvalidLength:
+                case SegmentParameterSyncRevertReason.InvalidDimensions:
                     bool addedDimension = false;
                     if (attempted.Length <= 0) { reasons.Add(strings.ToastParameterRevertInvalidLength); addedDimension = true; }
                     if (attempted.Width <= 0) { reasons.Add(strings.ToastParameterRevertInvalidWidth); addedDimension = true; }

@@ -285,8 +285,8 @@ public static class PluginMessageBox
             buttons.Children.Add(btn);
         }
 
-        AddButton(strings.ConfirmSharedLengthOrColorEditChangeType, SharedLengthOrColorEditChoice.ChangeShapeType, isDefault: true, isCancel: false);
-        AddButton(strings.ConfirmSharedLengthOrColorEditEnableUnique, SharedLengthOrColorEditChoice.GiveElementOwnValue, isDefault: false, isCancel: false);
+        AddButton(strings.ConfirmSharedLengthOrColorEditChangeType, SharedLengthOrColorEditChoice.ChangeEntireType, isDefault: true, isCancel: false);
+        AddButton(strings.ConfirmSharedLengthOrColorEditEnableUnique, SharedLengthOrColorEditChoice.EnableUniqueAndApplyToInstance, isDefault: false, isCancel: false);
         AddButton(strings.DialogButtonCancel, SharedLengthOrColorEditChoice.Cancel, isDefault: false, isCancel: true);
         // Drops the bottom margin of the last button so the stack ends flush with the help line.
         if (buttons.Children.Count > 0 && buttons.Children[buttons.Children.Count - 1] is Button cancelButton)
@@ -321,7 +321,7 @@ public static class PluginMessageBox
         dialog.ShowDialog();
         // "Don't ask again" is kept only with the shape-type change; a ticked box with any other
         // choice is ignored.
-        bool dontAskAgain = choice == SharedLengthOrColorEditChoice.ChangeShapeType && dontAsk.IsChecked == true;
+        bool dontAskAgain = choice == SharedLengthOrColorEditChoice.ChangeEntireType && dontAsk.IsChecked == true;
         return new SharedLengthOrColorEditDialogResult(choice, dontAskAgain, openHelp);
     }
 }

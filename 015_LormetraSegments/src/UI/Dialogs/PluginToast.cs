@@ -25,7 +25,7 @@ public static class PluginToast
         if (string.IsNullOrWhiteSpace(message))
             return;
 
-        var dispatcher = Application.Current?.Dispatcher;
+        var dispatcher = System.Windows.Application.Current?.Dispatcher;
 
         // With no WPF application, the toast is built on the calling thread; from another thread
         // it is posted to the UI thread and Show returns at once.

@@ -145,7 +145,7 @@ internal sealed class SegmentTypeEditLengthCoordinator
 		if (refreshFields)
 		{
 			// Baselines are kept in feet, and the field shows display units rounded to 3 digits.
-			setLengthMillimeters?.Invoke(_unitService.FeetToDisplay(baselineLengthFeet, digits: 3));
+			setLengthMillimeters?.Invoke(_unitService.FeetToDisplay(baselineLengthFeet, roundDecimals: 3));
 			loadRalPaint?.Invoke(_paintEditBaselineRalCode, _paintEditBaselineColor);
 			setImagePath?.Invoke(baselineImagePath);
 		}

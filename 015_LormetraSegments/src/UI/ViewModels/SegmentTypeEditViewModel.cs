@@ -211,12 +211,12 @@ public sealed class SegmentTypeEditViewModel : ObservableObject
 			return true;
 		}
 
-		if (!NearlyEqualMm(WidthMillimeters, _unitService.FeetToDisplay(currentDefinition.Dimensions.Width, digits: 3)))
+		if (!NearlyEqualMm(WidthMillimeters, _unitService.FeetToDisplay(currentDefinition.Dimensions.Width, roundDecimals: 3)))
 		{
 			return true;
 		}
 
-		if (!NearlyEqualMm(ThicknessMillimeters, _unitService.FeetToDisplay(currentDefinition.Dimensions.Thickness, digits: 3)))
+		if (!NearlyEqualMm(ThicknessMillimeters, _unitService.FeetToDisplay(currentDefinition.Dimensions.Thickness, roundDecimals: 3)))
 		{
 			return true;
 		}
@@ -250,7 +250,7 @@ public sealed class SegmentTypeEditViewModel : ObservableObject
 
 		var lengthChanged = !NearlyEqualMm(
 			LengthMillimeters,
-			_unitService.FeetToDisplay(currentDefinition.Dimensions.Length, digits: 3));
+			_unitService.FeetToDisplay(currentDefinition.Dimensions.Length, roundDecimals: 3));
 		// The editor's RAL is normalized before comparison. The definition's code is compared as
 		// stored.
 		var ralChanged = !string.Equals(
@@ -271,7 +271,7 @@ public sealed class SegmentTypeEditViewModel : ObservableObject
 
 		var lengthChanged = !NearlyEqualMm(
 			LengthMillimeters,
-			_unitService.FeetToDisplay(currentDefinition.Dimensions.Length, digits: 3));
+			_unitService.FeetToDisplay(currentDefinition.Dimensions.Length, roundDecimals: 3));
 		var ralChanged = !string.Equals(
 			SegmentDefinition.NormalizeRalCode(Ral.RalCode),
 			currentDefinition.RalCode,
@@ -308,9 +308,9 @@ public sealed class SegmentTypeEditViewModel : ObservableObject
 		// The coordinator has to load first, because the length shown comes from its baseline (the
 		// group length when one is given).
 		var lengthEditBaselineFeet = _length.LoadFrom(definition, lengthGroupFeet, targetSegmentIdsForLengthEdit);
-		LengthMillimeters = _unitService.FeetToDisplay(lengthEditBaselineFeet, digits: 3);
-		WidthMillimeters = _unitService.FeetToDisplay(definition.Dimensions.Width, digits: 3);
-		ThicknessMillimeters = _unitService.FeetToDisplay(definition.Dimensions.Thickness, digits: 3);
+		LengthMillimeters = _unitService.FeetToDisplay(lengthEditBaselineFeet, roundDecimals: 3);
+		WidthMillimeters = _unitService.FeetToDisplay(definition.Dimensions.Width, roundDecimals: 3);
+		ThicknessMillimeters = _unitService.FeetToDisplay(definition.Dimensions.Thickness, roundDecimals: 3);
 		PreviewR = definition.Color.R;
 		PreviewG = definition.Color.G;
 		PreviewB = definition.Color.B;
@@ -594,9 +594,9 @@ public sealed class TypeCatalogEntryViewModel : ObservableObject
 		DefinitionId = entry.Definition.Id;
 		Mark = entry.Definition.Mark;
 		Description = entry.Definition.Description ?? string.Empty;
-		LengthMillimeters = units.FeetToDisplay(entry.Definition.Dimensions.Length, digits: 1);
-		WidthMillimeters = units.FeetToDisplay(entry.Definition.Dimensions.Width, digits: 1);
-		ThicknessMillimeters = units.FeetToDisplay(entry.Definition.Dimensions.Thickness, digits: 1);
+		LengthMillimeters = units.FeetToDisplay(entry.Definition.Dimensions.Length, roundDecimals: 1);
+		WidthMillimeters = units.FeetToDisplay(entry.Definition.Dimensions.Width, roundDecimals: 1);
+		ThicknessMillimeters = units.FeetToDisplay(entry.Definition.Dimensions.Thickness, roundDecimals: 1);
 		PreviewR = entry.Definition.Color.R;
 		PreviewG = entry.Definition.Color.G;
 		PreviewB = entry.Definition.Color.B;

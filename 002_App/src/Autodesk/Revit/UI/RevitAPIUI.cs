@@ -55,21 +55,6 @@ namespace ServiceRegistration
 		InstantiatedNoFixedConstructorSignature = 8
 	}
 }
-namespace Lormetra.Segments.Infrastructure.Ui.Hub
-{
-	public interface ISegmentsHubRevitBridge
-	{
-		Document Document { get; }
-
-		void Wire(SegmentsHubViewModel hub);
-
-		void Unwire(SegmentsHubViewModel hub);
-
-		void UpdateContext(Document document, UIDocument uiDocument);
-
-		bool IsBoundTo(Document document);
-	}
-}
 namespace CommunityToolkit.Mvvm.Collections
 {
 	/// <summary>
@@ -115,118 +100,6 @@ namespace CommunityToolkit.Mvvm.Collections
 		/// Gets the element at the specified index in the read-only list.
 		/// </summary>
 		new TElement this[int index] { get; }
-	}
-}
-namespace Lormetra.Segments.Infrastructure.Ui
-{
-	public enum SegmentSelectionTransformEnqueueResult
-	{
-		Enqueued,
-		RejectedQueueFull,
-	}
-
-	public enum SegmentSelectionTransformKind
-	{
-		None,
-		MirrorWidth,
-		RotateQuarterTurnClockwise,
-	}
-
-	public enum SegmentsHubActionEnqueueResult
-	{
-		Enqueued,
-		Coalesced,
-		RejectedQueueFull,
-	}
-
-	public enum SegmentsHubActionKind
-	{
-		None,
-		Place,
-		SaveType,
-		DeleteType,
-		OpenSchedule,
-		CreateSchedule,
-		CreateAllSchedules,
-		ExportSchedule,
-		ExportAllSchedules,
-		RefreshScheduleGroups,
-		ApplyDisplay,
-		RefreshDisplayTargets,
-		RefreshCatalog,
-		ApplyLengthModeInEdit,
-		SavePlateEdit,
-		ShowPlateDeletedToast,
-	}
-}
-namespace Lormetra.Segments.Core
-{
-	public enum RalNameLanguage
-	{
-		English,
-		Russian,
-	}
-}
-namespace Lormetra.Segments.Localization
-{
-	public enum PluginLanguage
-	{
-		English,
-		Russian,
-	}
-	public interface ILocalizationService
-	{
-		PluginLanguage Language { get; }
-		IPluginStrings Current { get; }
-		event Action LanguageChanged;
-		void SetLanguage(PluginLanguage language, bool persist);
-	}
-}
-namespace Contracts
-{
-	public interface IElementResolver
-	{
-		int Resolve(PlacementCommand command);
-	}
-	public interface ISegmentImageStore
-	{
-		int SaveImage(Guid segmentId, string imagePath);
-		int SaveImageFromPath(string sourcePath, string imagePath);
-		int StoreImage(Guid segmentId, string imagePath);
-		int SaveImages(IReadOnlyList<Guid> segmentIds, string imagePath);
-	}
-	public interface ISegmentPlacer
-	{
-		int PlaceSegment(Guid profileId, double x, double y, bool flag = true);
-	}
-	public interface ISegmentSnapshots
-	{
-		void Record(ScopedKey key);
-		Optional Snapshot(ScopedKey key);
-	}
-	public interface IMarkerRepository
-	{
-		void Add(SegmentProfile profile);
-		IReadOnlyList<SegmentProfile> GetAll();
-		SegmentProfile Get(Guid id);
-		void Remove3(Guid id);
-	}
-	public interface ISegmentColorChanger
-	{
-		int ReplaceColors(Guid id, string oldCode, SegmentColor oldColor, string newCode, SegmentColor newColor, bool flag = true);
-	}
-	public interface ISegmentSelectionBatch
-	{
-		void Select(IReadOnlyList<Guid> ids);
-		void Deselect(IReadOnlyList<Guid> ids);
-		void Move(IReadOnlyList<Guid> ids, double distance);
-		void MoveAll(IReadOnlyList<Guid> ids, double distance);
-	}
-	public interface ISegmentLinkStore
-	{
-		void Link(Segment2 segment, SegmentProfile profile);
-		void Unlink(Segment2 segment, SegmentProfile profile);
-		void Clear(Guid id);
 	}
 }
 namespace Formats
@@ -533,28 +406,4 @@ namespace CommunityToolkit.Mvvm.Messaging
 	public delegate void MessageHandler<in TRecipient, in TMessage>(TRecipient recipient, TMessage message)
 		where TRecipient : class
 		where TMessage : class;
-}
-namespace Lormetra.Licensing
-{
-	public enum LicenseStatus
-	{
-		Unknown = 0,
-		Trial = 1,
-		Active = 2,
-		Expired = 3,
-		NotActivated = 4,
-		Revoked = 5
-	}
-}
-namespace Core
-{
-    public enum ViewKind
-    {
-        All,
-        ThreeD,
-        Plans,
-        Sections,
-        Elevations,
-        Sheets
-    }
 }

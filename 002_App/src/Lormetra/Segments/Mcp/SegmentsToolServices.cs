@@ -1,9 +1,7 @@
 using App.FaceCorners;
-using App.Segments;
 using App.Updates;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Contracts;
 using Lormetra.Licensing;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Revit;
@@ -13,7 +11,12 @@ using Lormetra.Segments.Infrastructure.Ui;
 using Lormetra.Segments.Infrastructure.Ui.Hub;
 using Lormetra.Segments.UI.ViewModels.Hub;
 using Lormetra.Segments.UI.Views;
-using Model;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
 using Serilog;
 using System;
 using System.Collections.Generic;
@@ -38,12 +41,11 @@ internal sealed class SegmentsToolServices
         int? daysLeft = state.Status == LicenseStatus.Trial ? state.DaysLeft : null;
 
         string expiresAt = null;
-        // Only Licensed and Expiring report an expiry, as a UTC round-trip ("O") timestamp; any
+        // Only an active licence reports an expiry, as a UTC round-trip ("O") timestamp; any
         // other status leaves it null.
         switch (state.Status)
         {
-            case LicenseStatus.Licensed:
-            case LicenseStatus.Expiring:
+            case LicenseStatus.Active:
                 expiresAt = state.ExpiresAt?.UtcDateTime.ToString("O");
                 break;
         }
@@ -111,9 +113,9 @@ internal sealed class SegmentsToolServices
         return new UIDocument(document);
     }
 
-    public ProjectUnits CreateUnits(Document document)
+    public AgentUnits CreateUnits(Document document)
     {
-        return new ProjectUnits(UnitSystemDetector.DetectUnitSystem(document));
+        return new AgentUnits(UnitSystemDetector.DetectUnitSystem(document));
     }
 
     public DocumentContext GetContext(Document document)
@@ -128,13 +130,13 @@ internal sealed class SegmentsToolServices
 
     public bool AreParametersReady(Document document)
     {
-        return !Host.GetService<ParameterChecker>().IsMissing(document);
+        return !new SharedParameterBinder().HasMissingParameters(document);
     }
 
     public HubStatusDto GetHubStatus(Document document)
     {
         var registry = Host.GetService<HubSessionRegistry>();
-        string documentKey = DocumentKey.ComputeKey(document);
+        string documentKey = App.Updates.DocumentKey.ComputeKey(document);
         HubSession session = registry.FindByDocumentKey(documentKey);
         // With no hub session bound to this document, IsOpen still reports whether a primary hub
         // exists elsewhere.
@@ -373,7 +375,7 @@ internal sealed class SegmentsToolServices
         // Polling restarts before the refresh request is queued for this document's hub.
         Host.GetService<CacheInvalidator>().RestartPolling();
         Host.GetService<SegmentsHubActionHandler>()
-            .RequestCatalogRefresh(DocumentKey.ComputeKey(document));
+            .RequestCatalogRefresh(App.Updates.DocumentKey.ComputeKey(document));
     }
 
     private static (bool, bool) ReadHubEditFlags(HubSession session)

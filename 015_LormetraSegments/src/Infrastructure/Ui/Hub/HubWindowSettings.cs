@@ -54,7 +54,7 @@ public sealed class HubWindowSettings : IHubWindowSettings
 
         // UsePreferredGeometry tells the caller the bounds came from settings rather than
         // defaults.
-        return new HubWindowLayout(left, top, width, height, section, UsePreferredGeometry: true);
+        return new HubWindowLayout(left, top, width, height, section, hasSavedBounds: true);
     }
 
     public void Apply(Window window, HubWindowLayout layout)

@@ -635,7 +635,7 @@ public sealed class CatalogSectionViewModel : ObservableObject, IDisposable
             return;
         }
 
-        _typeEditFlow.SyncLengthContextFromSelectedRow(useSelectedRowScope: false);
+        _typeEditFlow.SyncLengthContextFromSelectedRow(refreshLengthField: false);
         OnSaveTypeEdit?.Invoke();
     }
 

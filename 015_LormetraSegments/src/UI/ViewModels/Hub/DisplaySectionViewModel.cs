@@ -303,10 +303,10 @@ public sealed class DisplaySectionViewModel : ObservableObject, IDisposable
     private static bool MatchesTypeFilter(DisplayTargetCategory category, DisplayTargetFilter filter) => filter switch
     {
         DisplayTargetFilter.ThreeD => category == DisplayTargetCategory.ThreeD,
-        DisplayTargetFilter.Plans => category == DisplayTargetCategory.Plan,
-        DisplayTargetFilter.Sections => category == DisplayTargetCategory.Section,
-        DisplayTargetFilter.Elevations => category == DisplayTargetCategory.Elevation,
-        DisplayTargetFilter.Sheets => category == DisplayTargetCategory.Sheet,
+        DisplayTargetFilter.Plans => category == DisplayTargetCategory.Plans,
+        DisplayTargetFilter.Sections => category == DisplayTargetCategory.Sections,
+        DisplayTargetFilter.Elevations => category == DisplayTargetCategory.Elevations,
+        DisplayTargetFilter.Sheets => category == DisplayTargetCategory.Sheets,
         _ => true
     };
 

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Lormetra.Licensing;
+using LicenseManager = Lormetra.Licensing.LicenseManager;
 using Lormetra.Licensing.UI;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

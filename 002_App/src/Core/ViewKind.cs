@@ -1,0 +1,12 @@
+namespace Core
+{
+    public enum ViewKind
+    {
+        All,
+        ThreeD,
+        Plans,
+        Sections,
+        Elevations,
+        Sheets
+    }
+}

@@ -1,0 +1,60 @@
+using System;
+using Autodesk.Revit.UI;
+using Lormetra.Mcp.Hosting;
+using Lormetra.Mcp.Revit;
+using Lormetra.Segments.Mcp;
+using Nice3point.Revit.Extensions.UI;
+using Nice3point.Revit.Toolkit.External;
+using Serilog;
+
+namespace Lormetra.Segments;
+
+/// <summary>
+///     Application entry point of Lormetra.Segments: services, ribbon (hub button and agent mode) and
+///     the embedded MCP server with the segments_* tools.
+/// </summary>
+public class LormetraSegmentsApplication : ExternalApplication
+{
+    /// <summary>Revit agent mode controller, read by the agent-mode commands.</summary>
+    internal static AgentModeController AgentModeController { get; private set; } = null!;
+
+    private McpHost? _mcpHost;
+
+    public override void OnStartup()
+    {
+        // The host is started first because every later step resolves services from it.
+        Host.Start();
+        AgentModeController = McpRevitHost.AddAgentModeButton(
+            Application,
+            new AgentModeOptions("segments", typeof(AgentModeCommand), typeof(AgentModeAvailability))
+            {
+                TabName = "Lormetra",
+                SettingsCommandType = typeof(AgentModeSettingsCommand),
+                AdapterLocations = AiAgentSetup.DevAdapterLocations(),
+            });
+        StartMcpServer();
+    }
+
+    public override void OnShutdown()
+    {
+        _mcpHost?.Stop();
+        AgentModeController?.Dispose();
+    }
+
+    private void StartMcpServer()
+    {
+        var logger = Host.GetService<ILogger>();
+        try
+        {
+            var version = typeof(LormetraSegmentsApplication).Assembly.GetName().Version;
+            var mcpHost = McpRevitHost.Create(Application, new McpHostOptions(
+                "segments", "Lormetra.Segments", version?.ToString(3) ?? "unknown"));
+            mcpHost.Start();
+            _mcpHost = mcpHost;
+        }
+        catch (Exception ex)
+        {
+            logger.Error(ex, "AI agent server could not start; Lormetra.Segments works without it");
+        }
+    }
+}
