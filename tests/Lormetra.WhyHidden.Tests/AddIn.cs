@@ -6,6 +6,9 @@ using HiddenReasons;
 using RevitStandIn;
 using Serilog;
 
+// ExternalEvent.Create binds to the host session made last, so sessions are not made in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Lormetra.WhyHidden.Tests;
 
 /// <summary>
