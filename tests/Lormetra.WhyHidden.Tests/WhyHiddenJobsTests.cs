@@ -124,7 +124,10 @@ public sealed class WhyHiddenJobsTests : IClassFixture<McpServerFixture>
     public void Update_check_at_start_takes_the_newer_release_from_the_manifest_server()
     {
         using var listener = new HttpListener();
-        var port = 18000 + Environment.ProcessId % 1000;
+        var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+        probe.Stop();
         listener.Prefixes.Add($"http://127.0.0.1:{port}/");
         listener.Start();
         _ = Task.Run(async () =>
