@@ -98,7 +98,7 @@ public sealed class HostSession
         for (var count = _raised.Count; count > 0 && _raised.TryDequeue(out var raised); count--)
         {
             any = true;
-            Guard("External event " + raised.Handler.GetName(), () => raised.Run(UIApplication));
+            Guard("External event " + raised.Handler.GetType().Name, () => raised.Run(UIApplication));
         }
         if (Interlocked.Exchange(ref _posted, null) is { } posted)
         {

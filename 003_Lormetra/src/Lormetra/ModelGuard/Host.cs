@@ -4,7 +4,6 @@ using App.Updates;
 using Enforcement;
 using Lormetra.Licensing;
 using Lormetra.ModelGuard.ViewModels;
-using Lormetra.ModelGuard.Views;
 using Microsoft.Extensions.DependencyInjection;
 using IServiceProvider = System.IServiceProvider;
 
@@ -87,19 +86,18 @@ public static class Host
             p.GetRequiredService<IPolicyProvider>(),
             p.GetRequiredService<LicenseManager>()));
 
-        // Views
-        services.AddTransient<MainWindow>();
-        services.AddTransient<JustifyWindow>();
-
         _serviceProvider = services.BuildServiceProvider();
     }
 
     /// <summary>
-    ///     Resolves a required service from the Lormetra.ModelGuard host.
+    ///     Resolves a service from the Lormetra.ModelGuard host. The views (MainWindow, JustifyWindow)
+    ///     are not registered: each request creates a new one with its constructor's services, so
+    ///     starting the add-in loads no window type.
     /// </summary>
     public static T GetService<T>() where T : class
     {
-        return _serviceProvider?.GetRequiredService<T>()
-               ?? throw new InvalidOperationException("Lormetra.ModelGuard host is not started: add-in startup failed.");
+        var provider = _serviceProvider
+                       ?? throw new InvalidOperationException("Lormetra.ModelGuard host is not started: add-in startup failed.");
+        return provider.GetService<T>() ?? ActivatorUtilities.CreateInstance<T>(provider);
     }
 }

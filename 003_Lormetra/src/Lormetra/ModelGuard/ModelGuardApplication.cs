@@ -32,15 +32,8 @@ public class ModelGuardApplication : ExternalApplication
         Host.Start(Application.ControlledApplication.VersionNumber);
         IsAppStorePackage = IsAppStoreBuild();
 
-        // The host accepts failure definitions only while add-ins start.
-        LevelGridDeletionUpdater.RegisterFailureDefinition();
-        LinkedElementUpdater.RegisterFailureDefinition();
-
-        if (!IsAppStorePackage) AddAgentModeButton();
-        CreateRibbon();
-
-        // Each part is started on its own: a failure is logged and the parts already started keep
-        // working.
+        // The policies start on their own: a failure is logged and the ribbon and agent server
+        // still start.
         try
         {
             _addIn = Host.GetService<AddInApplication>();
@@ -52,7 +45,19 @@ public class ModelGuardApplication : ExternalApplication
             ErrorReporter.GetLogger().Error(ex, "ModelGuard policies could not start");
         }
 
-        if (!IsAppStorePackage) _mcpHost = ModelGuardMcpServer.Start(Application);
+        CreateRibbon();
+
+        // App Store builds get the ribbon button alone.
+        if (!IsAppStorePackage)
+        {
+            _mcpHost = ModelGuardMcpServer.Start(Application);
+            AddAgentModeButton();
+        }
+
+        // The host accepts failure definitions only while add-ins start; the updaters post them
+        // only once a change is made.
+        LevelGridDeletionUpdater.RegisterFailureDefinition();
+        LinkedElementUpdater.RegisterFailureDefinition();
     }
 
     public override void OnShutdown()
