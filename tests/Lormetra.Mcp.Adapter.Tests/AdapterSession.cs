@@ -1,32 +1,26 @@
 using System.Diagnostics;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using Autodesk.Revit.DB;
+using System.Reflection;
+using HiddenReasons;
 using Lormetra.Mcp.Hosting;
 using Lormetra.Mcp.Revit;
+using Lormetra.Mcp.Tools;
 using RevitStandIn;
+using Serilog;
 
 namespace Lormetra.Mcp.Adapter.Tests;
 
 /// <summary>
-/// An AI client's session: a plugin host made by McpRevitHost.Create on the host stand-in (the
-/// library's own host, with its lormetra_* tools, in this process), and the adapter program
-/// started as a child process that speaks MCP over its standard input/output.
+/// An AI client's session: the WhyHidden add-in's MCP server as its Application.StartMcpServer
+/// builds it (McpRevitHost.Create with its two tools over the diagnoser of its 17 checks) on the
+/// host stand-in with the WhyHidden sample model, and the adapter program started as a child
+/// process that speaks MCP over its standard input/output. The add-in's own start can't run here
+/// (its service registration loads WPF), so its tools, internal to the add-in, are made the way
+/// the start makes them.
 /// </summary>
 public sealed class AdapterSession : IDisposable
 {
-    private const string Model = """
-        {
-          "title": "Adapter Test Model",
-          "activeView": 2,
-          "elements": [
-            { "id": 1, "class": "Level", "name": "Level 1", "elevation": 0.0 },
-            { "id": 2, "class": "ViewPlan", "name": "Level 1", "viewType": "FloorPlan", "level": 1 },
-            { "id": 100, "class": "Wall", "name": "Wall 1", "category": "OST_Walls", "level": 1 }
-          ]
-        }
-        """;
-
     private readonly Thread _pump;
     private readonly Process _adapter;
     private volatile bool _stop;
@@ -42,10 +36,21 @@ public sealed class AdapterSession : IDisposable
         File.WriteAllText(Path.Combine(Folder, "settings.json"), """{"plugins":{}}""");
 
         var modelPath = Path.Combine(Folder, "model.json");
-        File.WriteAllText(modelPath, Model);
+        File.Copy(Path.Combine(AppContext.BaseDirectory, "whyhidden-sample.json"), modelPath);
         Session = new HostSession { Output = _ => { } };
         Session.OpenModel(modelPath);
-        Host = McpRevitHost.Create(Session.UIControlledApplication, new McpHostOptions("adaptertest", "Adapter Test", "1.2.0"));
+        Host = McpRevitHost.Create(Session.UIControlledApplication, new McpHostOptions("whyhidden", "Lormetra.WhyHidden", "1.0.0"));
+        var log = new LoggerConfiguration().CreateLogger();
+        var diagnoser = new VisibilityDiagnoser(new HiddenReasonAnalyzer(
+        [
+            new ViewSpecificReasonProvider(), new DirectHideReason(), new CategoryHiddenReason(), new RevitLinkHiddenReason(),
+            new ViewFilterHiddenReason(), new ViewRangeReasonProvider(), new SectionBoxHiddenReason(), new PhaseHiddenReason(),
+            new DesignOptionReason(), new WorksetReasonProvider(), new ViewDisciplineHiddenReason(), new CropRegionReason(),
+            new AnnotationCropReason(log), new DetailLevelReason(), new OverrideGraphicsReason(), new TemporaryHideHiddenReason(),
+            new ViewTemplateReasonProvider(),
+        ], log));
+        Host.AddTool(AddInTool("DiagnoseVisibilityTool", diagnoser));
+        Host.AddTool(AddInTool("ApplyFixTool", diagnoser, new VisibilityFixer()));
         Host.Start();
         _pump = new Thread(() =>
         {
@@ -60,6 +65,10 @@ public sealed class AdapterSession : IDisposable
         Initialize = Request("initialize", new JsonObject { ["protocolVersion"] = "2025-06-18", ["capabilities"] = new JsonObject(), ["clientInfo"] = new JsonObject { ["name"] = "tests", ["version"] = "1" } });
         Send(new JsonObject { ["jsonrpc"] = "2.0", ["method"] = "notifications/initialized" });
     }
+
+    private static IMcpTool AddInTool(string name, params object[] arguments) =>
+        (IMcpTool)Activator.CreateInstance(typeof(VisibilityDiagnoser).Assembly.GetType("Lormetra.WhyHidden.Mcp." + name, true)!,
+            BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, arguments, null)!;
 
     public string Folder { get; }
 
@@ -96,11 +105,25 @@ public sealed class AdapterSession : IDisposable
         Send(new JsonObject { ["jsonrpc"] = "2.0", ["id"] = id, ["method"] = method, ["params"] = parameters ?? new JsonObject() });
         while (true)
         {
-            var line = _adapter.StandardOutput.ReadLine() ?? throw new InvalidOperationException("The adapter ended: " + _adapter.StandardError.ReadToEnd());
-            var message = JsonDocument.Parse(line).RootElement.Clone();
+            var message = Read(TimeSpan.FromSeconds(60));
             if (message.TryGetProperty("id", out var answered) && answered.ValueKind == JsonValueKind.Number && answered.GetInt32() == id)
                 return message;
         }
+    }
+
+    /// <summary>Reads messages until a notification with this method arrives.</summary>
+    public void WaitForNotification(string method, TimeSpan timeout)
+    {
+        while (!(Read(timeout).TryGetProperty("method", out var got) && got.GetString() == method))
+        {
+        }
+    }
+
+    private JsonElement Read(TimeSpan timeout)
+    {
+        var line = _adapter.StandardOutput.ReadLineAsync().WaitAsync(timeout).GetAwaiter().GetResult()
+                   ?? throw new InvalidOperationException("The adapter ended: " + _adapter.StandardError.ReadToEnd());
+        return JsonDocument.Parse(line).RootElement.Clone();
     }
 
     /// <summary>The result of a tools/call.</summary>

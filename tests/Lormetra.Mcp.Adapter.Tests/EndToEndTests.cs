@@ -1,5 +1,8 @@
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using Lormetra.Mcp.Protocol;
+using Lormetra.Mcp.Revit;
+using Lormetra.Mcp.Tools;
 
 namespace Lormetra.Mcp.Adapter.Tests;
 
@@ -27,16 +30,47 @@ public sealed class EndToEndTests : IClassFixture<AdapterSession>
             .ToDictionary(t => t.GetProperty("name").GetString()!);
         Assert.Equal("lormetra_list_revit_instances", tools.Keys.First());
         Assert.Contains("lormetra_timeline", tools.Keys);
-        var context = tools["lormetra_get_context"];
-        Assert.Equal("integer", context.GetProperty("inputSchema").GetProperty("properties").GetProperty("revitProcessId").GetProperty("type").GetString());
+        Assert.Contains("whyhidden_apply_fix", tools.Keys);
+        var diagnose = tools["whyhidden_diagnose"];
+        Assert.Equal("integer", diagnose.GetProperty("inputSchema").GetProperty("properties").GetProperty("revitProcessId").GetProperty("type").GetString());
+    }
+
+    private sealed class EchoTool() : McpTool<JsonObject>(new ToolDefinition("adaptertwo_echo", "Echo", "Says it back.",
+        """{"type":"object","properties":{}}""", new ToolAnnotations(true, false)))
+    {
+        protected override ToolCallResult Execute(JsonObject arguments, McpToolContext context) => ToolCallResult.Text("echo");
     }
 
     [Fact]
-    public void Plugin_tool_call_is_routed_to_the_hosted_plugin()
+    public void A_plugin_that_starts_later_changes_the_tool_list_and_the_client_is_told()
     {
-        var result = _session.Call("lormetra_get_context", new JsonObject { ["revitProcessId"] = Environment.ProcessId });
+        _session.Request("tools/list");
+        var second = McpRevitHost.Create(_session.Session.UIControlledApplication, new Hosting.McpHostOptions("adaptertwo", "Adapter Two", "1.0.0"));
+        second.AddTool(new EchoTool());
+        second.Start();
+        try
+        {
+            _session.Call("lormetra_list_revit_instances");
+            _session.WaitForNotification("notifications/tools/list_changed", TimeSpan.FromSeconds(30));
+            var tools = _session.Request("tools/list").GetProperty("result").GetProperty("tools").EnumerateArray();
+            Assert.Contains(tools, t => t.GetProperty("name").GetString() == "adaptertwo_echo");
+        }
+        finally
+        {
+            second.Stop();
+        }
+    }
+
+    [Fact]
+    public void Whyhidden_diagnose_is_routed_to_the_add_in()
+    {
+        var result = _session.Call("whyhidden_diagnose", new JsonObject
+        {
+            ["elementIds"] = new JsonArray(101, 105), ["viewId"] = 200, ["revitProcessId"] = Environment.ProcessId,
+        });
         Assert.False(result.GetProperty("isError").GetBoolean(), Text(result));
-        Assert.Equal("Adapter Test Model", result.GetProperty("structuredContent").GetProperty("document").GetProperty("title").GetString());
+        var statuses = result.GetProperty("structuredContent").GetProperty("results").EnumerateArray().Select(r => r.GetProperty("status").GetString()!).ToArray();
+        Assert.Equal(["Hidden", "Camouflaged"], statuses);
     }
 
     [Fact]
@@ -45,7 +79,7 @@ public sealed class EndToEndTests : IClassFixture<AdapterSession>
         var instance = _session.Call("lormetra_list_revit_instances").GetProperty("structuredContent").GetProperty("instances").EnumerateArray()
             .Single(i => i.GetProperty("processId").GetInt32() == Environment.ProcessId);
         Assert.Equal("2025", instance.GetProperty("revitVersion").GetString());
-        Assert.Equal("adaptertest", instance.GetProperty("plugins")[0].GetProperty("pluginId").GetString());
+        Assert.Equal("whyhidden", instance.GetProperty("plugins")[0].GetProperty("pluginId").GetString());
     }
 
     [Fact]
@@ -71,8 +105,8 @@ public sealed class EndToEndTests : IClassFixture<AdapterSession>
         var structured = result.GetProperty("structuredContent");
         Assert.True(structured.GetProperty("adapter").GetProperty("agentMode").GetBoolean());
         var revit = structured.GetProperty("revit").EnumerateArray().Single(r => r.GetProperty("processId").GetInt32() == Environment.ProcessId);
-        Assert.Equal("adaptertest", revit.GetProperty("plugins")[0].GetProperty("pluginId").GetString());
-        Assert.Contains($"Revit {Environment.ProcessId} (2025): connected plugins adaptertest 1.2.0", Text(result));
+        Assert.Equal("whyhidden", revit.GetProperty("plugins")[0].GetProperty("pluginId").GetString());
+        Assert.Contains($"Revit {Environment.ProcessId} (2025): connected plugins whyhidden 1.0.0", Text(result));
     }
 
     [Fact]
@@ -107,12 +141,12 @@ public sealed class EndToEndTests : IClassFixture<AdapterSession>
     [Fact]
     public void Calls_are_refused_for_a_missing_instance_an_unknown_tool_and_with_agent_mode_off()
     {
-        var missing = _session.Call("lormetra_get_context", new JsonObject { ["revitProcessId"] = 1 });
+        var missing = _session.Call("whyhidden_diagnose", new JsonObject { ["elementIds"] = new JsonArray(101), ["revitProcessId"] = 1 });
         var unknown = _session.Call("nothing_here");
         _session.SetAgentMode(false);
         try
         {
-            var refused = _session.Call("lormetra_get_context");
+            var refused = _session.Call("whyhidden_diagnose", new JsonObject { ["elementIds"] = new JsonArray(101) });
             var instances = _session.Call("lormetra_list_revit_instances");
 
             Assert.True(refused.GetProperty("isError").GetBoolean());

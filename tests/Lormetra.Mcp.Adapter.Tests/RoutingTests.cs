@@ -30,7 +30,7 @@ public sealed class RoutingTests
         var cached = new CachedPlugin("segments", "Segments", "1", "0.5.0", DateTimeOffset.Now, [Json(Tool("segments_get_status")), Json(Tool("whyhidden_diagnose", "cached"))]);
 
         var tools = ToolAggregator.Build([old, fresh], [cached], id => id != "modelguard");
-        var names = tools.Select(t => t.GetProperty("name").GetString()).ToArray();
+        var names = tools.Select(t => t.GetProperty("name").GetString()!).ToArray();
 
         Assert.Equal(["lormetra_list_revit_instances", "lormetra_diagnostics", "lormetra_screenshot", "lormetra_timeline",
             "lormetra_dialogs", "lormetra_dialog_click", "lormetra_ui_read",
