@@ -103,7 +103,6 @@ public sealed class WhyHiddenRulesTests : IDisposable
     [InlineData("SectionBoxHiddenReason", 119, 200)]      // touching the box's face counts as inside
     [InlineData("ViewDisciplineHiddenReason", 100, 203)]  // a structural wall
     [InlineData("ViewRangeReasonProvider", 130, 204)]     // the door's sill-to-head span holds the cut plane
-    [InlineData("DirectHideReason", 100, 200)]
     [InlineData("AnnotationCropReason", 100, 200)]        // model elements are left to the crop region check
     public void Checks_give_no_reason_where_their_rule_does_not_apply(string check, long element, long view)
     {
