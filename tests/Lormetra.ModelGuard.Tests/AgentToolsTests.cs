@@ -1,9 +1,12 @@
 using System.Text.Json;
 using Lormetra.Licensing;
+using Lormetra.Mcp.Hosting;
 using Lormetra.Mcp.Protocol;
+using Lormetra.Mcp.Revit;
 using Lormetra.Mcp.Tools;
 using Lormetra.ModelGuard.Core.AgentRead;
 using Lormetra.ModelGuard.Mcp;
+using RevitStandIn;
 
 namespace Lormetra.ModelGuard.Tests;
 
@@ -28,35 +31,55 @@ public class AgentToolsTests
     private static JsonElement Data(ToolCallResult result) => result.StructuredContent!.Value;
 
     [Fact]
-    public void Status_answers_without_a_licence_and_the_other_tools_refuse()
+    public void Over_the_pipe_status_answers_without_a_licence_and_the_other_tools_refuse()
     {
         using var sandbox = new Sandbox();
         sandbox.Configuration.Load();
         using var licensing = new LicenseManager("lormetra-modelguard-tests", "http://127.0.0.1:9");
         licensing.Initialize();
         var state = licensing.State;
-        var tools = Tools(sandbox, () => LicenseInfo.Create(state.IsLicensed, state.Status.ToString(), state.IsTrial,
-            state.IsSubscription, state.DaysLeft, state.ExpiresAt));
-        foreach (var tool in tools) ReadOnlyToolGuard.Verify(tool);
-
-        var status = Call(tools, ModelGuardToolNames.GetStatus);
-        Assert.False(status.IsError);
-        Assert.Equal("Connected", Data(status).GetProperty("connectionState").GetString());
-        Assert.Equal(3, Data(status).GetProperty("configurationVersion").GetInt32());
-        Assert.True(Data(status).GetProperty("isAdministrator").GetBoolean());
-        Assert.False(Data(status).GetProperty("policiesActive").GetBoolean());
-        Assert.Contains("license is not active", Data(status).GetProperty("policiesInactiveReason").GetString());
-
-        foreach (var (name, arguments) in new[]
-                 {
-                     ("modelguard_list_policies", "{}"),
-                     ("modelguard_get_policy", """{"policyId":"explode-cad"}"""),
-                     ("modelguard_explain_action", """{"action":"explode_cad"}"""),
-                 })
+        var model = new ModelGuardReadModel(new ModelGuardReadSource(sandbox.Configuration, new NamedUser(@"OFFICE\bim.manager"),
+            () => LicenseInfo.Create(state.IsLicensed, state.Status.ToString(), state.IsTrial, state.IsSubscription, state.DaysLeft, state.ExpiresAt),
+            "1.0.0", "2025"));
+        // As ModelGuardMcpServer.Start joins it, on the host stand-in; a thread plays the host's idle pass.
+        Environment.SetEnvironmentVariable("LORMETRA_MCP_STATE_DIR", sandbox.Root);
+        File.WriteAllText(Path.Combine(sandbox.Root, "agent-mode.json"), """{ "enabled": true, "changedAt": "2026-01-01T00:00:00.000+00:00" }""");
+        var session = new HostSession { Output = _ => { } };
+        var host = McpRevitHost.Create(session.UIControlledApplication, new McpHostOptions("modelguard", "Lormetra.ModelGuard", "1.0.0") { AllowViewTempTool = false });
+        ModelGuardTools.Register(host, model);
+        host.Start();
+        var stop = false;
+        var pump = new Thread(() => { while (!stop) { session.PumpIdle(); Thread.Sleep(5); } }) { IsBackground = true };
+        pump.Start();
+        try
         {
-            var refused = Call(tools, name, arguments);
-            Assert.True(refused.IsError);
-            Assert.Contains("license is not active", refused.Content[0].Text);
+            using var client = new PipeClient(host.PipeName);
+            var status = client.CallTool(ModelGuardToolNames.GetStatus, new { });
+            Assert.False(status.GetProperty("isError").GetBoolean());
+            var data = status.GetProperty("structuredContent");
+            Assert.Equal("Connected", data.GetProperty("connectionState").GetString());
+            Assert.Equal(3, data.GetProperty("configurationVersion").GetInt32());
+            Assert.True(data.GetProperty("isAdministrator").GetBoolean());
+            Assert.False(data.GetProperty("policiesActive").GetBoolean());
+            Assert.Contains("license is not active", data.GetProperty("policiesInactiveReason").GetString());
+
+            foreach (var (name, arguments) in new (string, object)[]
+                     {
+                         ("modelguard_list_policies", new { }),
+                         ("modelguard_get_policy", new { policyId = "explode-cad" }),
+                         ("modelguard_explain_action", new { action = "explode_cad" }),
+                     })
+            {
+                var refused = client.CallTool(name, arguments);
+                Assert.True(refused.GetProperty("isError").GetBoolean());
+                Assert.Contains("license is not active", refused.GetProperty("content")[0].GetProperty("text").GetString());
+            }
+        }
+        finally
+        {
+            host.Stop();
+            stop = true;
+            pump.Join();
         }
     }
 

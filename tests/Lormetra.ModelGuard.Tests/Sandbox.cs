@@ -1,4 +1,7 @@
+using System.IO.Pipes;
 using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.Json;
 using Lormetra.ModelGuard.Core.Configuration;
 using Lormetra.ModelGuard.Core.Services;
 
@@ -71,4 +74,34 @@ internal sealed class NamedUser(string name) : IAuthorizationService
     public string CurrentUserName => name;
     public bool IsAdministrator(IReadOnlyList<string> administrators) =>
         administrators.Any(a => string.Equals(a, name, StringComparison.OrdinalIgnoreCase));
+}
+
+/// <summary>A client on the add-in's pipe: one JSON message per line each way.</summary>
+internal sealed class PipeClient : IDisposable
+{
+    private readonly NamedPipeClientStream _pipe;
+    private readonly StreamReader _reader;
+    private readonly StreamWriter _writer;
+    private int _nextId;
+
+    public PipeClient(string pipeName)
+    {
+        _pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
+        _pipe.Connect(5000);
+        _reader = new StreamReader(_pipe, new UTF8Encoding(false));
+        _writer = new StreamWriter(_pipe, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
+        Call("lormetra/hello", new { protocolVersions = new[] { 1 }, client = new { name = "tests", version = "1" } });
+    }
+
+    private JsonElement Call(string method, object parameters)
+    {
+        _writer.WriteLine(JsonSerializer.Serialize(new { jsonrpc = "2.0", id = ++_nextId, method, @params = parameters }));
+        var line = _reader.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
+        return JsonDocument.Parse(line!).RootElement;
+    }
+
+    /// <summary>tools/call: the tool result (content, isError, structuredContent).</summary>
+    public JsonElement CallTool(string name, object arguments) => Call("tools/call", new { name, arguments }).GetProperty("result");
+
+    public void Dispose() => _pipe.Dispose();
 }
