@@ -28,7 +28,9 @@ internal static class Program
 
         if (RegistrationCli.IsCommand(args))
         {
-            var registry = new ClientRegistry(Environment.ProcessPath!,
+            // The clients start the program itself (its apphost), also when this run came through "dotnet".
+            var program = Path.ChangeExtension(typeof(Program).Assembly.Location, OperatingSystem.IsWindows() ? ".exe" : null);
+            var registry = new ClientRegistry(program,
                 Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
                 Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
                 client => ClientRegistry.ProcessNames(client).Any(name => Process.GetProcessesByName(name).Length > 0));

@@ -121,6 +121,7 @@ public sealed class EndToEndTests : IClassFixture<AdapterSession>
             Assert.Equal("registered", code.GetProperty("state").GetString());
             Assert.True(code.GetProperty("changed").GetBoolean());
             Assert.True(registered.GetProperty("agentMode").GetBoolean());
+            Assert.Equal(Path.Combine(AppContext.BaseDirectory, "Lormetra.Mcp.Adapter"), code.GetProperty("registeredCommand").GetString());
             var config = JsonDocument.Parse(File.ReadAllText(Path.Combine(_session.Folder, ".claude.json"))).RootElement;
             Assert.Equal(code.GetProperty("registeredCommand").GetString(), config.GetProperty("mcpServers").GetProperty("lormetra").GetProperty("command").GetString());
 
