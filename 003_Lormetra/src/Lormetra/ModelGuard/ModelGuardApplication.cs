@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Threading;
+using AccessPolicy;
 using App.Updates;
 using Lormetra.Mcp.Hosting;
 using Lormetra.Mcp.Revit;
@@ -25,6 +28,7 @@ public class ModelGuardApplication : ExternalApplication
     internal static bool IsAppStorePackage { get; private set; }
 
     private AddInApplication? _addIn;
+    private CancellationTokenSource? _updateLauncherCts;
     private McpHost? _mcpHost;
 
     public override void OnStartup()
@@ -54,6 +58,8 @@ public class ModelGuardApplication : ExternalApplication
             AddAgentModeButton();
         }
 
+        StartUpdateCheck();
+
         // The host accepts failure definitions only while add-ins start; the updaters post them
         // only once a change is made.
         LevelGridDeletionUpdater.RegisterFailureDefinition();
@@ -62,6 +68,10 @@ public class ModelGuardApplication : ExternalApplication
 
     public override void OnShutdown()
     {
+        // Cancelling ends the pending 30 second wait without launching the updater.
+        _updateLauncherCts?.Cancel();
+        _updateLauncherCts?.Dispose();
+        _updateLauncherCts = null;
         _mcpHost?.Stop();
         _addIn?.Stop();
         Host.GetService<ConnectionStatusButton>().Release();
@@ -79,6 +89,25 @@ public class ModelGuardApplication : ExternalApplication
                 SettingsCommandType = typeof(AgentModeSettingsCommand),
                 AdapterLocations = AiAgentSetup.DevelopmentAdapterLocations(),
             });
+    }
+
+    /// <summary>
+    ///     Starts the external update manager 30 seconds after startup, on a direct build with
+    ///     update checks on and the update manager installed; it never blocks the start.
+    /// </summary>
+    private void StartUpdateCheck()
+    {
+        try
+        {
+            if (IsAppStorePackage || !new UiPreferencesStore(null).LoadUpdateChecksEnabled() || !UpdateChecks.IsInstalled()) return;
+            _updateLauncherCts = new CancellationTokenSource();
+            _ = UpdateChecks.ScheduleLaunchUpdater(Process.GetCurrentProcess().Id, Host.GetService<IPolicyProvider>().IsReady(),
+                _updateLauncherCts.Token);
+        }
+        catch (Exception ex)
+        {
+            ErrorReporter.GetLogger().Warning(ex, "Update check could not start; ModelGuard works without it");
+        }
     }
 
     private void CreateRibbon()
