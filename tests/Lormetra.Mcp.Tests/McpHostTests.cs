@@ -300,6 +300,8 @@ public sealed class McpHostTests : IClassFixture<McpHostFixture>
         Assert.Equal(-32602, ErrorCode(client.CallTool("lormetra_get_context", timeoutMs: 120001)));
 
         _fixture.Paused = true;
+        // A pass that had begun before the pause ends well within this.
+        Thread.Sleep(100);
         try
         {
             var busy = client.CallTool("lormetra_get_context", timeoutMs: 200);
