@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using AccessPolicy;
 using App.Updates;
+using Autodesk.Revit.ApplicationServices;
 using Lormetra.Mcp.Hosting;
 using Lormetra.Mcp.Revit;
 using Lormetra.ModelGuard.Commands;
@@ -35,6 +36,12 @@ public class ModelGuardApplication : ExternalApplication
     {
         Host.Start(Application.ControlledApplication.VersionNumber);
         IsAppStorePackage = IsAppStoreBuild();
+
+        // The texts follow the host's UI language unless the user chose one in the hub; policy names
+        // and modes are translated through the same provider.
+        var localization = Host.GetService<IPolicyProvider>();
+        localization.SetEnabled(Application.ControlledApplication.Language == LanguageType.Russian);
+        PolicyContext.CustomTranslator = localization;
 
         // The policies start on their own: a failure is logged and the ribbon and agent server
         // still start.
