@@ -29,11 +29,10 @@ public sealed class AdapterSession : IDisposable
     public AdapterSession()
     {
         Folder = Directory.CreateTempSubdirectory("lormetra-adapter-tests").FullName;
-        // State (agent-mode.json, settings, timeline, tool cache) and local data (logs) in the temp folder.
+        // State (agent-mode.json, timeline, tool cache, activity) and local data (logs) in the temp folder.
         Environment.SetEnvironmentVariable("LORMETRA_MCP_STATE_DIR", Folder);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
         SetAgentMode(true);
-        File.WriteAllText(Path.Combine(Folder, "settings.json"), """{"plugins":{}}""");
 
         var modelPath = Path.Combine(Folder, "model.json");
         File.Copy(Path.Combine(AppContext.BaseDirectory, "whyhidden-sample.json"), modelPath);
