@@ -4,6 +4,8 @@
 //   RevitHost --addin FILE.addin [--addin FILE.addin ...]
 //             [--model MODEL.json] [--view NAME|ID] [--select ID[,ID...]]
 //             [--command FULL.CLASS.NAME ...] [--dialog-answer Ok|Yes|No|Cancel|Close|Retry|CommandLink1..4]
+//             [--delete ID[,ID...]] [--import-cad NAME] [--explode ID] [--dimension-text ID[:SEGMENT]=TEXT]
+//             [--load-family PATH] [--host-command ID]
 //             [--serve] [--save FILE.json] [--version 2025] [--language English_USA|Russian|...]
 //
 //   --addin          an add-in manifest (<RevitAddIns><AddIn Type="Application"> with Assembly and
@@ -14,7 +16,18 @@
 //   --select         the element ids selected before the commands run
 //   --command        runs an IExternalCommand (by full class name) from a loaded add-in, printing its
 //                    Result, message and every dialog text; may be repeated
-//   --dialog-answer  the button every TaskDialog is answered with (default: its default button, else Close)
+//   --dialog-answer  the button every dialog is answered with, TaskDialogs and the host's own (default:
+//                    its default button, else Close); an add-in's DialogBoxShowing handler may answer first
+//   the user's actions, each in its own transaction on the active model (add-ins see them through
+//   their updaters, FailuresProcessing and DocumentChanged):
+//   --delete         deletes the elements (a shared parameter asks first: the dialog answer, else Yes)
+//   --import-cad     imports a CAD file of that name (an import instance, not linked) and prints its id
+//   --explode        explodes an import instance (it is replaced by two lines)
+//   --dimension-text overrides a dimension's text, or one segment's (SEGMENT: its index from 0)
+//   --load-family    loads a family file (any existing file; the family is named after it)
+//   --host-command   runs a host command by its id (ID_UNDO, Undo or its number; an add-in's binding
+//                    may cancel it); Undo undoes the last transaction, posted ones run on the idle pass
+//   --command and the user's actions run in the order given, each followed by idle passes
 //   --serve          keeps running, pumping Idling and raised external events, until standard input
 //                    closes (or an add-in posts the exit command)
 //   --save           writes the model to FILE after OnShutdown
@@ -41,7 +54,8 @@ internal static class Program
         {
             Console.Error.WriteLine(e.Message);
             Console.Error.WriteLine("usage: RevitHost --addin FILE.addin [--model MODEL.json] [--view NAME|ID] [--select ID,...] "
-                + "[--command CLASS ...] [--dialog-answer BUTTON] [--serve] [--save FILE] [--version V] [--language L]");
+                + "[--command CLASS ...] [--dialog-answer BUTTON] [--delete IDS] [--import-cad NAME] [--explode ID] "
+                + "[--dimension-text ID[:SEGMENT]=TEXT] [--load-family PATH] [--host-command ID] [--serve] [--save FILE] [--version V] [--language L]");
             return 2;
         }
 
@@ -72,9 +86,10 @@ internal static class Program
         if (options.Model is not null && !OpenModel(session, options)) return 1;
         Settle(session);
 
-        foreach (var command in options.Commands)
+        foreach (var (option, value) in options.Steps)
         {
-            RunCommand(session, assemblies, command);
+            if (option == "--command") RunCommand(session, assemblies, value);
+            else Guard(option + " " + value, () => UserAction(session, option, value));
             Settle(session);
         }
 
@@ -162,6 +177,32 @@ internal static class Program
         return true;
     }
 
+    /// <summary>One of the user's actions on the active model, printed with its result.</summary>
+    private static bool UserAction(HostSession session, string option, string value)
+    {
+        var document = session.ActiveUIDocument?.Document ?? throw new InvalidOperationException("no model is open");
+        ElementId Id(string text) => long.TryParse(text, out var id) ? new ElementId(id) : throw new ArgumentException("not an element id: " + text);
+        var done = option switch
+        {
+            "--delete" => session.Delete(document, value.Split(',', StringSplitOptions.TrimEntries).Select(Id).ToList()),
+            "--import-cad" => session.ImportCad(document, value) is { } added && Report("[host] import instance " + added),
+            "--explode" => session.Explode(document, Id(value)),
+            "--dimension-text" => value.Split('=', 2) is [var target, var text]
+                ? session.OverrideDimensionText(document, Id(target.Split(':')[0]), text, target.Contains(':') ? int.Parse(target.Split(':')[1]) : null)
+                : throw new ArgumentException("--dimension-text takes ID[:SEGMENT]=TEXT"),
+            "--load-family" => session.LoadFamily(document, value),
+            _ => session.RunHostCommand(HostSession.FindCommand(value) ?? throw new ArgumentException("unknown host command " + value)),
+        };
+        Console.WriteLine($"[host] {option} {value} -> " + (done ? "done" : "not done"));
+        return done;
+    }
+
+    private static bool Report(string line)
+    {
+        Console.WriteLine(line);
+        return true;
+    }
+
     private static void RunCommand(HostSession session, List<Assembly> assemblies, string fullClassName)
     {
         var assembly = assemblies.FirstOrDefault(a => a.GetType(fullClassName) is not null);
@@ -215,7 +256,7 @@ internal static class Program
     private sealed class Options
     {
         public List<string> AddIns { get; } = [];
-        public List<string> Commands { get; } = [];
+        public List<(string Option, string Value)> Steps { get; } = [];
         public List<long> Selection { get; } = [];
         public string? Model { get; private set; }
         public string? View { get; private set; }
@@ -240,7 +281,9 @@ internal static class Program
                         foreach (var id in Value().Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
                             o.Selection.Add(long.TryParse(id, out var v) ? v : throw new ArgumentException("--select takes element ids: " + id));
                         break;
-                    case "--command": o.Commands.Add(Value()); break;
+                    case "--command" or "--delete" or "--import-cad" or "--explode" or "--dimension-text" or "--load-family" or "--host-command":
+                        o.Steps.Add((args[i], Value()));
+                        break;
                     case "--dialog-answer":
                         var answer = Value();
                         o.DialogAnswer = Enum.TryParse<TaskDialogResult>(answer, true, out var r) ? r : throw new ArgumentException("unknown dialog answer " + answer);

@@ -1,7 +1,8 @@
 // Stand-in for the CAD host's API (Autodesk.Revit.DB.Transaction, TransactionGroup,
-// SubTransaction). Start snapshots the document; RollBack restores the snapshot; Commit raises
-// FailuresProcessing (a handler may turn it into a roll-back) and then DocumentChanged with the
-// ids added, modified and deleted since Start.
+// SubTransaction). Start snapshots the document; RollBack restores the snapshot; Commit runs the
+// updaters its change triggers, raises FailuresProcessing (a handler may turn it into a roll-back)
+// and then DocumentChanged with the ids added, modified and deleted since Start, and puts the
+// change on the document's undo list (Undo.cs).
 namespace Autodesk.Revit.DB;
 
 public class Transaction : IDisposable
@@ -43,6 +44,7 @@ public class Transaction : IDisposable
     public TransactionStatus Commit()
     {
         if (_status != TransactionStatus.Started) throw new Exceptions.InvalidOperationException("The transaction has not been started.");
+        RunUpdaters();
         var failures = new FailuresAccessor(_document, _document.TakePostedFailures(), Name);
         if (_document.Application.RaiseFailuresProcessing(failures) == FailureProcessingResult.ProceedWithRollBack)
             return RollBack();
@@ -50,8 +52,24 @@ public class Transaction : IDisposable
         _document.OpenTransaction = null;
         _status = TransactionStatus.Committed;
         if (added.Count + modified.Count + deleted.Count > 0) _document.IsModified = true;
+        if (added.Count + modified.Count + deleted.Count > 0) _document.RecordUndo(Name, _snapshot!);
         _document.Application.RaiseDocumentChanged(_document, UndoOperation.TransactionCommitted, [Name], added, modified, deleted);
         return _status;
+    }
+
+    /// <summary>
+    /// The registered updaters whose triggers select part of the change run inside the
+    /// transaction, before its failures are processed; one that throws is reported and skipped.
+    /// </summary>
+    private void RunUpdaters()
+    {
+        var (added, modified, deleted) = _document.Diff(_snapshot!);
+        var before = _snapshot!.Elements;
+        foreach (var (updater, data) in UpdaterRegistry.Triggered(_document, id => before.TryGetValue(id.Value, out var e) ? e.Element : null, added, modified, deleted))
+        {
+            try { updater.Execute(data); }
+            catch (Exception e) { RevitStandIn.HostSession.Current.Print([$"[host] updater {updater.GetUpdaterName()} threw {e.GetType().Name}: {e.Message}"]); }
+        }
     }
 
     public TransactionStatus RollBack()
@@ -118,6 +136,7 @@ public class TransactionGroup : IDisposable
     private readonly Document _document;
     private Document.Snapshot? _snapshot;
     private bool _modifiedBefore;
+    private int _undoCount;
     private TransactionStatus _status = TransactionStatus.Uninitialized;
 
     public TransactionGroup(Document document) : this(document, string.Empty) { }
@@ -137,6 +156,7 @@ public class TransactionGroup : IDisposable
         if (_document.OpenTransaction is not null)
             throw new Exceptions.InvalidOperationException("A transaction group cannot start while a transaction is open.");
         _snapshot = _document.TakeSnapshot();
+        _undoCount = _document.UndoCount;
         _modifiedBefore = _document.IsModified;
         _document.OpenGroups++;
         return _status = TransactionStatus.Started;
@@ -158,6 +178,7 @@ public class TransactionGroup : IDisposable
         if (_document.OpenTransaction is not null) _document.OpenTransaction.RollBack();
         var (added, modified, deleted) = _document.Diff(_snapshot!);
         _document.Restore(_snapshot!);
+        _document.TrimUndo(_undoCount);
         _document.IsModified = _modifiedBefore;
         End(TransactionStatus.RolledBack);
         // What the group undoes: its added elements are deleted again and its deleted ones come back.

@@ -3,6 +3,7 @@
 // application, the ribbon, the open documents with their UI state, the answer TaskDialogs get, and
 // the idle pass: PumpIdle raises Idling, then runs the external events raised since the last pass
 // and the command posted last, on the thread that calls it (the stand-in's "API thread").
+// UserActions.cs holds what the user does in the host's UI.
 using System.Collections.Concurrent;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB;
@@ -11,7 +12,7 @@ using Autodesk.Revit.UI.Events;
 
 namespace RevitStandIn;
 
-public sealed class HostSession
+public sealed partial class HostSession
 {
     private static HostSession? _current;
     private readonly ConcurrentQueue<ExternalEvent> _raised = new();
@@ -104,7 +105,7 @@ public sealed class HostSession
         {
             any = true;
             Print(["[PostCommand] " + posted.Name]);
-            if (posted.Name == RevitCommandId.LookupPostableCommandId(PostableCommand.ExitRevit).Name) ExitRequested = true;
+            CarryOut(posted);
         }
         return any;
     }

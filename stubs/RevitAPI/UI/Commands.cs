@@ -78,9 +78,10 @@ public class ExternalEvent : IDisposable
     public void Dispose() => _disposed = true;
 }
 
+/// <summary>Undo carries 33032, the number ModelGuard posts it by; the other values are the stand-in's own.</summary>
 public enum PostableCommand
 {
-    ExitRevit, Undo, Redo, Save, Close, Open, ProjectBrowser, Properties, SystemBrowser, TypeSelector,
+    ExitRevit, Undo = 33032, Redo, Save, Close, Open, ProjectBrowser, Properties, SystemBrowser, TypeSelector,
     DefaultThreeDView, FloorPlan, Section, ZoomToFit, VisibilityOrGraphics, TemporaryHideOrIsolate,
     RevealHiddenElements, Delete, SelectAll, SynchronizeNow,
 }
@@ -90,9 +91,10 @@ public class RevitCommandId
     private RevitCommandId(string name, int id) { Name = name; Id = id; }
     public string Name { get; }
     public int Id { get; }
-    public bool CanHaveBinding => false;
+    public bool CanHaveBinding => true;
     public bool HasBinding => false;
 
+    /// <summary>Named "ID_" and the member's name in capitals ("ID_33544" for a number the stand-in does not name).</summary>
     public static RevitCommandId LookupPostableCommandId(PostableCommand command) => new("ID_" + command.ToString().ToUpperInvariant(), (int)command + 1);
 
     public static RevitCommandId? LookupCommandId(string name) =>
