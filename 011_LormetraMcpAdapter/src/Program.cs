@@ -31,8 +31,8 @@ internal static class Program
             // The clients start the program itself (its apphost), also when this run came through "dotnet".
             var program = Path.ChangeExtension(typeof(Program).Assembly.Location, OperatingSystem.IsWindows() ? ".exe" : null);
             var registry = new ClientRegistry(program,
-                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
-                Environment.GetFolderPath(Environment.SpecialFolder.UserProfile),
+                Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify),
+                Environment.GetFolderPath(Environment.SpecialFolder.UserProfile, Environment.SpecialFolderOption.DoNotVerify),
                 client => ClientRegistry.ProcessNames(client).Any(name => Process.GetProcessesByName(name).Length > 0));
             return RegistrationCli.Run(args, registry, agentMode, now, Console.Out);
         }
