@@ -63,6 +63,7 @@ public class Transaction : IDisposable
     /// </summary>
     private void RunUpdaters()
     {
+        if (!UpdaterRegistry.Any) return;
         var (added, modified, deleted) = _document.Diff(_snapshot!);
         var before = _snapshot!.Elements;
         foreach (var (updater, data) in UpdaterRegistry.Triggered(_document, id => before.TryGetValue(id.Value, out var e) ? e.Element : null, added, modified, deleted))

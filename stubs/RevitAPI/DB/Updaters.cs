@@ -95,6 +95,8 @@ public static class UpdaterRegistry
 
     public static bool IsUpdaterRegistered(UpdaterId id) => Registered.ContainsKey(id);
 
+    internal static bool Any => Registered.Count > 0;
+
     public static void AddTrigger(UpdaterId id, ElementFilter filter, ChangeType change) => Get(id).Triggers.Add(new Trigger(filter, change));
 
     public static void RemoveAllTriggers(UpdaterId id) => Get(id).Triggers.Clear();

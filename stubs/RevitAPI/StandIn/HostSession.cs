@@ -105,7 +105,7 @@ public sealed partial class HostSession
         {
             any = true;
             Print(["[PostCommand] " + posted.Name]);
-            CarryOut(posted);
+            if (UIApplication.RunBoundCommand(posted)) CarryOut(posted);
         }
         return any;
     }

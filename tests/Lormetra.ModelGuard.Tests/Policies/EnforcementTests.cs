@@ -6,6 +6,10 @@ using Lormetra.ModelGuard.Core.Configuration;
 using Lormetra.ModelGuard.Core.Diagnostics;
 using RevitStandIn;
 
+// Each host stand-in session becomes HostSession.Current, where external events are queued: the
+// tests that start one run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Lormetra.ModelGuard.Tests.Policies;
 
 /// <summary>
