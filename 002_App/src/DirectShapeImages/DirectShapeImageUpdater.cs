@@ -2,10 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Contracts;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Storage;
 using App.Updates;
 using App.FaceCorners;
-using App.Segments;
 using Resources;
 
 namespace DirectShapeImages
@@ -13,7 +14,7 @@ namespace DirectShapeImages
     /// <summary>
     /// Assigns images to direct shapes that are linked to source elements.
     /// </summary>
-    public sealed class DirectShapeImageUpdater : IImagePathPropagator
+    public sealed class DirectShapeImageUpdater : ISegmentDefinitionImagePropagator
     {
         private readonly Document _document;
         private readonly ElementLinker _elementLink;
@@ -37,7 +38,7 @@ namespace DirectShapeImages
         /// <param name="displayValue">Mark value to match, compared trimmed and case-insensitively.</param>
         /// <param name="imagePath">Path to the image to assign to matching direct shapes.</param>
         /// <returns>Count of direct shapes that were updated.</returns>
-        public int UpdateImageByLabel(string displayValue, string imagePath)
+        public int Propagate(string displayValue, string imagePath)
         {
             if (string.IsNullOrWhiteSpace(displayValue))
             {
@@ -52,7 +53,7 @@ namespace DirectShapeImages
 
             // The image type is resolved once and reused for every matching shape rather than per
             // shape.
-            var imageTypeId = new ImageTypeResolver(_document).Resolve(FilePathValidator.NormalizePath(imagePath));
+            var imageTypeId = new ImageTypeResolver(_document).Resolve(SegmentImagePath.Normalize(imagePath));
             var updated = 0;
 
             foreach (DirectShape shape in new FilteredElementCollector(_document)
@@ -61,7 +62,7 @@ namespace DirectShapeImages
             {
                 // Shapes with no link id are skipped, so unlinked shapes are never updated even
                 // when their mark matches.
-                if (!_elementLink.GetLinkId(shape).HasValue)
+                if (!_elementLink.GetSegmentId(shape).HasValue)
                 {
                     continue;
                 }
@@ -92,7 +93,7 @@ namespace DirectShapeImages
         /// <param name="elementLinkIds">Source-link identifiers to match against each direct shape's link.</param>
         /// <param name="imagePath">Path to the image to assign to matching direct shapes.</param>
         /// <returns>Count of direct shapes that were updated.</returns>
-        public int UpdateImageByIds(IReadOnlyList<Guid> elementLinkIds, string imagePath)
+        public int PropagateToSegments(IReadOnlyList<Guid> elementLinkIds, string imagePath)
         {
             if (elementLinkIds == null)
             {
@@ -111,14 +112,14 @@ namespace DirectShapeImages
             // is updated once however often its id appears.
             var linkIds = new HashSet<Guid>(elementLinkIds);
 
-            var imageTypeId = new ImageTypeResolver(_document).Resolve(FilePathValidator.NormalizePath(imagePath));
+            var imageTypeId = new ImageTypeResolver(_document).Resolve(SegmentImagePath.Normalize(imagePath));
             var updated = 0;
 
             foreach (DirectShape shape in new FilteredElementCollector(_document)
                          .OfClass(typeof(DirectShape))
                          .Cast<DirectShape>())
             {
-                Guid? elementLink = _elementLink.GetLinkId(shape);
+                Guid? elementLink = _elementLink.GetSegmentId(shape);
                 // Unlinked shapes and shapes whose link id is not requested are both skipped; no
                 // mark check applies here.
                 if (!elementLink.HasValue || !linkIds.Contains(elementLink.Value))

@@ -1,9 +1,13 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using Autodesk.Revit.DB;
 using App.FaceCorners;
 using App.Updates;
-using Contracts;
-using Model;
 using Resources;
 
 
@@ -12,7 +16,7 @@ namespace DirectShapeImages
     /// <summary>
     /// Revit DirectShape-based element store implementation.
     /// </summary>
-    public sealed class DirectShapeSegmentWriter : ISegmentLinkStore
+    public sealed class DirectShapeSegmentWriter : ISegmentRenderer
     {
         /// <summary>
         /// Revit document that receives every shape, material and deletion made by this store.
@@ -36,7 +40,7 @@ namespace DirectShapeImages
             SegmentWriter parameterWriter,
             PlateIndex plateIndex,
             ViewDisplay? viewDisplay = null,
-            IItemRepository? segmentRepository = null)
+            ISegmentRepository? segmentRepository = null)
         {
             _document = document ?? throw new ArgumentNullException(StringTable.CachedText023());
             _elementLink = elementLink ?? throw new ArgumentNullException(StringTable.CachedText043());
@@ -50,7 +54,7 @@ namespace DirectShapeImages
         /// <summary>
         /// Creates a new generic-model shape for the plate, all inside one transaction scope.
         /// </summary>
-        public void Link(Segment2 plate, SegmentProfile geometry)
+        public void Render(Segment plate, SegmentDefinition geometry)
         {
             if (plate == null)
             {
@@ -65,7 +69,7 @@ namespace DirectShapeImages
             using (ModelTransactionScope.Begin())
             {
                 // Transparency is always passed as 0, so every plate material is opaque.
-                var materialId = _materialProvider.GetOrCreateMaterial(geometry.Color(), 0);
+                var materialId = _materialProvider.GetOrCreateMaterial(geometry.Color, 0);
                 var solid = PathBuilder.BuildPlateSolid(plate, geometry, materialId);
 
                 var directShape = DirectShape.CreateElement(_document, new ElementId(BuiltInCategory.OST_GenericModel));
@@ -73,8 +77,8 @@ namespace DirectShapeImages
 
                 // The shape is linked and indexed before parameters are written, so the index
                 // already maps the plate id to this shape.
-                _elementLink.Link(directShape, plate.Id());
-                _plateIndex.Add(plate.Id(), directShape.Id);
+                _elementLink.Link(directShape, plate.Id);
+                _plateIndex.Add(plate.Id, directShape.Id);
                 // Shared parameters are bound before writing so the values have parameters to land
                 // on.
                 _parameterBinder.SyncSharedParameters(_document);
@@ -89,7 +93,7 @@ namespace DirectShapeImages
         /// Despite its name, this replaces the geometry of the plate's existing shape in place and
         /// rewrites its parameters.
         /// </summary>
-        public void Unlink(Segment2 plate, SegmentProfile geometry)
+        public void Update(Segment plate, SegmentDefinition geometry)
         {
             if (plate == null)
             {
@@ -103,17 +107,17 @@ namespace DirectShapeImages
 
             // When no shape is found, a new one is created rather than leaving the plate without
             // geometry.
-            var existingShape = TryFindDirectShape(plate.Id());
+            var existingShape = TryFindDirectShape(plate.Id);
             if (existingShape is null)
             {
                 // Fallback: recreate to avoid leaving model without geometry.
-                Link(plate, geometry);
+                Render(plate, geometry);
                 return;
             }
 
             using (ModelTransactionScope.Begin())
             {
-                var materialId = _materialProvider.GetOrCreateMaterial(geometry.Color(), 0);
+                var materialId = _materialProvider.GetOrCreateMaterial(geometry.Color, 0);
                 var solid = PathBuilder.BuildPlateSolid(plate, geometry, materialId);
 
                 existingShape.SetShape(new GeometryObject[] { solid });
@@ -129,7 +133,7 @@ namespace DirectShapeImages
         /// <summary>
         /// Does nothing when no live shape is indexed for the id.
         /// </summary>
-        public void Clear(Guid geometryElementId)
+        public void Erase(Guid geometryElementId)
         {
             var directShape = TryFindDirectShape(geometryElementId);
             if (directShape != null)

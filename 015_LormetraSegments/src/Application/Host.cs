@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Autodesk.Revit.DB;
+using App.FaceCorners;
 using Lormetra.Licensing;
 using Lormetra.Segments.Core;
 using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Infrastructure.Ui;
+using Lormetra.Segments.Infrastructure.Ui.Hub;
 using Lormetra.Segments.Localization;
+using Lormetra.Segments.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Serilog.Events;
@@ -44,13 +48,38 @@ public static class Host
         services.AddSingleton<ILocalizationService, LocalizationService>();
         services.AddSingleton<IUnitService, UnitService>();
 
-        // One context per open document, so the tools share its repositories and plate index.
+        services.AddSingleton<ElementLinker>();
+        services.AddSingleton<SegmentWriter>();
+        services.AddSingleton<SharedParameterBinder>();
+        services.AddSingleton<ParameterChecker>();
+        services.AddSingleton<HubSessionRegistry>();
+        services.AddSingleton<SegmentsHubActionHandler>();
+        services.AddSingleton<CacheInvalidator>();
+
+        // One context per open document, so the commands and tools share its repositories, renderer
+        // and plate index; the document-bound services are reached through it.
         var contexts = new ConditionalWeakTable<Document, DocumentContext>();
         services.AddSingleton<Func<Document, DocumentContext>>(sp =>
             document => contexts.GetValue(document, d => new DocumentContext(d, sp.GetRequiredService<ILogger>())));
+        AddDocumentService(services, c => c.GetSegmentStore());
+        AddDocumentService(services, c => c.GetProfileStore());
+        AddDocumentService(services, c => c.GetPlateIndex());
+        AddDocumentService(services, c => c.GetRepository());
+        AddDocumentService(services, c => c.DefinitionEdits());
+        AddDocumentService(services, c => c.Images());
+        AddDocumentService(services, c => c.LengthEdits());
+        AddDocumentService(services, c => c.ColorEdits());
+        AddDocumentService(services, c => c.TypeChanges());
 
         _serviceProvider = services.BuildServiceProvider();
     }
+
+    private static void AddDocumentService<T>(ServiceCollection services, Func<DocumentContext, T> select) where T : class =>
+        services.AddSingleton<Func<Document, T>>(sp =>
+        {
+            var contexts = sp.GetRequiredService<Func<Document, DocumentContext>>();
+            return document => select(contexts(document));
+        });
 
     /// <summary>Resolves a required service from the Lormetra.Segments host.</summary>
     public static T GetService<T>() where T : class

@@ -49,6 +49,7 @@ public class LormetraSegmentsApplication : ExternalApplication
             var version = typeof(LormetraSegmentsApplication).Assembly.GetName().Version;
             var mcpHost = McpRevitHost.Create(Application, new McpHostOptions(
                 "segments", "Lormetra.Segments", version?.ToString(3) ?? "unknown"));
+            SegmentsTools.Register(mcpHost);
             mcpHost.Start();
             _mcpHost = mcpHost;
         }

@@ -1,5 +1,8 @@
 using System;
+using App.FaceCorners;
 using Autodesk.Revit.DB;
+using DirectShapeImages;
+using Lormetra.Segments.Application.Services;
 using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Storage;
 using Serilog;
@@ -8,7 +11,8 @@ namespace Lormetra.Segments.Infrastructure;
 
 /// <summary>
 /// The per-document service bundle the commands and MCP tools share: the repositories in the
-/// document's extensible storage and the plate index.
+/// document's extensible storage, the DirectShape renderer, the plate index and the application
+/// services over them.
 /// </summary>
 public sealed class DocumentContext
 {
@@ -21,14 +25,18 @@ public sealed class DocumentContext
         Logger = logger ?? throw new ArgumentNullException(nameof(logger));
         Segments = new ExtensibleStorageSegmentRepository(document);
         Definitions = new ExtensibleStorageSegmentDefinitionRepository(document);
+        Renderer = new DirectShapeSegmentWriter(document, _linker, new SharedParameterBinder(), new SegmentWriter(), _plateIndex,
+            new ViewDisplay(document, document.ActiveView), Segments);
     }
 
     public Document Document { get; }
     public ILogger Logger { get; }
     public ISegmentRepository Segments { get; }
     public ISegmentDefinitionRepository Definitions { get; }
+    public ISegmentRenderer Renderer { get; }
     public ElementLinker Linker => _linker;
 
+    public ISegmentDefinitionCatalogService GetRepository() => new SegmentDefinitionCatalogService(Definitions, Segments, Renderer, Logger);
     public ISegmentRepository GetSegmentStore() => Segments;
     public ISegmentDefinitionRepository GetProfileStore() => Definitions;
 
@@ -39,6 +47,12 @@ public sealed class DocumentContext
         return _plateIndex;
     }
 
+    public ISegmentDefinitionEditService DefinitionEdits() => new SegmentDefinitionEditService(Definitions, Segments, Renderer, Logger);
+    public ISegmentInstanceLengthEditService LengthEdits() => new SegmentInstanceLengthEditService(Segments, Definitions, Renderer, Logger);
+    public ISegmentInstanceColorEditService ColorEdits() => new SegmentInstanceColorEditService(Segments, Definitions, Renderer, Logger);
+    public ISegmentInstanceTypeChangeService TypeChanges() => new SegmentInstanceTypeChangeService(Segments, Definitions, Renderer, Logger);
+    public ISegmentDefinitionImageService Images() => new SegmentDefinitionImageService(Definitions, Segments,
+        new DirectShapeImageUpdater(Document, _linker, new SharedParameterBinder(), new SegmentWriter()), Logger);
 
     /// <summary>Drops what was read from the model, so the next use reads it again.</summary>
     public void InvalidateAll() => _plateIndex.Invalidate();

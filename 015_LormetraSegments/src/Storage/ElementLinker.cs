@@ -17,10 +17,10 @@ public sealed class ElementLinker
         element.SetEntity(entity);
     }
 
-    /// <summary>The linked segment id, or Guid.Empty when the element shows no segment.</summary>
-    public Guid GetSegmentId(Element element)
+    /// <summary>The linked segment id, or null when the element shows no segment.</summary>
+    public Guid? GetSegmentId(Element element)
     {
         var entity = element.GetEntity(SegmentStorageSchemas.PlateLink);
-        return entity.IsValid() && Guid.TryParse(entity.Get<string>("SegmentId"), out var id) ? id : Guid.Empty;
+        return entity.IsValid() && Guid.TryParse(entity.Get<string>("SegmentId"), out var id) ? id : null;
     }
 }

@@ -20,8 +20,7 @@ public sealed class PlateIndex
         _plates.Clear();
         foreach (var shape in new FilteredElementCollector(document).OfClass(typeof(DirectShape)))
         {
-            var segmentId = linker.GetSegmentId(shape);
-            if (segmentId != Guid.Empty) _plates[segmentId] = shape.Id;
+            if (linker.GetSegmentId(shape) is { } segmentId) _plates[segmentId] = shape.Id;
         }
         _loaded = true;
     }

@@ -1,7 +1,7 @@
 // Stand-in for the CAD host's API (Autodesk.Revit.DB.DirectShape): an element of a given category
-// whose shape is set from geometry objects; the stand-in keeps in the
-// element's state its category ("category") and how many geometry objects its shape holds
-// ("shapeObjects").
+// whose shape is set from geometry objects; the stand-in keeps in the element's state its category
+// ("category"), how many geometry objects its shape holds ("shapeObjects") and the bounding box of
+// its solids ("bbox").
 using System.Text.Json.Nodes;
 
 namespace Autodesk.Revit.DB;
@@ -19,5 +19,10 @@ public class DirectShape : Element
     {
         Document.EnsureModifiable();
         Data["shapeObjects"] = shape.Count;
+        var boxes = shape.OfType<Solid>().Select(s => s.Box).ToList();
+        if (boxes.Count == 0) return;
+        Data["bbox"] = Model.BoxJson(
+            new XYZ(boxes.Min(b => b.Min.X), boxes.Min(b => b.Min.Y), boxes.Min(b => b.Min.Z)),
+            new XYZ(boxes.Max(b => b.Max.X), boxes.Max(b => b.Max.Y), boxes.Max(b => b.Max.Z)));
     }
 }

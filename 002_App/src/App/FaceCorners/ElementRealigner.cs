@@ -1,11 +1,15 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.Updates;
 using Autodesk.Revit.DB;
-using Contracts;
 using Lormetra.Segments.Domain.ValueObjects;
-using Model;
 using Resources;
 
 namespace App.FaceCorners
@@ -25,30 +29,30 @@ namespace App.FaceCorners
         /// Realigns every stored segment that belongs to the given definition.
         /// Returns the number of segments that were moved.
         /// </summary>
-        public static int RealignDefinition(Document document, Guid definitionId, IItemRepository segments, IMarkerRepository definitions, PlateIndex plates)
+        public static int RealignDefinition(Document document, Guid definitionId, ISegmentRepository segments, ISegmentDefinitionRepository definitions, PlateIndex plates)
         {
             if (document == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText023);
+                throw new ArgumentNullException(StringTable.CachedText023());
             }
 
             if (segments == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText227);
+                throw new ArgumentNullException(StringTable.CachedText227());
             }
 
             if (definitions == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText228);
+                throw new ArgumentNullException(StringTable.CachedText228());
             }
 
             if (plates == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText207);
+                throw new ArgumentNullException(StringTable.CachedText207());
             }
 
             // An unknown definition is not an error; nothing is realigned and zero is returned.
-            SegmentProfile definition = definitions.Get(definitionId);
+            SegmentDefinition definition = definitions.FindById(definitionId);
             if (definition == null)
             {
                 return 0;
@@ -56,19 +60,19 @@ namespace App.FaceCorners
 
             // Materialised before the loop because Save writes to the same repository that GetAll
             // reads.
-            List<Segment2> ownedSegments = segments.GetAll().Where(segment => segment.OwnerId == definitionId).ToList();
+            List<Segment> ownedSegments = segments.GetAll().Where(segment => segment.DefinitionId == definitionId).ToList();
             int corrected = 0;
 
-            foreach (Segment2 segment in ownedSegments)
+            foreach (Segment segment in ownedSegments)
             {
                 Point3D start = StartPointResolver.Resolve(document, segment, definition, plates);
                 // Only drift above one millimetre is written back, so a start that differs just by
                 // rounding is not saved again and does not add to the count.
-                if (start.DistanceTo(segment.Start) > DriftToleranceFeet)
+                if (start.DistanceTo(segment.StartPoint) > DriftToleranceFeet)
                 {
                     // WithStart produces the moved segment, and Save stores that replacement in
                     // the repository.
-                    Segment2 moved = segment.WithStart(start);
+                    Segment moved = segment.WithStartPoint(start);
                     segments.Save(moved);
                     corrected++;
                 }
@@ -81,31 +85,31 @@ namespace App.FaceCorners
         /// Realigns the stored segments with the given identifiers.
         /// Returns the number of segments that were moved.
         /// </summary>
-        public static int RealignDefinitions(Document document, IEnumerable<Guid> segmentIds, IItemRepository segments, IMarkerRepository definitions, PlateIndex plates)
+        public static int RealignDefinitions(Document document, IEnumerable<Guid> segmentIds, ISegmentRepository segments, ISegmentDefinitionRepository definitions, PlateIndex plates)
         {
             if (document == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText023);
+                throw new ArgumentNullException(StringTable.CachedText023());
             }
 
             if (segmentIds == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText229);
+                throw new ArgumentNullException(StringTable.CachedText229());
             }
 
             if (segments == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText227);
+                throw new ArgumentNullException(StringTable.CachedText227());
             }
 
             if (definitions == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText228);
+                throw new ArgumentNullException(StringTable.CachedText228());
             }
 
             if (plates == null)
             {
-                throw new ArgumentNullException(StringTable.CachedText207);
+                throw new ArgumentNullException(StringTable.CachedText207());
             }
 
             int corrected = 0;
@@ -114,7 +118,7 @@ namespace App.FaceCorners
             // within tolerance, so it is counted once.
             foreach (Guid segmentId in segmentIds)
             {
-                Segment2 segment = segments.Get(segmentId);
+                Segment segment = segments.FindById(segmentId);
                 // Ids with no stored segment, or whose owner definition no longer exists, are
                 // skipped rather than failing the whole batch.
                 if (segment == null)
@@ -122,16 +126,16 @@ namespace App.FaceCorners
                     continue;
                 }
 
-                SegmentProfile definition = definitions.Get(segment.OwnerId);
+                SegmentDefinition definition = definitions.FindById(segment.DefinitionId);
                 if (definition == null)
                 {
                     continue;
                 }
 
                 Point3D start = StartPointResolver.Resolve(document, segment, definition, plates);
-                if (start.DistanceTo(segment.Start) > DriftToleranceFeet)
+                if (start.DistanceTo(segment.StartPoint) > DriftToleranceFeet)
                 {
-                    Segment2 moved = segment.WithStart(start);
+                    Segment moved = segment.WithStartPoint(start);
                     segments.Save(moved);
                     corrected++;
                 }

@@ -1,3 +1,9 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 namespace App.FaceCorners
 {
     /// <summary>
@@ -9,11 +15,11 @@ namespace App.FaceCorners
         /// The constructor keeps these references without copying them, so the caller and this
         /// snapshot share the same list and dictionaries from here on.
         /// </summary>
-        private readonly System.Collections.Generic.IReadOnlyList<global::Contracts.PlateSegment> segments;
+        private readonly System.Collections.Generic.IReadOnlyList<ExcludedTypeCatalogEntry> segments;
 
         private readonly System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.List<Lormetra.Segments.Domain.ValueObjects.PlateId>> platesByGuid;
 
-        private readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<global::Model.SegmentDefinition>> classesByKey;
+        private readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> classesByKey;
 
         private readonly System.Collections.Generic.Dictionary<string, int> indexByName;
 
@@ -21,9 +27,9 @@ namespace App.FaceCorners
         /// Initializes the compute source snapshot.
         /// </summary>
         public LookupTables(
-            System.Collections.Generic.IReadOnlyList<global::Contracts.PlateSegment> segments,
+            System.Collections.Generic.IReadOnlyList<ExcludedTypeCatalogEntry> segments,
             System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.List<Lormetra.Segments.Domain.ValueObjects.PlateId>> platesByGuid,
-            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<global::Model.SegmentDefinition>> classesByKey,
+            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> classesByKey,
             System.Collections.Generic.Dictionary<string, int> indexByName)
         {
             // Each argument is null-checked separately, so construction fails on the first null in
@@ -37,7 +43,7 @@ namespace App.FaceCorners
         /// <summary>
         /// Gets the compatible selected Segments.
         /// </summary>
-        public System.Collections.Generic.IReadOnlyList<global::Contracts.PlateSegment> Segments()
+        public System.Collections.Generic.IReadOnlyList<ExcludedTypeCatalogEntry> Segments()
         {
             // Returns the stored instance itself. A caller that changes it changes what every
             // other reader of this snapshot sees.
@@ -57,7 +63,7 @@ namespace App.FaceCorners
         /// <summary>
         /// Gets selected elements grouped by Segment Step.
         /// </summary>
-        public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<global::Model.SegmentDefinition>> ClassesByKey()
+        public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> ClassesByKey()
         {
             // Keys and lists are whatever the caller built. The only guarantee made here is that
             // the dictionary is not null.

@@ -1,5 +1,4 @@
 using Autodesk.Revit.DB;
-using ServiceRegistration;
 
 namespace App.FaceCorners
 {
@@ -13,7 +12,7 @@ namespace App.FaceCorners
         {
             // Every write runs inside this one scope, which ends only after the last element has
             // been processed.
-            using (ScopeGuard.Begin())
+            using (ScopeGuard.Capture())
             {
                 foreach (var (id, value) in _values)
                 {

@@ -1,10 +1,14 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using App.Updates;
-using Contracts;
-using Model;
 using Lormetra.Segments.Commands;
 using Lormetra.Segments.Domain.ValueObjects;
 namespace App.FaceCorners
@@ -16,18 +20,18 @@ namespace App.FaceCorners
     public sealed class PlateScheduleBuilder
     {
         readonly Document _document;
-        readonly CatalogService _catalogService;
-        readonly IItemRepository _segments;
-        readonly IMarkerRepository _definitions;
+        readonly ISegmentDefinitionCatalogService _catalogService;
+        readonly ISegmentRepository _segments;
+        readonly ISegmentDefinitionRepository _definitions;
         readonly PlateIndex _plateIndex;
         readonly ElementLinker _link;
         readonly SegmentWriter _writer;
 
         public PlateScheduleBuilder(
             Document document,
-            CatalogService catalogService,
-            IItemRepository segments,
-            IMarkerRepository definitions,
+            ISegmentDefinitionCatalogService catalogService,
+            ISegmentRepository segments,
+            ISegmentDefinitionRepository definitions,
             PlateIndex plateIndex,
             ElementLinker link,
             SegmentWriter writer)
@@ -45,18 +49,18 @@ namespace App.FaceCorners
 
         public CatalogSnapshot Build()
         {
-            IReadOnlyList<CatalogEntry> catalog = _catalogService.GetEntries();
+            IReadOnlyList<SegmentDefinitionCatalogEntry> catalog = _catalogService.GetEntries();
 
             // ToDictionary throws if two profiles share an Id, so a duplicate definition makes the
             // whole build fail rather than silently keeping one.
-            Dictionary<System.Guid, SegmentProfile> protoById = _definitions.GetAll().ToDictionary(p => p.Id());
+            Dictionary<System.Guid, SegmentDefinition> protoById = _definitions.GetAll().ToDictionary(p => p.Id);
             LookupTables builder = ParameterReader.Build(_document, _plateIndex, _link, _segments, _definitions, _writer);
 
-            var authored = new ScheduleModel(
+            var authored = new PlateCatalogSelectionData(
                 builder.ClassesByKey()
                     .OrderBy(kv => kv.Key, System.StringComparer.OrdinalIgnoreCase)
-                    .Select(kv => new SegmentGroup(kv.Key, kv.Value))
-                    .Where(g => g.Segments().Count > 0)
+                    .Select(kv => new ScheduleGroupCatalogSection(kv.Key, kv.Value))
+                    .Where(g => g.Entries.Count > 0)
                     .ToList(),
                 builder.Segments(),
                 builder.PlatesByGuid().ToDictionary(
@@ -65,7 +69,7 @@ namespace App.FaceCorners
 
             // Groups are discovered from the same lookup tables used for the authored model, so
             // candidates and schedule reflect one read of the document.
-            IReadOnlyList<GroupCandidate> orphans = CreateScheduleCommand.DiscoverGroups(_document, builder, protoById);
+            IReadOnlyList<SegmentScheduleGroupInfo> orphans = CreateScheduleCommand.DiscoverGroups(_document, builder, protoById);
 
             return new CatalogSnapshot(catalog, authored, orphans);
         }

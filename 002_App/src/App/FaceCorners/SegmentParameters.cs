@@ -119,7 +119,7 @@ namespace App.FaceCorners
         /// Contains all eleven GUIDs, including Include in schedule and Area, which the schedule
         /// list leaves out.
         /// </summary>
-        private static readonly IReadOnlyList<Guid> allParameterGuids = new FixedList<Guid>(new[]
+        private static readonly IReadOnlyList<Guid> allParameterGuids = (new[]
         {
             IncludeInScheduleParameterGuid,
             MarkParameterGuid,
@@ -138,7 +138,7 @@ namespace App.FaceCorners
         /// Drops Include in schedule and Area from the full list; the order here is the column
         /// order offered to the schedule.
         /// </summary>
-        private static readonly IReadOnlyList<Guid> scheduleParameterGuids = new FixedList<Guid>(new[]
+        private static readonly IReadOnlyList<Guid> scheduleParameterGuids = (new[]
         {
             MarkParameterGuid,
             DescriptionParameterGuid,

@@ -1,7 +1,11 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
-using App.Segments;
 using Autodesk.Revit.DB;
-using Model;
 
 namespace App.FaceCorners
 {
@@ -13,7 +17,7 @@ namespace App.FaceCorners
         /// <summary>
         /// isNew true keeps an existing Include in schedule value; false always resets it to 1.
         /// </summary>
-        public void Write(Element element, Segment2 segment, SegmentProfile definition, bool isNew = false)
+        public void Write(Element element, Segment segment, SegmentDefinition definition, bool isNew = false)
         {
             if (element == null) throw new ArgumentNullException(nameof(element));
             if (segment == null) throw new ArgumentNullException(nameof(segment));
@@ -29,23 +33,23 @@ namespace App.FaceCorners
         /// Length comes from the profile size instead of a segment, and no resolved image path is
         /// passed, so PickName works with writeImage false.
         /// </summary>
-        public void WriteWithComputedLength(Element element, SegmentProfile definition, bool isNew = false)
+        public void WriteWithComputedLength(Element element, SegmentDefinition definition, bool isNew = false)
         {
             if (element == null) throw new ArgumentNullException(nameof(element));
             if (definition == null) throw new ArgumentNullException(nameof(definition));
 
             using (ScopeGuard.Capture())
-                WriteSnapshot(element, definition, isNew, definition.Size().Length, definition.RalCode(), null, false);
+                WriteSnapshot(element, definition, isNew, definition.Dimensions.Length, definition.RalCode, null, false);
         }
 
-        public void WriteForDocument(Element element, SegmentProfile definition, Document revitDocument)
+        public void WriteForDocument(Element element, SegmentDefinition definition, Document revitDocument)
         {
             if (element == null) throw new ArgumentNullException(nameof(element));
             if (definition == null) throw new ArgumentNullException(nameof(definition));
             if (revitDocument == null) throw new ArgumentNullException(nameof(revitDocument));
 
             using (ScopeGuard.Capture())
-                WriteSegmentImagePathReference(element, definition.Description, revitDocument);
+                WriteSegmentImagePathReference(element, definition.ImagePath, revitDocument);
         }
 
         public void SetImage(Element element, ElementId imageId)
@@ -59,7 +63,7 @@ namespace App.FaceCorners
         /// <summary>
         /// Same as Write with isNew true.
         /// </summary>
-        public void WriteOverwriting(Element element, Segment2 segment, SegmentProfile definition)
+        public void WriteOverwriting(Element element, Segment segment, SegmentDefinition definition)
         {
             Write(element, segment, definition, true);
         }
@@ -93,8 +97,8 @@ namespace App.FaceCorners
                 widthFt.Value,
                 thicknessFt ?? 0.03280839895013123,
                 string.IsNullOrEmpty(unfoldedWidthText) ? null : unfoldedWidthText,
-                SegmentProfile.NormalizeScheduleGroup(scheduleGroup),
-                SegmentProfile.NormalizeRalCode(ralColor));
+                SegmentDefinition.NormalizeScheduleGroup(scheduleGroup),
+                SegmentDefinition.NormalizeRalCode(ralColor));
             return true;
         }
 
@@ -120,7 +124,7 @@ namespace App.FaceCorners
         {
             if (element == null) throw new ArgumentNullException(nameof(element));
 
-            scheduleGroup = SegmentProfile.NormalizeScheduleGroup(
+            scheduleGroup = SegmentDefinition.NormalizeScheduleGroup(
                 ParameterHelper.GetTextParameter(element, SegmentParameters.ScheduleGroupParameterGuid));
             // The group is normalised even when absent; the result only reports whether the
             // parameter exists on the element.
@@ -159,17 +163,17 @@ namespace App.FaceCorners
             return true;
         }
 
-        private static void WriteSnapshot(Element element, Segment2 segment, SegmentProfile definition, bool isNew)
+        private static void WriteSnapshot(Element element, Segment segment, SegmentDefinition definition, bool isNew)
         {
-            double lengthFt = LengthResolver.ResolveLength(segment, definition);
-            string effectiveRal = LabelResolver.ResolveLabel(segment, definition);
-            string effectiveImagePath = NameResolver.ResolveSegmentName(segment, definition);
+            double lengthFt = SegmentEffectiveLength.Resolve(segment, definition);
+            string effectiveRal = SegmentEffectiveRal.Resolve(segment, definition);
+            string effectiveImagePath = SegmentEffectiveImage.Resolve(segment, definition);
             WriteSnapshot(element, definition, isNew, lengthFt, effectiveRal, effectiveImagePath, true);
         }
 
         private static void WriteSnapshot(
             Element element,
-            SegmentProfile definition,
+            SegmentDefinition definition,
             bool isNew,
             double lengthFt,
             string effectiveRal = null,
@@ -183,22 +187,22 @@ namespace App.FaceCorners
                 // true it writes only when no value exists yet.
                 ParameterHelper.SetIntegerParameter(element, SegmentParameters.IncludeInScheduleParameterGuid, 1);
             }
-            ParameterHelper.SetTextParameter(element, SegmentParameters.MarkParameterGuid, definition.Mark());
-            ParameterHelper.SetTextParameter(element, SegmentParameters.DescriptionParameterGuid, definition.Caption ?? string.Empty);
+            ParameterHelper.SetTextParameter(element, SegmentParameters.MarkParameterGuid, definition.Mark);
+            ParameterHelper.SetTextParameter(element, SegmentParameters.DescriptionParameterGuid, definition.Description ?? string.Empty);
             ParameterHelper.SetDoubleParameter(element, SegmentParameters.LengthParameterGuid, lengthFt);
-            ParameterHelper.SetDoubleParameter(element, SegmentParameters.WidthParameterGuid, definition.Size().Width);
-            ParameterHelper.SetDoubleParameter(element, SegmentParameters.ThicknessParameterGuid, definition.Size().Thickness);
-            ParameterHelper.SetTextParameter(element, SegmentParameters.UnfoldedWidthParameterGuid, definition.Comment ?? string.Empty);
+            ParameterHelper.SetDoubleParameter(element, SegmentParameters.WidthParameterGuid, definition.Dimensions.Width);
+            ParameterHelper.SetDoubleParameter(element, SegmentParameters.ThicknessParameterGuid, definition.Dimensions.Thickness);
+            ParameterHelper.SetTextParameter(element, SegmentParameters.UnfoldedWidthParameterGuid, definition.UnfoldedWidth ?? string.Empty);
             // Area is derived from the written length and the unfolded-width text; it is 0 when
             // either is unusable.
             ParameterHelper.SetDoubleParameter(element, SegmentParameters.AreaParameterGuid,
-                ComputeAreaSquareFeet(element.Document, lengthFt, definition.Comment));
+                ComputeAreaSquareFeet(element.Document, lengthFt, definition.UnfoldedWidth));
             ParameterHelper.SetTextParameter(element, SegmentParameters.ScheduleGroupParameterGuid,
-                definition.ScheduleGroup());
+                definition.ScheduleGroup);
             ParameterHelper.SetTextParameter(element, SegmentParameters.RalColorParameterGuid,
-                effectiveRal ?? definition.RalCode());
+                effectiveRal ?? definition.RalCode);
 
-            string normalizedImage = NameResolver.PickName(effectiveImagePath, definition.Description, writeImage);
+            string normalizedImage = SegmentEffectiveImage.ResolveForParameterWrite(effectiveImagePath, definition.ImagePath, writeImage);
             WriteSegmentImagePathReference(element, normalizedImage, element.Document);
         }
 
@@ -228,8 +232,8 @@ namespace App.FaceCorners
             // Skips the write without an error when the parameter is missing, read-only or not an
             // element-id parameter.
             if (param == null || param.IsReadOnly || param.StorageType != StorageType.ElementId) return;
-            Element2 writer = new Element2(revitDocument);
-            param.Set(writer.ReserveElementId(imagePath));
+            ImageTypeResolver writer = new ImageTypeResolver(revitDocument);
+            param.Set(writer.Resolve(imagePath));
         }
     }
 }

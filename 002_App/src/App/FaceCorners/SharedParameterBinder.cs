@@ -1,3 +1,9 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -97,7 +103,7 @@ namespace App.FaceCorners
 				// Values are captured before any binding is removed, because removing a clashing
 				// binding drops its values from the elements; Restore writes them back after
 				// rebinding.
-				ParameterValueSnapshot valueSnapshot = hasConflicts ? CaptureValues(document) : null;
+				ParameterCache valueSnapshot = hasConflicts ? CaptureValues(document) : null;
 
 				foreach (SegmentParameters.ParameterSpec parameterDefinition in SegmentParameters.GetParameterSpecs())
 				{
@@ -135,7 +141,7 @@ namespace App.FaceCorners
 					return;
 				}
 
-				valueSnapshot.Restore(document);
+				valueSnapshot.RestoreParameters(document);
 			}
 			finally
 			{
@@ -191,12 +197,12 @@ namespace App.FaceCorners
 			return null;
 		}
 
-		private static ParameterValueSnapshot CaptureValues(Document document)
+		private static ParameterCache CaptureValues(Document document)
 		{
-			ParameterValueSnapshot collection = new ParameterValueSnapshot();
+			ParameterCache collection = new ParameterCache();
 			
 			foreach (Element piece in new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_GenericModel).WhereElementIsNotElementType())
-				collection.Capture(piece);
+				collection.CaptureParameters(piece);
 
 			return collection;
 		}

@@ -1,5 +1,10 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
-using App.Segments;
 using Autodesk.Revit.DB;
 using Resources;
 
@@ -18,7 +23,7 @@ namespace App.FaceCorners
         /// <param name="document">Model to read; safe to pass null.</param>
         /// <param name="aa">Receiver of the resolved system; must not be null.</param>
         /// <exception cref="ArgumentNullException">Thrown when <paramref name="aa"/> is null.</exception>
-        public static void ApplyUnitSystem(Document document, IUnitSystemApplier aa)
+        public static void ApplyUnitSystem(Document document, IUnitService aa)
         {
             if (aa == null)
             {
@@ -33,21 +38,21 @@ namespace App.FaceCorners
                 return;
             }
 
-            UnitSystem ab = DetectUnitSystem(document);
-            aa.Apply(ab);
+            LengthUnitSystem ab = DetectUnitSystem(document);
+            aa.SetUnitSystem(ab);
         }
 
         /// <summary>
-        /// Returns <see cref="UnitSystem.Imperial"/> when the model's length display unit is feet /
-        /// inches / fractional inches; <see cref="UnitSystem.Metric"/> otherwise. Defaults to metric when
+        /// Returns <see cref="LengthUnitSystem.Imperial"/> when the model's length display unit is feet /
+        /// inches / fractional inches; <see cref="LengthUnitSystem.Metric"/> otherwise. Defaults to metric when
         /// the document is null or its units cannot be read.
         /// </summary>
         /// <param name="aa">Open Revit document.</param>
-        public static UnitSystem DetectUnitSystem(Document aa)
+        public static LengthUnitSystem DetectUnitSystem(Document aa)
         {
             if (aa == null)
             {
-                return UnitSystem.Metric;
+                return LengthUnitSystem.Metric;
             }
 
             try
@@ -63,7 +68,7 @@ namespace App.FaceCorners
                     ab == UnitTypeId.FeetFractionalInches ||
                     ab == UnitTypeId.UsSurveyFeet)
                 {
-                    return UnitSystem.Imperial;
+                    return LengthUnitSystem.Imperial;
                 }
 
                 if (ab == UnitTypeId.Millimeters ||
@@ -72,7 +77,7 @@ namespace App.FaceCorners
                     ab == UnitTypeId.MetersCentimeters ||
                     ab == UnitTypeId.Decimeters)
                 {
-                    return UnitSystem.Metric;
+                    return LengthUnitSystem.Metric;
                 }
 
                 // Unit ids outside both lists fall back to a case-insensitive substring test on
@@ -83,16 +88,16 @@ namespace App.FaceCorners
                     ac.IndexOf(StringTable.CachedText237(), StringComparison.OrdinalIgnoreCase) >= 0 ||
                     ac.IndexOf(StringTable.CachedText238(), StringComparison.OrdinalIgnoreCase) >= 0)
                 {
-                    return UnitSystem.Imperial;
+                    return LengthUnitSystem.Imperial;
                 }
 
-                return UnitSystem.Metric;
+                return LengthUnitSystem.Metric;
             }
             catch
             {
                 // Any failure while reading the units is treated as metric, the same default used
                 // for a null document.
-                return UnitSystem.Metric;
+                return LengthUnitSystem.Metric;
             }
         }
     }

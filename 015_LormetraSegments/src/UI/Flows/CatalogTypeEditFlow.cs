@@ -82,7 +82,7 @@ internal sealed class CatalogTypeEditFlow
                     target.BaselineRalCode,
                     target.BaselineConstructionColor,
                     target.SegmentIds,
-                    refreshLengthField: true,
+                    refreshFields: true,
                     target.BaselineImagePath);
             }
         }
@@ -234,7 +234,7 @@ internal sealed class CatalogTypeEditFlow
             target.BaselineRalCode,
             target.BaselineConstructionColor,
             target.SegmentIds,
-            refreshLengthField: true,
+            refreshFields: true,
             target.BaselineImagePath);
     }
 

@@ -537,7 +537,7 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
             var wasSelected = ReferenceEquals(SelectedOption, Options[i]);
             var replacement = new SegmentTypeOption(
                 definition: null,
-                resolveDisplayName: () => _localization.Current.NewTypePlaceholder);
+                newTypeLabel: () => _localization.Current.NewTypePlaceholder);
             Options[i] = replacement;
             // Reselecting the new instance triggers ApplySelection, which resets image, schedule
             // group, preview colour and construction defaults.

@@ -200,7 +200,7 @@ public sealed class TypeCatalogRowViewModel
     /// Used whenever a caller passes no unit service. It is shared by all rows and converts from
     /// feet, the unit that the definition dimensions and entry lengths are kept in.
     /// </summary>
-    private static readonly IUnitService DefaultUnitService = new UnitService(LengthUnitSystem.Feet);
+    private static readonly IUnitService DefaultUnitService = new UnitService(LengthUnitSystem.Imperial);
 
     /// <summary>
     /// A flat row for an excluded entry whose definition does not use unique lengths, or whose

@@ -95,6 +95,9 @@ public sealed class TypeCatalogViewModel : ObservableObject, IDisposable
         }
     }
 
+    /// <summary>True when the selected row stands for one segment type, so that type can be deleted.</summary>
+    public bool CanDeleteSelected => SelectedRow?.DefinitionId is not null;
+
     /// <summary>
     /// True while the loaded catalog entries count at least one segment instance
     /// in the open model.
@@ -305,7 +308,7 @@ public sealed class TypeCatalogViewModel : ObservableObject, IDisposable
         // Only these kinds update the preview. Section headers, dividers, schedule group type rows
         // and rows without plates leave the previous highlight as it is.
         if (row is null
-            || row.Kind is not (TypeCatalogRowKind.TypeParent or TypeCatalogRowKind.Plate
+            || row.Kind is not (TypeCatalogRowKind.TypeParent
                 or TypeCatalogRowKind.ExcludedType or TypeCatalogRowKind.Type
                 or TypeCatalogRowKind.TypeVariant)
             || row.SelectablePlateIds.Count == 0) return;

@@ -1,3 +1,9 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,11 +11,8 @@ using App.FaceCorners;
 using App.Updates;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Contracts;
-using Model;
 using Nice3point.Revit.Toolkit.External;
 using Serilog;
-using ServiceRegistration;
 
 namespace Lormetra.Segments.Commands;
 
@@ -31,7 +34,7 @@ public class CreateScheduleCommand : ExternalCommand
     /// agree on one key per group.
     /// </summary>
     public static string NormalizeScheduleGroup(string scheduleGroup) =>
-        SegmentProfile.NormalizeScheduleGroup(scheduleGroup);
+        SegmentDefinition.NormalizeScheduleGroup(scheduleGroup);
 
     public static string GetViewScheduleName(string scheduleGroup)
     {
@@ -167,7 +170,7 @@ public class CreateScheduleCommand : ExternalCommand
     public static ViewSchedule CreateSchedule(Document document, ILogger logger = null) =>
         CreateSchedule(document, DefaultScheduleGroup, logger);
 
-    public static IReadOnlyList<GroupCandidate> DiscoverGroups(Document document)
+    public static IReadOnlyList<SegmentScheduleGroupInfo> DiscoverGroups(Document document)
     {
         if (document is null)
         {
@@ -175,13 +178,13 @@ public class CreateScheduleCommand : ExternalCommand
         }
 
         var elementLinker = Host.GetService<ElementLinker>();
-        var definitionRepository = Host.GetService<Func<Document, IMarkerRepository>>().Invoke(document);
-        var instanceRepository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
+        var definitionRepository = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
+        var instanceRepository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
         var plateIndex = Host.GetService<Func<Document, PlateIndex>>().Invoke(document);
         var segmentWriter = Host.GetService<SegmentWriter>();
 
-        var definitionsById = definitionRepository.GetAll().ToDictionary(definition => definition.Id());
-        var scan = ParameterReader.Scan(
+        var definitionsById = definitionRepository.GetAll().ToDictionary(definition => definition.Id);
+        var scan = ParameterReader.Build(
             document,
             plateIndex,
             elementLinker,
@@ -192,10 +195,10 @@ public class CreateScheduleCommand : ExternalCommand
         return DiscoverGroups(document, scan, definitionsById);
     }
 
-    internal static IReadOnlyList<GroupCandidate> DiscoverGroups(
+    internal static IReadOnlyList<SegmentScheduleGroupInfo> DiscoverGroups(
         Document document,
         LookupTables scan,
-        IReadOnlyDictionary<Guid, SegmentProfile> definitionsById)
+        IReadOnlyDictionary<Guid, SegmentDefinition> definitionsById)
     {
         if (document is null)
         {
@@ -217,13 +220,13 @@ public class CreateScheduleCommand : ExternalCommand
         var typeIdsByGroup = new Dictionary<string, HashSet<Guid>>(StringComparer.Ordinal);
         foreach (var definition in definitionsById.Values)
         {
-            if (!typeIdsByGroup.TryGetValue(definition.ScheduleGroup(), out var typeIds))
+            if (!typeIdsByGroup.TryGetValue(definition.ScheduleGroup, out var typeIds))
             {
                 typeIds = [];
-                typeIdsByGroup[definition.ScheduleGroup()] = typeIds;
+                typeIdsByGroup[definition.ScheduleGroup] = typeIds;
             }
 
-            typeIds.Add(definition.Id());
+            typeIds.Add(definition.Id);
         }
 
         // Groups that have scanned plates but no type definition are still listed, with a type
@@ -239,7 +242,7 @@ public class CreateScheduleCommand : ExternalCommand
         return BuildGroupInfos(document, typeIdsByGroup, scan.IndexByName());
     }
 
-    private static IReadOnlyList<GroupCandidate> BuildGroupInfos(
+    private static IReadOnlyList<SegmentScheduleGroupInfo> BuildGroupInfos(
         Document document,
         Dictionary<string, HashSet<Guid>> typeIdsByGroup,
         Dictionary<string, int> includedPlateCountByGroup)
@@ -251,10 +254,10 @@ public class CreateScheduleCommand : ExternalCommand
             .Select(item =>
             {
                 var existing = FindExisting(document, item.group);
-                return new GroupCandidate(
+                return new SegmentScheduleGroupInfo(
                     item.group,
                     typeIdsByGroup[item.group].Count,
-                    JsonTextSearch.GetOrDefault<string, int>(includedPlateCountByGroup, item.group),
+                    includedPlateCountByGroup.GetValueOrDefault(item.group),
                     existing is not null,
                     existing?.Name ?? GetViewScheduleName(item.group));
             })

@@ -1,16 +1,19 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using App.FaceCorners;
-using App.Segments;
 using App.Updates;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Contracts;
 using Lormetra.Segments.Domain.ValueObjects;
 using Lormetra.Segments.Localization;
 using Lormetra.Segments.UI.ViewModels;
-using Model;
 using Nice3point.Revit.Toolkit.External;
 using Serilog;
 
@@ -32,14 +35,14 @@ public class EditSegmentCommand : ExternalCommand
     /// </summary>
     public static bool TryResolveTypeFromSelection(
         UIDocument uiDocument,
-        out SegmentProfile definition,
+        out SegmentDefinition definition,
         out double? uniqueLengthContextFeet,
         out IReadOnlyList<Guid> targetSegmentIdsForLengthEdit)
     {
         uniqueLengthContextFeet = null;
         targetSegmentIdsForLengthEdit = null;
 
-        var segmentIds = RevitSelection.ResolveSelectedSegmentIds(uiDocument, Host.GetService<ElementLinker>());
+        var segmentIds = RevitSelection.GetSelectedSegmentIds(uiDocument, Host.GetService<ElementLinker>());
         if (segmentIds.Count != 1)
         {
             definition = null;
@@ -47,7 +50,7 @@ public class EditSegmentCommand : ExternalCommand
         }
 
         var document = uiDocument.Document;
-        var segment = Host.GetService<Func<Document, IItemRepository>>().Invoke(document).GetById(
+        var segment = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document).FindById(
             segmentIds[0]);
         if (segment is null)
         {
@@ -55,18 +58,18 @@ public class EditSegmentCommand : ExternalCommand
             return false;
         }
 
-        var definitionRepository = Host.GetService<Func<Document, IMarkerRepository>>().Invoke(document);
-        definition = definitionRepository.Get(segment.OwnerId());
+        var definitionRepository = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
+        definition = definitionRepository.FindById(segment.DefinitionId);
         if (definition is null)
         {
             definition = null;
             return false;
         }
 
-        if (definition.Sharing() == InstanceMode.Unique)
+        if (definition.LengthInheritanceMode == LengthInheritanceMode.Unique)
         {
-            uniqueLengthContextFeet = LengthResolver.ResolveLength(segment, definition);
-            targetSegmentIdsForLengthEdit = [segment.Id()];
+            uniqueLengthContextFeet = SegmentEffectiveLength.Resolve(segment, definition);
+            targetSegmentIdsForLengthEdit = [segment.Id];
         }
 
         return true;
@@ -74,16 +77,16 @@ public class EditSegmentCommand : ExternalCommand
 
     public static void ConfigureMarkValidation(
         Document document,
-        SegmentProfile definition,
+        SegmentDefinition definition,
         SegmentTypeEditViewModel viewModel)
     {
-        var unitService = Host.GetService<IUnitSystemApplier>();
+        var unitService = Host.GetService<IUnitService>();
         UnitSystemDetector.ApplyUnitSystem(document, unitService);
 
         var localization = Host.GetService<ILocalizationService>();
-        var catalogService = Host.GetService<Func<Document, CatalogService>>().Invoke(document);
+        var catalogService = Host.GetService<Func<Document, ISegmentDefinitionCatalogService>>().Invoke(document);
         // The edited type's own id is excluded, so keeping its current mark passes.
-        viewModel.ValidateMark = mark => catalogService.IsMarkAvailable(mark, definition.Id())
+        viewModel.ValidateMark = mark => catalogService.IsMarkUnique(mark, definition.Id)
             ? null
             : localization.Current.MarkAlreadyUsed(mark);
     }
@@ -92,21 +95,21 @@ public class EditSegmentCommand : ExternalCommand
     /// Mark must be non-null because it is trimmed. Blank description and unfolded width become
     /// null.
     /// </summary>
-    public static PlacementCommand BuildEditRequest(
+    public static SegmentDefinitionEditRequest BuildEditRequest(
         SegmentTypeEditViewModel viewModel,
         bool uniqueToSharedConfirmed = false)
     {
-        var unitService = Host.GetService<IUnitSystemApplier>();
-        return new PlacementCommand(
+        var unitService = Host.GetService<IUnitService>();
+        return new SegmentDefinitionEditRequest(
             viewModel.DefinitionId,
             viewModel.Mark.Trim(),
             string.IsNullOrWhiteSpace(viewModel.Description) ? null : viewModel.Description.Trim(),
             new Dimensions(
-                unitService.MillimetersToFeet(viewModel.LengthMillimeters),
-                unitService.MillimetersToFeet(viewModel.WidthMillimeters),
-                unitService.MillimetersToFeet(viewModel.ThicknessMillimeters)),
+                unitService.DisplayToFeet(viewModel.LengthMillimeters),
+                unitService.DisplayToFeet(viewModel.WidthMillimeters),
+                unitService.DisplayToFeet(viewModel.ThicknessMillimeters)),
             0,
-            FilePathValidator.NormalizePath(viewModel.ImagePath),
+            SegmentImagePath.Normalize(viewModel.ImagePath),
             true,
             string.IsNullOrWhiteSpace(viewModel.UnfoldedWidth) ? null : viewModel.UnfoldedWidth.Trim(),
             viewModel.ScheduleGroup,
@@ -126,7 +129,7 @@ public class EditSegmentCommand : ExternalCommand
     /// </summary>
     public static void UpdateType(
         Document document,
-        PlacementCommand request,
+        SegmentDefinitionEditRequest request,
         string previousMark,
         ILogger logger) =>
         UpdateTypeCore(document, request, previousMark, logger);
@@ -136,19 +139,19 @@ public class EditSegmentCommand : ExternalCommand
     /// </summary>
     public static int UpdateTypeCore(
         Document document,
-        PlacementCommand request,
+        SegmentDefinitionEditRequest request,
         string previousMark,
         ILogger logger,
         string transactionName = "Edit Segment Type",
         bool throwIfNotCommitted = false)
     {
-        var resolverFactory = Host.GetService<Func<Document, IElementResolver>>();
-        var imageStoreFactory = Host.GetService<Func<Document, ISegmentImageStore>>();
-        var instanceRepositoryFactory = Host.GetService<Func<Document, IItemRepository>>();
-        var definitionRepositoryFactory = Host.GetService<Func<Document, IMarkerRepository>>();
+        var resolverFactory = Host.GetService<Func<Document, ISegmentDefinitionEditService>>();
+        var imageStoreFactory = Host.GetService<Func<Document, ISegmentDefinitionImageService>>();
+        var instanceRepositoryFactory = Host.GetService<Func<Document, ISegmentRepository>>();
+        var definitionRepositoryFactory = Host.GetService<Func<Document, ISegmentDefinitionRepository>>();
         var plateIndexFactory = Host.GetService<Func<Document, PlateIndex>>();
         // The model transaction scope is held for the whole transaction, including the commit.
-        using (ModelTransactionScope.Acquire())
+        using (ModelTransactionScope.Begin())
         {
             using var transaction = new Transaction(document, transactionName);
             transaction.Start();
@@ -156,15 +159,15 @@ public class EditSegmentCommand : ExternalCommand
             // instances.
             ElementRealigner.RealignDefinition(
                 document,
-                request.GetId(),
+                request.DefinitionId,
                 instanceRepositoryFactory.Invoke(document),
                 definitionRepositoryFactory.Invoke(document),
                 plateIndexFactory.Invoke(document));
-            var updated = resolverFactory.Invoke(document).Resolve(request);
-            // The image is saved only for a locked request that applies to all instances.
-            if (request.IsLocked() && request.GetScope() == SegmentScope.AllInstances)
+            var updated = resolverFactory.Invoke(document).Update(request);
+            // The image is saved only for a request that sets it and applies to all instances.
+            if (request.ImagePathSpecified && request.LengthEditScope == LengthEditScope.AllInstances)
             {
-                imageStoreFactory.Invoke(document).SaveImage(request.GetId(), request.GetCaption());
+                imageStoreFactory.Invoke(document).UpdateImage(request.DefinitionId, request.ImagePath);
             }
 
             // throwIfNotCommitted decides whether a failed commit throws or passes silently.

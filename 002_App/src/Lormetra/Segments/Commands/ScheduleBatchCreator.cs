@@ -1,9 +1,14 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.FaceCorners;
 using Autodesk.Revit.DB;
-using Contracts;
 using Serilog;
 
 namespace Lormetra.Segments.Commands;
@@ -25,7 +30,7 @@ internal sealed record CreatedScheduleItem(string GroupName, long ScheduleId, st
 /// <param name="BackfilledPlateCount">Number of plates that had new ownership segments written.</param>
 /// <param name="RenamedScheduleCount">Number of preexisting schedules that were renamed before schedule creation.</param>
 internal sealed record ScheduleBatchCreateResult(
-    SchedulePlan Plan,
+    ScheduleCreatePlan Plan,
     IReadOnlyList<CreatedScheduleItem> Created,
     int BackfilledPlateCount,
     int RenamedScheduleCount);
@@ -88,7 +93,7 @@ internal static class ScheduleBatchCreator
                 .Select(g => prepare.Registry.CanonicalizeSegmentName(g.Trim()))
                 .ToList();
 
-        var plan = GroupResolver.ResolveGroups(
+        var plan = ScheduleCreatePlanner.ResolveGroups(
             CreateScheduleCommand.DiscoverGroups(document),
             requestedCanonical);
 
@@ -103,7 +108,7 @@ internal static class ScheduleBatchCreator
             ScheduleConfigurator.EnsureSchedule(schedule);
             createdSchedules.Add(new CreatedScheduleItem(
                 group.GroupName,
-                schedule.Id.Value(),
+                schedule.Id.Value,
                 schedule.Name,
                 group.IncludedPlateCount));
         }

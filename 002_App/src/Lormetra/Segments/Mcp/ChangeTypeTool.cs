@@ -1,11 +1,15 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using App.FaceCorners;
 using App.Updates;
-using Contracts;
-using Model;
 using Lormetra.Mcp;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Tools;
@@ -68,10 +72,10 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
         }
 
         Document document = _services.ResolveDocument(context, arguments.Document);
-        ProjectUnits units = _services.CreateUnits(document);
+        AgentUnits units = _services.CreateUnits(document);
         // Editability and lock preconditions are checked before any snapshot is taken, so a
         // refused call does no planning work.
-        if (!_services.TryCheckMutationPreconditions(document, requireEditable: true, out string? refusalOutcome, out string? refusalMessage))
+        if (!_services.TryCheckMutationPreconditions(document, requireParametersReady: true, out string? refusalOutcome, out string? refusalMessage))
         {
             return SegmentsToolServices.Refused(refusalOutcome!, refusalMessage!);
         }
@@ -79,10 +83,10 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
         DocumentContext docContext = _services.GetContext(document);
         // The planner works on snapshots of types and placed segments, not on the live
         // collections.
-        var types = docContext.Profiles.Snapshot();
-        var plates = docContext.PlacedSegments.Snapshot();
+        var types = docContext.GetProfileStore().GetAll();
+        var plates = docContext.GetSegmentStore().GetAll();
 
-        var plan = SegmentPlanner.Plan(
+        var plan = ChangeTypePlanner.Plan(
             arguments.SegmentIds,
             arguments.TargetTypeId,
             arguments.TargetMark,
@@ -94,7 +98,7 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
         // Every outcome other than Applicable returns here, and nothing is run. Refusals go back
         // as refusals. Any other outcome is reported as a structured result that lists skipped
         // segments, missing segments and the length confirmations still needed.
-        if (plan.Outcome != ChangeTypeOutcome.Applicable)
+        if (plan.Outcome != ChangeTypeOutcome.Ready)
         {
             return ChangeOutcomes.IsRefusal(plan.Outcome.ToString())
                 ? SegmentsToolServices.Refused(plan.Outcome.ToString(), plan.Message ?? plan.Outcome.ToString(), plan.MissingSegmentIds)
@@ -104,19 +108,19 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
                     {
                         Outcome = plan.Outcome.ToString(),
                         DryRun = arguments.DryRun,
-                        Units = units.UnitsToken,
-                        TargetTypeId = plan.Target?.Id ?? arguments.TargetTypeId,
-                        TargetMark = plan.Target?.Mark ?? arguments.TargetMark,
+                        Units = units.UnitCode,
+                        TargetTypeId = plan.TargetDefinition?.Id ?? arguments.TargetTypeId,
+                        TargetMark = plan.TargetDefinition?.Mark ?? arguments.TargetMark,
                         SkippedAlreadyTarget = plan.SkippedAlreadyTarget.ToList(),
                         MissingSegmentIds = plan.MissingSegmentIds.ToList(),
-                        RequiresLengthConfirmation = plan.RequiresLengthConfirmation
+                        RequiresLengthConfirmation = plan.LengthConfirmations
                             .Select(c => new LengthConfirmationDto
                             {
                                 SegmentId = c.SegmentId,
                                 CurrentMark = c.CurrentMark,
                                 TargetMark = c.TargetMark,
-                                OldLength = c.OldLength,
-                                NewLength = c.NewLength
+                                OldLength = c.OldLengthDisplay,
+                                NewLength = c.NewLengthDisplay
                             })
                             .ToList()
                     });
@@ -124,15 +128,15 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
 
         // Target is read with the null-forgiving operator, on the assumption that an Applicable
         // plan always carries a resolved target.
-        SegmentProfile target = plan.Target!;
+        SegmentDefinition target = plan.TargetDefinition!;
         // The element map is loaded and synced here so that segment GUIDs can be turned into
         // ElementIds for the lock check below.
-        docContext.ElementMap.EnsureLoadedAndSynced(document, Host.GetService<ElementLinker>());
+        docContext.GetPlateIndex().Ensure(document, Host.GetService<ElementLinker>());
 
         // A GUID with no mapped element becomes InvalidElementId instead of being dropped, and
         // HasWorksharingLocks receives it in that form.
-        IEnumerable<ElementId> checkoutTargets = plan.Changes.Select(t =>
-            docContext.ElementMap.TryGet(t.SegmentId, out ElementId eid) ? eid : ElementId.InvalidElementId);
+        IEnumerable<ElementId> checkoutTargets = plan.Transitions.Select(t =>
+            docContext.GetPlateIndex().TryGetElementId(t.SegmentId, out ElementId eid) ? eid : ElementId.InvalidElementId);
         // Locks held by another user are checked before any transaction starts, so the whole batch
         // is refused and none of it is partly applied.
         if (_services.HasWorksharingLocks(document, checkoutTargets, out long lockedId))
@@ -165,23 +169,23 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
         {
             Outcome = arguments.DryRun ? "WouldApply" : "Applied",
             DryRun = arguments.DryRun,
-            Units = units.UnitsToken,
+            Units = units.UnitCode,
             TargetTypeId = target.Id,
             TargetMark = target.Mark,
-            ChangedCount = plan.Changes.Count,
+            ChangedCount = plan.Transitions.Count,
             SkippedAlreadyTarget = plan.SkippedAlreadyTarget.ToList(),
             Warnings = warnings
         };
 
-        string structured = ReportFormatter.FormatLabel(arguments.DryRun, target.Mark, plan.Changes.Count, plan.SkippedAlreadyTarget.Count);
+        string structured = AgentReportFormatter.FormatChangeType(arguments.DryRun, target.Mark, plan.Transitions.Count, plan.SkippedAlreadyTarget.Count);
         return ToolCallResult.Structured(structured, result);
     }
 
     private static int ApplyTypeChanges(Document document, ChangeTypePlan plan, string transactionName)
     {
-        ISegmentSnapshots snapshots = Host.GetService<Func<Document, ISegmentSnapshots>>().Invoke(document);
-        IItemRepository items = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
-        IMarkerRepository markers = Host.GetService<Func<Document, IMarkerRepository>>().Invoke(document);
+        ISegmentInstanceTypeChangeService snapshots = Host.GetService<Func<Document, ISegmentInstanceTypeChangeService>>().Invoke(document);
+        ISegmentRepository items = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
+        ISegmentDefinitionRepository markers = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
         PlateIndex plateIndex = Host.GetService<Func<Document, PlateIndex>>().Invoke(document);
 
         using Transaction tx = new Transaction(document, transactionName);
@@ -190,17 +194,17 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
         // and the snapshots are recorded after that.
         ElementRealigner.RealignDefinitions(
             document,
-            plan.Changes.Select(t => t.SegmentId),
+            plan.Transitions.Select(t => t.SegmentId),
             items,
             markers,
             plateIndex);
-        foreach (SegmentIssue t in plan.Changes)
+        foreach (PlannedTypeTransition t in plan.Transitions)
         {
-            snapshots.Record(t.Change);
+            snapshots.ChangeType(t.Request);
         }
 
         // Commit happens here, inside the action that is passed to RunProtectedChange.
         TransactionCommitter.CommitTransaction(tx, true);
-        return plan.Changes.Count;
+        return plan.Transitions.Count;
     }
 }

@@ -1,7 +1,12 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System.Linq;
 using Autodesk.Revit.DB;
 using App.FaceCorners;
-using Contracts;
 using Lormetra.Segments.Commands;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Tools;
@@ -46,7 +51,7 @@ internal sealed class CreateSchedulesTool : McpTool<CreateSchedulesArguments>
         }
 
         Document document = _services.ResolveDocument(context, arguments.Document);
-        if (!_services.TryCheckMutationPreconditions(document, requireEditable: true, out string? refusalOutcome, out string? refusalMessage))
+        if (!_services.TryCheckMutationPreconditions(document, requireParametersReady: true, out string? refusalOutcome, out string? refusalMessage))
         {
             return SegmentsToolServices.Refused(refusalOutcome!, refusalMessage!);
         }
@@ -68,7 +73,7 @@ internal sealed class CreateSchedulesTool : McpTool<CreateSchedulesArguments>
                     arguments.Groups,
                     logger,
                     undoName,
-                    dryRun: true),
+                    throwIfNotCommitted: true),
                 report);
         }
         catch (TransactionCommitException notCommitted)
@@ -105,7 +110,7 @@ internal sealed class CreateSchedulesTool : McpTool<CreateSchedulesArguments>
             Warnings = warnings
         };
 
-        string structured = ReportFormatter.FormatRange(
+        string structured = AgentReportFormatter.FormatCreateSchedules(
             arguments.DryRun,
             batch.Created.Count,
             batch.Plan.Skipped.Count,

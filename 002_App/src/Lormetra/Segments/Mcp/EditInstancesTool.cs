@@ -1,11 +1,15 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
 using App.FaceCorners;
 using App.Updates;
-using Contracts;
-using Model;
 using Lormetra.Mcp;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Tools;
@@ -70,44 +74,44 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
         }
 
         Document document = _services.ResolveDocument(context, arguments.Document);
-        ProjectUnits units = _services.CreateUnits(document);
+        AgentUnits units = _services.CreateUnits(document);
         // A length in project units is converted to millimetres before the preconditions are
         // checked, so a bad unit value is reported as invalid params rather than as a refusal.
         // Everything after this point works in millimetres.
-        double? lengthMm = null;
+        double? lengthFeet = null;
         if (arguments.Length.HasValue)
         {
             // The conversion can fail, and its error text is passed through unchanged as the
             // parameter error.
-            if (!units.ToMillimetres("length", arguments.Length.Value, out double millimetres, out string unitError))
+            if (!units.TryValidateDimension("length", arguments.Length.Value, out double feet, out string unitError))
             {
                 throw new McpInvalidParamsException(unitError);
             }
 
-            lengthMm = millimetres;
+            lengthFeet = feet;
         }
 
-        if (!_services.TryCheckMutationPreconditions(document, requireEditable: true, out string? refusalOutcome, out string? refusalMessage))
+        if (!_services.TryCheckMutationPreconditions(document, requireParametersReady: true, out string? refusalOutcome, out string? refusalMessage))
         {
             return SegmentsToolServices.Refused(refusalOutcome!, refusalMessage!);
         }
 
         DocumentContext docContext = _services.GetContext(document);
-        var types = docContext.Profiles.Snapshot();
-        var segments = docContext.PlacedSegments.Snapshot();
+        var types = docContext.GetProfileStore().GetAll();
+        var segments = docContext.GetSegmentStore().GetAll();
 
-        var plan = EditInstancesPlanner.Build(
+        var plan = InstanceEditPlanner.Plan(
             arguments.SegmentIds,
             types,
             segments,
-            lengthMm,
+            lengthFeet,
             arguments.RalCode,
             arguments.SwitchTypeToUnique,
             units);
 
         // Any outcome other than Applicable returns without running anything. For a non-refusal,
         // RequiresUniqueMarks lists the Shared types that would need switchTypeToUnique=true.
-        if (plan.Outcome != ChangeOutcome.Applicable)
+        if (plan.Outcome != InstanceEditOutcome.Ready)
         {
             return ChangeOutcomes.IsRefusal(plan.Outcome.ToString())
                 ? SegmentsToolServices.Refused(plan.Outcome.ToString(), plan.Message ?? plan.Outcome.ToString(), plan.MissingSegmentIds)
@@ -117,20 +121,20 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
                     {
                         Outcome = plan.Outcome.ToString(),
                         DryRun = arguments.DryRun,
-                        Units = units.UnitsToken,
-                        SkippedCount = plan.SkippedNoChange.Count,
-                        RequiresUniqueMarks = plan.RequiresUniqueMarks.Select(t => t.Mark).ToList(),
+                        Units = units.UnitCode,
+                        SkippedCount = plan.UnchangedSegmentIds.Count,
+                        RequiresUniqueMarks = plan.TypesRequiringUnique.Select(t => t.Mark).ToList(),
                         MissingSegmentIds = plan.MissingSegmentIds.ToList()
                     });
         }
 
         // The element map must be synced so that segment GUIDs can be resolved to ElementIds for
         // the lock check.
-        docContext.ElementMap.EnsureLoadedAndSynced(document, Host.GetService<ElementLinker>());
+        docContext.GetPlateIndex().Ensure(document, Host.GetService<ElementLinker>());
 
         // Unmapped segments become InvalidElementId and are passed on to the lock check.
-        IEnumerable<ElementId> checkoutTargets = plan.Changes.Select(c =>
-            docContext.ElementMap.TryGet(c.SegmentId, out ElementId eid) ? eid : ElementId.InvalidElementId);
+        IEnumerable<ElementId> checkoutTargets = plan.SegmentChanges.Select(c =>
+            docContext.GetPlateIndex().TryGetElementId(c.SegmentId, out ElementId eid) ? eid : ElementId.InvalidElementId);
         if (_services.HasWorksharingLocks(document, checkoutTargets, out long lockedId))
         {
             return SegmentsToolServices.Refused("CheckedOutByOtherUser", $"Plate ElementId {lockedId} is checked out by another user.");
@@ -138,7 +142,7 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
 
         // The undo name includes the number of changes, which makes batches easy to tell apart in
         // Revit's undo list.
-        string undoName = $"Lormetra Segments: edit instances ({plan.Changes.Count})";
+        string undoName = $"Lormetra Segments: edit instances ({plan.SegmentChanges.Count})";
         var report = new ChangeReport();
         try
         {
@@ -157,22 +161,22 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
         }
 
         var warnings = report.ToMessages().ToList();
-        var switchedMarks = plan.SwitchToUnique.Select(t => t.Mark).ToList();
+        var switchedMarks = plan.TypesToSwitchToUnique.Select(t => t.Mark).ToList();
         var result = new EditInstancesResultDto
         {
             Outcome = arguments.DryRun ? "WouldApply" : "Applied",
             DryRun = arguments.DryRun,
-            Units = units.UnitsToken,
-            UpdatedCount = plan.Changes.Count,
-            SkippedCount = plan.SkippedNoChange.Count,
+            Units = units.UnitCode,
+            UpdatedCount = plan.SegmentChanges.Count,
+            SkippedCount = plan.UnchangedSegmentIds.Count,
             SwitchedToUniqueMarks = switchedMarks,
-            Changes = plan.Changes
+            Changes = plan.SegmentChanges
                 .Select(c => new InstanceEditDeltaDto
                 {
                     SegmentId = c.SegmentId,
                     Mark = c.Mark,
-                    OldLength = units.FormatMillimetres(c.OldLengthMm),
-                    NewLength = units.FormatMillimetres(c.NewLengthMm),
+                    OldLength = units.FeetToDisplay(c.OldLengthFeet),
+                    NewLength = units.FeetToDisplay(c.NewLengthFeet),
                     OldRalCode = c.OldRalCode,
                     NewRalCode = c.NewRalCode
                 })
@@ -180,54 +184,54 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
             Warnings = warnings
         };
 
-        string structured = ReportFormatter.FormatCount(arguments.DryRun, plan.Changes.Count, switchedMarks.Count);
+        string structured = AgentReportFormatter.FormatInstanceEdit(arguments.DryRun, plan.SegmentChanges.Count, switchedMarks.Count);
         return ToolCallResult.Structured(structured, result);
     }
 
-    private static int ApplyInstanceEdits(Document document, EditInstancesPlan plan, string transactionName)
+    private static int ApplyInstanceEdits(Document document, InstanceEditPlan plan, string transactionName)
     {
-        IElementResolver resolver = Host.GetService<Func<Document, IElementResolver>>()!.Invoke(document);
-        ISegmentPlacer placer = Host.GetService<Func<Document, ISegmentPlacer>>()!.Invoke(document);
-        ISegmentColorChanger colorChanger = Host.GetService<Func<Document, ISegmentColorChanger>>()!.Invoke(document);
-        IItemRepository items = Host.GetService<Func<Document, IItemRepository>>()!.Invoke(document);
-        IMarkerRepository markers = Host.GetService<Func<Document, IMarkerRepository>>()!.Invoke(document);
+        ISegmentDefinitionEditService resolver = Host.GetService<Func<Document, ISegmentDefinitionEditService>>()!.Invoke(document);
+        ISegmentInstanceLengthEditService placer = Host.GetService<Func<Document, ISegmentInstanceLengthEditService>>()!.Invoke(document);
+        ISegmentInstanceColorEditService colorChanger = Host.GetService<Func<Document, ISegmentInstanceColorEditService>>()!.Invoke(document);
+        ISegmentRepository items = Host.GetService<Func<Document, ISegmentRepository>>()!.Invoke(document);
+        ISegmentDefinitionRepository markers = Host.GetService<Func<Document, ISegmentDefinitionRepository>>()!.Invoke(document);
         PlateIndex plateIndex = Host.GetService<Func<Document, PlateIndex>>()!.Invoke(document);
         using Transaction tx = new Transaction(document, transactionName);
         tx.Start();
         // Shared types are switched to Unique before any instance is edited, so that edits to one
         // instance are not refused or applied to the whole type.
-        foreach (PlacementCommand t in plan.SwitchToUnique)
+        foreach (SegmentDefinitionEditRequest t in plan.TypesToSwitchToUnique)
         {
-            ElementRealigner.RealignDefinition(document, t.TypeId, items, markers, plateIndex);
-            resolver.Resolve(t);
+            ElementRealigner.RealignDefinition(document, t.DefinitionId, items, markers, plateIndex);
+            resolver.Update(t);
         }
 
         // Definitions are realigned for all edited segments after the type switches and before the
         // per-instance edits. Both steps run inside this same transaction.
         ElementRealigner.RealignDefinitions(
             document,
-            plan.Changes.Select(c => c.SegmentId),
+            plan.SegmentChanges.Select(c => c.SegmentId),
             items,
             markers,
             plateIndex);
         // Each edit applies only the parts that actually change. A segment can have a length
         // change, a colour change or both.
-        foreach (InstanceEdit c in plan.Changes)
+        foreach (InstanceEditChange c in plan.SegmentChanges)
         {
-            if (c.HasLengthChange)
+            if (c.LengthChanged)
             {
-                placer.PlaceSegment(c.SegmentId, c.NewLengthMm, c.OldLengthMm, false);
+                placer.UpdateLength(c.SegmentId, c.NewLengthFeet, c.OldLengthFeet, false);
             }
 
-            if (c.HasRalChange)
+            if (c.PaintChanged)
             {
-                colorChanger.ReplaceColors(c.SegmentId, c.NewRalCode, c.NewColor, c.OldRalCode, c.OldColor, false);
+                colorChanger.UpdatePaint(c.SegmentId, c.NewRalCode, c.NewColor, c.OldRalCode, c.OldColor, false);
             }
         }
 
         // Commit happens inside the action, so RunProtectedChange decides whether it is kept or
         // rolled back.
         TransactionCommitter.CommitTransaction(tx, true);
-        return plan.Changes.Count;
+        return plan.SegmentChanges.Count;
     }
 }

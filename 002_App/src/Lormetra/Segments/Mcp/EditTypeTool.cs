@@ -1,3 +1,9 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -5,11 +11,9 @@ using System.Text.Json.Serialization;
 using App.FaceCorners;
 using App.Updates;
 using Autodesk.Revit.DB;
-using Contracts;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Tools;
 using Lormetra.Segments.Commands;
-using Model;
 using Serilog;
 
 namespace Lormetra.Segments.Mcp
@@ -113,7 +117,7 @@ namespace Lormetra.Segments.Mcp
             }
 
             Document document = _services.ResolveDocument(context, arguments.Document);
-            ProjectUnits units = _services.CreateUnits(document);
+            AgentUnits units = _services.CreateUnits(document);
 
             // Dimensions are converted to internal units before the planner runs, so
             // TypeEditPlanner only ever sees internal values. A conversion error is raised as
@@ -123,19 +127,19 @@ namespace Lormetra.Segments.Mcp
             double? thickness = ValidateDimension(arguments.Thickness, "thickness", units);
 
             // Dry runs enforce the same preconditions as applied changes.
-            if (!_services.TryCheckMutationPreconditions(document, requireDynamo: true, out string? refusalCode, out string? refusalMessage))
+            if (!_services.TryCheckMutationPreconditions(document, requireParametersReady: true, out string? refusalCode, out string? refusalMessage))
             {
                 return SegmentsToolServices.Refused(refusalCode!, refusalMessage!);
             }
 
             DocumentContext docContext = _services.GetContext(document);
-            IReadOnlyList<SegmentProfile> types = docContext.Catalog().ReadTypes();
-            IReadOnlyList<Segment2> items = docContext.Items().ReadItems();
+            IReadOnlyList<SegmentDefinition> types = docContext.GetProfileStore().GetAll();
+            IReadOnlyList<Segment> items = docContext.GetSegmentStore().GetAll();
 
             // The two bool flags mark a supplied empty string as "clear this field" and keep it
             // apart from null, which means "leave unchanged". This applies only to description and
             // unfoldedWidth.
-            TypeEditRequest request = new(
+            TypeEditInput request = new(
                 arguments.TypeId,
                 arguments.Mark,
                 arguments.NewMark,
@@ -155,31 +159,31 @@ namespace Lormetra.Segments.Mcp
             // Every outcome other than Compiled ends here, before any transaction starts. Refusal
             // outcomes go out as refusals, and the rest come back as structured results without
             // changes.
-            if (plan.Outcome() != EditTypeOutcome.Compiled)
+            if (plan.Outcome != TypeEditOutcome.Ready)
             {
-                if (ChangeOutcomes.IsRefusal(plan.Outcome().ToString()))
+                if (ChangeOutcomes.IsRefusal(plan.Outcome.ToString()))
                 {
-                    return SegmentsToolServices.Refused(plan.Outcome().ToString(), plan.Message() ?? plan.Outcome().ToString());
+                    return SegmentsToolServices.Refused(plan.Outcome.ToString(), plan.Message ?? plan.Outcome.ToString());
                 }
 
                 return OutcomeResult(
-                    plan.Outcome().ToString(),
+                    plan.Outcome.ToString(),
                     arguments.DryRun,
-                    units.Code(),
-                    plan.Target()?.Id() ?? arguments.TypeId,
-                    plan.Target()?.Mark() ?? arguments.Mark,
-                    plan.Message() ?? plan.Outcome().ToString());
+                    units.UnitCode,
+                    plan.TargetDefinition?.Id ?? arguments.TypeId,
+                    plan.TargetDefinition?.Mark ?? arguments.Mark,
+                    plan.Message ?? plan.Outcome.ToString());
             }
 
-            SegmentProfile target = plan.Target()!;
+            SegmentDefinition target = plan.TargetDefinition!;
 
             // This runs before instance ids are resolved. Items whose ids do not resolve are
             // filtered out, so only real plate elements reach the worksharing lock check.
-            docContext.Elements().EnsureRightsArea(document, Host.GetService<ElementLinker>());
+            docContext.GetPlateIndex().Ensure(document, Host.GetService<ElementLinker>());
             IEnumerable<ElementId> instanceIds = items
-                .Where(i => i.OwnerId() == target.Id()
-                    && docContext.Elements().TryResolveElementId(i.Id(), out _))
-                .Select(i => docContext.Elements().TryResolveElementId(i.Id(), out ElementId id)
+                .Where(i => i.DefinitionId == target.Id
+                    && docContext.GetPlateIndex().TryGetElementId(i.Id, out _))
+                .Select(i => docContext.GetPlateIndex().TryGetElementId(i.Id, out ElementId id)
                     ? id : ElementId.InvalidElementId);
             // A lock held by another user stops the edit for dry runs as well, so a WouldApply
             // report is never produced for a change that could not be applied.
@@ -191,7 +195,7 @@ namespace Lormetra.Segments.Mcp
             }
 
             Serilog.ILogger logger = _services.GetLogger();
-            string undoName = "Lormetra Segments: edit type " + target.Mark();
+            string undoName = "Lormetra Segments: edit type " + target.Mark;
             ChangeReport metricReport = new();
             int rerendered;
             // RunProtectedChange performs the same update in both modes and rolls back when DryRun
@@ -201,8 +205,8 @@ namespace Lormetra.Segments.Mcp
             {
                 rerendered = _services.RunProtectedChange<int>(document, undoName, arguments.DryRun,
                     () => EditSegmentCommand.UpdateTypeCore(
-                        document, plan.UpdatedType(), target.Mark(), logger, undoName,
-                        setNewDefaults: true),
+                        document, plan.Request, target.Mark, logger, undoName,
+                        throwIfNotCommitted: true),
                     metricReport);
             }
             catch (TransactionCommitException ex)
@@ -218,17 +222,17 @@ namespace Lormetra.Segments.Mcp
             {
                 Outcome = arguments.DryRun ? "WouldApply" : "Applied",
                 DryRun = arguments.DryRun,
-                Units = units.Code(),
-                TypeId = target.Id(),
-                Mark = plan.UpdatedType().Caption,
+                Units = units.UnitCode,
+                TypeId = target.Id,
+                Mark = plan.Request.Mark,
                 AffectedInstances = rerendered,
-                OverwrittenInstanceValues = plan.OverwrittenInstanceValues(),
-                Changes = plan.Changes.Select(d => new FieldDeltaDto { Field = d.Field(), OldValue = d.OldValue(), NewValue = d.NewValue() }).ToList(),
+                OverwrittenInstanceValues = plan.OverwrittenInstanceValueCount,
+                Changes = plan.Deltas.Select(d => new FieldDeltaDto { Field = d.Field, OldValue = d.OldValue, NewValue = d.NewValue }).ToList(),
                 Warnings = warnings,
             };
 
             return ToolCallResult.Structured(
-                ReportFormatter.FormatEntry(arguments.DryRun, ReadinessState.Ready, plan.UpdatedType().Caption, rerendered, plan.OverwrittenInstanceValues(), plan.Changes.Count),
+                AgentReportFormatter.FormatTypeEdit(arguments.DryRun, TypeEditOutcome.Ready, plan.Request.Mark, rerendered, plan.OverwrittenInstanceValueCount, plan.Deltas.Count),
                 result);
         }
 
@@ -237,14 +241,14 @@ namespace Lormetra.Segments.Mcp
         /// value in internal units, for example 500 in a mm project becomes its internal-unit
         /// equivalent.
         /// </summary>
-        private static double? ValidateDimension(double? value, string name, ProjectUnits units)
+        private static double? ValidateDimension(double? value, string name, AgentUnits units)
         {
             if (value == null)
             {
                 return null;
             }
 
-            if (!units.TryToInternal(name, value.Value, out double internalValue, out string error))
+            if (!units.TryValidateDimension(name, value.Value, out double internalValue, out string error))
             {
                 throw new McpInvalidParamsException(error);
             }

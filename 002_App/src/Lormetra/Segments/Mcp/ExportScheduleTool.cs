@@ -1,3 +1,9 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -10,8 +16,6 @@ using Lormetra.Mcp.Tools;
 using Lormetra.Segments.Commands;
 using App.FaceCorners;
 using App.Updates;
-using Contracts;
-using Model;
 
 namespace Lormetra.Segments.Mcp
 {
@@ -54,7 +58,7 @@ namespace Lormetra.Segments.Mcp
         protected override void Validate(ExportScheduleArguments arguments)
         {
             if (arguments.Folder != null &&
-                !ModelFileNaming.IsValidFolderPath(arguments.Folder))
+                !ExportFileName.IsAllowedFolder(arguments.Folder))
             {
                 throw new McpInvalidParamsException(
                     "Parameter 'folder' must be a local absolute path (drive letter + path, no UNC shares).");
@@ -70,7 +74,7 @@ namespace Lormetra.Segments.Mcp
             }
 
             Document document = _services.ResolveDocument(context, arguments.Document);
-            IReadOnlyList<GroupCandidate> discovered = CreateScheduleCommand.DiscoverGroups(document);
+            IReadOnlyList<SegmentScheduleGroupInfo> discovered = CreateScheduleCommand.DiscoverGroups(document);
 
             // Resolve export scope.
             List<(string GroupName, ViewSchedule Schedule)> toExport = new();
@@ -114,10 +118,10 @@ namespace Lormetra.Segments.Mcp
             {
                 // With no filter, groups are exported in case-insensitive name order, and
                 // discovered groups that have no schedule are skipped silently.
-                foreach (GroupCandidate group in
-                    discovered.OrderBy(g => g.GroupName(), StringComparer.OrdinalIgnoreCase))
+                foreach (SegmentScheduleGroupInfo group in
+                    discovered.OrderBy(g => g.GroupName, StringComparer.OrdinalIgnoreCase))
                 {
-                    ViewSchedule? schedule = CreateScheduleCommand.FindExisting(document, group.GroupName());
+                    ViewSchedule? schedule = CreateScheduleCommand.FindExisting(document, group.GroupName);
                     if (schedule != null)
                     {
                         toExport.Add((schedule.Name, schedule!));
@@ -136,14 +140,14 @@ namespace Lormetra.Segments.Mcp
             }
 
             string output = string.IsNullOrWhiteSpace(arguments.Folder)
-                ? ModelFileNaming.GetDefaultFolder()
+                ? ExportFileName.GetDefaultFolder()
                 : arguments.Folder!.Trim();
 
             // The folder is created before the unique name is chosen, because the File.Exists
             // probe needs the directory to exist.
             Directory.CreateDirectory(output);
             // collision-safe candidate + create-new write contract.
-            string outputPath = ModelFileNaming.CreateUniqueFilePath(
+            string outputPath = ExportFileName.BuildPath(
                 output, document.Title, DateTime.Now, File.Exists);
             DocumentContext docContext = _services.GetContext(document);
 
@@ -152,9 +156,9 @@ namespace Lormetra.Segments.Mcp
             using XLWorkbook workbook = SegmentsXlsx.Build(
                 document,
                 toExport,
-                docContext.Catalog(),
+                docContext.GetProfileStore(),
                 _services.GetLogger(),
-                docContext.Items());
+                docContext.GetSegmentStore());
 
             // CreateNew throws if the path appeared after the uniqueness check, so a file created
             // in between is never overwritten.
@@ -171,7 +175,7 @@ namespace Lormetra.Segments.Mcp
             };
 
             return ToolCallResult.Structured(
-                ReportFormatter.FormatPair(outputPath, toExport.Count),
+                AgentReportFormatter.FormatExport(outputPath, toExport.Count),
                 data);
         }
     }

@@ -1,8 +1,12 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System.Collections.Generic;
 using System.Linq;
 using App.FaceCorners;
-using Contracts;
-using Core;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Tools;
 
@@ -36,14 +40,14 @@ namespace Lormetra.Segments.Mcp
             Autodesk.Revit.DB.Document document = _services.ResolveDocument(context, arguments.Document);
             // Unlike the other tools, status skips the license refusal, so it still reports even
             // when the license status would block other calls.
-            ProjectUnits units = _services.CreateUnits(document);
+            AgentUnits units = _services.CreateUnits(document);
             LicenseStatusDto license = _services.GetLicenseStatus();
 
             CatalogSnapshot typeCatalog = _services.ReadCatalog(document);
-            IReadOnlyList<SegmentItem> items = _services.ReadSegmentItems(document);
+            IReadOnlyList<SegmentInstanceQueryItem> items = _services.ReadSegmentItems(document);
             // Excluded is derived as total minus included, so the two counts always add up to
             // SegmentCount.
-            int includedSegmentCount = items.Count(s => s.IncludedInSchedule());
+            int includedSegmentCount = items.Count(s => s.IncludedInSchedule);
 
             GetStatusResultDto result = new()
             {
@@ -52,19 +56,19 @@ namespace Lormetra.Segments.Mcp
                 Document = document.Title,
                 IsReadOnly = document.IsReadOnly,
                 IsWorkshared = document.IsWorkshared,
-                Units = units.Code(),
+                Units = units.UnitCode,
                 ParametersReady = _services.AreParametersReady(document),
-                TypeCount = typeCatalog.Types().Count,
+                TypeCount = typeCatalog.Entries.Count,
                 SegmentCount = items.Count,
                 IncludedInScheduleCount = includedSegmentCount,
                 ExcludedFromScheduleCount = items.Count - includedSegmentCount,
-                ScheduleGroups = typeCatalog.ScheduleGroups().Select(g => new ScheduleGroupStatusDto
+                ScheduleGroups = typeCatalog.ScheduleGroups.Select(g => new ScheduleGroupStatusDto
                 {
-                    GroupName = g.GroupName(),
-                    TypeCount = g.TypeCount(),
-                    IncludedPlateCount = g.IncludedPlateCount(),
-                    ViewExists = g.ViewExists(),
-                    ViewScheduleName = g.ViewScheduleName(),
+                    GroupName = g.GroupName,
+                    TypeCount = g.TypeCount,
+                    IncludedPlateCount = g.IncludedPlateCount,
+                    ViewExists = g.ViewExists,
+                    ViewScheduleName = g.ViewScheduleName,
                 }).ToList(),
                 Hub = _services.GetHubStatus(document),
             };

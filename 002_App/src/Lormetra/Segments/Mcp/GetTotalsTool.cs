@@ -1,6 +1,11 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System.Linq;
 using App.FaceCorners;
-using Contracts;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Tools;
 
@@ -38,46 +43,46 @@ namespace Lormetra.Segments.Mcp
             }
 
             Autodesk.Revit.DB.Document document = _services.ResolveDocument(context, arguments.Document);
-            ProjectUnits units = _services.CreateUnits(document);
+            AgentUnits units = _services.CreateUnits(document);
 
             // Totals are built from the catalog snapshot's own types and items, so counts match
             // what schedules group, not the raw element list.
             CatalogSnapshot types = _services.ReadCatalog(document);
-            TypeCatalog totals = SummaryBuilder.BuildSummary(types.Data().Types(), types.Data().Items());
+            ScheduleTotalsSummary totals = ScheduleTotals.Compute(types.Data.ScheduleGroupSections, types.Data.ExcludedEntries);
 
             GetTotalsResultDto result = new()
             {
-                Units = units.Code(),
-                TotalIncludedCount = totals.TotalIncludedCount(),
-                TotalIncludedLength = units.FromInternal(totals.TotalIncludedLength()),
-                TotalExcludedCount = totals.TotalExcludedCount(),
-                TotalExcludedLength = units.FromInternal(totals.TotalExcludedLength()),
-                Groups = totals.Groups().Select(g => new TotalsGroupDto
+                Units = units.UnitCode,
+                TotalIncludedCount = totals.TotalIncludedInstances,
+                TotalIncludedLength = units.FeetToDisplay(totals.TotalIncludedLengthFeet),
+                TotalExcludedCount = totals.TotalExcludedInstances,
+                TotalExcludedLength = units.FeetToDisplay(totals.TotalExcludedLengthFeet),
+                Groups = totals.Groups.Select(g => new TotalsGroupDto
                 {
-                    GroupName = g.GroupName(),
-                    Count = g.TotalCount(),
-                    TotalLength = units.FromInternal(g.TotalLength()),
-                    Rows = g.Rows().Select(r => new TotalsRowDto
+                    GroupName = g.GroupName,
+                    Count = g.IncludedInstanceCount,
+                    TotalLength = units.FeetToDisplay(g.TotalLengthFeet),
+                    Rows = g.Rows.Select(r => new TotalsRowDto
                     {
-                        TypeId = r.TypeId(),
-                        Mark = r.Mark(),
-                        Length = units.FromInternal(r.Length()),
-                        RalCode = r.RalCode(),
-                        Color = SegmentsToolServices.ToRgbDto(r.Color()),
-                        Count = r.Count(),
-                        TotalLength = units.FromInternal(r.TotalLength()),
+                        TypeId = r.TypeId,
+                        Mark = r.Mark,
+                        Length = units.FeetToDisplay(r.LengthFeet),
+                        RalCode = r.RalCode,
+                        Color = SegmentsToolServices.ToRgbDto(r.Color),
+                        Count = r.InstanceCount,
+                        TotalLength = units.FeetToDisplay(r.TotalLengthFeet),
                     }).ToList(),
                 }).ToList(),
-                Excluded = totals.Excluded().Select(r => new TotalsExcludedRowDto
+                Excluded = totals.ExcludedRows.Select(r => new TotalsExcludedRowDto
                 {
-                    TypeId = r.TypeId(),
-                    Mark = r.Mark(),
-                    ScheduleGroup = r.ScheduleGroup(),
-                    Length = units.FromInternal(r.Length()),
-                    RalCode = r.RalCode(),
-                    Color = SegmentsToolServices.ToRgbDto(r.Color()),
-                    Count = r.Count(),
-                    TotalLength = units.FromInternal(r.TotalLength()),
+                    TypeId = r.TypeId,
+                    Mark = r.Mark,
+                    ScheduleGroup = r.ScheduleGroup,
+                    Length = units.FeetToDisplay(r.LengthFeet),
+                    RalCode = r.RalCode,
+                    Color = SegmentsToolServices.ToRgbDto(r.Color),
+                    Count = r.ExcludedInstanceCount,
+                    TotalLength = units.FeetToDisplay(r.TotalLengthFeet),
                 }).ToList(),
             };
 

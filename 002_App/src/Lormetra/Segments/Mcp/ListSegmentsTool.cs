@@ -1,7 +1,12 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Contracts;
 using Lormetra.Mcp;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Tools;
@@ -77,13 +82,13 @@ internal sealed class ListSegmentsTool : McpTool<ListSegmentsArguments>
         var segments = _services.ReadSegmentItems(document);
         // Filtering happens before paging, so TotalCount counts every match and not just the
         // returned page.
-        var page = SegmentQuery.FilterPaginate(
+        var page = SegmentListQuery.FilterSegments(
             segments, arguments.Marks, arguments.TypeIds, arguments.ScheduleGroup, arguments.IncludedInSchedule, arguments.Text,
             arguments.Offset, arguments.Limit);
 
         var resultDto = new ListSegmentsResultDto
         {
-            Units = units.System,
+            Units = units.UnitCode,
             TotalCount = page.TotalCount,
             Offset = page.Offset,
             Limit = page.Limit,
@@ -95,12 +100,12 @@ internal sealed class ListSegmentsTool : McpTool<ListSegmentsArguments>
                 TypeId = s.TypeId,
                 Mark = s.Mark,
                 Description = s.Description,
-                Length = units.From(s.LengthFeet),
+                Length = units.FeetToDisplay(s.LengthFeet),
                 RalCode = s.RalCode,
                 Color = SegmentsToolServices.ToRgbDto(s.Color),
                 IsWidthMirrored = s.IsWidthMirrored,
-                Overlap = units.From(s.OverlapFeet),
-                SideOffset = units.From(s.SideOffsetFeet),
+                Overlap = units.FeetToDisplay(s.OverlapFeet),
+                SideOffset = units.FeetToDisplay(s.SideOffsetFeet),
                 IncludedInSchedule = s.IncludedInSchedule,
                 ScheduleGroup = s.ScheduleGroup,
                 StartPoint = new PointDto

@@ -1,6 +1,11 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Contracts;
 using Lormetra.Mcp;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Tools;
@@ -67,19 +72,19 @@ internal sealed class ListTypesTool : McpTool<ListTypesArguments>
         // paging run on plain values and not on catalog objects.
         var types = _services.ReadCatalog(document).Entries.Select(entry =>
         {
-            var catalog = entry.Catalog;
-            return new SegmentTypeRow(catalog.Id, catalog.Mark, catalog.Caption, catalog.Sharing,
-                catalog.Size.Length, catalog.Size.Width, catalog.Size.Thickness, catalog.Comment,
-                catalog.ScheduleGroup, catalog.RalCode, catalog.PaintColor,
-                !string.IsNullOrWhiteSpace(catalog.Description), entry.Count);
+            var catalog = entry.Definition;
+            return new SegmentTypeCatalogItem(catalog.Id, catalog.Mark, catalog.Description, catalog.LengthInheritanceMode,
+                catalog.Dimensions.Length, catalog.Dimensions.Width, catalog.Dimensions.Thickness, catalog.UnfoldedWidth,
+                catalog.ScheduleGroup, catalog.RalCode, catalog.ConstructionColor,
+                !string.IsNullOrWhiteSpace(catalog.ImagePath), entry.InstanceCount);
         }).ToList();
         // Text and schedule-group filters apply before paging; the schema calls the group filter
         // an exact name match.
-        var page = SegmentQuery.FilterPaginate(types, arguments.Text, arguments.ScheduleGroup, arguments.Offset, arguments.Limit);
+        var page = SegmentListQuery.FilterTypes(types, arguments.Text, arguments.ScheduleGroup, arguments.Offset, arguments.Limit);
 
         var resultDto = new ListTypesResultDto
         {
-            Units = units.System,
+            Units = units.UnitCode,
             TotalCount = page.TotalCount,
             Offset = page.Offset,
             Limit = page.Limit,
@@ -89,16 +94,16 @@ internal sealed class ListTypesTool : McpTool<ListTypesArguments>
                 TypeId = t.TypeId,
                 Mark = t.Mark,
                 Description = t.Description,
-                LengthMode = t.LengthMode.ToString(),
-                Length = units.From(t.LengthFeet),
-                Width = units.From(t.WidthFeet),
-                Thickness = units.From(t.ThicknessFeet),
-                UnfoldedWidth = t.UnfoldedWidthFormula,
+                LengthMode = t.LengthInheritanceMode.ToString(),
+                Length = units.FeetToDisplay(t.LengthFeet),
+                Width = units.FeetToDisplay(t.WidthFeet),
+                Thickness = units.FeetToDisplay(t.ThicknessFeet),
+                UnfoldedWidth = t.UnfoldedWidth,
                 ScheduleGroup = t.ScheduleGroup,
                 RalCode = t.RalCode,
                 Color = SegmentsToolServices.ToRgbDto(t.Color),
                 HasImage = t.HasImage,
-                SegmentCount = t.SegmentCount,
+                SegmentCount = t.InstanceCount,
             }).ToList(),
         };
 

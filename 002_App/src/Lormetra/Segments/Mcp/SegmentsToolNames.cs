@@ -25,32 +25,32 @@ internal static class SegmentsToolNames
     /// Read-only tools; IsKnown checks membership with ordinal comparison, so names must match case
     /// exactly.
     /// </summary>
-    public static IReadOnlyCollection<string> ReadOnlyTools { get; } = new FixedList<string>(new[]
+    public static IReadOnlyCollection<string> ReadOnlyTools { get; } = new[]
     {
         GetStatus,
         ListTypes,
         ListSegments,
         GetTotals
-    });
+    };
 
     /// <summary>
     /// Select is kept apart from the read-only set because it replaces the user's selection and may
     /// move the view.
     /// </summary>
-    public static IReadOnlyCollection<string> SelectionTools { get; } = new SingleItemList<string>(Select);
+    public static IReadOnlyCollection<string> SelectionTools { get; } = new[] { Select };
 
     /// <summary>
     /// Tools that change the model; the change-tool guard uses this membership.
     /// </summary>
-    public static IReadOnlyCollection<string> ChangeTools { get; } = new FixedList<string>(new[]
+    public static IReadOnlyCollection<string> ChangeTools { get; } = new[]
     {
         EditType,
         EditInstances,
         ChangeType,
         CreateSchedules
-    });
+    };
 
-    public static IReadOnlyCollection<string> ExportTools { get; } = new SingleItemList<string>(ExportSchedule);
+    public static IReadOnlyCollection<string> ExportTools { get; } = new[] { ExportSchedule };
 
     /// <summary>
     /// DevRunTests belongs to no category, so it is checked separately here to still count as

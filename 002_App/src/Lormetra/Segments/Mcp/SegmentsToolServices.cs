@@ -130,7 +130,7 @@ internal sealed class SegmentsToolServices
 
     public bool AreParametersReady(Document document)
     {
-        return !new SharedParameterBinder().HasMissingParameters(document);
+        return !Host.GetService<ParameterChecker>().IsMissing(document);
     }
 
     public HubStatusDto GetHubStatus(Document document)
@@ -227,7 +227,7 @@ internal sealed class SegmentsToolServices
 
             if (WorksharingUtils.GetCheckoutStatus(document, elementId) == CheckoutStatus.OwnedByOtherUser)
             {
-                lockedElementId = ElementIdConverter.AsLong(elementId);
+                lockedElementId = elementId.Value;
                 return true;
             }
         }
@@ -244,8 +244,8 @@ internal sealed class SegmentsToolServices
     {
         // Both allow-scopes must wrap the change so the plugin's own edit guards accept a change
         // made from this path.
-        using (ScopeGuard.Allow())
-        using (ModelTransactionScope.Allow())
+        using (ScopeGuard.Capture())
+        using (ModelTransactionScope.Begin())
         {
             bool committed = false;
             try
@@ -286,21 +286,21 @@ internal sealed class SegmentsToolServices
         return builder.Build();
     }
 
-    public IReadOnlyList<SegmentItem> ReadSegmentItems(Document document)
+    public IReadOnlyList<SegmentInstanceQueryItem> ReadSegmentItems(Document document)
     {
         DocumentContext context = GetContext(document);
         var linker = Host.GetService<ElementLinker>();
         var writer = Host.GetService<SegmentWriter>();
         // The plate index must be current before the segment-to-element lookups below.
         context.GetPlateIndex().Ensure(document, linker);
-        Dictionary<Guid, SegmentProfile> definitionsById = context.GetProfileStore().ReadAll()
-            .ToDictionary(d => d.Id());
-        IReadOnlyList<Segment2> segments = context.GetSegmentStore().ReadAll();
-        var items = new List<SegmentItem>(segments.Count);
-        foreach (Segment2 segment in segments)
+        Dictionary<Guid, SegmentDefinition> definitionsById = context.GetProfileStore().GetAll()
+            .ToDictionary(d => d.Id);
+        IReadOnlyList<Segment> segments = context.GetSegmentStore().GetAll();
+        var items = new List<SegmentInstanceQueryItem>(segments.Count);
+        foreach (Segment segment in segments)
         {
             // Segments whose owner profile no longer exists are left out of the list.
-            if (!definitionsById.TryGetValue(segment.OwnerId(), out SegmentProfile definition))
+            if (!definitionsById.TryGetValue(segment.DefinitionId, out SegmentDefinition definition))
             {
                 continue;
             }
@@ -309,10 +309,10 @@ internal sealed class SegmentsToolServices
             // and takes the profile's schedule group.
             long elementId = 0;
             bool includeInSchedule = true;
-            string scheduleGroup = definition.ScheduleGroup();
-            if (context.GetPlateIndex().TryGetElementId(segment.Id(), out ElementId plateElementId))
+            string scheduleGroup = definition.ScheduleGroup;
+            if (context.GetPlateIndex().TryGetElementId(segment.Id, out ElementId plateElementId))
             {
-                elementId = ElementIdConverter.AsLong(plateElementId);
+                elementId = plateElementId.Value;
                 Element element = document.GetElement(plateElementId);
                 // When the plate element exists, its own parameters override the profile's
                 // schedule values.
@@ -323,21 +323,21 @@ internal sealed class SegmentsToolServices
                 }
             }
 
-            items.Add(new SegmentItem(
-                segment.Id(),
+            items.Add(new SegmentInstanceQueryItem(
+                segment.Id,
                 elementId,
-                definition.Id(),
-                definition.Mark(),
-                definition.Caption,
-                LengthResolver.ResolveLength(segment, definition),
-                LabelResolver.ResolveLabel(segment, definition),
-                ColorResolver.ResolveSegmentColor(segment, definition),
-                segment.IsLocked(),
-                segment.Inset(),
-                segment.Taper(),
+                definition.Id,
+                definition.Mark,
+                definition.Description,
+                SegmentEffectiveLength.Resolve(segment, definition),
+                SegmentEffectiveRal.Resolve(segment, definition),
+                SegmentEffectiveConstructionColor.Resolve(segment, definition),
+                segment.IsWidthMirrored,
+                segment.Overlap,
+                segment.SideOffset,
                 includeInSchedule,
                 scheduleGroup,
-                segment.Start()));
+                segment.StartPoint));
         }
 
         return items;

@@ -1,12 +1,16 @@
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.AgentApi;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Infrastructure;
+using Lormetra.Segments.Storage;
 using App.FaceCorners;
-using App.Segments;
 using App.Updates;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Lormetra.Mcp.Protocol;
 using Lormetra.Mcp.Revit;
 using Lormetra.Mcp.Tools;
-using Model;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -130,7 +134,7 @@ internal sealed class SelectSegmentsTool : McpTool<SelectSegmentsArguments>
         var resultDto = new SelectResultDto
         {
             SelectedSegmentIds = selectedSegmentIds,
-            SelectedPlateElementIds = elementIds.Select(ElementIdConverter.AsLong).ToList(),
+            SelectedPlateElementIds = elementIds.Select(id => id.Value).ToList(),
             MissingSegmentIds = missingIds,
             UnrenderedSegmentIds = unrenderedSegmentIds,
             Zoomed = zoomed
@@ -149,9 +153,9 @@ internal sealed class SelectSegmentsTool : McpTool<SelectSegmentsArguments>
         out List<Guid> missingIds)
     {
         missingIds = new List<Guid>();
-        IReadOnlyList<Segment2> placedSegments = docContext.GetSegmentStore().ReadAll();
+        IReadOnlyList<Segment> placedSegments = docContext.GetSegmentStore().GetAll();
         // ToDictionary throws if the store returns two segments with the same id.
-        Dictionary<Guid, Segment2> placedById = placedSegments.ToDictionary(s => s.Id());
+        Dictionary<Guid, Segment> placedById = placedSegments.ToDictionary(s => s.Id);
 
         if (arguments.SegmentIds is { Count: > 0 })
         {
@@ -179,15 +183,15 @@ internal sealed class SelectSegmentsTool : McpTool<SelectSegmentsArguments>
         }
 
         // An unknown mark returns an empty list and reports no missing ids.
-        SegmentProfile definition = ModelLookup.FindItemByName(arguments.Mark, docContext.GetProfileStore().ReadAll());
+        SegmentDefinition definition = SegmentDefinitionCatalogLookup.FindByMark(arguments.Mark, docContext.GetProfileStore().GetAll());
         if (definition == null)
         {
             return new List<Guid>();
         }
 
         return placedSegments
-            .Where(s => s.OwnerId() == definition.Id())
-            .Select(s => s.Id())
+            .Where(s => s.DefinitionId == definition.Id)
+            .Select(s => s.Id)
             .Take(MaxIds)
             .ToList();
     }

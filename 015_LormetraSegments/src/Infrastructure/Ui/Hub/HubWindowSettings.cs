@@ -133,14 +133,14 @@ public sealed class HubWindowSettings : IHubWindowSettings
     }
 
     /// <summary>
-    /// Unknown, null or undefined numeric values (for example "42") fall back to Segments; names
+    /// Unknown, null or undefined numeric values (for example "42") fall back to Catalog; names
     /// match case-insensitively.
     /// </summary>
     public static HubSection ParseSection(string? value) =>
         Enum.TryParse<HubSection>(value, ignoreCase: true, out var section) &&
         Enum.IsDefined(section)
             ? section
-                    : HubSection.Segments;
+                    : HubSection.Catalog;
 
     public void ApplyColumnLayout(DataGrid grid, string gridKey)
     {

@@ -980,13 +980,13 @@ public sealed class CatalogSectionViewModel : ObservableObject, IDisposable
     private (TypeEditNotificationKind Kind, int AffectedCount) ResolveTypeEditNotification()
     {
         if (!IsEditingType)
-            return (TypeEditNotificationKind.SharedLengthOnly, 0);
+            return (TypeEditNotificationKind.AllInstances, 0);
 
         var totalInstances = ResolveTypeEditTotalInstanceCount();
         var kind = TypeEditNotificationScope.ResolveKind(
             TypeEdit.IsUniqueLengthEnabled,
             TypeEdit.GetLengthEditScope(),
-            includeColor: false);
+            hasSharedTypeFieldChanges: false);
         // The explicit target list count is passed as null when no segment list was supplied,
         // leaving the affected count to come from the type's total.
         var affected = TypeEditNotificationScope.ResolveAffectedCount(
