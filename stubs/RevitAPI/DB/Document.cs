@@ -36,6 +36,8 @@ public partial class Document : IDisposable
         ["ViewDrafting"] = (d, o) => new ViewDrafting(d, o),
         ["ViewSchedule"] = (d, o) => new ViewSchedule(d, o),
         ["DirectShape"] = (d, o) => new DirectShape(d, o),
+        ["Material"] = (d, o) => new Material(d, o),
+        ["ImageType"] = (d, o) => new ImageType(d, o),
         ["ProjectInfo"] = (d, o) => new ProjectInfo(d, o),
     };
 

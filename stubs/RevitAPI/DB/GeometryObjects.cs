@@ -25,6 +25,7 @@ public class Solid : GeometryObject
 {
     internal Solid(BoundingBoxXYZ box)
     {
+        Box = box;
         var empty = box.Max.X <= box.Min.X && box.Max.Y <= box.Min.Y && box.Max.Z <= box.Min.Z;
         Faces = new FaceArray(empty ? 0 : 6);
         Edges = new EdgeArray(empty ? 0 : 12);
@@ -32,6 +33,8 @@ public class Solid : GeometryObject
 
     public FaceArray Faces { get; }
     public EdgeArray Edges { get; }
+    internal BoundingBoxXYZ Box { get; }
+    public BoundingBoxXYZ GetBoundingBox() => Box;
 }
 
 public class FaceArray { internal FaceArray(int size) { Size = size; } public int Size { get; } }

@@ -139,6 +139,13 @@ public class Parameter
         return new Parameter(element, bag, bip.ToString(), bip.ToString(), bip, null);
     }
 
+    /// <summary>A shared parameter's value slot under "parameters" (the key is the parameter's GUID text).</summary>
+    internal static Parameter Shared(Element element, string key)
+    {
+        if (element.Data["parameters"] is not JsonObject bag) element.Data["parameters"] = bag = new JsonObject();
+        return new Parameter(element, bag, key, key, BuiltInParameter.INVALID, null);
+    }
+
     internal static Parameter? Find(Element element, string name)
     {
         if (element.Data["parameters"] is JsonObject bag && bag.ContainsKey(name))

@@ -189,6 +189,7 @@ namespace Autodesk.Revit.DB
             return definition;
         }
 
+        public Definition? get_Item(string name) => _items.FirstOrDefault(d => d.Name == name);
         public int Size => _items.Count;
         public IEnumerator<Definition> GetEnumerator() => _items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

@@ -85,6 +85,8 @@ public class UIDocument
 {
     private readonly List<ElementId> _openViews = [];
 
+    public UIDocument(Document document) : this(HostSession.Current, document) { }
+
     internal UIDocument(HostSession session, Document document)
     {
         Session = session;
