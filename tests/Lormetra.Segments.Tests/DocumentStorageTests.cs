@@ -32,7 +32,7 @@ public sealed class DocumentStorageTests : IDisposable
         var types = context.GetProfileStore().GetAll();
         var segments = context.GetSegmentStore().GetAll();
 
-        Assert.Equal(["P-01", "P-02"], types.Select(t => t.Mark).Order());
+        Assert.Equal(["P-01", "P-02", "P-03"], types.Select(t => t.Mark).Order());
         var unique = types.Single(t => t.Mark == "P-02");
         Assert.Equal(LengthInheritanceMode.Unique, unique.LengthInheritanceMode);
         Assert.Equal("Walls", unique.ScheduleGroup);
@@ -76,7 +76,7 @@ public sealed class DocumentStorageTests : IDisposable
         Assert.Equal("5010", reread.GetProfileStore().FindById(type.Id).RalCode);
         Assert.Equal(new Point3D(1, 2, 3), reread.GetSegmentStore().FindById(segment.Id).StartPoint);
         Assert.Equal(3, reread.GetSegmentStore().GetAll().Count);
-        Assert.Equal(3, reread.GetProfileStore().GetAll().Count);
+        Assert.Equal(4, reread.GetProfileStore().GetAll().Count);
     }
 
     [Fact]

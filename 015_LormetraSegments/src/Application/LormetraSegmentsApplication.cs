@@ -24,6 +24,27 @@ public class LormetraSegmentsApplication : ExternalApplication
     {
         // The host is started first because every later step resolves services from it.
         Host.Start();
+        try
+        {
+            AddAgentModeButton();
+        }
+        catch (Exception ex)
+        {
+            // The button's library promises a start without Agent Mode when it cannot add the button.
+            Host.GetService<ILogger>().Warning(ex, "Agent Mode button could not be added; Lormetra.Segments starts without it");
+        }
+
+        StartMcpServer();
+    }
+
+    public override void OnShutdown()
+    {
+        _mcpHost?.Stop();
+        AgentModeController?.Dispose();
+    }
+
+    private void AddAgentModeButton()
+    {
         AgentModeController = McpRevitHost.AddAgentModeButton(
             Application,
             new AgentModeOptions("segments", typeof(AgentModeCommand), typeof(AgentModeAvailability))
@@ -32,13 +53,6 @@ public class LormetraSegmentsApplication : ExternalApplication
                 SettingsCommandType = typeof(AgentModeSettingsCommand),
                 AdapterLocations = AiAgentSetup.DevAdapterLocations(),
             });
-        StartMcpServer();
-    }
-
-    public override void OnShutdown()
-    {
-        _mcpHost?.Stop();
-        AgentModeController?.Dispose();
     }
 
     private void StartMcpServer()

@@ -11,9 +11,9 @@ using Lormetra.Segments.Storage;
 namespace App.FaceCorners
 {
     /// <summary>
-    /// Reads the placed segments as the schedules see them: each plate's "Include in schedule" and
-    /// schedule group parameters (a segment without a plate counts as included in its type's group),
-    /// grouped by type, effective length, RAL code and colour.
+    /// Reads the placed segments as the schedules see them: each rendered plate's "Include in
+    /// schedule" and schedule group parameters, grouped by type, effective length, RAL code and
+    /// colour.
     /// </summary>
     internal static class ParameterReader
     {
@@ -45,15 +45,15 @@ namespace App.FaceCorners
                     continue;
                 }
 
-                string group = definition.ScheduleGroup;
-                bool include = true;
-                var plate = new PlateId(0);
-                if (plateIndex.TryGetElementId(segment.Id, out ElementId plateId) && document.GetElement(plateId) is Element element)
+                // A segment whose plate is not rendered has no row in any schedule.
+                if (!plateIndex.TryGetElementId(segment.Id, out ElementId plateId) || document.GetElement(plateId) is not Element element)
                 {
-                    plate = new PlateId(plateId.Value);
-                    include = ReadIncludeInSchedule(element, writer);
-                    group = ReadScheduleGroup(element, writer);
+                    continue;
                 }
+
+                var plate = new PlateId(plateId.Value);
+                bool include = ReadIncludeInSchedule(element, writer);
+                string group = ReadScheduleGroup(element, writer);
 
                 if (include)
                 {
