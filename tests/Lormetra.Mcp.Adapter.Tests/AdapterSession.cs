@@ -7,7 +7,7 @@ using Lormetra.Mcp.Hosting;
 using Lormetra.Mcp.Revit;
 using Lormetra.Mcp.Tools;
 using RevitStandIn;
-using Serilog;
+using Lormetra.WhyHidden.Tests;
 
 namespace Lormetra.Mcp.Adapter.Tests;
 
@@ -34,20 +34,10 @@ public sealed class AdapterSession : IDisposable
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Folder);
         SetAgentMode(true);
 
-        var modelPath = Path.Combine(Folder, "model.json");
-        File.Copy(Path.Combine(AppContext.BaseDirectory, "whyhidden-sample.json"), modelPath);
         Session = new HostSession { Output = _ => { } };
-        Session.OpenModel(modelPath);
+        AddIn.Open(Session, "whyhidden-sample.json", Folder);
         Host = McpRevitHost.Create(Session.UIControlledApplication, new McpHostOptions("whyhidden", "Lormetra.WhyHidden", "1.0.0"));
-        var log = new LoggerConfiguration().CreateLogger();
-        var diagnoser = new VisibilityDiagnoser(new HiddenReasonAnalyzer(
-        [
-            new ViewSpecificReasonProvider(), new DirectHideReason(), new CategoryHiddenReason(), new RevitLinkHiddenReason(),
-            new ViewFilterHiddenReason(), new ViewRangeReasonProvider(), new SectionBoxHiddenReason(), new PhaseHiddenReason(),
-            new DesignOptionReason(), new WorksetReasonProvider(), new ViewDisciplineHiddenReason(), new CropRegionReason(),
-            new AnnotationCropReason(log), new DetailLevelReason(), new OverrideGraphicsReason(), new TemporaryHideHiddenReason(),
-            new ViewTemplateReasonProvider(),
-        ], log));
+        var diagnoser = AddIn.Diagnoser();
         Host.AddTool(AddInTool("DiagnoseVisibilityTool", diagnoser));
         Host.AddTool(AddInTool("ApplyFixTool", diagnoser, new VisibilityFixer()));
         Host.Start();

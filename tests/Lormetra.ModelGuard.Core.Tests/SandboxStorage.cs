@@ -7,7 +7,7 @@ namespace Lormetra.ModelGuard.Tests;
 /// Test helper: the real FileStorageService, with the machine-wide install root and the per-user
 /// data root of PathConstants moved into a temp folder, so tests never write outside it.
 /// </summary>
-internal sealed class SandboxStorage : IFileStorageService, IDisposable
+internal class SandboxStorage : IFileStorageService, IDisposable
 {
     private readonly FileStorageService _files = new();
 

@@ -53,8 +53,8 @@ public class AgentToolsTests
         pump.Start();
         try
         {
-            using var client = new PipeClient(host.PipeName);
-            var status = client.CallTool(ModelGuardToolNames.GetStatus, new { });
+            using var client = PipeClient.Hello(host.PipeName);
+            var status = client.CallTool(ModelGuardToolNames.GetStatus, new { }).GetProperty("result");
             Assert.False(status.GetProperty("isError").GetBoolean());
             var data = status.GetProperty("structuredContent");
             Assert.Equal("Connected", data.GetProperty("connectionState").GetString());
@@ -70,7 +70,7 @@ public class AgentToolsTests
                          ("modelguard_explain_action", new { action = "explode_cad" }),
                      })
             {
-                var refused = client.CallTool(name, arguments);
+                var refused = client.CallTool(name, arguments).GetProperty("result");
                 Assert.True(refused.GetProperty("isError").GetBoolean());
                 Assert.Contains("license is not active", refused.GetProperty("content")[0].GetProperty("text").GetString());
             }

@@ -1,13 +1,7 @@
-using System.IO.Pipes;
-using System.Text;
-using System.Text.Json;
 using Autodesk.Revit.DB;
 using HiddenReasons;
 using RevitStandIn;
 using Serilog;
-
-// ExternalEvent.Create binds to the host session made last, so sessions are not made in parallel.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Lormetra.WhyHidden.Tests;
 
@@ -39,36 +33,4 @@ internal static class AddIn
         File.WriteAllText(path, modelOrFile.TrimStart().StartsWith('{') ? modelOrFile : File.ReadAllText(Path.Combine(AppContext.BaseDirectory, modelOrFile)));
         return session.OpenModel(path).Document;
     }
-}
-
-/// <summary>A client on the add-in's pipe: one JSON message per line each way.</summary>
-internal sealed class PipeClient : IDisposable
-{
-    private readonly NamedPipeClientStream _pipe;
-    private readonly StreamReader _reader;
-    private readonly StreamWriter _writer;
-    private int _nextId;
-
-    public PipeClient(string pipeName)
-    {
-        _pipe = new NamedPipeClientStream(".", pipeName, PipeDirection.InOut, PipeOptions.Asynchronous);
-        _pipe.Connect(5000);
-        _reader = new StreamReader(_pipe, new UTF8Encoding(false));
-        _writer = new StreamWriter(_pipe, new UTF8Encoding(false)) { AutoFlush = true, NewLine = "\n" };
-        Call("lormetra/hello", new { protocolVersions = new[] { 1 }, client = new { name = "tests", version = "1" } });
-    }
-
-    public JsonElement Call(string method, object parameters)
-    {
-        int id = ++_nextId;
-        _writer.WriteLine(JsonSerializer.Serialize(new { jsonrpc = "2.0", id, method, @params = parameters }));
-        var line = _reader.ReadLineAsync().WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
-        return JsonDocument.Parse(line!).RootElement;
-    }
-
-    /// <summary>tools/call: the tool result (content, isError, structuredContent).</summary>
-    public JsonElement CallTool(string name, object arguments) =>
-        Call("tools/call", new { name, arguments }).GetProperty("result");
-
-    public void Dispose() => _pipe.Dispose();
 }

@@ -8,6 +8,9 @@ using Lormetra.Updater;
 using Lormetra.WhyHidden.Mcp;
 using RevitStandIn;
 
+// ExternalEvent.Create binds to the host session made last, so sessions are not made in parallel.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace Lormetra.WhyHidden.Tests;
 
 /// <summary>
@@ -71,9 +74,9 @@ public sealed class WhyHiddenJobsTests : IClassFixture<McpServerFixture>
     public void Diagnose_tool_answers_status_and_reasons_of_several_elements_from_the_model()
     {
         Assert.StartsWith("lormetra-mcp-whyhidden-", _server.Host.PipeName);
-        using var client = new PipeClient(_server.Host.PipeName);
+        using var client = PipeClient.Hello(_server.Host.PipeName);
 
-        var result = client.CallTool("whyhidden_diagnose", new { elementIds = new[] { 100, 101, 102, 103, 104, 105, 999 }, viewId = 200 });
+        var result = client.CallTool("whyhidden_diagnose", new { elementIds = new[] { 100, 101, 102, 103, 104, 105, 999 }, viewId = 200 }).GetProperty("result");
 
         Assert.False(result.GetProperty("isError").GetBoolean());
         var rows = result.GetProperty("structuredContent").GetProperty("results").EnumerateArray()
@@ -99,10 +102,10 @@ public sealed class WhyHiddenJobsTests : IClassFixture<McpServerFixture>
     [Fact]
     public void Apply_fix_refuses_a_fix_not_offered_and_otherwise_stops_at_the_hidden_transaction_name_leaving_the_model()
     {
-        using var client = new PipeClient(_server.Host.PipeName);
+        using var client = PipeClient.Hello(_server.Host.PipeName);
         var view = (View)_server.Document.GetElement(new ElementId(200L));
 
-        var refused = client.CallTool("whyhidden_apply_fix", new { elementId = 101, viewId = 200, fixKind = "UnhideElement" });
+        var refused = client.CallTool("whyhidden_apply_fix", new { elementId = 101, viewId = 200, fixKind = "UnhideElement" }).GetProperty("result");
         Assert.True(refused.GetProperty("isError").GetBoolean());
         Assert.Contains("(NotApplicable): No hiding reason of this element on this view offers UnhideElement. Status: Hidden; available fixes: ResetTemporaryHide.",
             refused.GetProperty("content")[0].GetProperty("text").GetString());
@@ -110,7 +113,7 @@ public sealed class WhyHiddenJobsTests : IClassFixture<McpServerFixture>
         // The fixer names its transaction with a hidden text, which this repository does not hold.
         foreach (var dryRun in new[] { true, false })
         {
-            var failed = client.CallTool("whyhidden_apply_fix", new { elementId = 101, viewId = 200, fixKind = "ResetTemporaryHide", dryRun });
+            var failed = client.CallTool("whyhidden_apply_fix", new { elementId = 101, viewId = 200, fixKind = "ResetTemporaryHide", dryRun }).GetProperty("result");
             Assert.Contains("(Failed): Object reference not set", failed.GetProperty("content")[0].GetProperty("text").GetString());
             Assert.True(view.IsTemporaryHideIsolateActive());
             Assert.False(_server.Document.IsModifiable);
