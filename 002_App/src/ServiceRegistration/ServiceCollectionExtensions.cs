@@ -40,14 +40,13 @@ namespace ServiceRegistration
                 sp => new SegmentsHubActionHandler(
                     sp.GetRequiredService<Lormetra.Segments.Localization.ILocalizationService>(),
                     sp.GetRequiredService<Serilog.ILogger>(),
-                    sp.GetRequiredService<Settings>(),
+                    sp.GetRequiredService<HubWindowSettings>(),
                     sp.GetRequiredService<HubRevitServices>(),
                     sp.GetRequiredService<HubSessionRegistry>()));
             // Singletons live for the container's lifetime, so any state they hold persists across
             // hub sessions.
             services.AddSingleton<SegmentSelectionTransformHandler>();
-            services.AddSingleton<Settings>();
-            services.AddSingleton<SegmentRepository>();
+            services.AddSingleton<HubWindowSettings>();
             services.AddSingleton<CacheInvalidator>();
         }
     }

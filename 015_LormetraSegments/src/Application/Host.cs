@@ -14,6 +14,9 @@ using Lormetra.Segments.Storage;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Serilog.Events;
+using App.Updates;
+using Lormetra.Segments.Core.Abstractions;
+using ServiceRegistration;
 
 namespace Lormetra.Segments;
 
@@ -52,9 +55,6 @@ public static class Host
         services.AddSingleton<SegmentWriter>();
         services.AddSingleton<SharedParameterBinder>();
         services.AddSingleton<ParameterChecker>();
-        services.AddSingleton<HubSessionRegistry>();
-        services.AddSingleton<SegmentsHubActionHandler>();
-        services.AddSingleton<CacheInvalidator>();
 
         // One context per open document, so the commands and tools share its repositories, renderer
         // and plate index; the document-bound services are reached through it.
@@ -70,6 +70,43 @@ public static class Host
         AddDocumentService(services, c => c.LengthEdits());
         AddDocumentService(services, c => c.ColorEdits());
         AddDocumentService(services, c => c.TypeChanges());
+        AddDocumentService(services, c => c.Creation());
+        AddDocumentService(services, c => c.PlacementEdits());
+        services.AddSingleton<Func<Document, ViewDisplay>>(_ => document => new ViewDisplay(document, document.ActiveView));
+        services.AddSingleton<Func<Document, PlateScheduleBuilder>>(sp => document =>
+        {
+            var context = sp.GetRequiredService<Func<Document, DocumentContext>>()(document);
+            return new PlateScheduleBuilder(document, context.GetRepository(), context.GetSegmentStore(), context.GetProfileStore(),
+                context.GetPlateIndex(), sp.GetRequiredService<ElementLinker>(), sp.GetRequiredService<SegmentWriter>());
+        });
+        services.AddSingleton<HubRevitServices>(sp => new HubRevitServices(
+            sp.GetRequiredService<Func<Document, ISegmentDefinitionCatalogService>>(),
+            sp.GetRequiredService<Func<Document, PlateScheduleBuilder>>(),
+            sp.GetRequiredService<Func<Document, ISegmentDefinitionRepository>>(),
+            sp.GetRequiredService<Func<Document, ViewDisplay>>(),
+            sp.GetRequiredService<Func<Document, PlateIndex>>(),
+            sp.GetRequiredService<ViewStateStorage>(),
+            sp.GetRequiredService<ElementLinker>(),
+            sp.GetRequiredService<ActionDispatcher>()));
+        services.AddSingleton<ActionDispatcher>();
+        services.AddSingleton<SegmentStoreInitializer>();
+        services.AddSingleton<SegmentSchemaUpdater>();
+        services.AddSingleton<SegmentIndexBuilder>();
+        services.AddCoreSingletons();
+        services.AddSingleton<HubSessionRegistry>();
+        services.AddSingleton<CacheInvalidator>();
+        // Where WPF is absent (the host stand-in on Linux) the hub's views can't be registered, so no hub
+        // opens; the action handler then only takes the tools' refresh requests, which wait for a hub.
+        services.AddSingleton(sp => new SegmentsHubActionHandler(null, sp.GetRequiredService<ILogger>(), null,
+            sp.GetRequiredService<HubRevitServices>(), sp.GetRequiredService<HubSessionRegistry>()));
+        try
+        {
+            services.RegisterSegmentServices();
+        }
+        catch (System.IO.FileNotFoundException ex)
+        {
+            Console.Error.WriteLine("Lormetra.Segments: the hub is not available without WPF: " + ex.Message);
+        }
 
         _serviceProvider = services.BuildServiceProvider();
     }

@@ -5,6 +5,7 @@ using DirectShapeImages;
 using Lormetra.Segments.Application.Services;
 using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Storage;
+using Lormetra.Segments.Core;
 using Serilog;
 
 namespace Lormetra.Segments.Infrastructure;
@@ -51,6 +52,8 @@ public sealed class DocumentContext
     public ISegmentInstanceLengthEditService LengthEdits() => new SegmentInstanceLengthEditService(Segments, Definitions, Renderer, Logger);
     public ISegmentInstanceColorEditService ColorEdits() => new SegmentInstanceColorEditService(Segments, Definitions, Renderer, Logger);
     public ISegmentInstanceTypeChangeService TypeChanges() => new SegmentInstanceTypeChangeService(Segments, Definitions, Renderer, Logger);
+    public ISegmentCreationService Creation() => new SegmentCreationService(new SegmentFactory(), new SegmentSnapper(), Renderer, Segments, Definitions, Logger);
+    public ISegmentInstancePlacementEditService PlacementEdits() => new SegmentInstancePlacementEditService(Segments, Definitions, Renderer, Logger);
     public ISegmentDefinitionImageService Images() => new SegmentDefinitionImageService(Definitions, Segments,
         new DirectShapeImageUpdater(Document, _linker, new SharedParameterBinder(), new SegmentWriter()), Logger);
 

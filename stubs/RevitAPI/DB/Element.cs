@@ -81,6 +81,10 @@ public partial class Element : IDisposable
     /// <summary>Box from "bbox": {"min":[..],"max":[..]}; a view argument gives the same model box.</summary>
     public BoundingBoxXYZ? get_BoundingBox(View? view) => Model.Box(Data["bbox"]);
 
+    /// <summary>The face or edge a pick of this element refers to.</summary>
+    public GeometryObject? GetGeometryObjectFromReference(Reference reference) =>
+        reference.ElementId == Id ? reference.Geometry : null;
+
     public GeometryElement? get_Geometry(Options options)
     {
         if (Data["bbox"] is null) return null;

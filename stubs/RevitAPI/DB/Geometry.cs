@@ -115,5 +115,15 @@ public class Outline
 public class Reference
 {
     public Reference(Element element) { ElementId = element.Id; }
+
+    /// <summary>A face or edge of the element, picked at a point (the host's pick; see HostSession.Picks).</summary>
+    public Reference(Element element, GeometryObject geometry, XYZ globalPoint) : this(element)
+    {
+        Geometry = geometry;
+        GlobalPoint = globalPoint;
+    }
+
     public ElementId ElementId { get; }
+    public XYZ? GlobalPoint { get; }
+    internal GeometryObject? Geometry { get; }
 }

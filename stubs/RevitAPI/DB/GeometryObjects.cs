@@ -41,6 +41,23 @@ public class FaceArray { internal FaceArray(int size) { Size = size; } public in
 
 public class EdgeArray { internal EdgeArray(int size) { Size = size; } public int Size { get; } }
 
+public abstract class Face : GeometryObject { }
+
+/// <summary>A flat face, by a point on it and its normal.</summary>
+public class PlanarFace : Face
+{
+    public PlanarFace(XYZ origin, XYZ faceNormal) { Origin = origin; FaceNormal = faceNormal.Normalize(); }
+    public XYZ Origin { get; }
+    public XYZ FaceNormal { get; }
+}
+
+public class Edge : GeometryObject
+{
+    private readonly Curve _curve;
+    public Edge(Curve curve) { _curve = curve; }
+    public Curve AsCurve() => _curve;
+}
+
 public class Mesh : GeometryObject { public int NumTriangles => 0; }
 
 public class PolyLine : GeometryObject { }

@@ -43,6 +43,9 @@ public sealed partial class HostSession
     /// <summary>Where the stand-in prints dialogs and host notes; standard output unless set.</summary>
     public Action<string> Output { get; set; } = Console.WriteLine;
 
+    /// <summary>Face and edge picks the host answers next, in order (Selection.PickObject); empty, a pick is cancelled.</summary>
+    public Queue<Reference> Picks { get; } = new();
+
     /// <summary>The answer every TaskDialog gets; null gives the dialog's default button, else Close.</summary>
     public TaskDialogResult? DialogAnswer { get; set; }
 

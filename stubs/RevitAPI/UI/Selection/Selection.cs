@@ -1,5 +1,6 @@
 // Stand-in for the CAD host's API (Autodesk.Revit.UI.Selection): the selected ids of a document
-// as the host set them; picking needs a user, so it is cancelled.
+// as the host set them; a face or edge pick takes the next pick the host was given (HostSession.Picks),
+// any other pick needs a user, so it is cancelled.
 using Autodesk.Revit.DB;
 
 namespace Autodesk.Revit.UI.Selection;
@@ -28,7 +29,17 @@ public class Selection
         _ids = elementIds.Distinct().ToList();
     }
 
-    public Reference PickObject(ObjectType objectType) => throw new Exceptions.OperationCanceledException("No user is present to pick.");
+    public Reference PickObject(ObjectType objectType)
+    {
+        // The host's next pick answers a face or edge pick of its kind; otherwise there is no user to pick.
+        var picks = RevitStandIn.HostSession.Current.Picks;
+        if (objectType is ObjectType.Face or ObjectType.Edge && picks.TryPeek(out var pick)
+            && (objectType == ObjectType.Face ? pick.Geometry is Face : pick.Geometry is Edge)
+            && _document.GetElement(pick.ElementId) is not null)
+            return picks.Dequeue();
+        throw new Exceptions.OperationCanceledException("No user is present to pick.");
+    }
+
     public Reference PickObject(ObjectType objectType, string prompt) => PickObject(objectType);
     public Reference PickObject(ObjectType objectType, ISelectionFilter filter, string prompt) => PickObject(objectType);
     public IList<Reference> PickObjects(ObjectType objectType) => throw new Exceptions.OperationCanceledException("No user is present to pick.");

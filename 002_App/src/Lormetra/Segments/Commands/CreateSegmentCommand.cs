@@ -2,18 +2,41 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.FaceCorners;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Contracts;
-using Core;
+using Autodesk.Revit.UI;
+using Autodesk.Revit.UI.Selection;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Lormetra.Segments.Domain.ValueObjects;
 using Lormetra.Segments.Localization;
 using Lormetra.Segments.UI.Flows;
 using Lormetra.Segments.UI.ViewModels;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Nice3point.Revit.Toolkit.External;
 using Serilog;
+using Lormetra.Segments.Core.Storage;
 
 namespace Lormetra.Segments.Commands;
 
@@ -36,22 +59,22 @@ public class CreateSegmentCommand : ExternalCommand
         bool preserveSelection = false)
     {
         // Unit conversions below depend on the document's unit system, so it is applied first.
-        var unitService = Host.GetService<IUnitSystemApplier>();
+        var unitService = Host.GetService<IUnitService>();
         UnitSystemDetector.ApplyUnitSystem(document, unitService);
 
-        var definitionRepository = Host.GetService<Func<Document, IMarkerRepository>>().Invoke(document);
-        var instanceRepository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
-        var catalogService = Host.GetService<Func<Document, CatalogService>>().Invoke(document);
+        var definitionRepository = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
+        var instanceRepository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
+        var catalogService = Host.GetService<Func<Document, ISegmentDefinitionCatalogService>>().Invoke(document);
         var types = definitionRepository.GetAll();
         // Only types that already have instances are offered or counted.
-        var withInstances = InstanceMatcher.OnlyUsedTypes(types, instanceRepository.GetAll());
+        var withInstances = OnlyUsedTypes(types, instanceRepository.GetAll());
         var localization = Host.GetService<ILocalizationService>();
 
-        viewModel.NewTypeColor = PaletteAssigner.AssignColors(
-            withInstances.Select(type => type.Color()));
+        viewModel.NewTypeColor = SegmentColorPalette.ForNewType(
+            withInstances.Select(type => type.Color));
         // A null result means the mark is valid. With no excluded id, a mark used by any existing
         // type is rejected.
-        viewModel.ValidateMark = mark => catalogService.IsMarkAvailable(mark, null)
+        viewModel.ValidateMark = mark => catalogService.IsMarkUnique(mark, null)
             ? null
             : localization.Current.MarkAlreadyUsed(mark);
 
@@ -67,13 +90,20 @@ public class CreateSegmentCommand : ExternalCommand
                 viewModel.Mark = $"P{withInstances.Count + 1}";
                 viewModel.Description = null;
                 viewModel.UnfoldedWidth = null;
-                viewModel.LengthMillimeters = unitService.FeetToMillimeters(unitService.DefaultLengthFeet());
-                viewModel.WidthMillimeters = unitService.FeetToMillimeters(unitService.DefaultWidthFeet());
-                viewModel.ThicknessMillimeters = unitService.FeetToMillimeters(unitService.DefaultThicknessFeet());
+                viewModel.LengthMillimeters = unitService.FeetToDisplay(unitService.DefaultLengthFeet);
+                viewModel.WidthMillimeters = unitService.FeetToDisplay(unitService.DefaultWidthFeet);
+                viewModel.ThicknessMillimeters = unitService.FeetToDisplay(unitService.DefaultThicknessFeet);
                 viewModel.ImagePath = null;
                 viewModel.ScheduleGroup = CreateScheduleCommand.DefaultScheduleGroup;
                 viewModel.ResetConstructionDefaults();
             });
+    }
+
+    /// <summary>The types that have at least one placed segment, in catalog order.</summary>
+    private static List<SegmentDefinition> OnlyUsedTypes(IReadOnlyList<SegmentDefinition> types, IReadOnlyList<Segment> segments)
+    {
+        var used = segments.Select(segment => segment.DefinitionId).ToHashSet();
+        return types.Where(type => used.Contains(type.Id)).ToList();
     }
 
     /// <summary>
@@ -82,25 +112,25 @@ public class CreateSegmentCommand : ExternalCommand
     /// </summary>
     public static bool TryBuildDefinition(
         SegmentPropertiesViewModel viewModel,
-        out SegmentProfile definition,
+        out SegmentDefinition definition,
         out bool isNewType)
     {
         if (viewModel.IsNewType)
         {
-            var unitService = Host.GetService<IUnitSystemApplier>();
-            // New types get a fresh id, the Plate kind, ear shape 0 and shared instance mode.
+            var unitService = Host.GetService<IUnitService>();
+            // New types get a fresh id, the Generic kind, ear shape 0 and shared instance mode.
             // Blank text fields are stored as null.
             var definitionId = Guid.NewGuid();
             var mark = viewModel.Mark.Trim();
             var description = string.IsNullOrWhiteSpace(viewModel.Description) ? null : viewModel.Description.Trim();
-            const SegmentKind createFormType = SegmentKind.Plate;
+            const SegmentType createFormType = SegmentType.Generic;
             var dimensions = new Dimensions(
-                unitService.MillimetersToFeet(viewModel.LengthMillimeters),
-                unitService.MillimetersToFeet(viewModel.WidthMillimeters),
-                unitService.MillimetersToFeet(viewModel.ThicknessMillimeters));
+                unitService.DisplayToFeet(viewModel.LengthMillimeters),
+                unitService.DisplayToFeet(viewModel.WidthMillimeters),
+                unitService.DisplayToFeet(viewModel.ThicknessMillimeters));
             const int earShape = 0;
             var colorValue = viewModel.NewTypeColor;
-            var imagePath = FilePathValidator.NormalizePath(viewModel.ImagePath);
+            var imagePath = SegmentImagePath.Normalize(viewModel.ImagePath);
             var unfoldedWidth = string.IsNullOrWhiteSpace(viewModel.UnfoldedWidth)
                 ? null
                 : viewModel.UnfoldedWidth.Trim();
@@ -108,7 +138,7 @@ public class CreateSegmentCommand : ExternalCommand
             var ralCode = viewModel.Ral.RalCode;
             var constructionColor = (SegmentColor?)viewModel.GetConstructionColor();
 
-            definition = new SegmentProfile(
+            definition = new SegmentDefinition(
                 definitionId,
                 mark,
                 description,
@@ -121,7 +151,7 @@ public class CreateSegmentCommand : ExternalCommand
                 scheduleGroup,
                 ralCode,
                 constructionColor,
-                InstanceMode.Shared);
+                LengthInheritanceMode.Shared);
 
             isNewType = true;
         }
@@ -135,83 +165,125 @@ public class CreateSegmentCommand : ExternalCommand
     }
 
     public sealed record PlacementCollection(
-        ChangedSegment Request,
-        IReadOnlyList<Anchor> HostAnchors,
+        SegmentCreationRequest Request,
+        IReadOnlyList<SegmentSnapAnchor> HostAnchors,
         bool PlacementAlreadySnapped,
-        Segment? SnapContext = null,
-        CornerKind? MatchedKind = null)
+        SnapPlacementContext? SnapContext = null,
+        SnapAnchorKind? MatchedKind = null)
     {
+    }
+
+    /// <summary>
+    /// Asks the user for the placement through the host's selection: first the host face the
+    /// plate lies on, then the edge of that face it runs along. The plate starts at the edge end
+    /// nearer the picked point and runs to the other end; its normal is the face's. The placement
+    /// overlap and side offset are applied. A cancelled pick throws the host's
+    /// OperationCanceledException, which the caller reports as a cancelled placement.
+    /// </summary>
+    public static PlacementCollection CollectPlacement(
+        UIDocument uiDocument,
+        SegmentDefinition definition,
+        double overlapFeet,
+        double sideOffsetFeet,
+        ILogger logger)
+    {
+        var document = uiDocument.Document;
+        var faceReference = uiDocument.Selection.PickObject(ObjectType.Face, "Pick the face to place the segment on");
+        if (document.GetElement(faceReference.ElementId)?.GetGeometryObjectFromReference(faceReference) is not PlanarFace face)
+            throw new InvalidOperationException("The picked face is not flat.");
+
+        var edgeReference = uiDocument.Selection.PickObject(ObjectType.Edge, "Pick the edge the segment runs along");
+        if (document.GetElement(edgeReference.ElementId)?.GetGeometryObjectFromReference(edgeReference) is not Edge edge)
+            throw new InvalidOperationException("The picked edge could not be read.");
+
+        var curve = edge.AsCurve();
+        XYZ start = curve.GetEndPoint(0);
+        XYZ end = curve.GetEndPoint(1);
+        if (edgeReference.GlobalPoint is { } picked && picked.DistanceTo(end) < picked.DistanceTo(start))
+            (start, end) = (end, start);
+
+        var direction = (end - start).Normalize();
+        if (Math.Abs(direction.DotProduct(face.FaceNormal)) > 1e-6)
+            throw new InvalidOperationException("The picked edge does not lie in the picked face.");
+
+        var request = new SegmentCreationRequest(
+            definition.Id, start.ToPoint3D(), direction.ToVector3D(), face.FaceNormal.ToVector3D());
+        request = EnsurePlacementOffsetsApplied(request, overlapFeet, sideOffsetFeet);
+        logger.Information(
+            "Create Segment: placement on element {HostId} from {Start} along {Direction}.",
+            faceReference.ElementId.Value, start, direction);
+        return new PlacementCollection(request, Array.Empty<SegmentSnapAnchor>(), false);
     }
 
     /// <summary>
     /// Each offset is reapplied only when it differs by at least 1e-9 ft. The side offset is
     /// applied to the result of the lengthwise step.
     /// </summary>
-    private static ChangedSegment EnsurePlacementOffsetsApplied(
-        ChangedSegment request,
+    private static SegmentCreationRequest EnsurePlacementOffsetsApplied(
+        SegmentCreationRequest request,
         double overlapFeet,
         double sideOffsetFeet)
     {
         var updated = request;
-        if (Math.Abs(updated.LengthwiseOffsetFeet() - overlapFeet) >= 1e-9)
+        if (Math.Abs(updated.Overlap - overlapFeet) >= 1e-9)
         {
-            updated = GeometryHelper.OffsetShape(updated, overlapFeet);
+            updated = SegmentPlacementOverlap.Apply(updated, overlapFeet);
         }
 
-        if (Math.Abs(updated.SideOffsetFeet() - sideOffsetFeet) >= 1e-9)
+        if (Math.Abs(updated.SideOffset - sideOffsetFeet) >= 1e-9)
         {
-            updated = ShapeOffsetHelper.OffsetShape(updated, sideOffsetFeet);
+            updated = SegmentPlacementSideOffset.Apply(updated, sideOffsetFeet);
         }
 
         return updated;
     }
 
-    public static Segment2 CreateSegment(
+    public static Segment CreateSegment(
         Document document,
-        SegmentProfile definition,
+        SegmentDefinition definition,
         bool isNewType,
-        ChangedSegment request,
-        IReadOnlyList<Anchor> hostAnchors,
+        SegmentCreationRequest request,
+        IReadOnlyList<SegmentSnapAnchor> hostAnchors,
         bool placementAlreadySnapped,
         ILogger logger,
-        Segment? snapContext = null)
+        SnapPlacementContext? snapContext = null)
     {
-        var definitionRepositoryFactory = Host.GetService<Func<Document, IMarkerRepository>>();
-        var repositoryFactory = Host.GetService<Func<Document, PlacementService>>();
-        var catalogService = Host.GetService<Func<Document, CatalogService>>().Invoke(document);
+        var definitionRepositoryFactory = Host.GetService<Func<Document, ISegmentDefinitionRepository>>();
+        var repositoryFactory = Host.GetService<Func<Document, ISegmentCreationService>>();
+        var catalogService = Host.GetService<Func<Document, ISegmentDefinitionCatalogService>>().Invoke(document);
 
         // Adding the type and placing the segment share one transaction. An exception before
         // Commit leaves it uncommitted, and Revit rolls it back on dispose.
         using var transaction = new Transaction(document, "Create Segment");
         transaction.Start();
 
-        Segment2 segment;
+        Segment segment;
         if (isNewType)
         {
             var definitionRepository = definitionRepositoryFactory.Invoke(document);
-            var instanceRepository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
+            var instanceRepository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
             // Stale definitions are pruned first, so marks of removed types don't block the new
             // mark.
-            SegmentPruner.RemoveMissingIds(definitionRepository, instanceRepository);
+            SegmentOrphanCleanupLogic.DeleteOrphanDefinitions(definitionRepository, instanceRepository);
             // The mark is checked again here because the catalog may have changed since the dialog
             // validated it.
-            if (!catalogService.IsMarkAvailable(definition.Mark(), null))
+            if (!catalogService.IsMarkUnique(definition.Mark, null))
             {
-                throw new InvalidOperationException($"Mark '{definition.Mark()}' is already used by another segment type.");
+                throw new InvalidOperationException($"Mark '{definition.Mark}' is already used by another segment type.");
             }
 
-            definitionRepository.Add(definition);
+            definitionRepository.Save(definition);
         }
 
         var repository = repositoryFactory.Invoke(document);
-        segment = repository.Place(request, hostAnchors, placementAlreadySnapped, snapContext);
+        segment = repository.Create(request, hostAnchors, placementAlreadySnapped, snapContext);
 
         transaction.Commit();
         // Logged only after a successful commit.
         logger.Information(
             "Create Segment: segment {Id} of type '{Mark}' created and saved.",
-            segment.Id(),
-            definition.Mark());
+            segment.Id,
+            definition.Mark);
         return segment;
     }
 }

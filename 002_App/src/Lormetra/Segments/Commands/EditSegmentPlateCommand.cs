@@ -1,15 +1,30 @@
 using System;
 using System.Collections.Generic;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using App.Updates;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Contracts;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Lormetra.Segments.Infrastructure.Ui.Hub;
 using Lormetra.Segments.Localization;
 using Lormetra.Segments.UI.ViewModels;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Nice3point.Revit.Toolkit.External;
 
 namespace Lormetra.Segments.Commands;
@@ -24,14 +39,14 @@ public class EditSegmentPlateCommand : ExternalCommand
         logger.Information("Edit Segment Plate: use the Lormetra.Segments hub.");
     }
 
-    public static PlateEditTarget TryBuildTarget(
+    public static CatalogPlateEditTarget TryBuildTarget(
         Document document,
         UIDocument uiDocument,
         TypeCatalogRowViewModel catalogRow)
     {
         var map = Host.GetService<ElementLinker>();
-        var instanceRepository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
-        var definitionRepository = Host.GetService<Func<Document, IMarkerRepository>>().Invoke(document);
+        var instanceRepository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
+        var definitionRepository = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
         return CatalogPlateEditTargetResolver.Resolve(
             document,
             uiDocument,
@@ -61,17 +76,17 @@ public class EditSegmentPlateCommand : ExternalCommand
         double? sideOffsetFeet)
     {
         var strings = Host.GetService<ILocalizationService>().Current;
-        var instanceRepository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
-        var definitionRepository = Host.GetService<Func<Document, IMarkerRepository>>().Invoke(document);
+        var instanceRepository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
+        var definitionRepository = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
         foreach (var segmentId in segmentIds)
         {
-            var segment = instanceRepository.GetById(segmentId);
+            var segment = instanceRepository.FindById(segmentId);
             if (segment is null)
             {
                 continue;
             }
 
-            var definition = definitionRepository.Get(segment.OwnerId());
+            var definition = definitionRepository.FindById(segment.DefinitionId);
             if (definition is null)
             {
                 continue;
@@ -79,7 +94,7 @@ public class EditSegmentPlateCommand : ExternalCommand
 
             // Dimensions are resolved per instance, so unique lengths are checked against each
             // instance's own size.
-            var dimensions = LengthResolver.ResolveDimensions(segment, definition);
+            var dimensions = SegmentEffectiveLength.ResolveDimensions(segment, definition);
             // The overlap must lie strictly inside the length. For a 2 ft length, -2 and 2 fail
             // and 1.5 passes. This is checked first, so its message wins.
             if (overlapFeet <= -dimensions.Length || overlapFeet >= dimensions.Length)

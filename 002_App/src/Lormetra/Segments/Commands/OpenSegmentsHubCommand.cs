@@ -1,6 +1,11 @@
 using System;
 using App.FaceCorners;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using App.Updates;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
@@ -102,7 +107,7 @@ public class OpenSegmentsHubCommand : ExternalCommand
 
             var document = uiDoc.Document;
 
-            var unitSystemApplier = Host.GetService<IUnitSystemApplier>();
+            var unitSystemApplier = Host.GetService<IUnitService>();
             UnitSystemDetector.ApplyUnitSystem(document, unitSystemApplier);
             Host.GetService<SegmentStoreInitializer>().Initialize(document, log);
             Host.GetService<SegmentSchemaUpdater>().Update(document, log);
@@ -120,7 +125,7 @@ public class OpenSegmentsHubCommand : ExternalCommand
             // Schedule groups are filtered by the category selected in the catalog refreshed just
             // above, so that refresh must come first.
             SegmentsHubActionHandler.RefreshScheduleGroups(
-                document, hubViewModel, localization, hub, revitServices, catalog.GetSelectedCategory());
+                document, hubViewModel, localization, hub, revitServices, catalog.ScheduleGroups);
 
             // The owner is set before Show so the hub stays above Revit.
             new System.Windows.Interop.WindowInteropHelper(hub).Owner = Application.MainWindowHandle;
@@ -134,7 +139,7 @@ public class OpenSegmentsHubCommand : ExternalCommand
             // instead of reaching Revit. The dialog is given no owner.
             log.Error(ex, "Lormetra.Segments hub: failed.");
             var strings = Host.GetService<ILocalizationService>().Current;
-            global::Model.MessageDialog.Show(
+            PluginMessageBox.Show(
                 null,
                 strings.FailedOpenHub(ex.Message),
                 "Lormetra.Segments",

@@ -2,14 +2,29 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.FaceCorners;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using App.Updates;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Contracts;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Lormetra.Segments.Domain.ValueObjects;
 using Lormetra.Segments.UI.ViewModels;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Serilog;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub;
@@ -23,19 +38,19 @@ internal static class CatalogLengthEditTargetResolver
     /// Picks the segments a Type Catalog length edit applies to. The row's target is used unless
     /// every segment selected in Revit is also in the row; then the narrower Revit selection wins.
     /// </summary>
-    public static LengthEditTarget? Resolve(
+    public static CatalogLengthEditTarget? Resolve(
         Document document,
         UIDocument uiDocument,
-        SegmentProfile definition,
-        InstanceMode effectiveMode,
+        SegmentDefinition definition,
+        LengthInheritanceMode effectiveMode,
         TypeCatalogRowViewModel? catalogRow,
         ElementLinker link,
-        IItemRepository segmentRepository,
+        ISegmentRepository segmentRepository,
         ILogger? logger = null)
     {
         // Only Unique mode resolves a single target. Every other mode yields null, and nothing
         // below runs.
-        if (effectiveMode != InstanceMode.Unique)
+        if (effectiveMode != LengthInheritanceMode.Unique)
         {
             return null;
         }
@@ -43,9 +58,9 @@ internal static class CatalogLengthEditTargetResolver
         // When the effective mode differs from the profile's own sharing, a copy carrying the
         // effective mode is used for all lookups below. Logging still reports the original
         // profile's mark.
-        var profileDefinition = effectiveMode == definition.Sharing()
+        var profileDefinition = effectiveMode == definition.LengthInheritanceMode
             ? definition
-            : definition.WithChanges(null, null, null, null, null, null, null, null, null, null, effectiveMode);
+            : definition.With(lengthInheritanceMode: effectiveMode);
 
         // Both sources are always resolved, because the choice between them needs both results.
         var fromRow = TryResolveFromCatalogRow(
@@ -57,7 +72,7 @@ internal static class CatalogLengthEditTargetResolver
         {
             // IsSubset is false for an empty list, so only a non-empty Revit selection can
             // override the row.
-            if (fromRevit is not null && IsSubset(fromRevit.SegmentIds(), fromRow.SegmentIds()))
+            if (fromRevit is not null && IsSubset(fromRevit.SegmentIds, fromRow.SegmentIds))
             {
                 LogResolved(logger, definition, fromRevit, "revit-in-row");
                 return fromRevit;
@@ -76,12 +91,12 @@ internal static class CatalogLengthEditTargetResolver
         return null;
     }
 
-    private static LengthEditTarget? TryResolveFromRevitSelection(
+    private static CatalogLengthEditTarget? TryResolveFromRevitSelection(
         Document document,
         UIDocument uiDocument,
-        SegmentProfile definition,
+        SegmentDefinition definition,
         ElementLinker link,
-        IItemRepository segmentRepository)
+        ISegmentRepository segmentRepository)
     {
         var selectedViaLink = RevitSelection.GetSelectedSegmentIds(uiDocument, link);
         if (selectedViaLink.Count == 0)
@@ -91,10 +106,10 @@ internal static class CatalogLengthEditTargetResolver
 
         // Selected segments that don't match this profile are dropped. A selection made only of
         // other types yields null.
-        var familySelected = GuidFilter.FilterByMatchingId(
+        var familySelected = UniqueLengthEditTargetFilter.FilterToDefinition(
             selectedViaLink,
-            definition.Id(),
-            segmentRepository.GetById);
+            definition.Id,
+            segmentRepository.FindById);
         if (familySelected.Count == 0)
         {
             return null;
@@ -102,21 +117,21 @@ internal static class CatalogLengthEditTargetResolver
 
         // The first matching segment is the anchor. Length, label, colour and baseline image are
         // read from it alone; the other ids are only carried along.
-        var anchor = segmentRepository.GetById(familySelected[0]);
+        var anchor = segmentRepository.FindById(familySelected[0]);
         if (anchor is null)
         {
             return null;
         }
 
         // This may be null when no plate element links back to the anchor.
-        PlateId? plateId = TryFindPlateId(document, anchor.Id(), link);
-        var length = LengthResolver.ResolveLength(anchor, definition);
-        var label = LabelResolver.ResolveLabel(anchor, definition);
-        var color = ColorResolver.ResolveSegmentColor(anchor, definition);
+        PlateId? plateId = TryFindPlateId(document, anchor.Id, link);
+        var length = SegmentEffectiveLength.Resolve(anchor, definition);
+        var label = SegmentEffectiveRal.Resolve(anchor, definition);
+        var color = SegmentEffectiveConstructionColor.Resolve(anchor, definition);
         var baselineImage = ResolveBaselineImage(
             document, anchor, definition, plateId, familySelected, segmentRepository);
 
-        return new LengthEditTarget(
+        return new CatalogLengthEditTarget(
             length,
             label,
             color,
@@ -125,15 +140,15 @@ internal static class CatalogLengthEditTargetResolver
             baselineImage);
     }
 
-    private static LengthEditTarget? TryResolveFromCatalogRow(
+    private static CatalogLengthEditTarget? TryResolveFromCatalogRow(
         Document document,
-        SegmentProfile definition,
+        SegmentDefinition definition,
         TypeCatalogRowViewModel? catalogRow,
         ElementLinker link,
-        IItemRepository segmentRepository)
+        ISegmentRepository segmentRepository)
     {
         // A null row, or a row for another definition, gives no target.
-        if (catalogRow?.DefinitionId != definition.Id())
+        if (catalogRow?.DefinitionId != definition.Id)
         {
             return null;
         }
@@ -166,7 +181,7 @@ internal static class CatalogLengthEditTargetResolver
             return null;
         }
 
-        var anchor = segmentRepository.GetById(segmentIds[0]);
+        var anchor = segmentRepository.FindById(segmentIds[0]);
         if (anchor is null)
         {
             return null;
@@ -178,13 +193,13 @@ internal static class CatalogLengthEditTargetResolver
             ? catalogRow.SelectablePlateIds[0]
             : TryFindPlateId(document, segmentIds[0], link);
 
-        var length = LengthResolver.ResolveLength(anchor, definition);
-        var label = LabelResolver.ResolveLabel(anchor, definition);
-        var color = ColorResolver.ResolveSegmentColor(anchor, definition);
+        var length = SegmentEffectiveLength.Resolve(anchor, definition);
+        var label = SegmentEffectiveRal.Resolve(anchor, definition);
+        var color = SegmentEffectiveConstructionColor.Resolve(anchor, definition);
         var baselineImage = ResolveBaselineImage(
             document, anchor, definition, plateId, segmentIds, segmentRepository);
 
-        return new LengthEditTarget(
+        return new CatalogLengthEditTarget(
             length,
             label,
             color,
@@ -209,7 +224,7 @@ internal static class CatalogLengthEditTargetResolver
         var segmentIds = new List<Guid>(plateIds.Count);
         foreach (var plateId in plateIds)
         {
-            var element = document.GetElement(ElementIdConverter.Convert(plateId.Value));
+            var element = document.GetElement(new ElementId(plateId.Value));
             var segmentId = element is not null ? link.GetSegmentId(element) : null;
             if (segmentId.HasValue && segmentId.Value != Guid.Empty)
             {
@@ -226,13 +241,13 @@ internal static class CatalogLengthEditTargetResolver
     /// </summary>
     private static string? ResolveBaselineImage(
         Document document,
-        Segment2 segment,
-        SegmentProfile definition,
+        Segment segment,
+        SegmentDefinition definition,
         PlateId? plateId,
         IReadOnlyList<Guid> groupSegmentIds,
-        IItemRepository segmentRepository)
+        ISegmentRepository segmentRepository)
     {
-        var rule = NameResolver.ResolveSegmentName(segment, definition);
+        var rule = SegmentEffectiveImage.Resolve(segment, definition);
         if (rule is not null)
         {
             return rule;
@@ -241,18 +256,18 @@ internal static class CatalogLengthEditTargetResolver
         foreach (var id in groupSegmentIds)
         {
             // The anchor was already checked above.
-            if (id == segment.Id())
+            if (id == segment.Id)
             {
                 continue;
             }
 
-            var other = segmentRepository.GetById(id);
+            var other = segmentRepository.FindById(id);
             if (other is null)
             {
                 continue;
             }
 
-            var fromOther = NameResolver.ResolveSegmentName(other, definition);
+            var fromOther = SegmentEffectiveImage.Resolve(other, definition);
             if (fromOther is not null)
             {
                 return fromOther;
@@ -273,7 +288,7 @@ internal static class CatalogLengthEditTargetResolver
             return null;
         }
 
-        var plateElement = document.GetElement(ElementIdConverter.Convert(plateId.Value.Value));
+        var plateElement = document.GetElement(new ElementId(plateId.Value.Value));
         if (plateElement is null)
         {
             return null;
@@ -286,7 +301,7 @@ internal static class CatalogLengthEditTargetResolver
             return null;
         }
 
-        return ElementImagePaths.TryResolveAbsolutePath(document, imageElementId);
+        return (document.GetElement(imageElementId) as ImageType)?.Path;
     }
 
     /// <summary>
@@ -327,7 +342,7 @@ internal static class CatalogLengthEditTargetResolver
             var linkedSegmentId = link.GetSegmentId(element);
             if (linkedSegmentId.HasValue && linkedSegmentId.Value == segmentId)
             {
-                return new PlateId(ElementIdConverter.Convert(element.Id));
+                return new PlateId(element.Id.Value);
             }
         }
 
@@ -336,8 +351,8 @@ internal static class CatalogLengthEditTargetResolver
 
     private static void LogResolved(
         ILogger? logger,
-        SegmentProfile definition,
-        LengthEditTarget target,
+        SegmentDefinition definition,
+        CatalogLengthEditTarget target,
         string source)
     {
         if (logger is null)
@@ -348,10 +363,10 @@ internal static class CatalogLengthEditTargetResolver
         // The source tag records which branch chose the target: revit, revit-in-row or catalogRow.
         logger.Debug(
             "Length edit target for '{Mark}' via {Source}: plate={PlateId}, segments=[{Segments}], baseline={Baseline:F6}",
-            definition.Mark(),
+            definition.Mark,
             source,
-            target.PlateId()?.Value,
-            string.Join(", ", target.SegmentIds()),
-            target.BaselineLength());
+            target.SourcePlateId?.Value,
+            string.Join(", ", target.SegmentIds),
+            target.BaselineLengthFeet);
     }
 }

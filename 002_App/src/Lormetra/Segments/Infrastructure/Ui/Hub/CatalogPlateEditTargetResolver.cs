@@ -2,13 +2,28 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.FaceCorners;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using App.Updates;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
-using Contracts;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Lormetra.Segments.UI.ViewModels;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Serilog;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub;
@@ -28,13 +43,13 @@ internal static class CatalogPlateEditTargetResolver
     /// Unlike the length resolver, there is no mode check here. Any Revit selection wins outright,
     /// and the row is consulted only when nothing is selected.
     /// </summary>
-    public static PlateEditTarget? Resolve(
+    public static CatalogPlateEditTarget? Resolve(
         Document document,
         UIDocument uiDocument,
         TypeCatalogRowViewModel? catalogRow,
         ElementLinker link,
-        IItemRepository segmentRepository,
-        IMarkerRepository definitionRepository,
+        ISegmentRepository segmentRepository,
+        ISegmentDefinitionRepository definitionRepository,
         ILogger? logger = null)
     {
         var fromRevit = TryResolveFromRevitSelection(
@@ -55,12 +70,12 @@ internal static class CatalogPlateEditTargetResolver
         return fromRow;
     }
 
-    public static PlateEditTarget? BuildFromSegment(
+    public static CatalogPlateEditTarget? BuildFromSegment(
         Document document,
         Guid segmentId,
         ElementLinker link,
-        IItemRepository segmentRepository,
-        IMarkerRepository definitionRepository)
+        ISegmentRepository segmentRepository,
+        ISegmentDefinitionRepository definitionRepository)
     {
         return BuildFromSegments(
             document,
@@ -74,22 +89,22 @@ internal static class CatalogPlateEditTargetResolver
     /// Ids with no stored segment are skipped. Only the first found segment's owner is looked up,
     /// and the remaining segments are carried as given.
     /// </summary>
-    public static PlateEditTarget? BuildFromSegments(
+    public static CatalogPlateEditTarget? BuildFromSegments(
         Document document,
         IReadOnlyList<Guid> selectedSegmentIds,
         ElementLinker link,
-        IItemRepository segmentRepository,
-        IMarkerRepository definitionRepository)
+        ISegmentRepository segmentRepository,
+        ISegmentDefinitionRepository definitionRepository)
     {
         if (selectedSegmentIds is null || selectedSegmentIds.Count == 0)
         {
             return null;
         }
 
-        var segments = new List<Segment2>(selectedSegmentIds.Count);
+        var segments = new List<Segment>(selectedSegmentIds.Count);
         foreach (var id in selectedSegmentIds)
         {
-            var segment = segmentRepository.GetById(id);
+            var segment = segmentRepository.FindById(id);
             if (segment is not null)
             {
                 segments.Add(segment);
@@ -101,7 +116,7 @@ internal static class CatalogPlateEditTargetResolver
             return null;
         }
 
-        var definition = definitionRepository.Get(segments[0].OwnerId());
+        var definition = definitionRepository.FindById(segments[0].DefinitionId);
         if (definition is null)
         {
             return null;
@@ -109,7 +124,7 @@ internal static class CatalogPlateEditTargetResolver
 
         // Only the first segment's plate is looked up. When it has none, the target carries no
         // plate.
-        var plateId = TryFindPlateId(document, segments[0].Id(), link);
+        var plateId = TryFindPlateId(document, segments[0].Id, link);
         return BuildTarget(
             definition,
             segments,
@@ -118,12 +133,12 @@ internal static class CatalogPlateEditTargetResolver
                 : new[] { plateId.Value });
     }
 
-    private static PlateEditTarget? TryResolveFromRevitSelection(
+    private static CatalogPlateEditTarget? TryResolveFromRevitSelection(
         Document document,
         UIDocument uiDocument,
         ElementLinker link,
-        IItemRepository segmentRepository,
-        IMarkerRepository definitionRepository)
+        ISegmentRepository segmentRepository,
+        ISegmentDefinitionRepository definitionRepository)
     {
         var selectedViaLink = RevitSelection.GetSelectedSegmentIds(uiDocument, link);
         if (selectedViaLink.Count == 0)
@@ -139,12 +154,12 @@ internal static class CatalogPlateEditTargetResolver
             definitionRepository);
     }
 
-    private static PlateEditTarget? TryResolveFromCatalogRow(
+    private static CatalogPlateEditTarget? TryResolveFromCatalogRow(
         Document document,
         TypeCatalogRowViewModel? catalogRow,
         ElementLinker link,
-        IItemRepository segmentRepository,
-        IMarkerRepository definitionRepository)
+        ISegmentRepository segmentRepository,
+        ISegmentDefinitionRepository definitionRepository)
     {
         // Any definition id on the row is accepted. The length resolver, by contrast, also
         // requires it to match the profile being edited.
@@ -153,10 +168,9 @@ internal static class CatalogPlateEditTargetResolver
             return null;
         }
 
-        // ScheduleGroup rows are allowed here, so a row can list segments of several types.
+        // Schedule group type rows are allowed here.
         if (catalogRow.Kind is not (
-            TypeCatalogRowKind.ScheduleGroup
-            or TypeCatalogRowKind.ScheduleGroupType
+            TypeCatalogRowKind.ScheduleGroupType
             or TypeCatalogRowKind.ExcludedType
             or TypeCatalogRowKind.Type
             or TypeCatalogRowKind.TypeVariant))
@@ -179,19 +193,19 @@ internal static class CatalogPlateEditTargetResolver
             return null;
         }
 
-        var definition = definitionRepository.Get(definitionId);
+        var definition = definitionRepository.FindById(definitionId);
         if (definition is null)
         {
             return null;
         }
 
-        var segments = new List<Segment2>(segmentIds.Count);
+        var segments = new List<Segment>(segmentIds.Count);
         foreach (var id in segmentIds)
         {
-            var segment = segmentRepository.GetById(id);
+            var segment = segmentRepository.FindById(id);
             // Segments owned by another definition are dropped. A mixed schedule group therefore
             // yields only this definition's segments, or null.
-            if (segment is not null && segment.OwnerId() == definitionId)
+            if (segment is not null && segment.DefinitionId == definitionId)
             {
                 segments.Add(segment);
             }
@@ -206,7 +220,7 @@ internal static class CatalogPlateEditTargetResolver
         // plate.
         var plateId = catalogRow.SelectablePlateIds.Count > 0
             ? catalogRow.SelectablePlateIds[0]
-            : TryFindPlateId(document, segments[0].Id(), link);
+            : TryFindPlateId(document, segments[0].Id, link);
 
         return BuildTarget(
             definition,
@@ -220,27 +234,27 @@ internal static class CatalogPlateEditTargetResolver
     /// Length and width come from the first segment only. Overlap and side offset are null when the
     /// segments disagree.
     /// </summary>
-    private static PlateEditTarget BuildTarget(
-        SegmentProfile definition,
-        IReadOnlyList<Segment2> segments,
+    private static CatalogPlateEditTarget BuildTarget(
+        SegmentDefinition definition,
+        IReadOnlyList<Segment> segments,
         IReadOnlyList<Domain.ValueObjects.PlateId> plateIds)
     {
-        double currentLength = LengthResolver.ResolveLength(segments[0], definition);
-        double currentWidth = LengthResolver.ResolveDimensions(segments[0], definition).Width;
+        double currentLength = SegmentEffectiveLength.Resolve(segments[0], definition);
+        double currentWidth = SegmentEffectiveLength.ResolveDimensions(segments[0], definition).Width;
 
         double? baselineOverlap = ResolveBaselineOverlap(segments);
         double? baselineSideOffset = ResolveBaselineSideOffset(segments);
 
         Domain.ValueObjects.PlateId? plateId = plateIds.Count > 0 ? plateIds[0] : null;
 
-        return new PlateEditTarget(
-            definition.Id(),
-            definition.Mark(),
+        return new CatalogPlateEditTarget(
+            definition.Id,
+            definition.Mark,
             currentLength,
             currentWidth,
             baselineOverlap,
             baselineSideOffset,
-            segments.Select(s => s.Id()).ToList(),
+            segments.Select(s => s.Id).ToList(),
             plateId);
     }
 
@@ -248,17 +262,17 @@ internal static class CatalogPlateEditTargetResolver
     /// Returns the shared Inset, or null if any segment differs from the first by more than the
     /// tolerance. Example: 0.5, 0.5, 0.5 + 1e-12 gives 0.5, while 0.5 and 0.6 give null.
     /// </summary>
-    private static double? ResolveBaselineOverlap(IReadOnlyList<Segment2> segments)
+    private static double? ResolveBaselineOverlap(IReadOnlyList<Segment> segments)
     {
         if (segments.Count == 0)
         {
             return 0;
         }
 
-        double first = segments[0].Inset();
+        double first = segments[0].Overlap;
         for (var i = 1; i < segments.Count; i++)
         {
-            if (Math.Abs(segments[i].Inset() - first) > OverlapToleranceFeet)
+            if (Math.Abs(segments[i].Overlap - first) > OverlapToleranceFeet)
             {
                 return null;
             }
@@ -270,17 +284,17 @@ internal static class CatalogPlateEditTargetResolver
     /// <summary>
     /// Same rule as the overlap, applied to Taper.
     /// </summary>
-    private static double? ResolveBaselineSideOffset(IReadOnlyList<Segment2> segments)
+    private static double? ResolveBaselineSideOffset(IReadOnlyList<Segment> segments)
     {
         if (segments.Count == 0)
         {
             return 0;
         }
 
-        double first = segments[0].Taper();
+        double first = segments[0].SideOffset;
         for (var i = 1; i < segments.Count; i++)
         {
-            if (Math.Abs(segments[i].Taper() - first) > OverlapToleranceFeet)
+            if (Math.Abs(segments[i].SideOffset - first) > OverlapToleranceFeet)
             {
                 return null;
             }
@@ -301,7 +315,7 @@ internal static class CatalogPlateEditTargetResolver
             var linkedSegmentId = link.GetSegmentId(element);
             if (linkedSegmentId.HasValue && linkedSegmentId.Value == segmentId)
             {
-                return new Domain.ValueObjects.PlateId(ElementIdConverter.Convert(element.Id));
+                return new Domain.ValueObjects.PlateId(element.Id.Value);
             }
         }
 
@@ -310,7 +324,7 @@ internal static class CatalogPlateEditTargetResolver
 
     private static void LogResolved(
         ILogger? logger,
-        PlateEditTarget target,
+        CatalogPlateEditTarget target,
         string source)
     {
         if (logger is null)
@@ -320,11 +334,11 @@ internal static class CatalogPlateEditTargetResolver
 
         logger.Debug(
             "Plate edit target for '{Mark}' via {Source}: plate={PlateId}, segments=[{Segments}], overlap={Overlap}, sideOffset={SideOffset}",
-            target.TypeMark(),
+            target.Mark,
             source,
-            target.PlateId()?.Value,
-            string.Join(", ", target.SegmentIds()),
-            target.BaselineOverlapFeet(),
-            target.BaselineSideOffsetFeet());
+            target.SourcePlateId?.Value,
+            string.Join(", ", target.SegmentIds),
+            target.BaselineOverlapFeet,
+            target.BaselineSideOffsetFeet);
     }
 }

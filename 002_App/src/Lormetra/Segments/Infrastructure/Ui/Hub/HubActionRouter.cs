@@ -2,7 +2,7 @@ using System.Windows;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Lormetra.Segments.Localization;
-using Lormetra.Segments.Settings;
+
 using Lormetra.Segments.UI.ViewModels;
 using Lormetra.Segments.UI.ViewModels.Hub;
 using Serilog;

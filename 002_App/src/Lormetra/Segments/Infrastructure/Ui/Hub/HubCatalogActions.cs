@@ -1,15 +1,30 @@
 using System;
 using System.Windows;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using Contracts;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Lormetra.Segments.Commands;
 using Lormetra.Segments.Localization;
-using Lormetra.Segments.Settings;
+
 using Lormetra.Segments.UI.ViewModels;
 using Lormetra.Segments.UI.ViewModels.Hub;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Serilog;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub;
@@ -85,19 +100,19 @@ internal static class HubCatalogActions
 
         if (error is not null)
         {
-            MessageDialog.Show(
+            PluginMessageBox.Show(
                 hub.OwnerWindow, error, strings.DialogCatalog, MessageBoxButton.OK, MessageBoxImage.Exclamation, strings);
             return;
         }
 
         CreateSegmentCommand.LoadPlacementOptions(
-            document, hub.CatalogSection.Placement, loadTypes: false);
+            document, hub.CatalogSection.Placement, preserveSelection: false);
         // Schedule groups are rebuilt from the snapshot this refresh returns, so the two refreshes
         // must stay in this order.
         var snapshot = HubDocumentSync.RefreshCatalog(
             document, hub, uiDocument, localization, hubServices, false, null, null, null, hub.OwnerWindow);
         HubDocumentSync.RefreshScheduleGroups(
-            document, hub, localization, hub.OwnerWindow, hubServices, snapshot.DefinitionSchedules());
+            document, hub, localization, hub.OwnerWindow, hubServices, snapshot.ScheduleGroups);
         hub.SetStatus(strings.StatusTypeDeleted(mark));
     }
 }
@@ -123,7 +138,7 @@ internal static class HubCatalogDeleteActions
             transaction.Start();
             try
             {
-                catalogService.DeleteType(definitionId);
+                catalogService.Delete(definitionId);
                 transaction.Commit();
                 return null;
             }
@@ -168,15 +183,15 @@ internal static class HubCatalogPlaceActions
         // again.
         HubWindowHelper.Hide(hubWindow);
         ActiveViewNavigationState? navigationState = null;
-        Segment2? createdSegment = null;
+        Segment? createdSegment = null;
         try
         {
-            var pluginConfig = Host.GetService<IUnitSystemApplier>();
+            var pluginConfig = Host.GetService<IUnitService>();
             // Placement values are entered in display millimetres and converted to feet before
             // they reach the Revit API.
-            double overlapFeet = pluginConfig.DisplayMmToFeet(
+            double overlapFeet = pluginConfig.DisplayToFeet(
                 placement.OverlapMillimeters);
-            double sideOffsetFeet = pluginConfig.DisplayMmToFeet(
+            double sideOffsetFeet = pluginConfig.DisplayToFeet(
                 placement.SideOffsetMillimeters);
 
             var collection = CreateSegmentCommand.CollectPlacement(
@@ -204,12 +219,12 @@ internal static class HubCatalogPlaceActions
             {
                 hub.SetStatus(
                     strings.StatusSegmentCreatedWithSnap(
-                        definition.Mark(),
+                        definition.Mark,
                         strings.GetSnapKindLabel(appliedKind)));
             }
             else
             {
-                hub.SetStatus(strings.StatusSegmentCreated(definition.Mark()));
+                hub.SetStatus(strings.StatusSegmentCreated(definition.Mark));
             }
         }
         catch (Autodesk.Revit.Exceptions.OperationCanceledException)
@@ -220,7 +235,7 @@ internal static class HubCatalogPlaceActions
         catch (Exception ex)
         {
             logger.Error(ex, "Create Segment: failed.");
-            MessageDialog.Show(
+            PluginMessageBox.Show(
                 hub.OwnerWindow,
                 strings.FailedCreateSegment(ex.Message),
                 "Lormetra.Segments",
@@ -239,18 +254,18 @@ internal static class HubCatalogPlaceActions
             // applied.
             navigationState?.Restore(uiDocument);
             CreateSegmentCommand.LoadPlacementOptions(
-                document, placement, loadTypes: false);
+                document, placement, preserveSelection: false);
 
             // A plate anchor is built only when a segment was created. On cancel or failure the
             // refresh gets null.
-            PlateAnchor? snapshot = null;
+            CatalogSelectionTarget? snapshot = null;
             if (createdSegment is not null)
             {
                 var plateId = HubDocumentSync.FindPlateElementId(
                     document,
-                    createdSegment.Id(),
+                    createdSegment.Id,
                     hubServices.PlateIndexFactory(document));
-                snapshot = new PlateAnchor(definition.Id(), plateId);
+                snapshot = new CatalogSelectionTarget(definition.Id, plateId);
             }
 
             // Catalog and schedule groups are refreshed on every outcome, cancel and error
@@ -268,7 +283,7 @@ internal static class HubCatalogPlaceActions
                 hubWindow);
             HubDocumentSync.RefreshScheduleGroups(
                 document, hub, localization, hubWindow, hubServices,
-                refreshSnapshot.DefinitionSchedules());
+                refreshSnapshot.ScheduleGroups);
         }
     }
 }

@@ -9,10 +9,25 @@ using Lormetra.Segments.Localization;
 using Lormetra.Segments.UI.ViewModels;
 using Lormetra.Segments.UI.ViewModels.Hub;
 using App.FaceCorners;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using App.Updates;
-using Contracts;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub
 {
@@ -40,7 +55,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                 var validationError = plateEdit.GetSaveError();
                 if (validationError is not null)
                 {
-                    MessageDialog.Show(
+                    PluginMessageBox.Show(
                         hub.OwnerWindow,
                         validationError,
                         strings.DialogPlateEdit,
@@ -52,9 +67,9 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
 
                 // After conversion, overlapMm and sideOffsetMm hold Revit internal lengths, not
                 // millimetres. The boundary check and the writes both use these converted values.
-                var mm = Host.GetService<IUnitSystemApplier>();
-                var overlapMm = mm.MillimetersToRevitLength(plateEdit.OverlapMillimeters!.Value);
-                var sideOffsetMm = mm.MillimetersToRevitLength(plateEdit.SideOffsetMillimeters!.Value);
+                var mm = Host.GetService<IUnitService>();
+                var overlapMm = mm.DisplayToFeet(plateEdit.OverlapMillimeters!.Value);
+                var sideOffsetMm = mm.DisplayToFeet(plateEdit.SideOffsetMillimeters!.Value);
                 // This check returns a message instead of throwing. When a message comes back, the
                 // method returns before any transaction starts, so nothing is written.
                 var boundaryAdvice = EditSegmentPlateCommand.ValidateOffsetsForSegments(
@@ -64,7 +79,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                     sideOffsetMm);
                 if (boundaryAdvice is not null)
                 {
-                    MessageDialog.Show(
+                    PluginMessageBox.Show(
                         hub.OwnerWindow,
                         boundaryAdvice,
                         strings.DialogPlateEdit,
@@ -74,13 +89,13 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                     return;
                 }
 
-                var plateRepository = Host.GetService<System.Func<Document, ISegmentSelectionBatch>>().Invoke(document);
-                var geometryReader = Host.GetService<System.Func<Document, IItemRepository>>();
+                var plateRepository = Host.GetService<System.Func<Document, ISegmentInstancePlacementEditService>>().Invoke(document);
+                var geometryReader = Host.GetService<System.Func<Document, ISegmentRepository>>();
 
                 // Realigning, then the overlap move, then the side offset move all share one
                 // transaction. If any step throws before Commit, disposing the uncommitted
                 // transaction rolls all of them back.
-                using (ModelTransactionScope.BeginSuppress())
+                using (ModelTransactionScope.Begin())
                     using (var tx = new Transaction(document, "Edit Plate Offsets"))
                     {
                         tx.Start();
@@ -90,8 +105,8 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                             geometryReader.Invoke(document),
                             hubServices.DefinitionRepositoryFactory.Invoke(document),
                             hubServices.PlateIndexFactory.Invoke(document));
-                        plateRepository.Move(plateEdit.SegmentIds, overlapMm);
-                        plateRepository.MoveAll(plateEdit.SegmentIds, sideOffsetMm);
+                        plateRepository.SetOverlap(plateEdit.SegmentIds, overlapMm);
+                        plateRepository.SetSideOffset(plateEdit.SegmentIds, sideOffsetMm);
                         tx.Commit();
 
                         // Read before EndPlateEdit so the status line names the edit that was just
@@ -117,7 +132,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                             localization,
                             hubServices,
                             restoreExpandedGroups: false,
-                            preserveSelection: new PlateAnchor(plateEdit.DefinitionId, selectedPlateId),
+                            preserveSelection: new CatalogSelectionTarget(plateEdit.DefinitionId, selectedPlateId),
                             null,
                             null,
                             hub.OwnerWindow);
@@ -129,7 +144,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                             localization,
                             hub.OwnerWindow,
                             hubServices,
-                            refreshed.DefinitionsRead());
+                            refreshed.ScheduleGroups);
                         hub.SetStatus(strings.StatusPlateOverlapSaved(mark));
                     }
             }
@@ -138,7 +153,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                 // A failure after Commit, during the refresh, lands here too, and the saved
                 // offsets stay in the model.
                 logger.Error(ex, "Edit Plate: save failed.");
-                MessageDialog.Show(
+                PluginMessageBox.Show(
                     hub.OwnerWindow,
                     strings.FailedEditPlateOverlap(ex.Message),
                     "Lormetra.Segments",

@@ -9,10 +9,25 @@ using Serilog;
 using Lormetra.Segments.Localization;
 using Lormetra.Segments.UI.ViewModels;
 using Lormetra.Segments.UI.ViewModels.Hub;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using App.Updates;
-using Contracts;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub
 {
@@ -27,19 +42,19 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
         /// target resolves from the selected catalog row. The logged baseline is the measured
         /// length in Revit units.
         /// </summary>
-        private static LengthEditTarget? SyncTypeEditTargetsFromSelectedCatalogRow(
+        private static CatalogLengthEditTarget? SyncTypeEditTargetsFromSelectedCatalogRow(
             Document document,
             UIDocument uiDocument,
             SegmentsHubViewModel hub,
             SegmentTypeEditViewModel typeEdit,
-            SegmentProfile definition,
+            SegmentDefinition definition,
             ILogger logger)
         {
             if (!typeEdit.IsUniqueLengthEnabled)
                 return null;
 
             var segmentLinkService = Host.GetService<ElementLinker>();
-            var geometryReader = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
+            var geometryReader = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
             var catalogRow = hub.CatalogSection.Catalog.SelectedRow;
             var target = CatalogLengthEditTargetResolver.Resolve(
                 document,
@@ -55,18 +70,18 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                 return null;
 
             typeEdit.SyncUniqueLengthEditTargets(
-                target.MeasuredLengthMillimeters,
-                target.PlateId?.Value,
-                target.AngleCutBaselineRatio,
-                target.TargetSegmentIds,
-                forcePositiveLengthEdit: false,
-                measuredLengthRevit: target.MeasuredLengthRevit);
+                target.BaselineLengthFeet,
+                target.BaselineRalCode,
+                target.BaselineConstructionColor,
+                target.SegmentIds,
+                refreshFields: false,
+                baselineImagePath: target.BaselineImagePath);
             logger.Information(
                 "Length edit target for '{Mark}': plate={PlateId}, segments=[{Segments}], baseline={Baseline:F6}",
-                definition.Mark(),
-                target.PlateId?.Value,
-                string.Join(", ", target.TargetSegmentIds),
-                target.MeasuredLengthRevit);
+                definition.Mark,
+                target.SourcePlateId?.Value,
+                string.Join(", ", target.SegmentIds),
+                target.BaselineLengthFeet);
             return target;
         }
 
@@ -77,8 +92,8 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
         /// </summary>
         private static bool TryResolveUniqueImageGroupAffectedCount(
             SegmentTypeEditViewModel typeEdit,
-            SegmentProfile definition,
-            IReadOnlyList<Segment2> typeInstances,
+            SegmentDefinition definition,
+            IReadOnlyList<Segment> typeInstances,
             out int imageGroupCount)
         {
             imageGroupCount = 0;
@@ -88,7 +103,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
             if (typeEdit.HasSharedTypeFieldChanges(definition))
                 return false;
 
-            if (!InstanceScopeChooser.IsGroupedScope(typeEdit.GetLengthEditScope()))
+            if (!SegmentTypeEditLengthScope.UsesInstanceEditTargets(typeEdit.GetLengthEditScope()))
                 return false;
 
             var seeds = typeEdit.GetTargetSegmentIdsForLengthEdit();
@@ -97,22 +112,115 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
 
             // If the first seed is not among the type's instances, the first instance serves as
             // the anchor.
-            var anchor = typeInstances.FirstOrDefault(i => i.Id() == seeds[0])
+            var anchor = typeInstances.FirstOrDefault(i => i.Id == seeds[0])
                 ?? typeInstances.FirstOrDefault();
             if (anchor is null)
                 return false;
 
-            var effectiveImagePath = NameResolver.ResolveSegmentName(anchor, definition);
-            if (FilePathValidator.PathsEqual(typeEdit.ImagePath, effectiveImagePath))
+            var effectiveImagePath = SegmentEffectiveImage.Resolve(anchor, definition);
+            if (SegmentImagePath.AreEqual(typeEdit.ImagePath, effectiveImagePath))
                 return false;
 
-            imageGroupCount = SharedGroupHelper.BuildImageGroups(
+            imageGroupCount = SegmentImageEditTargets.Resolve(
                     definition,
                     typeInstances,
-                    SegmentScope.LengthGroup,
+                    LengthEditScope.LengthGroup,
                     seeds)
                 .Count;
             return imageGroupCount > 0;
+        }
+
+        /// <summary>
+        /// Saves the type edit panel into the model: the unique-length targets are taken from the
+        /// selected catalog row, the user confirms a unique-to-shared collapse and an edit that
+        /// reaches several elements, then the type is updated and its instances drawn again
+        /// (EditSegmentCommand.UpdateTypeCore), and the catalog and schedule groups are read again.
+        /// A cancelled confirmation keeps the panel open and writes nothing.
+        /// </summary>
+        public static void SaveTypeEdit(
+            Document document,
+            UIDocument uiDocument,
+            SegmentsHubViewModel hub,
+            ILogger logger,
+            ILocalizationService localization,
+            HubRevitServices hubServices)
+        {
+            var strings = localization.Current;
+            var catalogSection = hub.CatalogSection;
+            if (!catalogSection.IsEditingType)
+                return;
+
+            var typeEdit = catalogSection.TypeEdit;
+            try
+            {
+                var definition = hubServices.DefinitionRepositoryFactory(document).FindById(typeEdit.DefinitionId);
+                if (definition is null)
+                {
+                    PluginMessageBox.Show(
+                        hub.OwnerWindow,
+                        strings.StatusTypeNotFoundInCatalog,
+                        "Lormetra.Segments",
+                        MessageBoxButton.OK,
+                        MessageBoxImage.None,
+                        strings);
+                    return;
+                }
+
+                SyncTypeEditTargetsFromSelectedCatalogRow(document, uiDocument, hub, typeEdit, definition, logger);
+
+                var uniqueToSharedConfirmed = false;
+                if (typeEdit.RequiresUniqueToSharedConfirmation(definition)
+                    && !HubCatalogTypeEditSupport.TryConfirmUniqueToSharedCollapse(
+                        hub.OwnerWindow,
+                        document,
+                        definition,
+                        typeEdit.GetTargetLengthInheritanceMode(),
+                        localization,
+                        out uniqueToSharedConfirmed))
+                    return;
+
+                var typeInstances = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document).GetAll()
+                    .Where(instance => instance.DefinitionId == definition.Id)
+                    .ToList();
+                var confirmed = TryResolveUniqueImageGroupAffectedCount(typeEdit, definition, typeInstances, out var imageGroupCount)
+                    ? HubCatalogTypeEditSupport.TryConfirmTypeEditAffectsElements(
+                        hub.OwnerWindow, document, definition, localization, TypeEditNotificationKind.LengthGroup, imageGroupCount)
+                    : HubCatalogTypeEditSupport.TryConfirmTypeEditAffectsElements(
+                        hub.OwnerWindow, document, definition, localization);
+                if (!confirmed)
+                    return;
+
+                var request = EditSegmentCommand.BuildEditRequest(typeEdit, uniqueToSharedConfirmed);
+                EditSegmentCommand.UpdateTypeCore(document, request, definition.Mark, logger);
+
+                HubCatalogTypeEditSupport.RunOnUi(hub, hub.EndTypeEdit);
+                CreateSegmentCommand.LoadPlacementOptions(document, catalogSection.Placement, preserveSelection: true);
+                var refreshed = HubDocumentSync.RefreshCatalog(
+                    document,
+                    hub,
+                    uiDocument,
+                    localization,
+                    hubServices,
+                    restoreExpandedGroups: true,
+                    new CatalogSelectionTarget(definition.Id),
+                    null,
+                    null,
+                    hub.OwnerWindow);
+                HubDocumentSync.RefreshScheduleGroups(
+                    document, hub, localization, hub.OwnerWindow, hubServices, refreshed.ScheduleGroups);
+                hub.SetStatus(strings.StatusTypeSaved(request.Mark));
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "Edit Segment: save type failed.");
+                PluginMessageBox.Show(
+                    hub.OwnerWindow,
+                    strings.FailedEditSegmentType(ex.Message),
+                    "Lormetra.Segments",
+                    MessageBoxButton.OK,
+                    MessageBoxImage.None,
+                    strings);
+            }
         }
 
         /// <summary>
@@ -136,10 +244,10 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
             try
             {
                 var repository = hubServices.DefinitionRepositoryFactory(document);
-                var definition = repository.GetById(typeEdit.DefinitionId);
+                var definition = repository.FindById(typeEdit.DefinitionId);
                 if (definition is null)
                 {
-                    MessageDialog.Show(
+                    PluginMessageBox.Show(
                         hub.OwnerWindow,
                         strings.StatusTypeNotFoundInCatalog,
                         "Lormetra.Segments",
@@ -153,7 +261,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                 // When the mode is unchanged, only the UI state is committed and the model is not
                 // written.
                 var targetMode = typeEdit.GetTargetLengthInheritanceMode();
-                if (targetMode == definition.Sharing())
+                if (targetMode == definition.LengthInheritanceMode)
                 {
                     HubCatalogTypeEditSupport.RunOnUi(hub, () =>
                     {
@@ -179,12 +287,12 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                     return;
                 }
 
-                var updatedType = PlacementCommand.Create(
+                var updatedType = SegmentDefinitionEditRequest.ForLengthModeToggle(
                     definition,
                     targetMode,
                     keepSharedLength);
 
-                EditSegmentCommand.UpdateType(document, updatedType, definition.Mark(), logger);
+                EditSegmentCommand.UpdateType(document, updatedType, definition.Mark, logger);
 
                 // Expanded groups are restored. No selection anchor is passed here.
                 var refreshed = HubDocumentSync.RefreshCatalog(
@@ -204,7 +312,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                     localization,
                     hub.OwnerWindow,
                     hubServices,
-                    refreshed.DefinitionsRead());
+                    refreshed.ScheduleGroups);
 
                 // The UI commits the new mode only after the model update and both refreshes have
                 // returned without throwing.
@@ -214,12 +322,12 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                     catalogSection.SyncTypeEditLengthContextAfterModeApplied();
                 });
 
-                hub.SetStatus(strings.StatusEditingType(definition.Mark()));
+                hub.SetStatus(strings.StatusEditingType(definition.Mark));
             }
             catch (Exception ex)
             {
                 logger.Error(ex, "Edit Segment: apply length mode failed.");
-                MessageDialog.Show(
+                PluginMessageBox.Show(
                     hub.OwnerWindow,
                     strings.FailedEditSegmentType(ex.Message),
                     "Lormetra.Segments",

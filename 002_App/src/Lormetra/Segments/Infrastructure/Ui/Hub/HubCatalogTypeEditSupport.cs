@@ -5,8 +5,18 @@ using Autodesk.Revit.DB;
 using Lormetra.Segments.Localization;
 using Lormetra.Segments.UI.ViewModels;
 using Lormetra.Segments.UI.ViewModels.Hub;
-using App.Segments;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub
 {
@@ -18,33 +28,33 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
         /// <summary>
         /// Returns false only when the user cancels the dialog. It returns true with confirmed
         /// false when no dialog is needed, that is, when the switch is not unique-to-shared or the
-        /// instances do not share a uniform appearance.
+        /// instances all share one length, colour and image.
         /// </summary>
         public static bool TryConfirmUniqueToSharedCollapse(
             Window ownerWindow,
             Document document,
-            SegmentProfile definition,
-            InstanceMode targetMode,
+            SegmentDefinition definition,
+            LengthInheritanceMode targetMode,
             ILocalizationService localization,
             out bool confirmed)
         {
             confirmed = false;
-            if (definition.Sharing() != InstanceMode.Unique
-                || targetMode != InstanceMode.Shared)
+            if (definition.LengthInheritanceMode != LengthInheritanceMode.Unique
+                || targetMode != LengthInheritanceMode.Shared)
                 return true;
 
-            var repository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
+            var repository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
             var typeInstances = repository.GetAll()
-                .Where(instance => instance.OwnerId() == definition.Id())
+                .Where(instance => instance.DefinitionId == definition.Id)
                 .ToList();
 
-            if (!SegmentSplitter.HasUniformAppearance(
+            if (!SegmentInstanceModeTransition.HasDistinctInstanceValues(
                     typeInstances,
                     definition))
                 return true;
 
             var strings = localization.Current;
-            var result = MessageDialog.Show(
+            var result = PluginMessageBox.Show(
                 ownerWindow,
                 strings.ConfirmUniqueToSharedLength,
                 strings.DialogTypeEdit,
@@ -61,26 +71,26 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
         public static bool TryConfirmTypeEditAffectsElements(
             Window ownerWindow,
             Document document,
-            SegmentProfile definition,
+            SegmentDefinition definition,
             ILocalizationService localization,
-            EditScope kind = EditScope.AllInstances,
+            TypeEditNotificationKind kind = TypeEditNotificationKind.AllInstances,
             int? affectedCount = null)
         {
-            var instanceRepository = Host.GetService<Func<Document, IItemRepository>>().Invoke(document);
+            var instanceRepository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
             var instanceCount = instanceRepository.GetAll().Count(
-                instance => instance.OwnerId() == definition.Id());
+                instance => instance.DefinitionId == definition.Id);
 
             // An explicit affectedCount overrides the instance count. Zero or one affected element
             // skips the dialog.
             var count = affectedCount
-                ?? CountRules.ResolveInstanceCount(kind, instanceCount, null);
+                ?? TypeEditNotificationScope.ResolveAffectedCount(kind, instanceCount, null);
             if (count <= 1)
                 return true;
 
             var strings = localization.Current;
-            var result = MessageDialog.Show(
+            var result = PluginMessageBox.Show(
                 ownerWindow,
-                strings.ConfirmTypeEditAffectsElements(definition.Mark(), kind, count),
+                strings.ConfirmTypeEditAffectsElements(definition.Mark, kind, count),
                 strings.DialogTypeEdit,
                 MessageBoxButton.OKCancel,
                 MessageBoxImage.Question,

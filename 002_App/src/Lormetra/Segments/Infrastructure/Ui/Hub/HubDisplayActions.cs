@@ -2,11 +2,21 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using App.FaceCorners;
-using App.Segments;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using App.Updates;
 using Autodesk.Revit.DB;
 using Lormetra.Segments.Localization;
-using Model;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 using Serilog;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub;
@@ -24,8 +34,8 @@ internal static class HubDisplayActions
         try
         {
             // With no mode chosen, Check is applied instead of stopping.
-            WorkflowStage mode = hub.DisplaySection.SelectedDisplayMode?.Mode ?? WorkflowStage.Check;
-            List<ElementId> ids = hub.GetSelectedDisplayTargetIds().Select(ElementIdConverter.FromLong).ToList();
+            SegmentViewDisplayMode mode = hub.DisplaySection.SelectedDisplayMode?.Mode ?? SegmentViewDisplayMode.Check;
+            List<ElementId> ids = hub.GetSelectedDisplayTargetIds().Select(id => new ElementId(id)).ToList();
             if (ids.Count == 0)
             {
                 hub.SetStatus(s.StatusNoViewsSelected);
@@ -50,6 +60,7 @@ internal static class HubDisplayActions
                 display.ApplyDisplayMode(views, mode);
                 tx.Commit();
             }
+            hubServices.DisplaySettings.Set(document, views, mode);
 
             // Runs after Commit so the target list reflects the changed views.
             HubDocumentSync.RefreshDisplayTargets(document, hub, localization, hubServices);
@@ -59,7 +70,7 @@ internal static class HubDisplayActions
         catch (Exception ex)
         {
             logger.Error(ex, "Segment display: apply failed.");
-            MessageDialog.Show(
+            PluginMessageBox.Show(
                 hub.OwnerWindow,
                 s.FailedApplyDisplayMode(ex.Message),
                 "Lormetra.Segments",

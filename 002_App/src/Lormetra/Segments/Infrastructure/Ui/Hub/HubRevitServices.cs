@@ -2,7 +2,12 @@ using System;
 using Autodesk.Revit.DB;
 using App.FaceCorners;
 using App.Updates;
-using Contracts;
+using Lormetra.Segments.Domain;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Storage;
+using Lormetra.Segments.UI.Dialogs;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub
 {
@@ -19,21 +24,19 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
         /// null checks.
         /// </summary>
         public HubRevitServices(
-            Func<Document, CatalogService> catalogServiceFactory,
-            Func<Document, SelectionCollector> selectionCollectorFactory,
+            Func<Document, ISegmentDefinitionCatalogService> catalogServiceFactory,
             Func<Document, PlateScheduleBuilder> catalogReadServiceFactory,
-            Func<Document, IMarkerRepository> definitionRepositoryFactory,
+            Func<Document, ISegmentDefinitionRepository> definitionRepositoryFactory,
             Func<Document, ViewDisplay> viewDisplayServiceFactory,
             Func<Document, PlateIndex> plateIndexFactory,
             ViewStateStorage displaySettings,
             ElementLinker segmentElementLink,
             ActionDispatcher plateDeleteToastSuppression)
         {
-            // The six factories take a Document and produce a service for it, so the hub can
+            // The five factories take a Document and produce a service for it, so the hub can
             // request fresh services whenever the active document changes; the instances are not
             // cached here.
             CatalogServiceFactory = catalogServiceFactory ?? throw new ArgumentNullException(nameof(catalogServiceFactory));
-            SelectionCollectorFactory = selectionCollectorFactory ?? throw new ArgumentNullException(nameof(selectionCollectorFactory));
             CatalogReadServiceFactory = catalogReadServiceFactory ?? throw new ArgumentNullException(nameof(catalogReadServiceFactory));
             DefinitionRepositoryFactory = definitionRepositoryFactory ?? throw new ArgumentNullException(nameof(definitionRepositoryFactory));
             ViewDisplayServiceFactory = viewDisplayServiceFactory ?? throw new ArgumentNullException(nameof(viewDisplayServiceFactory));
@@ -48,16 +51,13 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
         }
 
         /// <summary>Catalog service bound to a Document.</summary>
-        public Func<Document, CatalogService> CatalogServiceFactory { get; }
-
-        /// <summary>Selection collector bound to a Document.</summary>
-        public Func<Document, SelectionCollector> SelectionCollectorFactory { get; }
+        public Func<Document, ISegmentDefinitionCatalogService> CatalogServiceFactory { get; }
 
         /// <summary>Read-side builder bound to a Document.</summary>
         public Func<Document, PlateScheduleBuilder> CatalogReadServiceFactory { get; }
 
         /// <summary>Repository bound to a Document.</summary>
-        public Func<Document, IMarkerRepository> DefinitionRepositoryFactory { get; }
+        public Func<Document, ISegmentDefinitionRepository> DefinitionRepositoryFactory { get; }
 
         /// <summary>Per-document view display service.</summary>
         public Func<Document, ViewDisplay> ViewDisplayServiceFactory { get; }
