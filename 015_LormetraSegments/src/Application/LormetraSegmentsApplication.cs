@@ -2,6 +2,7 @@ using System;
 using Autodesk.Revit.UI;
 using Lormetra.Mcp.Hosting;
 using Lormetra.Mcp.Revit;
+using Lormetra.Segments.Commands;
 using Lormetra.Segments.Mcp;
 using Nice3point.Revit.Extensions.UI;
 using Nice3point.Revit.Toolkit.External;
@@ -24,6 +25,7 @@ public class LormetraSegmentsApplication : ExternalApplication
     {
         // The host is started first because every later step resolves services from it.
         Host.Start();
+        CreateRibbon();
         try
         {
             AddAgentModeButton();
@@ -41,6 +43,15 @@ public class LormetraSegmentsApplication : ExternalApplication
     {
         _mcpHost?.Stop();
         AgentModeController?.Dispose();
+    }
+
+    private void CreateRibbon()
+    {
+        var panel = Application.CreatePanel("Segments", "Lormetra");
+        panel.AddPushButton<OpenSegmentsHubCommand>("Segments")
+            .SetImage("/Lormetra.Segments;component/Resources/Icons/RibbonIcon16.png")
+            .SetLargeImage("/Lormetra.Segments;component/Resources/Icons/RibbonIcon32.png")
+            .SetToolTip("Open the Lormetra.Segments hub.");
     }
 
     private void AddAgentModeButton()
