@@ -20,12 +20,14 @@ public static class PluginMessageBox
     /// </summary>
     private static readonly Color LinkColor = Color.FromRgb(0x22, 0x22, 0x22);
 
-    /// <summary>Merges SAM button, dimension and background styles into a host window.</summary>
+    /// <summary>Merges the dialog button styles into a host window.</summary>
     private static void EnsureSamButtonStyles(Window host)
     {
         // Paths are prefixed with "/" to form relative pack URIs; the styles file must hold the
         // "dialogButtonOk" key that every button lookup below needs, or FindResource throws.
-        string[] packUris = ["SbAA09Main.UI;component/Windows/Forms/Styles/buttons.xaml", "SbAA09Main.UI;component/Windows/Forms/Styles/dimensionsStyles.xaml", "SbAA09Main.UI;component/Resources/Styles/background_pictures.xaml"];
+        // The styles come from the add-in's own dictionary, in place of the button, dimension and background
+        // dictionaries of an assembly this repository does not hold.
+        string[] packUris = ["Lormetra.Segments;component/UI/Dialogs/DialogStyles.xaml"];
         foreach (string uri in packUris)
         {
             // Merged into the dialog's own resources, so each dialog loads its own copy and no

@@ -1,10 +1,13 @@
 using System.Windows;
+using System.Windows.Input;
+using Lormetra.Segments.Infrastructure.Ui;
 using Lormetra.Segments.UI.ViewModels.Hub;
 
 namespace Lormetra.Segments.UI.Views;
 
 /// <summary>
-/// The Segments hub: a modeless window bound to <see cref="SegmentsHubViewModel"/>.
+/// The Segments hub: a modeless window bound to <see cref="SegmentsHubViewModel"/>. On the selected
+/// segments R rotates and Space mirrors them (<see cref="SegmentSelectionTransformHandler"/>).
 /// </summary>
 public partial class SegmentsHubView : Window
 {
@@ -13,7 +16,30 @@ public partial class SegmentsHubView : Window
         ViewModel = viewModel;
         DataContext = viewModel;
         InitializeComponent();
+        viewModel.OwnerWindow = this;
+        viewModel.OnRequestClose = Close;
+        Closed += (_, _) => viewModel.Dispose();
     }
 
     public SegmentsHubViewModel ViewModel { get; }
+
+    protected override void OnPreviewKeyDown(KeyEventArgs e)
+    {
+        base.OnPreviewKeyDown(e);
+        // Typing in a field keeps its keys.
+        if (e.OriginalSource is System.Windows.Controls.Primitives.TextBoxBase)
+            return;
+
+        var kind = e.Key switch
+        {
+            Key.R => SegmentSelectionTransformKind.RotateQuarterTurnClockwise,
+            Key.Space => SegmentSelectionTransformKind.MirrorWidth,
+            _ => SegmentSelectionTransformKind.None,
+        };
+        if (kind == SegmentSelectionTransformKind.None || ViewModel.CatalogSection.ResolveSelectedSegmentIds?.Invoke() is not { Count: > 0 } ids)
+            return;
+
+        Host.GetService<SegmentSelectionTransformHandler>().Request(kind, ids);
+        e.Handled = true;
+    }
 }
