@@ -1,5 +1,15 @@
+using App.FaceCorners;
+using App.Updates;
 using Autodesk.Revit.DB;
+using ClosedXML.Excel;
+using DirectShapeImages;
 using Lormetra.Segments.Commands;
+using Lormetra.Segments.Core;
+using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Infrastructure.Ui;
+using Lormetra.Segments.Infrastructure.Ui.Hub;
+using Lormetra.Segments.Localization;
+using Lormetra.Segments.UI.ViewModels;
 using Lormetra.Segments.Domain;
 using Lormetra.Segments.Domain.ValueObjects;
 using Lormetra.Segments.Infrastructure;
@@ -8,10 +18,16 @@ using Serilog;
 
 namespace Lormetra.Segments.Tests;
 
-/// <summary>The hub's actions below their WPF callers: placement picked on a face and edge, and the type delete.</summary>
+/// <summary>
+/// The hub's actions below their WPF callers (the router and the action methods name WPF types, see README): placement
+/// picked on a face and edge, type save, plate offsets, type delete, schedules and their export, display mode, and the
+/// selection transforms.
+/// </summary>
 public sealed class HubActionsTests : IDisposable
 {
+    private static readonly Guid P01 = new("a1000000-0000-4000-8000-000000000001");
     private static readonly Guid P03 = new("a1000000-0000-4000-8000-000000000003");
+    private static readonly Guid Segment1 = new("b2000000-0000-4000-8000-000000000001");
     private static readonly ILogger Log = new LoggerConfiguration().CreateLogger();
     private readonly string _folder = Directory.CreateTempSubdirectory("segments-hub-").FullName;
     private readonly HostSession _session = new() { Output = _ => { } };
@@ -32,6 +48,16 @@ public sealed class HubActionsTests : IDisposable
 
     public void Dispose() => Directory.Delete(_folder, true);
 
+    private ILocalizationService Localization => new LocalizationService(new UserSettingsStore(Path.Combine(_folder, "settings.json")));
+
+    private void Run(string name, Action change)
+    {
+        using var transaction = new Transaction(_document, name);
+        transaction.Start();
+        change();
+        transaction.Commit();
+    }
+
     private DocumentContext Context => Host.GetService<Func<Document, DocumentContext>>()(_document);
 
     [Fact]
@@ -47,7 +73,8 @@ public sealed class HubActionsTests : IDisposable
         Assert.Equal(new Point3D(3, 0, 0), placement.Request.StartPoint);
         Assert.Equal(new Vector3D(-1, 0, 0), placement.Request.Direction);
         Assert.Equal(0.25, placement.Request.Overlap);
-        Assert.ThrowsAny<Exception>(() => CreateSegmentCommand.CreateSegment(_document, type, true, placement.Request,
+        // The plate's material is named from a hidden text (MaterialProvider), whose table is not in the repository.
+        Assert.Throws<NullReferenceException>(() => CreateSegmentCommand.CreateSegment(_document, type, true, placement.Request,
             placement.HostAnchors, placement.PlacementAlreadySnapped, Log));
         Assert.Null(Context.GetProfileStore().FindById(type.Id));
     }
@@ -80,5 +107,113 @@ public sealed class HubActionsTests : IDisposable
         Assert.Null(Lormetra.Segments.Infrastructure.Ui.Hub.HubCatalogDeleteActions.TryDeleteType(_document, unused.Id, Log, services));
         Assert.Null(Context.GetProfileStore().FindById(unused.Id));
         Assert.False(services.PlateDeleteToastSuppression.IsPlateDeleteToastSuppressed);
+    }
+
+    [Fact]
+    public void Save_type_edit_from_the_panel_updates_an_unplaced_type_and_stops_at_the_material_of_placed_ones()
+    {
+        BindParameters();
+        var units = Host.GetService<IUnitService>();
+        var edit = new SegmentTypeEditViewModel(Localization, units);
+        edit.LoadFrom(Context.GetProfileStore().FindById(P03)!);
+        edit.Mark = " P-03x ";
+
+        EditSegmentCommand.UpdateTypeCore(_document, EditSegmentCommand.BuildEditRequest(edit), "P-03", Log);
+
+        Assert.Equal("P-03x", Host.GetService<Func<Document, DocumentContext>>()(_document).GetProfileStore().FindById(P03)!.Mark);
+        edit.LoadFrom(Context.GetProfileStore().FindById(P01)!);
+        edit.Mark = "P-01x";
+        Assert.Throws<NullReferenceException>(() => EditSegmentCommand.UpdateTypeCore(_document, EditSegmentCommand.BuildEditRequest(edit), "P-01", Log));
+        Assert.Equal("P-01", Context.GetProfileStore().FindById(P01)!.Mark);
+    }
+
+    [Fact]
+    public void Plate_edit_target_from_the_catalog_row_and_the_offset_write_stopping_at_the_material()
+    {
+        var services = Host.GetService<HubRevitServices>();
+        var snapshot = services.CatalogReadServiceFactory(_document).Build();
+        var catalog = new TypeCatalogViewModel(Localization);
+        catalog.Load(snapshot.Entries, snapshot.Data);
+        var row = catalog.Entries.First(r => r.DefinitionId == P01 && r.Kind != TypeCatalogRowKind.SectionHeader);
+
+        var target = EditSegmentPlateCommand.TryBuildTarget(_document, _session.UIApplication.ActiveUIDocument!, row);
+
+        Assert.NotNull(target);
+        Assert.Equal(P01, target!.DefinitionId);
+        Assert.Contains(Segment1, target.SegmentIds);
+        var edits = Host.GetService<Func<Document, ISegmentInstancePlacementEditService>>()(_document);
+        Assert.Throws<NullReferenceException>(() => Run("Edit Plate Offsets", () => edits.SetOverlap(target.SegmentIds, 0.1)));
+        Assert.Equal(0, Context.GetSegmentStore().FindById(Segment1)!.Overlap);
+    }
+
+    [Fact]
+    public void Schedules_created_for_every_group_then_exported_to_one_workbook()
+    {
+        Assert.Empty(HubScheduleExportActions.FindAllSchedules(_document));
+        BindParameters();
+
+        var created = ScheduleBatchCreator.CreateSchedules(_document, null, Log);
+        var schedules = HubScheduleExportActions.FindAllSchedules(_document);
+        var path = Path.Combine(_folder, "schedules.xlsx");
+        HubScheduleExportActions.WriteWorkbook(_document, schedules, path, Log);
+
+        Assert.Equal(2, created.Created.Count);
+        Assert.Equal(2, schedules.Count);
+        using var workbook = new XLWorkbook(path);
+        Assert.Equal(2, workbook.Worksheets.Count);
+        Assert.Empty(ScheduleBatchCreator.CreateSchedules(_document, null, Log).Created);
+    }
+
+    [Fact]
+    public void Display_mode_hides_or_shows_the_plates_and_the_targets_report_it()
+    {
+        var view = (View)_document.GetElement(new ElementId(200));
+        var views = ViewDisplay.FindViews(_document, [view.Id, new ElementId(320), new ElementId(999)]);
+        var display = Host.GetService<HubRevitServices>().ViewDisplayServiceFactory(_document);
+        var storage = new ViewStateStorage();
+
+        Run("Lormetra: Segment Display Mode", () => display.ApplyDisplayMode(views, SegmentViewDisplayMode.Hidden));
+        Assert.True(_document.GetElement(new ElementId(320)).IsHidden(view));
+        Run("Lormetra: Segment Display Mode", () => display.ApplyDisplayMode(views, SegmentViewDisplayMode.Check));
+        storage.Set(_document, views, SegmentViewDisplayMode.Check);
+
+        Assert.Equal([view.Id], views.Select(v => v.Id));
+        Assert.False(_document.GetElement(new ElementId(320)).IsHidden(view));
+        Assert.Equal(SegmentDefinition.CheckViewTransparency, view.GetElementOverrides(new ElementId(320)).Transparency);
+        var strings = new EnglishPluginStrings();
+        var target = Assert.Single(HubDocumentSync.BuildDisplayTargets(_document, strings, storage));
+        Assert.Equal((view.Id.Value, strings.GetDisplayModeLabel(SegmentViewDisplayMode.Check)), (target.ElementIdValue, target.ModeLabel));
+    }
+
+    [Fact]
+    public void Mirror_of_the_selected_segments_runs_on_the_idle_pass_and_rolls_back_at_the_material()
+    {
+        var handler = Host.GetService<SegmentSelectionTransformHandler>();
+        Assert.Null(handler.Request(SegmentSelectionTransformKind.MirrorWidth, []));
+
+        Assert.Equal(SegmentSelectionTransformEnqueueResult.Enqueued, handler.Request(SegmentSelectionTransformKind.MirrorWidth, [Segment1]));
+        Assert.True(_session.PumpIdle());
+
+        Assert.False(Context.GetSegmentStore().FindById(Segment1)!.IsWidthMirrored);
+        Assert.Equal(SegmentSelectionTransformEnqueueResult.Enqueued, handler.Request(SegmentSelectionTransformKind.RotateQuarterTurnClockwise, [Segment1]));
+    }
+
+    /// <summary>The add-in's parameters bound to Generic Models, as the hub's first opening leaves them.</summary>
+    private void BindParameters()
+    {
+        var application = _document.Application;
+        application.SharedParametersFilename = Path.Combine(_folder, "parameters.txt");
+        File.WriteAllText(application.SharedParametersFilename, string.Empty);
+        var group = application.OpenSharedParameterFile()!.Groups.Create("Segments tests");
+        var categories = application.Create.NewCategorySet();
+        categories.Insert(Category.GetCategory(_document, BuiltInCategory.OST_GenericModel));
+        Run("bind", () =>
+        {
+            foreach (var guid in SegmentParameters.AllParameterGuids())
+            {
+                var definition = group.Definitions.Create(new ExternalDefinitionCreationOptions(SegmentParameters.GetParameterName(guid), SpecTypeId.String.Text) { GUID = guid });
+                _document.ParameterBindings.Insert(definition, application.Create.NewInstanceBinding(categories));
+            }
+        });
     }
 }
