@@ -15,7 +15,6 @@ using Microsoft.Extensions.DependencyInjection;
 using Serilog;
 using Serilog.Events;
 using App.Updates;
-using Lormetra.Segments.Core.Abstractions;
 using ServiceRegistration;
 
 namespace Lormetra.Segments;

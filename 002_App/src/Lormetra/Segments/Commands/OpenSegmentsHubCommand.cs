@@ -122,8 +122,8 @@ public class OpenSegmentsHubCommand : ExternalCommand
             CreateSegmentCommand.LoadPlacementOptions(document, hubViewModel.CatalogSection.Placement, false);
             var catalog = SegmentsHubActionHandler.RefreshCatalog(
                 document, hubViewModel, uiDoc, localization, revitServices, false, null);
-            // Schedule groups are filtered by the category selected in the catalog refreshed just
-            // above, so that refresh must come first.
+            // Schedule groups are built from the catalog read just above, so that refresh must come
+            // first.
             SegmentsHubActionHandler.RefreshScheduleGroups(
                 document, hubViewModel, localization, hub, revitServices, catalog.ScheduleGroups);
 

@@ -17,6 +17,7 @@ public sealed partial class HubSession
 {
     private readonly HubSessionRegistry _registry;
     private readonly SegmentsHubActionHandler _actionHandler;
+    private readonly HubCatalogSelectionSync _selectionSync = new();
 
     public HubSession(SegmentsHubView view, string documentKey)
     {
@@ -69,12 +70,17 @@ public sealed partial class HubSession
     }
 
     /// <summary>
-    /// Rebinds the hub to the document of <paramref name="uiDocument"/> when it shows another one, and
-    /// queues a catalog refresh for it. Returns true when the hub was rebound.
+    /// Follows the host's selection in the catalog (on Idling), and rebinds the hub to the document of
+    /// <paramref name="uiDocument"/> when it shows another one, queueing a catalog refresh for it.
+    /// Returns true when the hub was rebound.
     /// </summary>
     public bool TrySync(UIDocument uiDocument)
     {
-        if (uiDocument?.Document is not { } document || Bridge.IsBoundTo(document))
+        if (uiDocument?.Document is not { } document)
+            return false;
+
+        _selectionSync.Attach(this, uiDocument.Application);
+        if (Bridge.IsBoundTo(document))
             return false;
 
         Bridge.UpdateContext(document, uiDocument);
@@ -86,6 +92,7 @@ public sealed partial class HubSession
     private void Close()
     {
         _registry?.Remove(this);
+        _selectionSync.Detach();
         Bridge?.Unwire(View.ViewModel);
     }
 }

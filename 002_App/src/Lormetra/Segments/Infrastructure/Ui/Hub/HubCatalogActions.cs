@@ -8,23 +8,11 @@ using Lormetra.Segments.Storage;
 using Lormetra.Segments.UI.Dialogs;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.DB;
-using Lormetra.Segments.Domain;
-using Lormetra.Segments.Core;
-using Lormetra.Segments.Core.Abstractions;
-using Lormetra.Segments.Core.Models;
-using Lormetra.Segments.Storage;
-using Lormetra.Segments.UI.Dialogs;
 using Lormetra.Segments.Commands;
 using Lormetra.Segments.Localization;
 
 using Lormetra.Segments.UI.ViewModels;
 using Lormetra.Segments.UI.ViewModels.Hub;
-using Lormetra.Segments.Domain;
-using Lormetra.Segments.Core;
-using Lormetra.Segments.Core.Abstractions;
-using Lormetra.Segments.Core.Models;
-using Lormetra.Segments.Storage;
-using Lormetra.Segments.UI.Dialogs;
 using Serilog;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub;

@@ -11,12 +11,6 @@ using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Core.Models;
 using Lormetra.Segments.Storage;
 using Lormetra.Segments.UI.Dialogs;
-using Lormetra.Segments.Domain;
-using Lormetra.Segments.Core;
-using Lormetra.Segments.Core.Abstractions;
-using Lormetra.Segments.Core.Models;
-using Lormetra.Segments.Storage;
-using Lormetra.Segments.UI.Dialogs;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub
 {
