@@ -36,8 +36,9 @@ public static class Host
     public static void Start()
     {
         var services = new ServiceCollection();
-        services.AddSingleton<ILogger>(new LoggerConfiguration().MinimumLevel.Debug()
-            .WriteTo.Debug(restrictedToMinimumLevel: LogEventLevel.Debug).CreateLogger());
+        var logger = new LoggerConfiguration().MinimumLevel.Debug()
+            .WriteTo.Debug(restrictedToMinimumLevel: LogEventLevel.Debug).CreateLogger();
+        services.AddSingleton<ILogger>(logger);
 
         // The stored licence is read at start; with no valid token the state stays unlicensed.
         services.AddSingleton(_ =>
@@ -105,7 +106,7 @@ public static class Host
         }
         catch (System.IO.FileNotFoundException ex)
         {
-            Console.Error.WriteLine("Lormetra.Segments: the hub is not available without WPF: " + ex.Message);
+            logger.Warning(ex, "Lormetra.Segments: the hub is not available without WPF.");
         }
 
         _serviceProvider = services.BuildServiceProvider();

@@ -93,7 +93,7 @@ internal static class HubActionRouter
                     hubServices);
                 break;
             // Passes null for the schedules. After a catalog refresh, callers instead pass the
-            // refresh snapshot's DefinitionSchedules().
+            // refresh snapshot's ScheduleGroups.
             case SegmentsHubActionKind.RefreshScheduleGroups:
                 HubDocumentSync.RefreshScheduleGroups(
                     document, hub, localization, hubWindow, hubServices, null);
