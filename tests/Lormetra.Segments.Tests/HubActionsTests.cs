@@ -93,20 +93,19 @@ public sealed class HubActionsTests : IDisposable
     }
 
     [Fact]
-    public void Delete_type_through_the_hub_delete_action()
+    public void Delete_type_through_the_hub_delete_action_removes_its_segments_and_plates_and_refuses_an_unknown_type()
     {
-        var services = Host.GetService<Lormetra.Segments.Infrastructure.Ui.Hub.HubRevitServices>();
-        var unused = new SegmentDefinition(Guid.NewGuid(), "P-10", null, SegmentType.Generic, new Dimensions(1, 0.5, 0.01), SegmentColor.Default);
-        using (var transaction = new Transaction(_document, "add"))
-        {
-            transaction.Start();
-            Context.GetProfileStore().Save(unused);
-            transaction.Commit();
-        }
+        var services = Host.GetService<HubRevitServices>();
+        Assert.True(Context.GetPlateIndex().TryGetElementId(Segment1, out var plate));
 
-        Assert.Null(Lormetra.Segments.Infrastructure.Ui.Hub.HubCatalogDeleteActions.TryDeleteType(_document, unused.Id, Log, services));
-        Assert.Null(Context.GetProfileStore().FindById(unused.Id));
+        Assert.Null(HubCatalogDeleteActions.TryDeleteType(_document, P01, Log, services));
+
+        Assert.Null(Context.GetProfileStore().FindById(P01));
+        Assert.Null(Context.GetSegmentStore().FindById(Segment1));
+        Assert.Null(_document.GetElement(plate));
         Assert.False(services.PlateDeleteToastSuppression.IsPlateDeleteToastSuppressed);
+        Assert.Contains("No segment definition", HubCatalogDeleteActions.TryDeleteType(_document, Guid.NewGuid(), Log, services));
+        Assert.Equal(2, Context.GetProfileStore().GetAll().Count);
     }
 
     [Fact]
