@@ -96,6 +96,7 @@ public static class Host
         services.AddSingleton<HubSessionRegistry>();
         services.AddSingleton<CacheInvalidator>();
         services.AddSingleton<SegmentSelectionTransformHandler>();
+        services.AddSingleton<UI.Abstractions.IHubWindowSettings>(sp => sp.GetRequiredService<HubWindowSettings>());
         // Where WPF is absent (the host stand-in on Linux) the hub's views can't be registered, so no hub
         // opens; the action handler then only takes the tools' refresh requests, which wait for a hub.
         services.AddSingleton(sp => new SegmentsHubActionHandler(null, sp.GetRequiredService<ILogger>(), null,

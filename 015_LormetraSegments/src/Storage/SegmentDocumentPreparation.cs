@@ -79,8 +79,7 @@ public sealed class SegmentIndexBuilder
     {
         var context = _contexts(document);
         context.InvalidateAll();
-        var plates = context.GetPlateIndex();
+        context.GetPlateIndex();
         log.Debug("Lormetra.Segments: plate index built for '{Title}'.", document.Title);
-        _ = plates;
     }
 }
