@@ -35,7 +35,6 @@ public sealed class DocumentContext
     public ISegmentRepository Segments { get; }
     public ISegmentDefinitionRepository Definitions { get; }
     public ISegmentRenderer Renderer { get; }
-    public ElementLinker Linker => _linker;
 
     public ISegmentDefinitionCatalogService GetRepository() => new SegmentDefinitionCatalogService(Definitions, Segments, Renderer, Logger);
     public ISegmentRepository GetSegmentStore() => Segments;

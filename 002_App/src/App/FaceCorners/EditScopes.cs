@@ -11,9 +11,6 @@ namespace App.FaceCorners
     {
         [ThreadStatic] private static int _depth;
 
-        /// <summary>True while a scope is open on this thread.</summary>
-        public static bool IsActive => _depth > 0;
-
         public static IDisposable Capture()
         {
             _depth++;
@@ -38,9 +35,6 @@ namespace App.FaceCorners
     public static class ModelTransactionScope
     {
         [ThreadStatic] private static int _depth;
-
-        /// <summary>True while a scope is open on this thread.</summary>
-        public static bool IsActive => _depth > 0;
 
         public static IDisposable Begin()
         {

@@ -49,7 +49,7 @@ public class CreateSegmentCommand : ExternalCommand
         var catalogService = Host.GetService<Func<Document, ISegmentDefinitionCatalogService>>().Invoke(document);
         var types = definitionRepository.GetAll();
         // Only types that already have instances are offered or counted.
-        var withInstances = OnlyUsedTypes(types, instanceRepository.GetAll());
+        var withInstances = PlacementTypeList.DefinitionsWithInstances(types, instanceRepository.GetAll());
         var localization = Host.GetService<ILocalizationService>();
 
         viewModel.NewTypeColor = SegmentColorPalette.ForNewType(
@@ -79,13 +79,6 @@ public class CreateSegmentCommand : ExternalCommand
                 viewModel.ScheduleGroup = CreateScheduleCommand.DefaultScheduleGroup;
                 viewModel.ResetConstructionDefaults();
             });
-    }
-
-    /// <summary>The types that have at least one placed segment, in catalog order.</summary>
-    private static List<SegmentDefinition> OnlyUsedTypes(IReadOnlyList<SegmentDefinition> types, IReadOnlyList<Segment> segments)
-    {
-        var used = segments.Select(segment => segment.DefinitionId).ToHashSet();
-        return types.Where(type => used.Contains(type.Id)).ToList();
     }
 
     /// <summary>

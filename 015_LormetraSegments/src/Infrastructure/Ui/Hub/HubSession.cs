@@ -19,12 +19,6 @@ public sealed partial class HubSession
     private readonly SegmentsHubActionHandler _actionHandler;
     private readonly HubCatalogSelectionSync _selectionSync = new();
 
-    public HubSession(SegmentsHubView view, string documentKey)
-    {
-        View = view;
-        DocumentKey = documentKey;
-    }
-
     /// <summary>Binds the shown hub to the bridge's document and registers it; closing the window ends the session.</summary>
     public HubSession(
         SegmentsHubView view,
@@ -33,8 +27,9 @@ public sealed partial class HubSession
         ILocalizationService localization,
         HubSessionRegistry registry,
         SegmentsHubActionHandler actionHandler)
-        : this(view, App.Updates.DocumentKey.ComputeKey(bridge.Document))
     {
+        View = view;
+        DocumentKey = App.Updates.DocumentKey.ComputeKey(bridge.Document);
         Bridge = bridge;
         Services = services;
         Localization = localization;
@@ -176,9 +171,7 @@ public sealed partial class SegmentsHubActionHandler : IExternalEventHandler
     }
 
     /// <summary>Asks the host to run the queue on its next pass (the hub's external event).</summary>
-    partial void ScheduleExecution();
-
-    partial void ScheduleExecution()
+    private void ScheduleExecution()
     {
         // Before a hub was opened there is no event to raise: the items wait for the next run.
         if (_externalEvent is null || _externalEvent.Raise() == ExternalEventRequest.Denied)
