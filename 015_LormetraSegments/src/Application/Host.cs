@@ -93,21 +93,22 @@ public static class Host
         services.AddSingleton<SegmentSchemaUpdater>();
         services.AddSingleton<SegmentIndexBuilder>();
         services.AddCoreSingletons();
-        services.AddSingleton<HubSessionRegistry>();
-        services.AddSingleton<CacheInvalidator>();
-        services.AddSingleton<SegmentSelectionTransformHandler>();
         services.AddSingleton<UI.Abstractions.IHubWindowSettings>(sp => sp.GetRequiredService<HubWindowSettings>());
-        // Where WPF is absent (the host stand-in on Linux) the hub's views can't be registered, so no hub
-        // opens; the action handler then only takes the tools' refresh requests, which wait for a hub.
-        services.AddSingleton(sp => new SegmentsHubActionHandler(null, sp.GetRequiredService<ILogger>(), null,
-            sp.GetRequiredService<HubRevitServices>(), sp.GetRequiredService<HubSessionRegistry>()));
         try
         {
             services.RegisterSegmentServices();
         }
         catch (System.IO.FileNotFoundException ex)
         {
+            // Where WPF is absent (the host stand-in on Linux) the hub's views can't be registered, so no hub
+            // opens; the hub's services that need no view are registered alone, and the action handler then
+            // only takes the tools' refresh requests, which wait for a hub.
             logger.Warning(ex, "Lormetra.Segments: the hub is not available without WPF.");
+            services.AddSingleton<HubSessionRegistry>();
+            services.AddSingleton<CacheInvalidator>();
+            services.AddSingleton<SegmentSelectionTransformHandler>();
+            services.AddSingleton(sp => new SegmentsHubActionHandler(null, sp.GetRequiredService<ILogger>(), null,
+                sp.GetRequiredService<HubRevitServices>(), sp.GetRequiredService<HubSessionRegistry>()));
         }
 
         _serviceProvider = services.BuildServiceProvider();
