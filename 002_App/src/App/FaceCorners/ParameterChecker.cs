@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Autodesk.Revit.DB;
-using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Domain;
 using Lormetra.Segments.Storage;
 using Serilog;

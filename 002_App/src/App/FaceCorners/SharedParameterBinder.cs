@@ -1,4 +1,3 @@
-using Lormetra.Segments.Core;
 using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Core.AgentApi;
 using Lormetra.Segments.Domain;

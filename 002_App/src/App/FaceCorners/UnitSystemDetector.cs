@@ -1,5 +1,4 @@
 using Lormetra.Segments.Core;
-using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Core.AgentApi;
 using Lormetra.Segments.Domain;
 using Lormetra.Segments.Infrastructure;

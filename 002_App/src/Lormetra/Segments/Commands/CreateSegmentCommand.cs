@@ -5,7 +5,6 @@ using App.FaceCorners;
 using Lormetra.Segments.Domain;
 using Lormetra.Segments.Core;
 using Lormetra.Segments.Core.Abstractions;
-using Lormetra.Segments.Core.Models;
 using Lormetra.Segments.Storage;
 using Lormetra.Segments.UI.Dialogs;
 using Autodesk.Revit.Attributes;

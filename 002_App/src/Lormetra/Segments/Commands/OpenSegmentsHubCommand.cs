@@ -1,8 +1,6 @@
 using System;
 using App.FaceCorners;
-using Lormetra.Segments.Domain;
 using Lormetra.Segments.Core;
-using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Core.Models;
 using Lormetra.Segments.Storage;
 using Lormetra.Segments.UI.Dialogs;

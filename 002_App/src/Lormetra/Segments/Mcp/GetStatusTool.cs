@@ -1,7 +1,5 @@
-using Lormetra.Segments.Core;
 using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Core.AgentApi;
-using Lormetra.Segments.Domain;
 using Lormetra.Segments.Infrastructure;
 using Lormetra.Segments.Storage;
 using System.Collections.Generic;

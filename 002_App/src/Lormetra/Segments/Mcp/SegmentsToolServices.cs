@@ -16,7 +16,6 @@ using Lormetra.Segments.Domain;
 using Lormetra.Segments.Infrastructure;
 using Lormetra.Segments.Storage;
 using Lormetra.Segments.Core;
-using Lormetra.Segments.Core.Abstractions;
 using Serilog;
 using System;
 using System.Collections.Generic;

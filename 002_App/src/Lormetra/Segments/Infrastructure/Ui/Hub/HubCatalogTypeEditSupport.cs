@@ -8,7 +8,6 @@ using Lormetra.Segments.UI.ViewModels.Hub;
 using Lormetra.Segments.Domain;
 using Lormetra.Segments.Core;
 using Lormetra.Segments.Core.Abstractions;
-using Lormetra.Segments.Core.Models;
 using Lormetra.Segments.Storage;
 using Lormetra.Segments.UI.Dialogs;
 

@@ -2,12 +2,9 @@ using System;
 using Autodesk.Revit.DB;
 using App.FaceCorners;
 using App.Updates;
-using Lormetra.Segments.Domain;
 using Lormetra.Segments.Core;
 using Lormetra.Segments.Core.Abstractions;
-using Lormetra.Segments.Core.Models;
 using Lormetra.Segments.Storage;
-using Lormetra.Segments.UI.Dialogs;
 
 namespace Lormetra.Segments.Infrastructure.Ui.Hub
 {
