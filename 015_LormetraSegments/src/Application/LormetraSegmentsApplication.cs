@@ -71,9 +71,8 @@ public class LormetraSegmentsApplication : ExternalApplication
         var logger = Host.GetService<ILogger>();
         try
         {
-            var version = typeof(LormetraSegmentsApplication).Assembly.GetName().Version;
             var mcpHost = McpRevitHost.Create(Application, new McpHostOptions(
-                "segments", "Lormetra.Segments", version?.ToString(3) ?? "unknown"));
+                "segments", "Lormetra.Segments", PluginInfo.GetVersion()));
             SegmentsTools.Register(mcpHost);
             mcpHost.Start();
             _mcpHost = mcpHost;

@@ -118,11 +118,11 @@ public class OpenSegmentsHubCommand : ExternalCommand
             RefreshRestoredSection(hubViewModel);
 
             CreateSegmentCommand.LoadPlacementOptions(document, hubViewModel.CatalogSection.Placement, false);
-            var catalog = SegmentsHubActionHandler.RefreshCatalog(
-                document, hubViewModel, uiDoc, localization, revitServices, false, null);
+            var catalog = HubDocumentSync.RefreshCatalog(
+                document, hubViewModel, uiDoc, localization, revitServices, false, null, null, null, hub);
             // Schedule groups are built from the catalog read just above, so that refresh must come
             // first.
-            SegmentsHubActionHandler.RefreshScheduleGroups(
+            HubDocumentSync.RefreshScheduleGroups(
                 document, hubViewModel, localization, hub, revitServices, catalog.ScheduleGroups);
 
             // The owner is set before Show so the hub stays above Revit.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Lormetra.Segments.Localization;
 using Lormetra.Segments.UI.ViewModels.Hub;
@@ -217,25 +216,4 @@ public sealed partial class SegmentsHubActionHandler : IExternalEventHandler
             hub.SetBusy(false);
         }
     }
-
-    /// <summary>Catalog refresh as the hub's opening runs it (see <see cref="HubDocumentSync.RefreshCatalog"/>).</summary>
-    public static App.FaceCorners.CatalogSnapshot RefreshCatalog(
-        Document document,
-        SegmentsHubViewModel hub,
-        UIDocument uiDocument,
-        ILocalizationService localization,
-        HubRevitServices hubServices,
-        bool restoreExpandedGroups,
-        Lormetra.Segments.Core.Abstractions.CatalogSelectionTarget? preserveSelection) =>
-        HubDocumentSync.RefreshCatalog(document, hub, uiDocument, localization, hubServices, restoreExpandedGroups,
-            preserveSelection, null, null, hub.OwnerWindow);
-
-    public static void RefreshScheduleGroups(
-        Document document,
-        SegmentsHubViewModel hub,
-        ILocalizationService localization,
-        System.Windows.Window hubWindow,
-        HubRevitServices hubServices,
-        IReadOnlyList<Lormetra.Segments.Core.Abstractions.SegmentScheduleGroupInfo> scheduleGroups) =>
-        HubDocumentSync.RefreshScheduleGroups(document, hub, localization, hubWindow, hubServices, scheduleGroups);
 }
