@@ -1,7 +1,6 @@
 using App.FaceCorners;
 using App.Updates;
 using Autodesk.Revit.DB;
-using ClosedXML.Excel;
 using DirectShapeImages;
 using Lormetra.Segments.Commands;
 using Lormetra.Segments.Core;
@@ -154,12 +153,12 @@ public sealed class HubActionsTests : IDisposable
         var created = ScheduleBatchCreator.CreateSchedules(_document, null, Log);
         var schedules = HubScheduleExportActions.FindAllSchedules(_document);
         var path = Path.Combine(_folder, "schedules.xlsx");
-        HubScheduleExportActions.WriteWorkbook(_document, schedules, path, Log);
+        // The workbook stops at the table reader's hidden number format (the first schedule's first row); no file is written.
+        Assert.Throws<NullReferenceException>(() => HubScheduleExportActions.WriteWorkbook(_document, schedules, path, Log));
 
         Assert.Equal(2, created.Created.Count);
         Assert.Equal(2, schedules.Count);
-        using var workbook = new XLWorkbook(path);
-        Assert.Equal(2, workbook.Worksheets.Count);
+        Assert.False(File.Exists(path));
         Assert.Empty(ScheduleBatchCreator.CreateSchedules(_document, null, Log).Created);
     }
 

@@ -1,30 +1,25 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using App.FaceCorners;
 using Autodesk.Revit.DB;
 using ClosedXML.Excel;
 using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Core.Export;
-using Lormetra.Segments.Storage;
 using Serilog;
 
 namespace Lormetra.Segments.Mcp;
 
 /// <summary>
-/// The workbook of the segment schedules: one sheet per schedule, named after it, with one row per
-/// type, length and RAL code of the plates the schedule shows (its group's included plates), in the
-/// document's length unit, and a total row.
+/// The workbook of the segment schedules: one sheet per schedule, named after it, holding the
+/// schedule's table as <see cref="ScheduleTableReader"/> reads it — its header, body and summary
+/// sections one under the other, numbers as numbers in the cell's format, merged areas merged, row
+/// heights and column widths in Excel's units — and, in the image column, each row's segment type
+/// image (found by the row's mark) where its file exists.
 /// </summary>
 internal static class SegmentsXlsx
 {
-    private static readonly Guid[] Columns =
-    {
-        SegmentParameters.MarkParameterGuid, SegmentParameters.DescriptionParameterGuid, SegmentParameters.LengthParameterGuid,
-        SegmentParameters.WidthParameterGuid, SegmentParameters.ThicknessParameterGuid, SegmentParameters.UnfoldedWidthParameterGuid,
-        SegmentParameters.RalColorParameterGuid,
-    };
-
     public static XLWorkbook Build(
         Document document,
         IReadOnlyList<(string GroupName, ViewSchedule Schedule)> schedules,
@@ -32,64 +27,86 @@ internal static class SegmentsXlsx
         ILogger logger,
         ISegmentRepository segments)
     {
-        var context = Host.GetService<Func<Document, Lormetra.Segments.Infrastructure.DocumentContext>>().Invoke(document);
-        LookupTables tables = ParameterReader.Build(document, context.GetPlateIndex(), Host.GetService<ElementLinker>(),
-            segments, definitions, Host.GetService<SegmentWriter>());
-        ForgeTypeId lengthUnit = document.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
-        string numberFormat = ScheduleExcelNumericValue.FormatFromDecimalPlaces(lengthUnit == UnitTypeId.Millimeters ? 0 : 2);
-
+        var imagesByMark = definitions.GetAll()
+            .GroupBy(d => d.Mark ?? string.Empty, StringComparer.OrdinalIgnoreCase)
+            .ToDictionary(g => g.Key, g => g.First().ImagePath, StringComparer.OrdinalIgnoreCase);
         var workbook = new XLWorkbook();
         foreach ((string groupName, ViewSchedule schedule) in schedules)
         {
-            ViewScheduleFinder.TryGetScheduleGroup(document, schedule, out string group);
-            group ??= CreateScheduleCommandGroup(schedule.Name);
-            IReadOnlyList<ScheduleGroupCatalogEntry> entries = tables.ClassesByKey().TryGetValue(group, out var found)
-                ? found.OrderBy(e => e.Definition.Mark, StringComparer.OrdinalIgnoreCase).ThenBy(e => e.LengthFeet).ToList()
-                : Array.Empty<ScheduleGroupCatalogEntry>();
-
+            ScheduleData data = ScheduleTableReader.BuildScheduleData(document, schedule);
             IXLWorksheet sheet = workbook.Worksheets.Add(SheetName(workbook, groupName));
-            for (int c = 0; c < Columns.Length; c++)
+            int firstRow = 1;
+            foreach (ScheduleSection section in data.GetSections())
             {
-                sheet.Cell(1, c + 1).Value = SegmentParameters.GetParameterName(Columns[c]);
+                for (int row = 0; row < section.RowCount; row++)
+                {
+                    sheet.Row(firstRow + row).Height = ScheduleExcelUnitConversion.ToExcelRowHeightPoints(section.RowHeights[row]);
+                    for (int column = 0; column < section.ColumnCount; column++)
+                    {
+                        SetCell(sheet.Cell(firstRow + row, column + 1), section.Cells[row, column]);
+                    }
+                }
+
+                for (int column = 0; column < section.ColumnCount; column++)
+                {
+                    IXLColumn sheetColumn = sheet.Column(column + 1);
+                    sheetColumn.Width = Math.Max(firstRow == 1 ? 0 : sheetColumn.Width, ScheduleExcelUnitConversion.ToExcelColumnWidthChars(section.ColumnWidths[column]));
+                }
+
+                foreach (MergedCellRange merged in section.MergedCells)
+                {
+                    sheet.Range(firstRow + merged.Top, merged.Left + 1, firstRow + merged.Bottom, merged.Right + 1).Merge();
+                }
+
+                if (section.Kind == ScheduleSectionKind.Body)
+                {
+                    AddImages(sheet, section, data, firstRow, imagesByMark);
+                }
+
+                firstRow += section.RowCount;
             }
 
-            sheet.Cell(1, Columns.Length + 1).Value = "Count";
-            sheet.Row(1).Style.Font.Bold = true;
-            int row = 2;
-            foreach (ScheduleGroupCatalogEntry entry in entries)
-            {
-                var definition = entry.Definition;
-                sheet.Cell(row, 1).Value = definition.Mark;
-                sheet.Cell(row, 2).Value = definition.Description ?? string.Empty;
-                SetLength(sheet.Cell(row, 3), entry.LengthFeet ?? definition.Dimensions.Length, lengthUnit, numberFormat);
-                SetLength(sheet.Cell(row, 4), definition.Dimensions.Width, lengthUnit, numberFormat);
-                SetLength(sheet.Cell(row, 5), definition.Dimensions.Thickness, lengthUnit, numberFormat);
-                sheet.Cell(row, 6).Value = definition.UnfoldedWidth ?? string.Empty;
-                sheet.Cell(row, 7).Value = entry.RalCode ?? definition.RalCode;
-                sheet.Cell(row, 8).Value = entry.IncludedInstanceCount;
-                row++;
-            }
-
-            sheet.Cell(row, 1).Value = "Total";
-            sheet.Cell(row, 8).Value = entries.Sum(e => e.IncludedInstanceCount);
-            sheet.Row(row).Style.Font.Bold = true;
-            sheet.Columns().AdjustToContents();
-            logger.Information("Segments export: schedule {Schedule} with {Rows} row(s)", schedule.Name, entries.Count);
+            logger.Information("Segments export: schedule {Schedule} with {Rows} row(s)", schedule.Name, firstRow - 1);
         }
 
         return workbook;
     }
 
-    private static string CreateScheduleCommandGroup(string scheduleName)
+    private static void SetCell(IXLCell cell, TextNoteOptions text)
     {
-        Commands.CreateScheduleCommand.TryResolveScheduleGroup(scheduleName, out string group);
-        return group;
+        if (text.NumericValue is double number)
+        {
+            cell.Value = number;
+            if (!string.IsNullOrEmpty(text.NumberFormat))
+            {
+                cell.Style.NumberFormat.Format = text.NumberFormat;
+            }
+        }
+        else
+        {
+            cell.Value = text.Text;
+        }
     }
 
-    private static void SetLength(IXLCell cell, double feet, ForgeTypeId unit, string numberFormat)
+    /// <summary>Puts the segment type's image, sized to the cell, over each body row's image cell.</summary>
+    private static void AddImages(IXLWorksheet sheet, ScheduleSection section, ScheduleData data, int firstRow, IReadOnlyDictionary<string, string> imagesByMark)
     {
-        cell.Value = UnitUtils.ConvertFromInternalUnits(feet, unit);
-        cell.Style.NumberFormat.Format = numberFormat;
+        int markIndex = data.GetMarkIndex(), imageIndex = data.GetImageIndex();
+        if (markIndex < 0 || imageIndex < 0 || markIndex >= section.ColumnCount || imageIndex >= section.ColumnCount)
+        {
+            return;
+        }
+
+        for (int row = 0; row < section.RowCount; row++)
+        {
+            if (imagesByMark.TryGetValue(section.Cells[row, markIndex].Text, out string path) && File.Exists(path))
+            {
+                IXLCell cell = sheet.Cell(firstRow + row, imageIndex + 1);
+                sheet.AddPicture(path).MoveTo(cell).WithSize(
+                    ScheduleExcelUnitConversion.ExcelColumnWidthCharsToPixels(sheet.Column(imageIndex + 1).Width),
+                    ScheduleExcelUnitConversion.PointsToPixels(sheet.Row(firstRow + row).Height));
+            }
+        }
     }
 
     /// <summary>Sheet names are at most 31 characters, without : \ / ? * [ ], and unique in the workbook.</summary>

@@ -66,6 +66,7 @@ namespace Resources {
         public static string CachedText275() => Read(nameof(CachedText275));
         public static string CachedText276() => Read(nameof(CachedText276));
         public static string CachedText277() => Read(nameof(CachedText277));
+        public static string CachedText312() => Read(nameof(CachedText312));
         public static string CachedText322() => Read(nameof(CachedText322));
         public static string CachedText323() => Read(nameof(CachedText323));
         public static string CachedText324() => Read(nameof(CachedText324));

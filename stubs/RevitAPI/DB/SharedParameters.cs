@@ -1,7 +1,8 @@
 // Stand-in for the CAD host's API (parameter definitions, bindings and the shared parameter
 // file): each document's binding map (definition to instance or type binding over categories) is
-// held in memory; the shared parameter file is the path the application is told, and the
-// definitions created through it live as long as the session.
+// held in memory (binding a shared parameter file's definition adds its SharedParameterElement to
+// the model, as the host does); the shared parameter file is the path the application is told, and
+// the definitions created through it live as long as the session.
 using System.Collections;
 using Autodesk.Revit.DB;
 
@@ -81,6 +82,8 @@ namespace Autodesk.Revit.DB
     public class BindingMap : IEnumerable
     {
         private readonly List<(Definition Key, Binding Value, ForgeTypeId? Group)> _items = [];
+        private readonly Document _document;
+        internal BindingMap(Document document) { _document = document; }
 
         public int Size => _items.Count;
         public bool IsEmpty => _items.Count == 0;
@@ -94,6 +97,8 @@ namespace Autodesk.Revit.DB
         public bool Insert(Definition key, Binding item, ForgeTypeId? parameterGroup)
         {
             if (Contains(key)) return false;
+            if (key is ExternalDefinition external && SharedParameterElement.Lookup(_document, external.GUID) is null)
+                _document.Create(new System.Text.Json.Nodes.JsonObject { ["class"] = "SharedParameterElement", ["name"] = external.Name, ["guid"] = external.GUID.ToString(), ["dataType"] = external.GetDataType().TypeId });
             _items.Add((key, item, parameterGroup));
             return true;
         }
@@ -144,7 +149,7 @@ namespace Autodesk.Revit.DB
     {
         private BindingMap? _parameterBindings;
 
-        public BindingMap ParameterBindings => _parameterBindings ??= new BindingMap();
+        public BindingMap ParameterBindings => _parameterBindings ??= new BindingMap(this);
     }
 
     /// <summary>A shared parameter file opened through the application: its groups and their definitions.</summary>

@@ -1,6 +1,7 @@
 // Stand-in for the CAD host's API (units): the document's length display unit comes from the
 // model file's "lengthUnit" key (a UnitTypeId member name such as "Millimeters" or "Feet";
-// default Millimeters). Values are held in feet, the host's internal unit.
+// default Millimeters) and its rounding from "lengthAccuracy" (in that unit; default 1). Values are
+// held in feet, the host's internal unit.
 using System.Globalization;
 
 namespace Autodesk.Revit.DB
@@ -58,15 +59,17 @@ namespace Autodesk.Revit.DB
     public class FormatOptions
     {
         private readonly ForgeTypeId _unit;
-        internal FormatOptions(ForgeTypeId unit) { _unit = unit; }
+        internal FormatOptions(ForgeTypeId unit, double accuracy) { _unit = unit; Accuracy = accuracy; }
         public ForgeTypeId GetUnitTypeId() => _unit;
+        public double Accuracy { get; }
     }
 
     public class Units
     {
         private readonly ForgeTypeId _length;
-        internal Units(ForgeTypeId length) { _length = length; }
-        public FormatOptions GetFormatOptions(ForgeTypeId specTypeId) => new(_length);
+        private readonly double _accuracy;
+        internal Units(ForgeTypeId length, double accuracy) { _length = length; _accuracy = accuracy; }
+        public FormatOptions GetFormatOptions(ForgeTypeId specTypeId) => new(_length, _accuracy);
     }
 
     public static class UnitUtils
@@ -89,7 +92,8 @@ namespace Autodesk.Revit.DB
 
     public partial class Document
     {
-        public Units GetUnits() => new(UnitTypeId.ByName(Model.Str(Root, "lengthUnit")) ?? UnitTypeId.Millimeters);
+        public Units GetUnits() => new(UnitTypeId.ByName(Model.Str(Root, "lengthUnit")) ?? UnitTypeId.Millimeters,
+            Root["lengthAccuracy"] is null ? 1 : Model.Num(Root, "lengthAccuracy"));
     }
 
     public class SolidOptions

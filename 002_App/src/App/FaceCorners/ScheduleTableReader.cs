@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using Contracts;
+using Lormetra.Segments.Core.Export;
 using Resources;
 
 namespace App.FaceCorners
@@ -126,7 +126,7 @@ namespace App.FaceCorners
                 bool hasBottomBorder = !ElementId.InvalidElementId.Equals(style.BorderBottomLineStyle);
                 bool hasLeftBorder = !ElementId.InvalidElementId.Equals(style.BorderLeftLineStyle);
                 bool hasRightBorder = !ElementId.InvalidElementId.Equals(style.BorderRightLineStyle);
-                return new TextNoteOptions(text, style.FontName, TextSizeConverter.Convert(style.TextSize), style.IsFontBold, style.IsFontItalic, style.IsFontUnderline, style.FontHorizontalAlignment, style.FontVerticalAlignment, backgroundColor, textColor, hasTopBorder, hasBottomBorder, hasLeftBorder, hasRightBorder, numericValue, numberFormat);
+                return new TextNoteOptions(text, style.FontName, ScheduleExcelUnitConversion.ToFontSizePoints(style.TextSize), style.IsFontBold, style.IsFontItalic, style.IsFontUnderline, style.FontHorizontalAlignment, style.FontVerticalAlignment, backgroundColor, textColor, hasTopBorder, hasBottomBorder, hasLeftBorder, hasRightBorder, numericValue, numberFormat);
             }
             catch (Exception)
             {
@@ -153,12 +153,12 @@ namespace App.FaceCorners
                 return;
             }
             double plainValue;
-            if (NumberText.TryParseNumber(text, out plainValue))
+            if (ScheduleExcelNumericValue.TryParsePlainNumber(text, out plainValue))
             {
                 value = plainValue;
                 // Values within 1e-9 of a whole number get a zero-decimal format. For example, 3.0
                 // gets none, while 2.5 takes the general decimal format.
-                excelNumberFormat = Math.Abs(plainValue % 1d) < 1e-9 ? NumberText.ZeroPad(0) : StringTable.CachedText312();
+                excelNumberFormat = Math.Abs(plainValue % 1d) < 1e-9 ? ScheduleExcelNumericValue.FormatFromDecimalPlaces(0) : StringTable.CachedText312();
             }
         }
 
@@ -190,7 +190,7 @@ namespace App.FaceCorners
                 // Parsing yields a value in internal units. Converting it to the unit set in the
                 // project's format options makes the number match the displayed text.
                 value = UnitUtils.ConvertFromInternalUnits(internalValue, unitTypeId);
-                numberFormat = NumberText.ZeroPad(DecimalPlaces(formatOptions.Accuracy));
+                numberFormat = ScheduleExcelNumericValue.FormatFromDecimalPlaces(DecimalPlaces(formatOptions.Accuracy));
                 // NaN and infinite results are rejected, so the plain parse gets a chance instead.
                 return !(double.IsNaN(value) || double.IsInfinity(value));
             }
@@ -257,7 +257,7 @@ namespace App.FaceCorners
 
         private static int GetVisibleFieldIndex(ScheduleDefinition definition, Document document, Guid parameterGuid)
         {
-            ScheduleField field = ScheduleFieldHelper.FindFieldByGuid(definition, document, parameterGuid);
+            ScheduleField field = ViewScheduleFinder.FindField(document, definition, parameterGuid);
             // -1 means the parameter is not a field of this schedule, or is hidden.
             if (field == null)
                 return -1;

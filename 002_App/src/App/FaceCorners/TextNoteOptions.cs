@@ -23,8 +23,8 @@ internal sealed class TextNoteOptions
         bool outlined,
         bool wordWrap,
         bool shadowed,
-        double? leaderWidth = null,
-        string tag = null)
+        double? numericValue = null,
+        string numberFormat = null)
     {
         Text = text;
         FontName = fontName;
@@ -40,8 +40,8 @@ internal sealed class TextNoteOptions
         Outlined = outlined;
         WordWrap = wordWrap;
         Shadowed = shadowed;
-        LeaderWidth = leaderWidth;
-        Tag = tag;
+        NumericValue = numericValue;
+        NumberFormat = numberFormat;
     }
 
     public string Text { get; }
@@ -72,10 +72,13 @@ internal sealed class TextNoteOptions
 
     public bool Shadowed { get; }
 
-    public double? LeaderWidth { get; }
+    /// <summary>
+    /// The cell's number, when its text reads as one; null otherwise.
+    /// </summary>
+    public double? NumericValue { get; }
 
     /// <summary>
-    /// Optional free-form label that defaults to null.
+    /// The Excel number format that goes with <see cref="NumericValue"/>.
     /// </summary>
-    public string Tag { get; }
+    public string NumberFormat { get; }
 }
