@@ -44,6 +44,8 @@ public sealed class WhatsChangedCommandTests : IDisposable
         Assert.Contains("3 changes detected", dialog);
         Assert.Contains("1 added, 1 modified, 1 deleted", dialog);
         string report = ReportPath(dialog);
+        // The fonts are embedded for Unicode (Cyrillic and the arrow), not as WinAnsi.
+        Assert.Contains("/Identity-H", System.Text.Encoding.Latin1.GetString(File.ReadAllBytes(report)));
         using (var pdf = PdfDocument.Open(report))
         {
             string text = string.Join(" ", pdf.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
@@ -82,6 +84,23 @@ public sealed class WhatsChangedCommandTests : IDisposable
             string report = ReportPath(dialog);
             Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(report)!, "ProjectState.db")));
         }
+    }
+
+    [Fact]
+    public void ChangedLength_IsReportedInTheDisplayUnit()
+    {
+        Assert.Equal(Result.Succeeded, Run(Model("whatschanged-sample.json", "v1")));
+        Assert.Contains("Reference point saved", Dialogs());
+
+        // The same project with the first wall's height (internal feet) raised from 10 to 12.
+        string edited = Model("whatschanged-sample.json", "v2");
+        var regex = new System.Text.RegularExpressions.Regex("\"Unconnected Height\": 10.0");
+        File.WriteAllText(edited, regex.Replace(File.ReadAllText(edited), "\"Unconnected Height\": 12.0", 1));
+        _session.DialogAnswer = TaskDialogResult.Cancel;
+        Assert.Equal(Result.Succeeded, Run(edited));
+        using var pdf = PdfDocument.Open(ReportPath(Dialogs()));
+        string text = string.Join(" ", pdf.GetPages().SelectMany(p => p.GetWords()).Select(w => w.Text));
+        Assert.Contains("Unconnected Height: 3048 mm → 3657.6 mm", text);
     }
 
     [Fact]

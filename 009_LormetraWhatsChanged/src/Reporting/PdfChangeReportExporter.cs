@@ -30,7 +30,7 @@ namespace Lormetra.WhatsChanged.Reporting
             // fields are only resolved when RenderDocument lays out the pages.
             Document document = CreateDocument(report, strings);
 
-            var renderer = new PdfDocumentRenderer
+            var renderer = new PdfDocumentRenderer(true)
             {
                 Document = document
             };

@@ -1,6 +1,7 @@
 // Stand-in for the CAD host's API (Autodesk.Revit.DB.Parameter): a parameter is a view onto one
 // key of the element's JSON state. Built-in parameters the model keeps as fields (phases, level,
 // view template...) map to those fields; every other one lives in "parameters" under its name.
+// A Double is read as a length: its value text is in the document's display unit, as the host gives it.
 using System.Collections;
 using System.Globalization;
 using System.Text.Json.Nodes;
@@ -102,7 +103,7 @@ public class Parameter
 
     public string AsValueString() => StorageType switch
     {
-        StorageType.Double => AsDouble().ToString(CultureInfo.InvariantCulture),
+        StorageType.Double => UnitFormatUtils.Format(Element.Document.GetUnits(), SpecTypeId.Length, AsDouble(), false),
         StorageType.Integer => AsInteger().ToString(CultureInfo.InvariantCulture),
         StorageType.ElementId => Element.Document.GetElement(AsElementId())?.Name ?? AsElementId().ToString(),
         _ => AsString() ?? string.Empty,

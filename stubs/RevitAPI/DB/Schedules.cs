@@ -147,10 +147,7 @@ namespace Autodesk.Revit.DB
             var value = Value(element, field);
             if (value is null || !value.HasValue) return string.Empty;
             if (element.Document.GetElement(field.ParameterId) is SharedParameterElement shared && shared.GetDefinition().GetDataType().Equals(SpecTypeId.Length))
-            {
-                var unit = element.Document.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
-                return UnitUtils.ConvertFromInternalUnits(value.AsDouble(), unit).ToString("0.###", System.Globalization.CultureInfo.InvariantCulture);
-            }
+                return UnitFormatUtils.Format(element.Document.GetUnits(), SpecTypeId.Length, value.AsDouble(), false);
             return value.AsValueString();
         }
     }

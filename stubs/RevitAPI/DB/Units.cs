@@ -88,6 +88,10 @@ namespace Autodesk.Revit.DB
             value = UnitUtils.ConvertToInternalUnits(number, units.GetFormatOptions(specTypeId).GetUnitTypeId());
             return true;
         }
+
+        /// <summary>A value in the document's display unit of the spec (lengths only here), as "0.###".</summary>
+        public static string Format(Units units, ForgeTypeId specTypeId, double value, bool forEditing) =>
+            UnitUtils.ConvertFromInternalUnits(value, units.GetFormatOptions(specTypeId).GetUnitTypeId()).ToString("0.###", CultureInfo.InvariantCulture);
     }
 
     public partial class Document
