@@ -92,6 +92,13 @@ public class ElementClassFilter : ElementFilter
     public override bool PassesFilter(Element element) => _type.IsInstanceOfType(element);
 }
 
+public class ElementIsElementTypeFilter : ElementFilter
+{
+    private readonly bool _inverted;
+    public ElementIsElementTypeFilter(bool inverted) { _inverted = inverted; }
+    public override bool PassesFilter(Element element) => element is ElementType != _inverted;
+}
+
 public class LogicalAndFilter : ElementFilter
 {
     private readonly IList<ElementFilter> _filters;

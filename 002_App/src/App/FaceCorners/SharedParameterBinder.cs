@@ -200,7 +200,7 @@ namespace App.FaceCorners
 		{
 			ParameterCache collection = new ParameterCache();
 			
-			foreach (Element piece in new FilteredElementCollector(document).OfCategory(BuiltInCategory.OST_GenericModel).WhereElementIsNotElementType())
+			foreach (Element piece in new FilteredElementCollector(document).WherePasses(new LogicalOrFilter(new ElementIsElementTypeFilter(false), new ElementIsElementTypeFilter(true))))
 				collection.CaptureParameters(piece);
 
 			return collection;
