@@ -134,7 +134,7 @@ namespace App.Segments
 
                 // An existing profile is reused by mark; the second check covers a mark that maps
                 // to an id no longer in the working set.
-                if (!definitionsBySignature.TryGetValue(actualRaw.Mark(), out var definitionId)
+                if (!definitionsBySignature.TryGetValue(actualRaw.Mark().Trim(), out var definitionId)
                     || !reusableDefsById.ContainsKey(definitionId))
                 {
                     var newDef = CreateDefinition(Guid.NewGuid(), actualRaw, dims, reusableDefsById.Values);
@@ -181,8 +181,8 @@ namespace App.Segments
             // palette so the new color is chosen against them.
             var palette = existingDefinitions.Select(d => d.Color());
             var color = PaletteAssigner.AssignColors(palette);
-            // The mark is trimmed, so the stored code can differ from the lookup key by
-            // surrounding whitespace.
+            // The mark is trimmed, so the stored code and the lookup key carry no surrounding
+            // whitespace.
             var code = actual.Mark().Trim();
 
             return new SegmentProfile(
