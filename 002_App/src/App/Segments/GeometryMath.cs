@@ -127,7 +127,9 @@ for(var i=1;i<anchors.Count;i++)
 {var sector=anchors[i];var projected=CosineAlongAxis(from,to,axis,sector.Direction());var end=IsAnchorAlignedWithSegment(sector,segment,toleranceDegrees);var depth=IsAlignedWithAxis(sector.Direction(),preferredAxis,toleranceDegrees);if(projected>bestDot+SectorAmbiguityThreshold){best=sector;bestDot=projected;bestEnd=end;bestDepth=depth;continue;}
 if(System.Math.Abs(projected-bestDot)<=SectorAmbiguityThreshold)
 {if(depth&&!bestDepth){best=sector;bestDot=projected;bestEnd=end;bestDepth=depth;continue;}
-if(depth==bestDepth&&end&&!bestEnd){best=sector;bestDot=projected;bestEnd=end;bestDepth=depth;continue;}}
+if(bestDepth&&!depth)continue;
+if(depth==bestDepth&&end&&!bestEnd){best=sector;bestDot=projected;bestEnd=end;bestDepth=depth;continue;}
+if(bestEnd&&!end)continue;}
 // Outside the tie-break cases, any strictly larger cosine still wins. An exact tie goes to the
 // anchor aligned with the segment.
 if((projected>bestDot+1e-6)||(System.Math.Abs(projected-bestDot)<=1e-6&&end&&!bestEnd))
