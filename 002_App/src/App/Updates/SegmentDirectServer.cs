@@ -179,7 +179,12 @@ namespace App.Updates
                     snapPoint = _snapPoint;
                 }
 
-                RenderHighlightGeometry(corners, colorToUse, isSnapped, matchedKind);
+                if (DrawContext.IsTransparentPass())
+                {
+                    RenderHighlightGeometry(corners, colorToUse, isSnapped, matchedKind);
+                    return;
+                }
+
                 DrawHighlightLines(corners, isSnapped, matchedKind);
 
                 // Render cross at snap location when snapped
