@@ -114,7 +114,7 @@ public static class SegmentQuery
     private static bool TextMatches(string mark, string? altMark, string? text)
     {
         if (text == null) return true;
-        if (mark.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) return true;
+        if (mark != null && mark.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0) return true;
         return altMark != null && altMark.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;
     }
 }
