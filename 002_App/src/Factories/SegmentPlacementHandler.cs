@@ -79,7 +79,7 @@ public sealed class SegmentPlacementHandler : IElementResolver
         // those are persisted before the profile is rewritten.
         if (current.Sharing() == InstanceMode.Shared && mode == InstanceMode.Unique)
         {
-            targets = SegmentSplitter.SplitToUnique(targets, command.Size().Length, targetRal, targetColor, current.Description).ToList();
+            targets = SegmentSplitter.SplitToUnique(targets, sourceLength, sourceRal, sourceColor, current.Description).ToList();
             foreach (Segment2 segment in targets)
             {
                 _segments.Update(segment);
