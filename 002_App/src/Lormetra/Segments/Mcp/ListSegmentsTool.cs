@@ -108,9 +108,9 @@ internal sealed class ListSegmentsTool : McpTool<ListSegmentsArguments>
                 ScheduleGroup = s.ScheduleGroup,
                 StartPoint = new PointDto
                 {
-                    X = Math.Round(s.StartPoint.X * 304.8, 1),
-                    Y = Math.Round(s.StartPoint.Y * 304.8, 1),
-                    Z = Math.Round(s.StartPoint.Z * 304.8, 1),
+                    X = units.FeetToDisplay(s.StartPoint.X),
+                    Y = units.FeetToDisplay(s.StartPoint.Y),
+                    Z = units.FeetToDisplay(s.StartPoint.Z),
                 },
             }).ToList(),
         };
