@@ -148,7 +148,7 @@ public static class ToastNotifier
         };
         // Places the toast in the bottom-right corner of the work area, 24 from the right and
         // bottom edges, so the taskbar stays clear.
-        dialog.SourceInitialized += delegate
+        dialog.Loaded += delegate
         {
             dialog.Left = SystemParameters.WorkArea.Right - dialog.ActualWidth - MarginFromEdge;
             dialog.Top = SystemParameters.WorkArea.Bottom - dialog.ActualHeight - MarginFromEdge;
