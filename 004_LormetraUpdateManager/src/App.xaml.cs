@@ -252,7 +252,7 @@ namespace Lormetra.UpdateManager
                 ElevatedBatchBootstrapper.CleanupStaleRuns(runsRoot, DateTime.UtcNow.AddDays(-1), keepDirectory: null);
                 var runDirectory = ElevatedBatchBootstrapper.PrepareProtectedRunDirectory(baseDirectory, workspace.RunsRoot);
                 var appFileName = Path.GetFileName(
-                    System.Reflection.Assembly.GetEntryAssembly()?.Location ?? "Lormetra.UpdateManager.exe");
+                    System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName ?? "Lormetra.UpdateManager.exe");
                 var languageArg = language == UiLanguage.Ru ? "ru" : "en";
 
                 // The copy in the protected run folder is started directly without shell
