@@ -79,8 +79,15 @@ namespace Lormetra.Mcp.Revit
             // stopping the later parts.
             if (plan.RibbonTab != null)
             {
-                StageRibbon.Activate(plan.RibbonTab);
-                applied.Add("ribbon tab '" + plan.RibbonTab + "'");
+                try
+                {
+                    StageRibbon.Activate(plan.RibbonTab);
+                    applied.Add("ribbon tab '" + plan.RibbonTab + "'");
+                }
+                catch (Exception ex) when (!(ex is McpErrorException))
+                {
+                    failed.Add("ribbon tab '" + plan.RibbonTab + "': " + ex.Message);
+                }
             }
 
             bool? projectBrowserAfter = null;
