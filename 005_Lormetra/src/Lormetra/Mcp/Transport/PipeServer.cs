@@ -133,9 +133,8 @@ namespace Lormetra.Mcp.Transport
                     {
                         return;
                     }
-                    // The failed instance is handed to the callback like a connected one before a
-                    // new instance is created.
-                    if (!await ReplaceListeningAsync().ConfigureAwait(false))
+                    // The failed instance is disposed and a new instance is created in its place.
+                    if (!await RecreateListeningAsync().ConfigureAwait(false))
                     {
                         return;
                     }
@@ -202,6 +201,47 @@ namespace Lormetra.Mcp.Transport
             // Reached only when stopping; the connected stream was never handed off, so it is
             // disposed here.
             connected.Dispose();
+            return false;
+        }
+
+        private async Task<bool> RecreateListeningAsync()
+        {
+            lock (_lock)
+            {
+                _listening?.Dispose();
+                _listening = null;
+            }
+
+            while (!_stop.IsCancellationRequested)
+            {
+                try
+                {
+                    NamedPipeServerStream next = CreateInstance(_pipeName);
+                    lock (_lock)
+                    {
+                        if (_stop.IsCancellationRequested)
+                        {
+                            next.Dispose();
+                            return false;
+                        }
+                        _listening = next;
+                    }
+                    return true;
+                }
+                catch (Exception ex)
+                {
+                    _log.Warning("PipeFailed", "Pipe {Pipe}: could not re-arm: {Error}",
+                        _pipeName, ex.Message);
+                    try
+                    {
+                        await Task.Delay(RetryDelayMs, _stop.Token).ConfigureAwait(false);
+                    }
+                    catch (OperationCanceledException)
+                    {
+                        return false;
+                    }
+                }
+            }
             return false;
         }
     }
