@@ -64,7 +64,8 @@ namespace Lormetra.WhatsChanged.Revit.Services
                 string idString = document.ProjectInformation?.UniqueId;
                 // An empty id, or one that does not parse as a Guid, gives null just like a failed
                 // read.
-                if (!string.IsNullOrEmpty(idString) && Guid.TryParse(idString, out Guid id))
+                if (!string.IsNullOrEmpty(idString) && idString.Length >= 36
+                    && Guid.TryParse(idString.Substring(0, 36), out Guid id))
                 {
                     return id;
                 }
@@ -80,7 +81,7 @@ namespace Lormetra.WhatsChanged.Revit.Services
         {
             try
             {
-                return document.GetCloudModelPath().ToString();
+                return ModelPathUtils.ConvertModelPathToUserVisiblePath(document.GetCloudModelPath());
             }
             catch
             {
@@ -98,7 +99,7 @@ namespace Lormetra.WhatsChanged.Revit.Services
                 // returned.
                 if (central != null)
                 {
-                    return central.ToString();
+                    return ModelPathUtils.ConvertModelPathToUserVisiblePath(central);
                 }
             }
             catch
