@@ -134,7 +134,7 @@ internal sealed class AgentModeFile
                 && document.RootElement.TryGetProperty("enabled", out JsonElement enabled)
                 && enabled.ValueKind == JsonValueKind.True;
         }
-        catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is JsonException)
+        catch (JsonException)
         {
             return false;
         }
