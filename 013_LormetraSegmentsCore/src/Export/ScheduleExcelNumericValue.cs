@@ -17,8 +17,8 @@ public static class ScheduleExcelNumericValue
 			return string.Empty;
 		}
 
-		var sb = new System.Text.StringBuilder("0");
-		// Example: 2 places gives "000"; the count is capped at 10.
+		var sb = new System.Text.StringBuilder("0.");
+		// Example: 2 places gives "0.00"; the count is capped at 10.
 		sb.Append('0', Math.Min(decimalPlaces, 10));
 		return sb.ToString();
 	}
