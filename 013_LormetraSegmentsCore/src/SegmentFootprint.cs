@@ -397,6 +397,12 @@ public static class SegmentFootprint
                     bestMatchesRef = matchesRef;
                     continue;
                 }
+
+                // Nor is a reference-aligned, then an edge-aligned, best given up within the band.
+                if (bestMatchesRef && !matchesRef)
+                    continue;
+                if (matchesRef == bestMatchesRef && bestOnEdge && !onEdge)
+                    continue;
             }
 
             // Otherwise a strictly higher score wins, and an exact tie falls to reference-edge
