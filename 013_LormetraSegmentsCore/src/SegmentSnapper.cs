@@ -71,9 +71,8 @@ public sealed class SegmentSnapper : ISegmentSnapper
 
         foreach (SegmentSnapAnchor anchor in anchors)
         {
-            // Host-face corners also take part here, by plain distance, before the sector-aware
-            // corner pass runs.
-            if (anchor.Kind is not (SnapAnchorKind.End or SnapAnchorKind.HostFaceCorner))
+            // Host-face corners are left to the sector-aware corner pass that runs after this one.
+            if (anchor.Kind is not SnapAnchorKind.End)
                 continue;
 
             double distance = candidate.StartPoint.DistanceTo(anchor.Point);
