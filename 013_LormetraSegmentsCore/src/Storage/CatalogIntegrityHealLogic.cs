@@ -137,7 +137,7 @@ namespace Lormetra.Segments.Core.Storage
                 Guid definitionId;
                 // A mark entry pointing at an id absent from the working catalog counts as
                 // unmatched.
-                if (!workingDefinitionIdByName.TryGetValue(p.Mark, out definitionId) ||
+                if (!workingDefinitionIdByName.TryGetValue(p.Mark.Trim(), out definitionId) ||
                     !workingDefinitionsById.TryGetValue(definitionId, out _))
                 {
                     var rebuilt = CreateRebuiltDefinition(Guid.NewGuid(), p, dims, workingDefinitionsById.Values);
