@@ -201,8 +201,8 @@ namespace Lormetra.WhatsChanged.Infrastructure
         """;
 
         /// <summary>
-        /// Adds the bounding box columns for version 3; old rows get zero, so a box read as all
-        /// zeros cannot be told from a real one at the origin.
+        /// Adds the bounding box, raw parameter and element id columns for version 3; old rows get
+        /// zero, so a box read as all zeros cannot be told from a real one at the origin.
         /// </summary>
         public const string MigrateToV3Sql =
         """
@@ -213,6 +213,8 @@ namespace Lormetra.WhatsChanged.Infrastructure
         ALTER TABLE ElementBaseline ADD COLUMN BBoxMaxX REAL NOT NULL DEFAULT 0;
         ALTER TABLE ElementBaseline ADD COLUMN BBoxMaxY REAL NOT NULL DEFAULT 0;
         ALTER TABLE ElementBaseline ADD COLUMN BBoxMaxZ REAL NOT NULL DEFAULT 0;
+        ALTER TABLE ElementBaseline ADD COLUMN RawParametersJson TEXT NOT NULL DEFAULT '{}';
+        ALTER TABLE ElementBaseline ADD COLUMN ElementId INTEGER NOT NULL DEFAULT 0;
         """;
     }
 }
