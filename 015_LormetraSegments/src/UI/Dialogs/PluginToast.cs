@@ -68,9 +68,9 @@ public static class PluginToast
                 }
             }
 
-            dialog.SourceInitialized += (_, _) =>
+            dialog.SizeChanged += (_, _) =>
             {
-                // After HWND exists (manual location): bottom right of the work area.
+                // After size-to-content has measured the toast (manual location): bottom right of the work area.
                 dialog.Left = System.Windows.SystemParameters.WorkArea.Right - dialog.ActualWidth - MarginFromEdge;
                 // WorkArea is the primary screen's work area, so the toast always appears there
                 // whatever the owner's monitor.
