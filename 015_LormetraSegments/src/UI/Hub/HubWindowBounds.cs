@@ -78,7 +78,7 @@ public static class HubWindowBounds
 
         // Left is held so that at least MinVisibleWidth of the window stays on screen at either
         // edge.
-        var minVisibleRight = screenLeft + width - MinVisibleWidth;
+        var minVisibleRight = screenLeft - width + MinVisibleWidth;
         var maxVisibleRight = screenRight - MinVisibleWidth;
         var minVisibleBottom = screenTop;
         var maxVisibleBottom = screenBottom - height - BottomSafeMargin;
