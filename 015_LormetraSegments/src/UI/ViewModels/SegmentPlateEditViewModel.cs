@@ -20,6 +20,8 @@ public sealed class SegmentPlateEditViewModel : ObservableObject, IDisposable
     private int _targetCount;
     private double _effectiveLengthFeet;
     private double _effectiveWidthFeet;
+    private LengthUnitSystem _unitSystem;
+    private SegmentDefinition? _definition;
     private string _mark = string.Empty;
     private string _dimensionsDisplay = string.Empty;
     private string _overlapText = string.Empty;
@@ -34,10 +36,11 @@ public sealed class SegmentPlateEditViewModel : ObservableObject, IDisposable
         // Without an injected service a fresh UnitService is used, so unit changes raised
         // elsewhere reach this instance only when the shared service is passed in.
         _unitService = unitService ?? new UnitService();
+        _unitSystem = _unitService.UnitSystem;
         _localization.LanguageChanged += OnLanguageChanged;
-        // A unit system change reuses the language handler because every unit-bearing label embeds
-        // the unit symbol.
-        _unitService.UnitSystemChanged += OnLanguageChanged;
+        // A unit system change converts the loaded values and refreshes the labels, because every
+        // unit-bearing label embeds the unit symbol.
+        _unitService.UnitSystemChanged += OnUnitSystemChanged;
     }
 
     public Guid DefinitionId => _definitionId;
@@ -148,6 +151,7 @@ public sealed class SegmentPlateEditViewModel : ObservableObject, IDisposable
             throw new ArgumentNullException(nameof(definition));
 
         _definitionId = target.DefinitionId;
+        _definition = definition;
         Mark = target.Mark;
         _effectiveLengthFeet = target.EffectiveLengthFeet;
         _effectiveWidthFeet = target.EffectiveWidthFeet;
@@ -236,6 +240,28 @@ public sealed class SegmentPlateEditViewModel : ObservableObject, IDisposable
 
     private void OnLanguageChanged() => NotifyLanguageChanged();
 
+    private void OnUnitSystemChanged()
+    {
+        var previousSystem = _unitSystem;
+        _unitSystem = _unitService.UnitSystem;
+        OverlapText = ConvertOffsetText(OverlapText, previousSystem);
+        SideOffsetText = ConvertOffsetText(SideOffsetText, previousSystem);
+        if (_definition is not null)
+        {
+            DimensionsDisplay = _unitService.FormatDimensions(
+                _effectiveLengthFeet,
+                _effectiveWidthFeet,
+                _definition.Dimensions.Thickness);
+        }
+
+        NotifyLanguageChanged();
+    }
+
+    private string ConvertOffsetText(string text, LengthUnitSystem previousSystem) =>
+        LengthInputParser.TryParse(text, previousSystem, out _, out var feet)
+            ? FormatOffsetMillimeters(_unitService.FeetToDisplay(feet))
+            : text;
+
     /// <summary>
     /// Unsubscribes from both services; without it the services keep this instance alive and keep
     /// raising label updates.
@@ -243,7 +269,7 @@ public sealed class SegmentPlateEditViewModel : ObservableObject, IDisposable
     public void Dispose()
     {
         _localization.LanguageChanged -= OnLanguageChanged;
-        _unitService.UnitSystemChanged -= OnLanguageChanged;
+        _unitService.UnitSystemChanged -= OnUnitSystemChanged;
     }
 
     internal bool TryParseOverlapText(string? text, out double value) =>
