@@ -44,6 +44,8 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
     private string _thicknessText = string.Empty;
     private string _overlapText = string.Empty;
     private string _sideOffsetText = string.Empty;
+    private bool _overlapTextParsed = true;
+    private bool _sideOffsetTextParsed = true;
 
     /// <summary>Dropdown entries including the new-type placeholder.</summary>
     public ObservableCollection<SegmentTypeOption> Options { get; } = new();
@@ -163,7 +165,11 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
     public string Mark
     {
         get => _mark;
-        set => SetProperty(ref _mark, value);
+        set
+        {
+            if (SetProperty(ref _mark, value))
+                OnPropertyChanged(nameof(IsValid));
+        }
     }
 
     public string Description
@@ -320,6 +326,7 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
             if (SetProperty(ref _overlapMillimeters, value))
             {
                 _overlapText = FormatValue(value);
+                _overlapTextParsed = true;
                 OnPropertyChanged(nameof(OverlapText));
             }
         }
@@ -333,8 +340,10 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
             if (SetProperty(ref _overlapText, value ?? string.Empty))
             {
                 // Unlike the dimensions, unparsable overlap text leaves the previous number in
-                // place, so the saved value may not match what is shown.
-                if (_unitService.TryParseDisplay(value, out var parsed))
+                // place; the placement validation then reports the text as invalid. An empty
+                // field, as at the start, is zero.
+                _overlapTextParsed = _unitService.TryParseDisplay(value, out var parsed) || string.IsNullOrWhiteSpace(value);
+                if (_overlapTextParsed)
                 {
                     if (Math.Abs(_overlapMillimeters - parsed) > 0.000001)
                     {
@@ -354,6 +363,7 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
             if (SetProperty(ref _sideOffsetMillimeters, value))
             {
                 _sideOffsetText = FormatValue(value);
+                _sideOffsetTextParsed = true;
                 OnPropertyChanged(nameof(SideOffsetText));
             }
         }
@@ -366,7 +376,8 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
         {
             if (SetProperty(ref _sideOffsetText, value ?? string.Empty))
             {
-                if (_unitService.TryParseDisplay(value, out var parsed))
+                _sideOffsetTextParsed = _unitService.TryParseDisplay(value, out var parsed) || string.IsNullOrWhiteSpace(value);
+                if (_sideOffsetTextParsed)
                 {
                     if (Math.Abs(_sideOffsetMillimeters - parsed) > 0.000001)
                     {
@@ -472,10 +483,10 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
     /// </summary>
     private string? ValidatePlacementOffsets()
     {
-        if (OverlapMillimeters <= -LengthMillimeters || OverlapMillimeters >= LengthMillimeters)
+        if (!_overlapTextParsed || OverlapMillimeters <= -LengthMillimeters || OverlapMillimeters >= LengthMillimeters)
             return _localization.Current.ValidationOverlap;
 
-        if (SideOffsetMillimeters <= -WidthMillimeters || SideOffsetMillimeters >= WidthMillimeters)
+        if (!_sideOffsetTextParsed || SideOffsetMillimeters <= -WidthMillimeters || SideOffsetMillimeters >= WidthMillimeters)
             return _localization.Current.ValidationSideOffset;
 
         return null;
