@@ -37,6 +37,7 @@ public sealed class SegmentTypeEditViewModel : ObservableObject
 	private string _lengthText = string.Empty;
 	private string _widthText = string.Empty;
 	private string _thicknessText = string.Empty;
+	private double _displayPerThousandFeet;
 
 	public SegmentTypeEditViewModel(ILocalizationService localization, IUnitService? unitService = null)
 	{
@@ -48,9 +49,21 @@ public sealed class SegmentTypeEditViewModel : ObservableObject
 		// The clear command is enabled only while an image path is set. The ImagePath setter
 		// re-raises CanExecute for it.
 		ClearImageCommand = new RelayCommand(ExecuteClearImage, () => HasImage);
-		// A unit change re-raises every label and the dimension texts, because the unit symbol and
-		// the display values depend on it.
-		_unitService.UnitSystemChanged += NotifyLanguageChanged;
+		// A unit change converts the dimension values to the new unit and re-raises every label and
+		// the dimension texts, because the unit symbol and the display values depend on it.
+		_displayPerThousandFeet = _unitService.FeetToDisplay(1000.0);
+		_unitService.UnitSystemChanged += OnUnitSystemChanged;
+	}
+
+	private void OnUnitSystemChanged()
+	{
+		var newDisplayPerThousandFeet = _unitService.FeetToDisplay(1000.0);
+		var factor = newDisplayPerThousandFeet / _displayPerThousandFeet;
+		_displayPerThousandFeet = newDisplayPerThousandFeet;
+		LengthMillimeters = LengthMillimeters * factor;
+		WidthMillimeters = WidthMillimeters * factor;
+		ThicknessMillimeters = ThicknessMillimeters * factor;
+		NotifyLanguageChanged();
 	}
 
 	public RalSelectionViewModel Ral { get; }
