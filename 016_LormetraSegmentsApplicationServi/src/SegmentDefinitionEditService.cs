@@ -83,9 +83,9 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
             // old definition is replaced.
             affectedSegments = SegmentInstanceModeTransition.ApplySharedToUnique(
                 affectedSegments,
-                request.Dimensions.Length,
-                normalizedRal,
-                normalizedColor,
+                previousEditLength,
+                previousEditRal,
+                previousEditColor,
                 current.ImagePath).ToList();
             foreach (var segment in affectedSegments)
                 _segments.Save(segment);
