@@ -97,7 +97,8 @@ namespace Factories
 
             foreach (var anchor in anchors)
             {
-                if (anchor.Kind != CornerKind.HostFaceCorner && anchor.Kind != CornerKind.End)
+                // Host-face corners are left to the sector-aware corner pass that runs after this one.
+                if (anchor.Kind != CornerKind.End)
                 {
                     continue;
                 }
