@@ -1,5 +1,7 @@
 using Lormetra.Segments.Core.Abstractions;
+using Lormetra.Segments.Core.Export;
 using Lormetra.Segments.Core.Models;
+using Lormetra.Segments.Core.Storage;
 using Lormetra.Segments.Domain;
 using Lormetra.Segments.Domain.ValueObjects;
 using static Lormetra.Segments.Core.Tests.Catalog;
@@ -31,6 +33,41 @@ public class RulesTests
         Assert.Equal(new Point3D(2.5, 0, 0), tee.Request.StartPoint);
         Assert.Equal(new Vector3D(0, -1, 0), tee.Request.Direction);
         Assert.False(free.DidSnap);
+    }
+
+    [Fact]
+    public void Snapping_NearAHostFaceCornerEntersTheFaceAlongTheCursorsSector()
+    {
+        var type = Type("A1", length: 4);
+        var face = HostCornerAnchorBuilder.BuildFromLoop(
+            new[] { new Point3D(0, 0, 0), new Point3D(2, 0, 0), new Point3D(2, 2, 0), new Point3D(0, 2, 0) },
+            new Vector3D(0, 0, 1), 1e-6);
+
+        var corner = new SegmentSnapper().SnapPlacement(Cursor(type, 0.03, 0.001, new Vector3D(1, 0, 0)), type.Dimensions, face);
+
+        Assert.Equal(SnapAnchorKind.HostFaceCorner, corner.MatchedKind);
+        Assert.Equal(new Point3D(0, 0, 0), corner.Request.StartPoint);
+        Assert.Equal(new Vector3D(1, 0, 0), corner.Request.Direction);
+    }
+
+    [Fact]
+    public void CatalogHeal_OrphanPlatesSharingAPaddedMarkGetOneRebuiltType()
+    {
+        var mark = new CatalogIntegrityPlateParams(" A1 ", null, 4, 0.5, 0.03, null, "G1", "7024");
+        var plates = new[] { new CatalogIntegrityPlateInfo(Guid.NewGuid(), mark, null), new CatalogIntegrityPlateInfo(Guid.NewGuid(), mark, null) };
+
+        var plan = CatalogIntegrityHealLogic.Plan(Array.Empty<Segment>(), Array.Empty<SegmentDefinition>(), plates);
+
+        var rebuilt = Assert.Single(plan.DefinitionsToSave);
+        Assert.Equal("A1", rebuilt.Mark);
+        Assert.All(plan.SegmentsToSave, s => Assert.Equal(rebuilt.Id, s.DefinitionId));
+    }
+
+    [Fact]
+    public void ScheduleExcelFormat_KeepsTheDecimalPlaces()
+    {
+        Assert.Equal("0.00", ScheduleExcelNumericValue.FormatFromDecimalPlaces(2));
+        Assert.Equal("", ScheduleExcelNumericValue.FormatFromDecimalPlaces(0));
     }
 
     [Fact]
