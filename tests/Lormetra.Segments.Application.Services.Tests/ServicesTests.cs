@@ -91,6 +91,13 @@ public class ServicesTests
 
         Assert.Equal(LengthInheritanceMode.Shared, _m.Types[a.Id].LengthInheritanceMode);
         Assert.All(_m.Segments.Values, s => Assert.Equal(4.0, s.Length));
+
+        // Going unique with a new length for one segment leaves its siblings at the shared length.
+        var b = _m.AddType("B1", length: 4);
+        var q1 = _m.AddPiece(b);
+        var q2 = _m.AddPiece(b);
+        Editor().Update(Request(b, length: 6, mode: LengthInheritanceMode.Unique, scope: LengthEditScope.SingleInstance, targets: new[] { q2.Id }));
+        Assert.Equal((4.0, 6.0), (_m.Segments[q1.Id].Length, _m.Segments[q2.Id].Length));
     }
 
     [Fact]
