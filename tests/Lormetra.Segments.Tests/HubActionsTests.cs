@@ -8,6 +8,7 @@ using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Infrastructure.Ui;
 using Lormetra.Segments.Infrastructure.Ui.Hub;
 using Lormetra.Segments.Localization;
+using Lormetra.Segments.UI.Hub;
 using Lormetra.Segments.UI.ViewModels;
 using Lormetra.Segments.Domain;
 using Lormetra.Segments.Domain.ValueObjects;
@@ -123,6 +124,50 @@ public sealed class HubActionsTests : IDisposable
         edit.Mark = "P-01x";
         Assert.Throws<NullReferenceException>(() => EditSegmentCommand.UpdateTypeCore(_document, EditSegmentCommand.BuildEditRequest(edit), "P-01", Log));
         Assert.Equal("P-01", Context.GetProfileStore().FindById(P01)!.Mark);
+    }
+
+    [Fact]
+    public void Edit_panels_convert_their_loaded_values_when_the_unit_system_changes()
+    {
+        var units = new UnitService();
+        var store = Context.GetProfileStore();
+        var p03 = store.FindById(P03)!;
+        var typeEdit = new SegmentTypeEditViewModel(Localization, units);
+        typeEdit.LoadFrom(p03);
+        var plateEdit = new SegmentPlateEditViewModel(Localization, units);
+        plateEdit.LoadFrom(new CatalogPlateEditTarget(P01, "P-01", 4.0, 1.0, 0.1, 0.0, new[] { Segment1 }, null), store.FindById(P01)!);
+        plateEdit.SideOffsetText = "6 1/2";
+
+        units.SetUnitSystem(LengthUnitSystem.Imperial);
+
+        Assert.False(typeEdit.HasSharedTypeFieldChanges(p03));
+        Assert.Equal(1.2, plateEdit.OverlapMillimeters!.Value, 3);
+        Assert.Equal(6.5 / 25.4, plateEdit.SideOffsetMillimeters!.Value, 3);
+    }
+
+    [Fact]
+    public void New_type_panel_refuses_an_offset_text_it_cannot_read_and_revalidates_on_the_mark()
+    {
+        var panel = new SegmentPropertiesViewModel(Localization, new UnitService());
+        var raised = new List<string?>();
+        panel.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        panel.LengthText = "1000";
+        panel.WidthText = "200";
+        panel.ThicknessText = "10";
+        panel.OverlapText = "10";
+        raised.Clear();
+
+        panel.Mark = "X";
+        panel.OverlapText = "abc";
+
+        Assert.Contains(nameof(SegmentPropertiesViewModel.IsValid), raised);
+        Assert.Equal(Localization.Current.ValidationOverlap, panel.GetSaveError());
+    }
+
+    [Fact]
+    public void Hub_placement_saved_at_the_left_screen_edge_is_restored_there()
+    {
+        Assert.Equal((0.0, 100.0), HubWindowBounds.ClampPosition(0, 100, 920, 720, 0, 0, 1920, 1080));
     }
 
     [Fact]
