@@ -55,4 +55,16 @@ public sealed class AgentModeSwitchTests : IDisposable
         Assert.Equal(AiAgentProblem.Failed, refused.Problem);
         Assert.False(refused.IsAvailable);
     }
+
+    [Fact]
+    public void The_flag_read_while_the_file_is_locked_is_read_again_once_it_is_free()
+    {
+        var flag = new AgentModeFile(Path.Combine(_folder, AgentModeFile.FileName));
+        flag.Write(true, DateTimeOffset.Now);
+
+        using (new FileStream(flag.FilePath, FileMode.Open, FileAccess.Read, FileShare.None))
+            Assert.False(flag.IsEnabled());
+
+        Assert.True(flag.IsEnabled());
+    }
 }
