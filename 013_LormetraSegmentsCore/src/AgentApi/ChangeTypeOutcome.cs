@@ -1,25 +1,14 @@
-using Lormetra.Segments.Core.Abstractions;
-using Lormetra.Segments.Domain;
-using Lormetra.Segments.Domain.ValueObjects;
-
 namespace Lormetra.Segments.Core.AgentApi
 {
     /// <summary>
-    /// Ready means the edit can go ahead; the other values give why it cannot.
+    /// RequiresLengthConfirmation asks the caller to confirm before the type change goes on.
     /// </summary>
-    public enum TypeEditOutcome
+    public enum ChangeTypeOutcome
     {
         Ready,
         NotApplicable,
         TypeNotFound,
-        MarkAlreadyUsed
-    }
-
-    public enum InstanceEditOutcome
-    {
-        Ready,
-        NotApplicable,
         SegmentNotFound,
-        RequiresUnique
+        RequiresLengthConfirmation
     }
 }
