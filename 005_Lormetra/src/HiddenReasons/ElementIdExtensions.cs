@@ -18,7 +18,7 @@ public static class ElementIdExtensions
         return id != ElementId.InvalidElementId;
     }
 
-    public static ElementId InvalidId()
+    public static ElementId InvisibleLinesId()
     {
         // Builds an id with value -3, which is not compared here against InvalidElementId.
         return new ElementId(-3);

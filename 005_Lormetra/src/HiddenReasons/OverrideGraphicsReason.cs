@@ -18,7 +18,7 @@ public sealed class OverrideGraphicsReason : HiddenReasonCheck
     public HiddenReasonResult? Evaluate(Element element, View view, bool isRussian)
     {
         // Overrides whose pattern id equals this id are treated as invisible lines.
-        var invisibleLinesId = ElementIdExtensions.InvalidId();
+        var invisibleLinesId = ElementIdExtensions.InvisibleLinesId();
         OverrideGraphicSettings overrides;
         try
         {

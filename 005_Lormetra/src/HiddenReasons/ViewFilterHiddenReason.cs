@@ -128,8 +128,8 @@ public sealed class ViewFilterHiddenReason : HiddenReasonCheck
             if (!v.GetFilterVisibility(fid)) return true; // visible=false -> elements of category hidden
 
             var ogs = v.GetFilterOverrides(fid);
-            var invalid = ElementIdExtensions.InvalidId();
-            return ogs.ProjectionLinePatternId == invalid || ogs.CutLinePatternId == invalid;
+            var invisibleLinesId = ElementIdExtensions.InvisibleLinesId();
+            return ogs.ProjectionLinePatternId == invisibleLinesId || ogs.CutLinePatternId == invisibleLinesId;
         }
         catch { return false; }
     }
