@@ -137,11 +137,11 @@ namespace Lormetra.Segments.Core
             // here and is read later as 6.5 inches.
             if (defaultSystem == LengthUnitSystem.Imperial && raw.Contains(" "))
             {
-                var apostropheParts = raw.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (apostropheParts.Length == 2 &&
-                    !apostropheParts[1].Contains("/") &&
-                    TryParseInvariantOrCurrent(apostropheParts[0], out var feet0) &&
-                    TryParseFractionOrNumber(apostropheParts[1], out var inches0))
+                var spaceParts = raw.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (spaceParts.Length == 2 &&
+                    !spaceParts[1].Contains("/") &&
+                    TryParseInvariantOrCurrent(spaceParts[0], out var feet0) &&
+                    TryParseFractionOrNumber(spaceParts[1], out var inches0))
                 {
                     var imperialFeet = feet0 + inches0 / 12.0;
                     if (negative) imperialFeet = -imperialFeet;
@@ -150,10 +150,10 @@ namespace Lormetra.Segments.Core
                     return true;
                 }
 
-                if (apostropheParts.Length == 3 &&
-                    apostropheParts[2].Contains("/") &&
-                    TryParseInvariantOrCurrent(apostropheParts[0], out var feet) &&
-                    TryParseFractionOrNumber(apostropheParts[1] + " " + apostropheParts[2], out var inchesAndFraction))
+                if (spaceParts.Length == 3 &&
+                    spaceParts[2].Contains("/") &&
+                    TryParseInvariantOrCurrent(spaceParts[0], out var feet) &&
+                    TryParseFractionOrNumber(spaceParts[1] + " " + spaceParts[2], out var inchesAndFraction))
                 {
                     var imperialFeet = feet + inchesAndFraction / 12.0;
                     if (negative) imperialFeet = -imperialFeet;
@@ -186,7 +186,7 @@ namespace Lormetra.Segments.Core
 
         private static void Finalize(
             double signedMm,
-            double signedInches,
+            double signedMetricDisplay,
             LengthUnitSystem defaultSystem,
             out double displayValue,
             out double feetValue)
@@ -194,7 +194,7 @@ namespace Lormetra.Segments.Core
             // Metric-suffixed input always arrives as millimetres. Imperial display divides by
             // 25.4, so 25.4 mm shows as 1 in.
             feetValue = signedMm / 304.8;
-            displayValue = defaultSystem == LengthUnitSystem.Imperial ? signedMm / 25.4 : signedInches;
+            displayValue = defaultSystem == LengthUnitSystem.Imperial ? signedMm / 25.4 : signedMetricDisplay;
         }
 
         /// <summary>

@@ -44,13 +44,13 @@ namespace Lormetra.Segments.Core
                     definitions[segment.DefinitionId] = definition;
                 }
 
-                // The axes are normalized so that scaling them by millimetre sizes gives true
+                // The axes are normalized so that scaling them by the footprint sizes gives true
                 // distances.
                 var lengthAxis = segment.Direction.Normalize();
                 var normalAxis = segment.Normal.Normalize();
                 var footprint = SegmentEffectiveLength.ResolveDimensions(segment, definition);
-                var lengthMm = footprint.Length;
-                var widthMm = footprint.Width;
+                var lengthFeet = footprint.Length;
+                var widthFeet = footprint.Width;
                 // Mirrored segments flip widthAxis, and BuildCorners receives the same flag, so
                 // the Translate targets below stay on the side the corners use.
                 var mirrorSign = segment.IsWidthMirrored ? -1.0 : 1.0;
@@ -60,8 +60,8 @@ namespace Lormetra.Segments.Core
                     segment.StartPoint,
                     lengthAxis,
                     normalAxis,
-                    lengthMm,
-                    widthMm,
+                    lengthFeet,
+                    widthFeet,
                     segment.IsWidthMirrored,
                     segment.Overlap,
                     segment.SideOffset);
@@ -97,7 +97,7 @@ namespace Lormetra.Segments.Core
                     corners[0],
                     corners[3],
                     start,
-                    start.Translate(widthAxis.Scale(widthMm)),
+                    start.Translate(widthAxis.Scale(widthFeet)),
                     lengthAxis,
                     normalAxis));
 
@@ -108,7 +108,7 @@ namespace Lormetra.Segments.Core
                     corners[1],
                     corners[2],
                     start,
-                    end.Translate(widthAxis.Scale(widthMm)),
+                    end.Translate(widthAxis.Scale(widthFeet)),
                     lengthAxis,
                     normalAxis));
 

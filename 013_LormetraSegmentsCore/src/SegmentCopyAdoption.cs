@@ -13,7 +13,7 @@ namespace Lormetra.Segments.Core;
 public static class SegmentCopyAdoption
 {
     /// <summary>Corner match tolerance (1 mm in feet).</summary>
-    private const double MinExtendTranslationFeet = 0.0032808398950131233;
+    private const double CornerMatchToleranceFeet = SegmentPlacementTranslationSync.DefaultToleranceFeet;
 
     /// <summary>
     /// Adoption happens only when both hold: the source still exists and another live plate already
@@ -99,7 +99,7 @@ public static class SegmentCopyAdoption
         // Corners are matched within 1 mm; a pure translation (for example a paste or array move)
         // just shifts the start point by the same delta.
         var match = SegmentPlacementTranslationSync.MatchCorners(
-            footprint, actualBaseCorners, MinExtendTranslationFeet);
+            footprint, actualBaseCorners, CornerMatchToleranceFeet);
         if (match.IsPureTranslation)
         {
             return SegmentPlacementTranslationSync.ApplyDelta(source.StartPoint, match.Delta);
@@ -116,7 +116,7 @@ public static class SegmentCopyAdoption
                 source.Overlap,
                 source.SideOffset,
                 out var inverted,
-                MinExtendTranslationFeet))
+                CornerMatchToleranceFeet))
         {
             return inverted;
         }

@@ -50,7 +50,7 @@ public static class SegmentEdgeStepPlacement
         var snappedOffset = SnapQuantity(offset, options.EdgeStepFeet);
         // This overload clamps to 0..edge length, so snapping can never place the start beyond
         // either end of the edge.
-        var clampedT = SnapQuantity(t0 + snappedOffset, 0d, edgeLength);
+        var clampedT = Clamp(t0 + snappedOffset, 0d, edgeLength);
 
         var snappedStart = edgeStart.Translate(edgeDirection.Scale(clampedT));
         // A change within 1e-9 ft returns the original request rather than a new copy.
@@ -132,11 +132,10 @@ public static class SegmentEdgeStepPlacement
             return value;
         }
 
-        var quantized = Math.Round(value / step, MidpointRounding.AwayFromZero) * step;
-        return quantized;
+        return Math.Round(value / step, MidpointRounding.AwayFromZero) * step;
     }
 
-    private static double SnapQuantity(double value, double min, double max)
+    private static double Clamp(double value, double min, double max)
     {
         if (value < min)
         {

@@ -59,11 +59,11 @@ public sealed class SegmentDefinitionCatalogService : ISegmentDefinitionCatalogS
 
         // The list is built before the loop, so nothing is deleted while the repository sequence
         // is still being enumerated, and the logged count stays fixed.
-        var blocks = _segments.GetAll()
+        var placedSegments = _segments.GetAll()
             .Where(s => s.DefinitionId == definitionId)
             .ToList();
 
-        foreach (var segment in blocks)
+        foreach (var segment in placedSegments)
         {
             _renderer.Erase(segment.Id);
             _segments.Delete(segment.Id);
@@ -77,7 +77,7 @@ public sealed class SegmentDefinitionCatalogService : ISegmentDefinitionCatalogS
             "SegmentDefinitionCatalogService: deleted {Mark} ({DefinitionId}) and {Count} placed segment(s)",
             definition.Mark,
             definitionId,
-            blocks.Count);
+            placedSegments.Count);
     }
 
     /// <summary>

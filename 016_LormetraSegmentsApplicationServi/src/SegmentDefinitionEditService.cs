@@ -51,7 +51,7 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
 
         // A null mode in the request keeps the definition's current mode.
         var mode = request.LengthInheritanceMode ?? current.LengthInheritanceMode;
-        var placedForCount = _segments.GetAll()
+        var placedSegments = _segments.GetAll()
             .Where(s => s.DefinitionId == current.Id)
             .ToList();
         // The reference length and paint are taken before either mode transition below rewrites
@@ -61,15 +61,15 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
             current,
             mode,
             request,
-            placedForCount);
+            placedSegments);
         var (previousEditRal, previousEditColor) = SegmentPaintEditContext.ResolveEditContextPaint(
             current,
             mode,
             request,
-            placedForCount);
+            placedSegments);
 
         var oldDefinition = current;
-        var affectedSegments = placedForCount;
+        var affectedSegments = placedSegments;
         // The RAL code is normalised so that the ordinal comparisons further down compare like
         // with like.
         var normalizedRal = Lormetra.Segments.Domain.SegmentDefinition.NormalizeRalCode(
@@ -176,8 +176,8 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
         {
             // Every affected segment is re-rendered and counted, whether or not anything about it
             // changed.
-            var headedLength = ResolveInstanceLength(segment, updated, request, lengthChanged);
-            var (headedRal, headedColor) = ResolveInstancePaint(
+            var resolvedLength = ResolveInstanceLength(segment, updated, request, lengthChanged);
+            var (resolvedRal, resolvedColor) = ResolveInstancePaint(
                 segment,
                 updated,
                 request,
@@ -187,12 +187,12 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
             // modified stays the same instance unless one of the With calls replaces it. The
             // reference check below therefore saves only segments that actually changed.
             var modified = segment;
-            if (!AreLengthsEqual(headedLength, segment.Length))
-                modified = modified.WithLength(headedLength);
-            if (!string.Equals(headedRal, segment.RalCode, StringComparison.Ordinal)
-                || !AreColorsEqual(headedColor, segment.ConstructionColor))
+            if (!AreLengthsEqual(resolvedLength, segment.Length))
+                modified = modified.WithLength(resolvedLength);
+            if (!string.Equals(resolvedRal, segment.RalCode, StringComparison.Ordinal)
+                || !AreColorsEqual(resolvedColor, segment.ConstructionColor))
             {
-                modified = modified.WithPaint(headedRal, headedColor);
+                modified = modified.WithPaint(resolvedRal, resolvedColor);
             }
 
             if (request.ImagePathSpecified
@@ -207,16 +207,16 @@ public sealed class SegmentDefinitionEditService : ISegmentDefinitionEditService
             if (!ReferenceEquals(modified, segment))
             {
                 _segments.Save(modified);
-                if (!AreLengthsEqual(headedLength, segment.Length))
+                if (!AreLengthsEqual(resolvedLength, segment.Length))
                 {
                     lengthLogEntries.Add(
-                        $"{segment.Id} {segment.Length}->{headedLength}");
+                        $"{segment.Id} {segment.Length}->{resolvedLength}");
                 }
-                if (!string.Equals(headedRal, segment.RalCode, StringComparison.Ordinal)
-                    || !AreColorsEqual(headedColor, segment.ConstructionColor))
+                if (!string.Equals(resolvedRal, segment.RalCode, StringComparison.Ordinal)
+                    || !AreColorsEqual(resolvedColor, segment.ConstructionColor))
                 {
                     paintLogEntries.Add(
-                        $"{segment.Id} {segment.RalCode}->{headedRal}");
+                        $"{segment.Id} {segment.RalCode}->{resolvedRal}");
                 }
             }
 

@@ -257,14 +257,14 @@ public static class TypeEditPlanner
             return 0;
 
         var count = 0;
-        foreach (var membership in linkedSegments)
+        foreach (var segment in linkedSegments)
         {
             // A linked segment counts once even if both its length and its paint differ. Each
             // check applies only when that field changed against the edit context.
-            var lengthDiffers = lengthChanged && !DoubleEquals(membership.Length, request.Dimensions.Length);
+            var lengthDiffers = lengthChanged && !DoubleEquals(segment.Length, request.Dimensions.Length);
             var paintDiffers = paintChanged
-                               && (!string.Equals(membership.RalCode, requestRal, StringComparison.Ordinal)
-                                   || !ColorEquals(membership.ConstructionColor, requestColor));
+                               && (!string.Equals(segment.RalCode, requestRal, StringComparison.Ordinal)
+                                   || !ColorEquals(segment.ConstructionColor, requestColor));
             if (lengthDiffers || paintDiffers)
                 count++;
         }

@@ -74,7 +74,7 @@ namespace Lormetra.Segments.Core.Storage
             {
                 // The key is the missing DefinitionId. Rebuilding under it makes every segment in
                 // the group resolve again without rewriting those segments.
-                var segmentId = group.Key;
+                var missingDefinitionId = group.Key;
                 CatalogIntegrityPlateInfo anyPlate = null;
                 foreach (var segment in group)
                 {
@@ -102,7 +102,7 @@ namespace Lormetra.Segments.Core.Storage
                     continue;
                 }
 
-                var rebuilt = CreateRebuiltDefinition(segmentId, p, dims, workingDefinitionsById.Values);
+                var rebuilt = CreateRebuiltDefinition(missingDefinitionId, p, dims, workingDefinitionsById.Values);
                 definitionsToSave.Add(rebuilt);
                 // Adding it to the working catalog lets later palette picks see its color and lets
                 // pass 2 match it by mark.
