@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Serialization;
+using Lormetra.Segments.Domain;
 using Lormetra.Segments.Domain.ValueObjects;
 
 namespace Lormetra.Segments.Core
@@ -68,7 +69,7 @@ namespace Lormetra.Segments.Core
         {
             if (ralCode is null || string.IsNullOrWhiteSpace(ralCode))
             {
-                return "7024";
+                return SegmentDefinition.DefaultRalCode;
             }
 
             var normalized = ralCode.Trim();
@@ -77,7 +78,7 @@ namespace Lormetra.Segments.Core
                 normalized = normalized.Substring(3).Trim();
             }
 
-            return string.IsNullOrWhiteSpace(normalized) ? "7024" : normalized;
+            return string.IsNullOrWhiteSpace(normalized) ? SegmentDefinition.DefaultRalCode : normalized;
         }
 
         public static bool TryGetRgb(string? ralCode, out SegmentColor color)

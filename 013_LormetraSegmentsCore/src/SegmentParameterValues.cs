@@ -15,8 +15,8 @@ public record struct SegmentParameterValues(
     double Width,
     double Thickness,
     string? UnfoldedWidth = null,
-    string ScheduleGroup = "Lormetra Segments",
-    string RalCode = "7024")
+    string ScheduleGroup = SegmentDefinition.DefaultScheduleGroup,
+    string RalCode = SegmentDefinition.DefaultRalCode)
 {
     /// <summary>
     /// Lengths are in feet. Doubles within 1e-9 count as equal, so values that only went through a

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Text.Json.Serialization;
 using Lormetra.Mcp.Tools;
+using Lormetra.Segments.Core.AgentApi;
 
 namespace Lormetra.Segments.Mcp;
 
@@ -10,7 +11,7 @@ internal sealed class ListTypesArguments : McpDocumentArguments
     [JsonPropertyName("text")] public string? Text { get; set; }
     [JsonPropertyName("scheduleGroup")] public string? ScheduleGroup { get; set; }
     [JsonPropertyName("offset")] public int Offset { get; set; }
-    [JsonPropertyName("limit")] public int Limit { get; set; } = 100;
+    [JsonPropertyName("limit")] public int Limit { get; set; } = SegmentListQuery.DefaultLimit;
 }
 
 /// <summary>Output of <c>segments_list_types</c>: one page of segment types.</summary>

@@ -124,9 +124,9 @@ public static class SegmentPlacementOptionsSync
             viewModel.WidthMillimeters = _widthMillimeters;
             viewModel.ThicknessMillimeters = _thicknessMillimeters;
             viewModel.ImagePath = _imagePath;
-            // A null RAL code falls back to a fixed default. The stored int components are cast to
+            // A null RAL code falls back to the default code. The stored int components are cast to
             // byte for the colour.
-            viewModel.Ral.LoadFromPaint(_ralCode ?? "7024", new Domain.ValueObjects.SegmentColor(
+            viewModel.Ral.LoadFromPaint(_ralCode ?? Domain.SegmentDefinition.DefaultRalCode, new Domain.ValueObjects.SegmentColor(
                 (byte)_constructionR, (byte)_constructionG, (byte)_constructionB));
             viewModel.PreviewR = _previewR;
             viewModel.PreviewG = _previewG;

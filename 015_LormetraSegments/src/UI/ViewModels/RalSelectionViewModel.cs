@@ -13,7 +13,7 @@ public sealed class RalSelectionViewModel : ObservableObject
     /// The initial code matches the one ResetDefaults restores; construction colour starts from the
     /// definition default, not from the catalog colour of that code.
     /// </summary>
-    private string _ralCode = "7024";
+    private string _ralCode = SegmentDefinition.DefaultRalCode;
     private int _constructionR = SegmentDefinition.DefaultConstructionColor.R;
     private int _constructionG = SegmentDefinition.DefaultConstructionColor.G;
     private int _constructionB = SegmentDefinition.DefaultConstructionColor.B;
@@ -133,9 +133,9 @@ public sealed class RalSelectionViewModel : ObservableObject
         try
         {
             // Uses the stored definition colour, not the catalog colour of the code.
-            ApplyRalCode("7024");
+            ApplyRalCode(SegmentDefinition.DefaultRalCode);
             SetConstructionColor(SegmentDefinition.DefaultConstructionColor);
-            SetSelectedRal(FindCatalogItem("7024"));
+            SetSelectedRal(FindCatalogItem(SegmentDefinition.DefaultRalCode));
         }
         finally
         {

@@ -35,10 +35,9 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
     private readonly IUnitService _unitService;
     private string _mark = string.Empty;
     /// <summary>
-    /// Default group for new types; ApplySelection restores this same literal, so both must change
-    /// together.
+    /// Default group for new types; ApplySelection restores the same default.
     /// </summary>
-    private string _scheduleGroup = "Lormetra Segments";
+    private string _scheduleGroup = Domain.SegmentDefinition.DefaultScheduleGroup;
     private string _lengthText = string.Empty;
     private string _widthText = string.Empty;
     private string _thicknessText = string.Empty;
@@ -566,7 +565,7 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
         if (IsNewType)
         {
             ImagePath = null;
-            ScheduleGroup = "Lormetra Segments";
+            ScheduleGroup = Domain.SegmentDefinition.DefaultScheduleGroup;
             SetPreview(NewTypeColor);
             ResetConstructionDefaults();
             return;

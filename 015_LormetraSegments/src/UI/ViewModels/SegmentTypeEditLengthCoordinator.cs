@@ -23,7 +23,7 @@ internal sealed class SegmentTypeEditLengthCoordinator
 	/// </summary>
 	private bool _suppressLengthModePersistence;
 	private bool _isUniqueLengthEnabled;
-	private string _paintEditBaselineRalCode = "7024";
+	private string _paintEditBaselineRalCode = SegmentDefinition.DefaultRalCode;
 	private SegmentColor _paintEditBaselineColor = SegmentDefinition.DefaultConstructionColor;
 	private LengthInheritanceMode _loadedLengthInheritanceMode = LengthInheritanceMode.Shared;
 

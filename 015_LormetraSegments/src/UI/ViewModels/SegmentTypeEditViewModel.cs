@@ -33,7 +33,7 @@ public sealed class SegmentTypeEditViewModel : ObservableObject
 	private int _previewB;
 	private string _imagePath = null!;
 	private string _mark = string.Empty;
-	private string _scheduleGroup = "Lormetra Segments";
+	private string _scheduleGroup = SegmentDefinition.DefaultScheduleGroup;
 	private string _lengthText = string.Empty;
 	private string _widthText = string.Empty;
 	private string _thicknessText = string.Empty;

@@ -116,8 +116,8 @@ public sealed class HubWindowSettings : IHubWindowSettings
             // at least 920 by 600, so a later load may still reject it and use the default.
             left = window.Left;
             top = window.Top;
-            width = Math.Max(920, window.Width);
-            height = Math.Max(600, window.Height);
+            width = Math.Max(HubWindowBounds.MinWidth, window.Width);
+            height = Math.Max(HubWindowBounds.MinHeight, window.Height);
         }
 
         // Loads fresh settings first so that only the hub window fields are replaced.
