@@ -42,7 +42,7 @@ public sealed class SegmentDefinition
         string? scheduleGroup = null,
         string? ralCode = null,
         SegmentColor? constructionColor = null,
-        LengthInheritanceMode lengthInheritanceMode = LengthInheritanceMode.Shared) // ID-01
+        LengthInheritanceMode lengthInheritanceMode = LengthInheritanceMode.Shared)
     {
         if (id == Guid.Empty)
             throw new ArgumentException("Definition id must not be empty.", nameof(id));
@@ -117,7 +117,7 @@ public sealed class SegmentDefinition
     /// <summary>Default for the segment construction-colour.</summary>
     public SegmentColor ConstructionColor { get; }
 
-    /// <summary>ID-01: how the segment length is inherited.</summary>
+    /// <summary>How the segment length is inherited.</summary>
     public LengthInheritanceMode LengthInheritanceMode { get; }
 
     /// <summary>Returns a copy with modified fields (immutable).</summary>

@@ -4,7 +4,7 @@ using Lormetra.Segments.Domain;
 
 namespace Lormetra.Segments.Core;
 
-/// <summary>Toggles width reflection on preview placement state and existing segments (spec 9.1–9.2).</summary>
+/// <summary>Toggles width reflection on preview placement state and existing segments.</summary>
 public static class SegmentPlacementMirror
 {
     /// <summary>

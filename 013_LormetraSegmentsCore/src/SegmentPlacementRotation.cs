@@ -4,7 +4,7 @@ using Lormetra.Segments.Domain;
 
 namespace Lormetra.Segments.Core;
 
-/// <summary>Rotates segment bend direction (a quarter turn per press around the placement normal, §2.5).</summary>
+/// <summary>Rotates segment bend direction (a quarter turn per press around the placement normal).</summary>
 public static class SegmentPlacementRotation
 {
     /// <summary>

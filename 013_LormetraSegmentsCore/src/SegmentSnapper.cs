@@ -7,7 +7,7 @@ using Lormetra.Segments.Core.Abstractions;
 using Lormetra.Segments.Domain.ValueObjects;
 
 /// <summary>
-/// Resolves the already-snapped transaction placement without WPF or SegmentKit type knowledge.
+/// Resolves the already-snapped transaction placement without WPF or Revit type knowledge.
 /// </summary>
 public sealed class SegmentSnapper : ISegmentSnapper
 {
