@@ -35,12 +35,12 @@ namespace DirectShapeImages
         /// <summary>
         /// Updates images of all linked direct shapes whose mark matches the given value.
         /// </summary>
-        /// <param name="displayValue">Mark value to match, compared trimmed and case-insensitively.</param>
+        /// <param name="mark">Mark value to match, compared trimmed and case-insensitively.</param>
         /// <param name="imagePath">Path to the image to assign to matching direct shapes.</param>
         /// <returns>Count of direct shapes that were updated.</returns>
-        public int Propagate(string displayValue, string imagePath)
+        public int Propagate(string mark, string imagePath)
         {
-            if (string.IsNullOrWhiteSpace(displayValue))
+            if (string.IsNullOrWhiteSpace(mark))
             {
                 // Blank or whitespace-only marks are rejected outright, since trimming would leave
                 // nothing to match.
@@ -68,14 +68,14 @@ namespace DirectShapeImages
                 }
 
                 // Shapes whose mark cannot be read are skipped rather than treated as empty.
-                if (!_parameterWriter.TryReadMark(shape, out var currentDisplayValue))
+                if (!_parameterWriter.TryReadMark(shape, out var currentMark))
                 {
                     continue;
                 }
 
                 // Only the search value is trimmed; a stored mark with surrounding spaces will not
                 // match, for example "A1 " against "A1".
-                if (!string.Equals(currentDisplayValue, displayValue.Trim(), StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(currentMark, mark.Trim(), StringComparison.OrdinalIgnoreCase))
                 {
                     continue;
                 }
@@ -90,19 +90,19 @@ namespace DirectShapeImages
         /// <summary>
         /// Updates images of direct shapes linked to the specified source-link identifiers.
         /// </summary>
-        /// <param name="elementLinkIds">Source-link identifiers to match against each direct shape's link.</param>
+        /// <param name="segmentIds">Source-link identifiers to match against each direct shape's link.</param>
         /// <param name="imagePath">Path to the image to assign to matching direct shapes.</param>
         /// <returns>Count of direct shapes that were updated.</returns>
-        public int PropagateToSegments(IReadOnlyList<Guid> elementLinkIds, string imagePath)
+        public int PropagateToSegments(IReadOnlyList<Guid> segmentIds, string imagePath)
         {
-            if (elementLinkIds == null)
+            if (segmentIds == null)
             {
                 throw new ArgumentNullException(StringTable.CachedText229());
             }
 
             // An empty list returns before syncing parameters or resolving the image, so no
             // document changes are made.
-            if (elementLinkIds.Count == 0)
+            if (segmentIds.Count == 0)
             {
                 return 0;
             }
@@ -110,7 +110,7 @@ namespace DirectShapeImages
             _parameterBinder.SyncSharedParameters(_document);
             // A set removes duplicate ids and makes each per-shape lookup constant time; a shape
             // is updated once however often its id appears.
-            var linkIds = new HashSet<Guid>(elementLinkIds);
+            var segmentIdSet = new HashSet<Guid>(segmentIds);
 
             var imageTypeId = new ImageTypeResolver(_document).Resolve(SegmentImagePath.Normalize(imagePath));
             var updated = 0;
@@ -119,10 +119,10 @@ namespace DirectShapeImages
                          .OfClass(typeof(DirectShape))
                          .Cast<DirectShape>())
             {
-                Guid? elementLink = _elementLink.GetSegmentId(shape);
+                Guid? segmentId = _elementLink.GetSegmentId(shape);
                 // Unlinked shapes and shapes whose link id is not requested are both skipped; no
                 // mark check applies here.
-                if (!elementLink.HasValue || !linkIds.Contains(elementLink.Value))
+                if (!segmentId.HasValue || !segmentIdSet.Contains(segmentId.Value))
                 {
                     continue;
                 }

@@ -51,14 +51,14 @@ namespace DirectShapeImages
         /// <summary>
         /// Creates a new generic-model shape for the plate, all inside one transaction scope.
         /// </summary>
-        public void Render(Segment plate, SegmentDefinition geometry)
+        public void Render(Segment segment, SegmentDefinition definition)
         {
-            if (plate == null)
+            if (segment == null)
             {
                 throw new ArgumentNullException(StringTable.CachedText232());
             }
 
-            if (geometry == null)
+            if (definition == null)
             {
                 throw new ArgumentNullException(StringTable.CachedText233());
             }
@@ -66,20 +66,20 @@ namespace DirectShapeImages
             using (ModelTransactionScope.Begin())
             {
                 // Transparency is always passed as 0, so every plate material is opaque.
-                var materialId = _materialProvider.GetOrCreateMaterial(geometry.Color, 0);
-                var solid = PathBuilder.BuildPlateSolid(plate, geometry, materialId);
+                var materialId = _materialProvider.GetOrCreateMaterial(definition.Color, 0);
+                var solid = PathBuilder.BuildPlateSolid(segment, definition, materialId);
 
                 var directShape = DirectShape.CreateElement(_document, new ElementId(BuiltInCategory.OST_GenericModel));
                 directShape.SetShape(new GeometryObject[] { solid });
 
                 // The shape is linked and indexed before parameters are written, so the index
                 // already maps the plate id to this shape.
-                _elementLink.Link(directShape, plate.Id);
-                _plateIndex.Add(plate.Id, directShape.Id);
+                _elementLink.Link(directShape, segment.Id);
+                _plateIndex.Add(segment.Id, directShape.Id);
                 // Shared parameters are bound before writing so the values have parameters to land
                 // on.
                 _parameterBinder.SyncSharedParameters(_document);
-                _parameterWriter.Write(directShape, plate, geometry, false);
+                _parameterWriter.Write(directShape, segment, definition, false);
                 // The document is regenerated before display so the view sees the new geometry.
                 DocumentRegenerator.Regenerate(_document);
                 _viewDisplay?.DisplayElementInView(directShape.Id);
@@ -90,37 +90,37 @@ namespace DirectShapeImages
         /// Despite its name, this replaces the geometry of the plate's existing shape in place and
         /// rewrites its parameters.
         /// </summary>
-        public void Update(Segment plate, SegmentDefinition geometry)
+        public void Update(Segment segment, SegmentDefinition definition)
         {
-            if (plate == null)
+            if (segment == null)
             {
                 throw new ArgumentNullException(StringTable.CachedText232());
             }
 
-            if (geometry == null)
+            if (definition == null)
             {
                 throw new ArgumentNullException(StringTable.CachedText233());
             }
 
             // When no shape is found, a new one is created rather than leaving the plate without
             // geometry.
-            var existingShape = TryFindDirectShape(plate.Id);
+            var existingShape = TryFindDirectShape(segment.Id);
             if (existingShape is null)
             {
                 // Fallback: recreate to avoid leaving model without geometry.
-                Render(plate, geometry);
+                Render(segment, definition);
                 return;
             }
 
             using (ModelTransactionScope.Begin())
             {
-                var materialId = _materialProvider.GetOrCreateMaterial(geometry.Color, 0);
-                var solid = PathBuilder.BuildPlateSolid(plate, geometry, materialId);
+                var materialId = _materialProvider.GetOrCreateMaterial(definition.Color, 0);
+                var solid = PathBuilder.BuildPlateSolid(segment, definition, materialId);
 
                 existingShape.SetShape(new GeometryObject[] { solid });
                 _parameterBinder.SyncSharedParameters(_document);
                 // Passing true here marks the write as an update of an existing shape.
-                _parameterWriter.Write(existingShape, plate, geometry, true);
+                _parameterWriter.Write(existingShape, segment, definition, true);
                 DocumentRegenerator.Regenerate(_document);
 
                 _viewDisplay?.DisplayElementInView(existingShape.Id);
@@ -130,12 +130,12 @@ namespace DirectShapeImages
         /// <summary>
         /// Does nothing when no live shape is indexed for the id.
         /// </summary>
-        public void Erase(Guid geometryElementId)
+        public void Erase(Guid segmentId)
         {
-            var directShape = TryFindDirectShape(geometryElementId);
+            var directShape = TryFindDirectShape(segmentId);
             if (directShape != null)
             {
-                _plateIndex.Remove(geometryElementId);
+                _plateIndex.Remove(segmentId);
                 // The deletion is not wrapped in a transaction scope here.
                 _document.Delete(directShape.Id);
             }
@@ -144,9 +144,9 @@ namespace DirectShapeImages
         /// <summary>
         /// Returns the indexed shape only if it still exists as a DirectShape.
         /// </summary>
-        private DirectShape? TryFindDirectShape(Guid geometryElementId)
+        private DirectShape? TryFindDirectShape(Guid segmentId)
         {
-            if (!_plateIndex.TryGetElementId(geometryElementId, out var revitElementId))
+            if (!_plateIndex.TryGetElementId(segmentId, out var revitElementId))
             {
                 return null;
             }
@@ -157,7 +157,7 @@ namespace DirectShapeImages
             }
 
             // A stale index entry is removed so later lookups skip it.
-            _plateIndex.Remove(geometryElementId);
+            _plateIndex.Remove(segmentId);
             return null;
         }
     }

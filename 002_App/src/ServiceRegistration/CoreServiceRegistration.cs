@@ -12,9 +12,9 @@ namespace ServiceRegistration
         /// <summary>
         /// Регистрирует хранилище состояния видов как singleton.
         /// </summary>
-        public static void AddCoreSingletons(this IServiceCollection aa)
+        public static void AddCoreSingletons(this IServiceCollection services)
         {
-            aa.AddSingleton<ViewStateStorage>();
+            services.AddSingleton<ViewStateStorage>();
         }
     }
 }

@@ -5,7 +5,7 @@ using Lormetra.Segments.Storage;
 namespace App.FaceCorners
 {
     /// <summary>
-    /// Validated snapshot of compatible selected Segments used by the S02.04 compute flow.
+    /// Validated snapshot of compatible selected Segments used by the compute flow.
     /// </summary>
     internal sealed class LookupTables
     {
@@ -17,9 +17,9 @@ namespace App.FaceCorners
 
         private readonly System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.List<Lormetra.Segments.Domain.ValueObjects.PlateId>> platesByGuid;
 
-        private readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> classesByKey;
+        private readonly System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> entriesByGroup;
 
-        private readonly System.Collections.Generic.Dictionary<string, int> indexByName;
+        private readonly System.Collections.Generic.Dictionary<string, int> plateCountByGroup;
 
         /// <summary>
         /// Initializes the compute source snapshot.
@@ -27,15 +27,15 @@ namespace App.FaceCorners
         public LookupTables(
             System.Collections.Generic.IReadOnlyList<ExcludedTypeCatalogEntry> segments,
             System.Collections.Generic.Dictionary<System.Guid, System.Collections.Generic.List<Lormetra.Segments.Domain.ValueObjects.PlateId>> platesByGuid,
-            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> classesByKey,
-            System.Collections.Generic.Dictionary<string, int> indexByName)
+            System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> entriesByGroup,
+            System.Collections.Generic.Dictionary<string, int> plateCountByGroup)
         {
             // Each argument is null-checked separately, so construction fails on the first null in
             // parameter order and no partial snapshot is ever created.
             this.segments = segments ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText323());
             this.platesByGuid = platesByGuid ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText324());
-            this.classesByKey = classesByKey ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText325());
-            this.indexByName = indexByName ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText326());
+            this.entriesByGroup = entriesByGroup ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText325());
+            this.plateCountByGroup = plateCountByGroup ?? throw new System.ArgumentNullException(global::Resources.StringTable.CachedText326());
         }
 
         /// <summary>
@@ -59,23 +59,23 @@ namespace App.FaceCorners
         }
 
         /// <summary>
-        /// Gets selected elements grouped by Segment Step.
+        /// Gets selected elements grouped by schedule group.
         /// </summary>
-        public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> ClassesByKey()
+        public System.Collections.Generic.Dictionary<string, System.Collections.Generic.List<ScheduleGroupCatalogEntry>> EntriesByGroup()
         {
             // Keys and lists are whatever the caller built. The only guarantee made here is that
             // the dictionary is not null.
-            return classesByKey;
+            return entriesByGroup;
         }
 
         /// <summary>
-        /// Gets Segment Step order.
+        /// Gets the included plate count per schedule group.
         /// </summary>
-        public System.Collections.Generic.Dictionary<string, int> IndexByName()
+        public System.Collections.Generic.Dictionary<string, int> PlateCountByGroup()
         {
             // Lookups of a name that is absent throw KeyNotFoundException. Use TryGetValue when a
             // key may be missing.
-            return indexByName;
+            return plateCountByGroup;
         }
     }
 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Autodesk.Revit.DB;
-using Calc = App.FaceCorners.SegmentParameters;
 
 namespace App.FaceCorners
 {
@@ -19,38 +18,38 @@ namespace App.FaceCorners
         /// </summary>
         public void CaptureParameters(Element element)
         {
-            var includeParam = ParameterHelper.GetParameter(element, Calc.IncludeInScheduleParameterGuid);
+            var includeParam = ParameterHelper.GetParameter(element, SegmentParameters.IncludeInScheduleParameterGuid);
             // An element with none of the eleven parameters gets no entry, so restore never
             // touches it.
             if (null == includeParam
-                && null == ParameterHelper.GetParameter(element, Calc.MarkParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.DescriptionParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.LengthParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.WidthParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.ThicknessParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.UnfoldedWidthParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.ScheduleGroupParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.ImageParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.AreaParameterGuid)
-                && null == ParameterHelper.GetParameter(element, Calc.RalColorParameterGuid))
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.MarkParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.DescriptionParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.LengthParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.WidthParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.ThicknessParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.UnfoldedWidthParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.ScheduleGroupParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.ImageParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.AreaParameterGuid)
+                && null == ParameterHelper.GetParameter(element, SegmentParameters.RalColorParameterGuid))
             {
                 return;
             }
-            var imageParam = ParameterHelper.GetParameter(element, Calc.ImageParameterGuid);
+            var imageParam = ParameterHelper.GetParameter(element, SegmentParameters.ImageParameterGuid);
             // A parameter the element lacks is stored as null, and restore then leaves that
             // parameter alone. An element that has only some of the parameters is still recorded.
             _values[element.Id] = new ParameterValues(
                 includeParam?.AsInteger(),
-                ParameterHelper.GetTextParameter(element, Calc.MarkParameterGuid),
-                ParameterHelper.GetTextParameter(element, Calc.DescriptionParameterGuid),
-                ParameterHelper.GetDoubleParameter(element, Calc.LengthParameterGuid),
-                ParameterHelper.GetDoubleParameter(element, Calc.WidthParameterGuid),
-                ParameterHelper.GetDoubleParameter(element, Calc.ThicknessParameterGuid),
-                ParameterHelper.GetTextParameter(element, Calc.UnfoldedWidthParameterGuid),
-                ParameterHelper.GetTextParameter(element, Calc.ScheduleGroupParameterGuid),
+                ParameterHelper.GetTextParameter(element, SegmentParameters.MarkParameterGuid),
+                ParameterHelper.GetTextParameter(element, SegmentParameters.DescriptionParameterGuid),
+                ParameterHelper.GetDoubleParameter(element, SegmentParameters.LengthParameterGuid),
+                ParameterHelper.GetDoubleParameter(element, SegmentParameters.WidthParameterGuid),
+                ParameterHelper.GetDoubleParameter(element, SegmentParameters.ThicknessParameterGuid),
+                ParameterHelper.GetTextParameter(element, SegmentParameters.UnfoldedWidthParameterGuid),
+                ParameterHelper.GetTextParameter(element, SegmentParameters.ScheduleGroupParameterGuid),
                 imageParam?.AsElementId(),
-                ParameterHelper.GetDoubleParameter(element, Calc.AreaParameterGuid),
-                ParameterHelper.GetTextParameter(element, Calc.RalColorParameterGuid));
+                ParameterHelper.GetDoubleParameter(element, SegmentParameters.AreaParameterGuid),
+                ParameterHelper.GetTextParameter(element, SegmentParameters.RalColorParameterGuid));
         }
     }
 }

@@ -22,7 +22,7 @@ namespace App.FaceCorners
                     {
                         var (include, mark, desc,
                             length, width, thickness,
-                            bendw, sched,
+                            unfoldedWidth, scheduleGroup,
                             image,
                             area,
                             ralColor) = value;
@@ -52,13 +52,13 @@ namespace App.FaceCorners
                         {
                             ParameterHelper.SetDoubleParameter(element, SegmentParameters.ThicknessParameterGuid, t);
                         }
-                        if (null != bendw)
+                        if (null != unfoldedWidth)
                         {
-                            ParameterHelper.SetTextParameter(element, SegmentParameters.UnfoldedWidthParameterGuid, bendw);
+                            ParameterHelper.SetTextParameter(element, SegmentParameters.UnfoldedWidthParameterGuid, unfoldedWidth);
                         }
-                        if (null != sched)
+                        if (null != scheduleGroup)
                         {
-                            ParameterHelper.SetTextParameter(element, SegmentParameters.ScheduleGroupParameterGuid, sched);
+                            ParameterHelper.SetTextParameter(element, SegmentParameters.ScheduleGroupParameterGuid, scheduleGroup);
                         }
                         // Image holds an ElementId rather than text or a number, so it needs the
                         // element-id setter.

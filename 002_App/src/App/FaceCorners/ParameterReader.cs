@@ -65,7 +65,7 @@ namespace App.FaceCorners
                 }
             }
 
-            var classesByKey = included
+            var entriesByGroup = included
                 .GroupBy(i => i.Group, StringComparer.Ordinal)
                 .ToDictionary(
                     g => g.Key,
@@ -84,10 +84,10 @@ namespace App.FaceCorners
             var platesByGuid = included
                 .GroupBy(i => i.Definition.Id)
                 .ToDictionary(g => g.Key, g => g.Select(i => i.Plate).ToList());
-            var indexByName = included
+            var plateCountByGroup = included
                 .GroupBy(i => i.Group, StringComparer.Ordinal)
                 .ToDictionary(g => g.Key, g => g.Count(), StringComparer.Ordinal);
-            return new LookupTables(excludedEntries, platesByGuid, classesByKey, indexByName);
+            return new LookupTables(excludedEntries, platesByGuid, entriesByGroup, plateCountByGroup);
         }
 
         private static (Guid Type, double Length, string Ral, SegmentColor Color) Key(SegmentDefinition definition, Segment segment) =>

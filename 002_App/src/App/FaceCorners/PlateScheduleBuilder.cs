@@ -50,25 +50,25 @@ namespace App.FaceCorners
 
             // ToDictionary throws if two profiles share an Id, so a duplicate definition makes the
             // whole build fail rather than silently keeping one.
-            Dictionary<System.Guid, SegmentDefinition> protoById = _definitions.GetAll().ToDictionary(p => p.Id);
-            LookupTables builder = ParameterReader.Build(_document, _plateIndex, _link, _segments, _definitions, _writer);
+            Dictionary<System.Guid, SegmentDefinition> definitionsById = _definitions.GetAll().ToDictionary(p => p.Id);
+            LookupTables lookup = ParameterReader.Build(_document, _plateIndex, _link, _segments, _definitions, _writer);
 
             var authored = new PlateCatalogSelectionData(
-                builder.ClassesByKey()
+                lookup.EntriesByGroup()
                     .OrderBy(kv => kv.Key, System.StringComparer.OrdinalIgnoreCase)
                     .Select(kv => new ScheduleGroupCatalogSection(kv.Key, kv.Value))
                     .Where(g => g.Entries.Count > 0)
                     .ToList(),
-                builder.Segments(),
-                builder.PlatesByGuid().ToDictionary(
+                lookup.Segments(),
+                lookup.PlatesByGuid().ToDictionary(
                     kv => kv.Key,
                     kv => (IReadOnlyList<PlateId>)kv.Value.AsReadOnly()));
 
             // Groups are discovered from the same lookup tables used for the authored model, so
             // candidates and schedule reflect one read of the document.
-            IReadOnlyList<SegmentScheduleGroupInfo> orphans = CreateScheduleCommand.DiscoverGroups(_document, builder, protoById);
+            IReadOnlyList<SegmentScheduleGroupInfo> scheduleGroups = CreateScheduleCommand.DiscoverGroups(_document, lookup, definitionsById);
 
-            return new CatalogSnapshot(catalog, authored, orphans);
+            return new CatalogSnapshot(catalog, authored, scheduleGroups);
         }
     }
 }

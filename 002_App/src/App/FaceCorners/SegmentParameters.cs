@@ -62,28 +62,27 @@ namespace App.FaceCorners
         /// </summary>
         public static string GetParameterName(Guid guid)
         {
-            Guid g = guid;
-            if (g == IncludeInScheduleParameterGuid)
+            if (guid == IncludeInScheduleParameterGuid)
                 return IncludeInScheduleName;
-            if (g == MarkParameterGuid)
+            if (guid == MarkParameterGuid)
                 return MarkName;
-            if (g == DescriptionParameterGuid)
+            if (guid == DescriptionParameterGuid)
                 return DescriptionName;
-            if (g == LengthParameterGuid)
+            if (guid == LengthParameterGuid)
                 return LengthName;
-            if (g == WidthParameterGuid)
+            if (guid == WidthParameterGuid)
                 return WidthName;
-            if (g == ThicknessParameterGuid)
+            if (guid == ThicknessParameterGuid)
                 return ThicknessName;
-            if (g == UnfoldedWidthParameterGuid)
+            if (guid == UnfoldedWidthParameterGuid)
                 return UnfoldedWidthName;
-            if (g == ImageParameterGuid)
+            if (guid == ImageParameterGuid)
                 return ImageName;
-            if (g == ScheduleGroupParameterGuid)
+            if (guid == ScheduleGroupParameterGuid)
                 return ScheduleGroupName;
-            if (g == AreaParameterGuid)
+            if (guid == AreaParameterGuid)
                 return AreaName;
-            if (g == RalColorParameterGuid)
+            if (guid == RalColorParameterGuid)
                 return RalColorName;
             throw new ArgumentOutOfRangeException(nameof(guid));
         }
@@ -184,12 +183,12 @@ namespace App.FaceCorners
             public ParameterSpec(
                 string name,
                 Guid guid,
-                Autodesk.Revit.DB.ForgeTypeId DataTypeOverride,
+                Autodesk.Revit.DB.ForgeTypeId dataTypeOverride,
                 Autodesk.Revit.DB.ForgeTypeId groupTypeId)
             {
                 this.name = name;
                 this.guid = guid;
-                this.dataTypeOverride = DataTypeOverride;
+                this.dataTypeOverride = dataTypeOverride;
                 this.groupTypeId = groupTypeId;
             }
 
@@ -233,7 +232,7 @@ namespace App.FaceCorners
             {
                 // Unfolded width falls through to Text, so it holds display text and is parsed
                 // into a length only when the area is computed.
-                Guid id = guid; if (id == SegmentParameters.IncludeInScheduleParameterGuid) return SpecTypeId.Boolean.YesNo; if (id == SegmentParameters.LengthParameterGuid || id == SegmentParameters.WidthParameterGuid || id == SegmentParameters.ThicknessParameterGuid) return SpecTypeId.Length; return SpecTypeId.String.Text;
+                if (guid == SegmentParameters.IncludeInScheduleParameterGuid) return SpecTypeId.Boolean.YesNo; if (guid == SegmentParameters.LengthParameterGuid || guid == SegmentParameters.WidthParameterGuid || guid == SegmentParameters.ThicknessParameterGuid) return SpecTypeId.Length; return SpecTypeId.String.Text;
             }
 
             public override string ToString()
@@ -312,11 +311,11 @@ namespace App.FaceCorners
                     && EqualityComparer<ForgeTypeId>.Default.Equals(groupTypeId, other.groupTypeId);
             }
 
-            public void Deconstruct(out string name, out Guid guid, out ForgeTypeId DataTypeOverride, out ForgeTypeId groupTypeId)
+            public void Deconstruct(out string name, out Guid guid, out ForgeTypeId dataTypeOverride, out ForgeTypeId groupTypeId)
             {
                 name = GetName();
                 guid = GetGuid();
-                DataTypeOverride = this.DataTypeOverride;
+                dataTypeOverride = this.DataTypeOverride;
                 groupTypeId = GetGroupTypeId();
             }
         }

@@ -296,11 +296,11 @@ namespace App.FaceCorners
 
 		private static ExternalDefinition FindDefinition(DefinitionFile definitionFile, Guid guid)
 		{
-			foreach (DefinitionGroup item in definitionFile.Groups)
+			foreach (DefinitionGroup definitionGroup in definitionFile.Groups)
 			{
-				foreach (Definition item2 in item.Definitions)
+				foreach (Definition definition in definitionGroup.Definitions)
 				{
-					if (item2 is ExternalDefinition externalDefinition && externalDefinition.GUID == guid)
+					if (definition is ExternalDefinition externalDefinition && externalDefinition.GUID == guid)
 					{
 						return externalDefinition;
 					}
@@ -315,9 +315,9 @@ namespace App.FaceCorners
 		/// </summary>
 		private static ExternalDefinition FindDefinition(DefinitionFile definitionFile, string name)
 		{
-			foreach (DefinitionGroup item in definitionFile.Groups)
+			foreach (DefinitionGroup definitionGroup in definitionFile.Groups)
 			{
-				if (item.Definitions.get_Item(name) is ExternalDefinition externalDefinition)
+				if (definitionGroup.Definitions.get_Item(name) is ExternalDefinition externalDefinition)
 				{
 					return externalDefinition;
 				}

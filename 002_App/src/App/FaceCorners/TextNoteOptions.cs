@@ -17,12 +17,12 @@ internal sealed class TextNoteOptions
         bool underline,
         HorizontalAlignmentStyle horizontalAlignment,
         VerticalAlignmentStyle verticalAlignment,
-        Color textColor,
         Color backgroundColor,
-        bool boxed,
-        bool outlined,
-        bool wordWrap,
-        bool shadowed,
+        Color textColor,
+        bool hasTopBorder,
+        bool hasBottomBorder,
+        bool hasLeftBorder,
+        bool hasRightBorder,
         double? numericValue = null,
         string numberFormat = null)
     {
@@ -34,12 +34,12 @@ internal sealed class TextNoteOptions
         Underline = underline;
         HorizontalAlignment = horizontalAlignment;
         VerticalAlignment = verticalAlignment;
-        TextColor = textColor;
         BackgroundColor = backgroundColor;
-        Boxed = boxed;
-        Outlined = outlined;
-        WordWrap = wordWrap;
-        Shadowed = shadowed;
+        TextColor = textColor;
+        HasTopBorder = hasTopBorder;
+        HasBottomBorder = hasBottomBorder;
+        HasLeftBorder = hasLeftBorder;
+        HasRightBorder = hasRightBorder;
         NumericValue = numericValue;
         NumberFormat = numberFormat;
     }
@@ -60,17 +60,17 @@ internal sealed class TextNoteOptions
 
     public VerticalAlignmentStyle VerticalAlignment { get; }
 
-    public Color TextColor { get; }
-
     public Color BackgroundColor { get; }
 
-    public bool Boxed { get; }
+    public Color TextColor { get; }
 
-    public bool Outlined { get; }
+    public bool HasTopBorder { get; }
 
-    public bool WordWrap { get; }
+    public bool HasBottomBorder { get; }
 
-    public bool Shadowed { get; }
+    public bool HasLeftBorder { get; }
+
+    public bool HasRightBorder { get; }
 
     /// <summary>
     /// The cell's number, when its text reads as one; null otherwise.

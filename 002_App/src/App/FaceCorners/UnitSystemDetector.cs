@@ -16,15 +16,15 @@ namespace App.FaceCorners
     public static class UnitSystemDetector
     {
         /// <summary>
-        /// Detects the unit system of <paramref name="document"/> and hands it to <paramref name="aa"/>.
+        /// Detects the unit system of <paramref name="document"/> and hands it to <paramref name="unitService"/>.
         /// No-op when <paramref name="document"/> is null.
         /// </summary>
         /// <param name="document">Model to read; safe to pass null.</param>
-        /// <param name="aa">Receiver of the resolved system; must not be null.</param>
-        /// <exception cref="ArgumentNullException">Thrown when <paramref name="aa"/> is null.</exception>
-        public static void ApplyUnitSystem(Document document, IUnitService aa)
+        /// <param name="unitService">Receiver of the resolved system; must not be null.</param>
+        /// <exception cref="ArgumentNullException">Thrown when <paramref name="unitService"/> is null.</exception>
+        public static void ApplyUnitSystem(Document document, IUnitService unitService)
         {
-            if (aa == null)
+            if (unitService == null)
             {
                 // The receiver is checked before the document, so a null receiver is reported even
                 // when the document is also null.
@@ -37,8 +37,8 @@ namespace App.FaceCorners
                 return;
             }
 
-            LengthUnitSystem ab = DetectUnitSystem(document);
-            aa.SetUnitSystem(ab);
+            LengthUnitSystem unitSystem = DetectUnitSystem(document);
+            unitService.SetUnitSystem(unitSystem);
         }
 
         /// <summary>
@@ -46,10 +46,10 @@ namespace App.FaceCorners
         /// inches / fractional inches; <see cref="LengthUnitSystem.Metric"/> otherwise. Defaults to metric when
         /// the document is null or its units cannot be read.
         /// </summary>
-        /// <param name="aa">Open Revit document.</param>
-        public static LengthUnitSystem DetectUnitSystem(Document aa)
+        /// <param name="document">Open Revit document.</param>
+        public static LengthUnitSystem DetectUnitSystem(Document document)
         {
-            if (aa == null)
+            if (document == null)
             {
                 return LengthUnitSystem.Metric;
             }
@@ -58,34 +58,34 @@ namespace App.FaceCorners
             {
                 // Only the length spec is read; area or volume units set differently in the same
                 // project do not affect the result.
-                ForgeTypeId ab = aa.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
+                ForgeTypeId unitTypeId = document.GetUnits().GetFormatOptions(SpecTypeId.Length).GetUnitTypeId();
                 // Known imperial unit ids are tested first, so any of these returns imperial
                 // before the metric list or the text match is consulted.
-                if (ab == UnitTypeId.Feet ||
-                    ab == UnitTypeId.Inches ||
-                    ab == UnitTypeId.FractionalInches ||
-                    ab == UnitTypeId.FeetFractionalInches ||
-                    ab == UnitTypeId.UsSurveyFeet)
+                if (unitTypeId == UnitTypeId.Feet ||
+                    unitTypeId == UnitTypeId.Inches ||
+                    unitTypeId == UnitTypeId.FractionalInches ||
+                    unitTypeId == UnitTypeId.FeetFractionalInches ||
+                    unitTypeId == UnitTypeId.UsSurveyFeet)
                 {
                     return LengthUnitSystem.Imperial;
                 }
 
-                if (ab == UnitTypeId.Millimeters ||
-                    ab == UnitTypeId.Centimeters ||
-                    ab == UnitTypeId.Meters ||
-                    ab == UnitTypeId.MetersCentimeters ||
-                    ab == UnitTypeId.Decimeters)
+                if (unitTypeId == UnitTypeId.Millimeters ||
+                    unitTypeId == UnitTypeId.Centimeters ||
+                    unitTypeId == UnitTypeId.Meters ||
+                    unitTypeId == UnitTypeId.MetersCentimeters ||
+                    unitTypeId == UnitTypeId.Decimeters)
                 {
                     return LengthUnitSystem.Metric;
                 }
 
                 // Unit ids outside both lists fall back to a case-insensitive substring test on
                 // the raw type id; a null id becomes an empty string and ends as metric.
-                string ac = ab?.TypeId ?? string.Empty;
-                if (ac.IndexOf(StringTable.CachedText235(), StringComparison.OrdinalIgnoreCase) >= 0 ||
-                    ac.IndexOf(StringTable.CachedText236(), StringComparison.OrdinalIgnoreCase) >= 0 ||
-                    ac.IndexOf(StringTable.CachedText237(), StringComparison.OrdinalIgnoreCase) >= 0 ||
-                    ac.IndexOf(StringTable.CachedText238(), StringComparison.OrdinalIgnoreCase) >= 0)
+                string typeId = unitTypeId?.TypeId ?? string.Empty;
+                if (typeId.IndexOf(StringTable.CachedText235(), StringComparison.OrdinalIgnoreCase) >= 0 ||
+                    typeId.IndexOf(StringTable.CachedText236(), StringComparison.OrdinalIgnoreCase) >= 0 ||
+                    typeId.IndexOf(StringTable.CachedText237(), StringComparison.OrdinalIgnoreCase) >= 0 ||
+                    typeId.IndexOf(StringTable.CachedText238(), StringComparison.OrdinalIgnoreCase) >= 0)
                 {
                     return LengthUnitSystem.Imperial;
                 }

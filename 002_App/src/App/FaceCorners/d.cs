@@ -17,10 +17,10 @@ namespace App.FaceCorners
         /// <summary>
         /// Builds the message from the transaction name and the reported status.
         /// </summary>
-        /// <param name="aa">Name of the transaction which failed to commit.</param>
-        /// <param name="ab">Unexpected status reported by the transaction.</param>
-        public TransactionCommitException(string aa, TransactionStatus ab)
-            : base(string.Format(StringTable.CachedText239(), aa, ab) + StringTable.CachedText240())
+        /// <param name="transactionName">Name of the transaction which failed to commit.</param>
+        /// <param name="status">Unexpected status reported by the transaction.</param>
+        public TransactionCommitException(string transactionName, TransactionStatus status)
+            : base(string.Format(StringTable.CachedText239(), transactionName, status) + StringTable.CachedText240())
         {
         }
     }
@@ -31,24 +31,24 @@ namespace App.FaceCorners
     internal static class TransactionCommitter
     {
         /// <summary>
-        /// Commits <paramref name="aa"/> and, when <paramref name="ab"/> is true,
+        /// Commits <paramref name="transaction"/> and, when <paramref name="throwIfNotCommitted"/> is true,
         /// throws <see cref="TransactionCommitException"/>
         /// if Revit reports any status other than <see cref="global::Autodesk.Revit.DB.TransactionStatus.Committed"/>.
         /// </summary>
-        /// <param name="aa">Open transaction to commit. Disposal is owned by the caller's using block.</param>
-        /// <param name="ab">When true, throws on non-Committed statuses; when false, swallows the status.</param>
+        /// <param name="transaction">Open transaction to commit. Disposal is owned by the caller's using block.</param>
+        /// <param name="throwIfNotCommitted">When true, throws on non-Committed statuses; when false, swallows the status.</param>
         /// <exception cref="TransactionCommitException">Thrown when the transaction reports any status other than <see cref="global::Autodesk.Revit.DB.TransactionStatus.Committed"/>.</exception>
-        public static void CommitTransaction(Transaction aa, bool ab)
+        public static void CommitTransaction(Transaction transaction, bool throwIfNotCommitted)
         {
             // The name is read before committing so the exception message can still carry it after
             // the transaction has ended.
-            string ac = aa.GetName();
-            TransactionStatus ad = aa.Commit();
+            string transactionName = transaction.GetName();
+            TransactionStatus status = transaction.Commit();
             // With the flag false, a rolled-back or pending status passes silently and the caller
             // cannot tell the edit did not persist.
-            if (ab && ad != TransactionStatus.Committed)
+            if (throwIfNotCommitted && status != TransactionStatus.Committed)
             {
-                throw new TransactionCommitException(ac, ad);
+                throw new TransactionCommitException(transactionName, status);
             }
         }
     }

@@ -228,7 +228,7 @@ public class CreateScheduleCommand : ExternalCommand
 
         // Groups that have scanned plates but no type definition are still listed, with a type
         // count of zero.
-        foreach (var group in scan.IndexByName().Keys)
+        foreach (var group in scan.PlateCountByGroup().Keys)
         {
             if (!typeIdsByGroup.ContainsKey(group))
             {
@@ -236,7 +236,7 @@ public class CreateScheduleCommand : ExternalCommand
             }
         }
 
-        return BuildGroupInfos(document, typeIdsByGroup, scan.IndexByName());
+        return BuildGroupInfos(document, typeIdsByGroup, scan.PlateCountByGroup());
     }
 
     private static IReadOnlyList<SegmentScheduleGroupInfo> BuildGroupInfos(

@@ -30,14 +30,14 @@ public class EditSegmentPlateCommand : ExternalCommand
         UIDocument uiDocument,
         TypeCatalogRowViewModel catalogRow)
     {
-        var map = Host.GetService<ElementLinker>();
+        var linker = Host.GetService<ElementLinker>();
         var instanceRepository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
         var definitionRepository = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
         return CatalogPlateEditTargetResolver.Resolve(
             document,
             uiDocument,
             catalogRow,
-            map,
+            linker,
             instanceRepository,
             definitionRepository,
             null);

@@ -48,10 +48,10 @@ public class OpenSegmentsHubCommand : ExternalCommand
         // Shift+click: shows the license window, which also lets the user switch the language.
         if (System.Windows.Input.Keyboard.Modifiers.HasFlag(System.Windows.Input.ModifierKeys.Shift))
         {
-            var disclosureWindow = new LicenseWindow(licensing, localization.Language == PluginLanguage.Russian);
+            var licenseWindow = new LicenseWindow(licensing, localization.Language == PluginLanguage.Russian);
             // Owning the dialog by Revit's main window keeps it above Revit while it is modal.
-            new System.Windows.Interop.WindowInteropHelper(disclosureWindow).Owner = Application.MainWindowHandle;
-            disclosureWindow.LanguageChanged += (_, isRu) =>
+            new System.Windows.Interop.WindowInteropHelper(licenseWindow).Owner = Application.MainWindowHandle;
+            licenseWindow.LanguageChanged += (_, isRu) =>
             {
                 var lang = isRu ? PluginLanguage.Russian : PluginLanguage.English;
                 // Only a real change is passed to SetLanguage, so picking the current language
@@ -59,22 +59,22 @@ public class OpenSegmentsHubCommand : ExternalCommand
                 if (localization.Language != lang)
                     localization.SetLanguage(lang, true);
             };
-            disclosureWindow.ShowDialog();
+            licenseWindow.ShowDialog();
             // The Shift path never opens the hub, even when a licence is already active.
             return;
         }
 
         if (!licensing.State.IsLicensed)
         {
-            var disclosureWindow = new LicenseWindow(licensing, localization.Language == PluginLanguage.Russian);
-            new System.Windows.Interop.WindowInteropHelper(disclosureWindow).Owner = Application.MainWindowHandle;
-            disclosureWindow.LanguageChanged += (_, isRu) =>
+            var licenseWindow = new LicenseWindow(licensing, localization.Language == PluginLanguage.Russian);
+            new System.Windows.Interop.WindowInteropHelper(licenseWindow).Owner = Application.MainWindowHandle;
+            licenseWindow.LanguageChanged += (_, isRu) =>
             {
                 var lang = isRu ? PluginLanguage.Russian : PluginLanguage.English;
                 if (localization.Language != lang)
                     localization.SetLanguage(lang, true);
             };
-            disclosureWindow.ShowDialog();
+            licenseWindow.ShowDialog();
             // The window may have activated a licence; the command continues only if it did, and
             // otherwise stops without a message.
             if (!licensing.State.IsLicensed)

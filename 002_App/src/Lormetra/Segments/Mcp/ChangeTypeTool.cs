@@ -83,7 +83,7 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
         // The planner works on snapshots of types and placed segments, not on the live
         // collections.
         var types = docContext.GetProfileStore().GetAll();
-        var plates = docContext.GetSegmentStore().GetAll();
+        var segments = docContext.GetSegmentStore().GetAll();
 
         var plan = ChangeTypePlanner.Plan(
             arguments.SegmentIds,
@@ -91,10 +91,10 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
             arguments.TargetMark,
             arguments.ConfirmLengthAdjustment,
             types,
-            plates,
+            segments,
             units);
 
-        // Every outcome other than Applicable returns here, and nothing is run. Refusals go back
+        // Every outcome other than Ready returns here, and nothing is run. Refusals go back
         // as refusals. Any other outcome is reported as a structured result that lists skipped
         // segments, missing segments and the length confirmations still needed.
         if (plan.Outcome != ChangeTypeOutcome.Ready)
@@ -125,7 +125,7 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
                     });
         }
 
-        // Target is read with the null-forgiving operator, on the assumption that an Applicable
+        // Target is read with the null-forgiving operator, on the assumption that a Ready
         // plan always carries a resolved target.
         SegmentDefinition target = plan.TargetDefinition!;
         // The element map is loaded and synced here so that segment GUIDs can be turned into
@@ -182,9 +182,9 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
 
     private static int ApplyTypeChanges(Document document, ChangeTypePlan plan, string transactionName)
     {
-        ISegmentInstanceTypeChangeService snapshots = Host.GetService<Func<Document, ISegmentInstanceTypeChangeService>>().Invoke(document);
-        ISegmentRepository items = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
-        ISegmentDefinitionRepository markers = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
+        ISegmentInstanceTypeChangeService typeChangeService = Host.GetService<Func<Document, ISegmentInstanceTypeChangeService>>().Invoke(document);
+        ISegmentRepository segments = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
+        ISegmentDefinitionRepository definitions = Host.GetService<Func<Document, ISegmentDefinitionRepository>>().Invoke(document);
         PlateIndex plateIndex = Host.GetService<Func<Document, PlateIndex>>().Invoke(document);
 
         using Transaction tx = new Transaction(document, transactionName);
@@ -194,12 +194,12 @@ internal sealed class ChangeTypeTool : McpTool<ChangeTypeArguments>
         ElementRealigner.RealignDefinitions(
             document,
             plan.Transitions.Select(t => t.SegmentId),
-            items,
-            markers,
+            segments,
+            definitions,
             plateIndex);
         foreach (PlannedTypeTransition t in plan.Transitions)
         {
-            snapshots.ChangeType(t.Request);
+            typeChangeService.ChangeType(t.Request);
         }
 
         // Commit happens here, inside the action that is passed to RunProtectedChange.

@@ -73,9 +73,9 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
 
         Document document = _services.ResolveDocument(context, arguments.Document);
         AgentUnits units = _services.CreateUnits(document);
-        // A length in project units is converted to millimetres before the preconditions are
+        // A length in project units is converted to feet before the preconditions are
         // checked, so a bad unit value is reported as invalid params rather than as a refusal.
-        // Everything after this point works in millimetres.
+        // Everything after this point works in feet.
         double? lengthFeet = null;
         if (arguments.Length.HasValue)
         {
@@ -107,7 +107,7 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
             arguments.SwitchTypeToUnique,
             units);
 
-        // Any outcome other than Applicable returns without running anything. For a non-refusal,
+        // Any outcome other than Ready returns without running anything. For a non-refusal,
         // RequiresUniqueMarks lists the Shared types that would need switchTypeToUnique=true.
         if (plan.Outcome != InstanceEditOutcome.Ready)
         {
@@ -188,11 +188,11 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
 
     private static int ApplyInstanceEdits(Document document, InstanceEditPlan plan, string transactionName)
     {
-        ISegmentDefinitionEditService resolver = Host.GetService<Func<Document, ISegmentDefinitionEditService>>()!.Invoke(document);
-        ISegmentInstanceLengthEditService placer = Host.GetService<Func<Document, ISegmentInstanceLengthEditService>>()!.Invoke(document);
-        ISegmentInstanceColorEditService colorChanger = Host.GetService<Func<Document, ISegmentInstanceColorEditService>>()!.Invoke(document);
-        ISegmentRepository items = Host.GetService<Func<Document, ISegmentRepository>>()!.Invoke(document);
-        ISegmentDefinitionRepository markers = Host.GetService<Func<Document, ISegmentDefinitionRepository>>()!.Invoke(document);
+        ISegmentDefinitionEditService definitionEditService = Host.GetService<Func<Document, ISegmentDefinitionEditService>>()!.Invoke(document);
+        ISegmentInstanceLengthEditService lengthEditService = Host.GetService<Func<Document, ISegmentInstanceLengthEditService>>()!.Invoke(document);
+        ISegmentInstanceColorEditService colorEditService = Host.GetService<Func<Document, ISegmentInstanceColorEditService>>()!.Invoke(document);
+        ISegmentRepository segments = Host.GetService<Func<Document, ISegmentRepository>>()!.Invoke(document);
+        ISegmentDefinitionRepository definitions = Host.GetService<Func<Document, ISegmentDefinitionRepository>>()!.Invoke(document);
         PlateIndex plateIndex = Host.GetService<Func<Document, PlateIndex>>()!.Invoke(document);
         using Transaction tx = new Transaction(document, transactionName);
         tx.Start();
@@ -200,8 +200,8 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
         // instance are not refused or applied to the whole type.
         foreach (SegmentDefinitionEditRequest t in plan.TypesToSwitchToUnique)
         {
-            ElementRealigner.RealignDefinition(document, t.DefinitionId, items, markers, plateIndex);
-            resolver.Update(t);
+            ElementRealigner.RealignDefinition(document, t.DefinitionId, segments, definitions, plateIndex);
+            definitionEditService.Update(t);
         }
 
         // Definitions are realigned for all edited segments after the type switches and before the
@@ -209,8 +209,8 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
         ElementRealigner.RealignDefinitions(
             document,
             plan.SegmentChanges.Select(c => c.SegmentId),
-            items,
-            markers,
+            segments,
+            definitions,
             plateIndex);
         // Each edit applies only the parts that actually change. A segment can have a length
         // change, a colour change or both.
@@ -218,12 +218,12 @@ internal sealed class EditInstancesTool : McpTool<EditInstancesArguments>
         {
             if (c.LengthChanged)
             {
-                placer.UpdateLength(c.SegmentId, c.NewLengthFeet, c.OldLengthFeet, false);
+                lengthEditService.UpdateLength(c.SegmentId, c.NewLengthFeet, c.OldLengthFeet, false);
             }
 
             if (c.PaintChanged)
             {
-                colorChanger.UpdatePaint(c.SegmentId, c.NewRalCode, c.NewColor, c.OldRalCode, c.OldColor, false);
+                colorEditService.UpdatePaint(c.SegmentId, c.NewRalCode, c.NewColor, c.OldRalCode, c.OldColor, false);
             }
         }
 

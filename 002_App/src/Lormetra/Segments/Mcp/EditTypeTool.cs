@@ -155,7 +155,7 @@ namespace Lormetra.Segments.Mcp
 
             TypeEditPlan plan = TypeEditPlanner.Plan(types, items, request, units);
 
-            // Every outcome other than Compiled ends here, before any transaction starts. Refusal
+            // Every outcome other than Ready ends here, before any transaction starts. Refusal
             // outcomes go out as refusals, and the rest come back as structured results without
             // changes.
             if (plan.Outcome != TypeEditOutcome.Ready)

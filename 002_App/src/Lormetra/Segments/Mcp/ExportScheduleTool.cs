@@ -83,7 +83,7 @@ namespace Lormetra.Segments.Mcp
             if (requested != null && requested.Count > 0)
             {
                 HashSet<string> seen = new(StringComparer.OrdinalIgnoreCase);
-                foreach (string raw in arguments.Groups!)
+                foreach (string raw in requested)
                 {
                     if (string.IsNullOrWhiteSpace(raw))
                     {
@@ -107,7 +107,7 @@ namespace Lormetra.Segments.Mcp
                     {
                         // Each entry is keyed by the schedule's own view name, not the requested
                         // group text. ExportedGroups therefore reports view names.
-                        toExport.Add((schedule.Name, schedule!));
+                        toExport.Add((schedule.Name, schedule));
                     }
                 }
             }
@@ -121,7 +121,7 @@ namespace Lormetra.Segments.Mcp
                     ViewSchedule? schedule = CreateScheduleCommand.FindExisting(document, group.GroupName);
                     if (schedule != null)
                     {
-                        toExport.Add((schedule.Name, schedule!));
+                        toExport.Add((schedule.Name, schedule));
                     }
                 }
             }
@@ -136,16 +136,16 @@ namespace Lormetra.Segments.Mcp
                 return ToolCallResult.Error(reason + " Run segments_create_schedules first, then retry export.");
             }
 
-            string output = string.IsNullOrWhiteSpace(arguments.Folder)
+            string outputFolder = string.IsNullOrWhiteSpace(arguments.Folder)
                 ? ExportFileName.GetDefaultFolder()
                 : arguments.Folder!.Trim();
 
             // The folder is created before the unique name is chosen, because the File.Exists
             // probe needs the directory to exist.
-            Directory.CreateDirectory(output);
+            Directory.CreateDirectory(outputFolder);
             // collision-safe candidate + create-new write contract.
             string outputPath = ExportFileName.BuildPath(
-                output, document.Title, DateTime.Now, File.Exists);
+                outputFolder, document.Title, DateTime.Now, File.Exists);
             DocumentContext docContext = _services.GetContext(document);
 
             // Build workbook and save with a create-new contract.

@@ -45,8 +45,8 @@ namespace Lormetra.Segments.Mcp
 
             // Totals are built from the catalog snapshot's own types and items, so counts match
             // what schedules group, not the raw element list.
-            CatalogSnapshot types = _services.ReadCatalog(document);
-            ScheduleTotalsSummary totals = ScheduleTotals.Compute(types.Data.ScheduleGroupSections, types.Data.ExcludedEntries);
+            CatalogSnapshot catalog = _services.ReadCatalog(document);
+            ScheduleTotalsSummary totals = ScheduleTotals.Compute(catalog.Data.ScheduleGroupSections, catalog.Data.ExcludedEntries);
 
             GetTotalsResultDto result = new()
             {

@@ -70,11 +70,11 @@ internal sealed class ListTypesTool : McpTool<ListTypesArguments>
         // paging run on plain values and not on catalog objects.
         var types = _services.ReadCatalog(document).Entries.Select(entry =>
         {
-            var catalog = entry.Definition;
-            return new SegmentTypeCatalogItem(catalog.Id, catalog.Mark, catalog.Description, catalog.LengthInheritanceMode,
-                catalog.Dimensions.Length, catalog.Dimensions.Width, catalog.Dimensions.Thickness, catalog.UnfoldedWidth,
-                catalog.ScheduleGroup, catalog.RalCode, catalog.ConstructionColor,
-                !string.IsNullOrWhiteSpace(catalog.ImagePath), entry.InstanceCount);
+            var definition = entry.Definition;
+            return new SegmentTypeCatalogItem(definition.Id, definition.Mark, definition.Description, definition.LengthInheritanceMode,
+                definition.Dimensions.Length, definition.Dimensions.Width, definition.Dimensions.Thickness, definition.UnfoldedWidth,
+                definition.ScheduleGroup, definition.RalCode, definition.ConstructionColor,
+                !string.IsNullOrWhiteSpace(definition.ImagePath), entry.InstanceCount);
         }).ToList();
         // Text and schedule-group filters apply before paging; the schema calls the group filter
         // an exact name match.

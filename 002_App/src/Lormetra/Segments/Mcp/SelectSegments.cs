@@ -97,9 +97,7 @@ internal sealed class SelectSegmentsTool : McpTool<SelectSegmentsArguments>
         // Ensures the plate index before ids are mapped to plate elements.
         docContext.GetPlateIndex().Ensure(document, Host.GetService<ElementLinker>());
 
-        var missingIds = new List<Guid>();
-        // The initial empty list is replaced by the out parameter.
-        List<Guid> targetIds = ResolveTargetIds(arguments, docContext, out missingIds);
+        List<Guid> targetIds = ResolveTargetIds(arguments, docContext, out List<Guid> missingIds);
 
         var elementIds = new List<ElementId>();
         var selectedSegmentIds = new List<Guid>();

@@ -92,18 +92,18 @@ internal static class CatalogLengthEditTargetResolver
 
         // Selected segments that don't match this profile are dropped. A selection made only of
         // other types yields null.
-        var familySelected = UniqueLengthEditTargetFilter.FilterToDefinition(
+        var selectedForDefinition = UniqueLengthEditTargetFilter.FilterToDefinition(
             selectedViaLink,
             definition.Id,
             segmentRepository.FindById);
-        if (familySelected.Count == 0)
+        if (selectedForDefinition.Count == 0)
         {
             return null;
         }
 
         // The first matching segment is the anchor. Length, label, colour and baseline image are
         // read from it alone; the other ids are only carried along.
-        var anchor = segmentRepository.FindById(familySelected[0]);
+        var anchor = segmentRepository.FindById(selectedForDefinition[0]);
         if (anchor is null)
         {
             return null;
@@ -112,16 +112,16 @@ internal static class CatalogLengthEditTargetResolver
         // This may be null when no plate element links back to the anchor.
         PlateId? plateId = TryFindPlateId(document, anchor.Id, link);
         var length = SegmentEffectiveLength.Resolve(anchor, definition);
-        var label = SegmentEffectiveRal.Resolve(anchor, definition);
+        var ralCode = SegmentEffectiveRal.Resolve(anchor, definition);
         var color = SegmentEffectiveConstructionColor.Resolve(anchor, definition);
         var baselineImage = ResolveBaselineImage(
-            document, anchor, definition, plateId, familySelected, segmentRepository);
+            document, anchor, definition, plateId, selectedForDefinition, segmentRepository);
 
         return new CatalogLengthEditTarget(
             length,
-            label,
+            ralCode,
             color,
-            familySelected,
+            selectedForDefinition,
             plateId,
             baselineImage);
     }
@@ -180,14 +180,14 @@ internal static class CatalogLengthEditTargetResolver
             : TryFindPlateId(document, segmentIds[0], link);
 
         var length = SegmentEffectiveLength.Resolve(anchor, definition);
-        var label = SegmentEffectiveRal.Resolve(anchor, definition);
+        var ralCode = SegmentEffectiveRal.Resolve(anchor, definition);
         var color = SegmentEffectiveConstructionColor.Resolve(anchor, definition);
         var baselineImage = ResolveBaselineImage(
             document, anchor, definition, plateId, segmentIds, segmentRepository);
 
         return new CatalogLengthEditTarget(
             length,
-            label,
+            ralCode,
             color,
             segmentIds,
             plateId,
@@ -233,10 +233,10 @@ internal static class CatalogLengthEditTargetResolver
         IReadOnlyList<Guid> groupSegmentIds,
         ISegmentRepository segmentRepository)
     {
-        var rule = SegmentEffectiveImage.Resolve(segment, definition);
-        if (rule is not null)
+        var imagePath = SegmentEffectiveImage.Resolve(segment, definition);
+        if (imagePath is not null)
         {
-            return rule;
+            return imagePath;
         }
 
         foreach (var id in groupSegmentIds)
@@ -280,8 +280,8 @@ internal static class CatalogLengthEditTargetResolver
             return null;
         }
 
-        var exportParams = new SegmentWriter();
-        if (!exportParams.TryReadImage(plateElement, out var imageElementId)
+        var segmentWriter = new SegmentWriter();
+        if (!segmentWriter.TryReadImage(plateElement, out var imageElementId)
             || imageElementId == ElementId.InvalidElementId)
         {
             return null;

@@ -173,12 +173,12 @@ internal static class HubCatalogPlaceActions
         Segment? createdSegment = null;
         try
         {
-            var pluginConfig = Host.GetService<IUnitService>();
+            var unitService = Host.GetService<IUnitService>();
             // Placement values are entered in display millimetres and converted to feet before
             // they reach the Revit API.
-            double overlapFeet = pluginConfig.DisplayToFeet(
+            double overlapFeet = unitService.DisplayToFeet(
                 placement.OverlapMillimeters);
-            double sideOffsetFeet = pluginConfig.DisplayToFeet(
+            double sideOffsetFeet = unitService.DisplayToFeet(
                 placement.SideOffsetMillimeters);
 
             var collection = CreateSegmentCommand.CollectPlacement(
@@ -245,14 +245,14 @@ internal static class HubCatalogPlaceActions
 
             // A plate anchor is built only when a segment was created. On cancel or failure the
             // refresh gets null.
-            CatalogSelectionTarget? snapshot = null;
+            CatalogSelectionTarget? selectionTarget = null;
             if (createdSegment is not null)
             {
                 var plateId = HubDocumentSync.FindPlateElementId(
                     document,
                     createdSegment.Id,
                     hubServices.PlateIndexFactory(document));
-                snapshot = new CatalogSelectionTarget(definition.Id, plateId);
+                selectionTarget = new CatalogSelectionTarget(definition.Id, plateId);
             }
 
             // Catalog and schedule groups are refreshed on every outcome, cancel and error
@@ -264,7 +264,7 @@ internal static class HubCatalogPlaceActions
                 localization,
                 hubServices,
                 false,
-                snapshot,
+                selectionTarget,
                 null,
                 null,
                 hubWindow);

@@ -51,23 +51,23 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                     return;
                 }
 
-                // After conversion, overlapMm and sideOffsetMm hold Revit internal lengths, not
+                // After conversion, overlapFeet and sideOffsetFeet hold Revit internal lengths, not
                 // millimetres. The boundary check and the writes both use these converted values.
-                var mm = Host.GetService<IUnitService>();
-                var overlapMm = mm.DisplayToFeet(plateEdit.OverlapMillimeters!.Value);
-                var sideOffsetMm = mm.DisplayToFeet(plateEdit.SideOffsetMillimeters!.Value);
+                var unitService = Host.GetService<IUnitService>();
+                var overlapFeet = unitService.DisplayToFeet(plateEdit.OverlapMillimeters!.Value);
+                var sideOffsetFeet = unitService.DisplayToFeet(plateEdit.SideOffsetMillimeters!.Value);
                 // This check returns a message instead of throwing. When a message comes back, the
                 // method returns before any transaction starts, so nothing is written.
-                var boundaryAdvice = EditSegmentPlateCommand.ValidateOffsetsForSegments(
+                var offsetError = EditSegmentPlateCommand.ValidateOffsetsForSegments(
                     document,
                     plateEdit.SegmentIds,
-                    overlapMm,
-                    sideOffsetMm);
-                if (boundaryAdvice is not null)
+                    overlapFeet,
+                    sideOffsetFeet);
+                if (offsetError is not null)
                 {
                     PluginMessageBox.Show(
                         hub.OwnerWindow,
-                        boundaryAdvice,
+                        offsetError,
                         strings.DialogPlateEdit,
                         MessageBoxButton.OK,
                         MessageBoxImage.Warning,
@@ -75,8 +75,8 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                     return;
                 }
 
-                var plateRepository = Host.GetService<System.Func<Document, ISegmentInstancePlacementEditService>>().Invoke(document);
-                var geometryReader = Host.GetService<System.Func<Document, ISegmentRepository>>();
+                var placementEditService = Host.GetService<System.Func<Document, ISegmentInstancePlacementEditService>>().Invoke(document);
+                var segmentRepositoryFactory = Host.GetService<System.Func<Document, ISegmentRepository>>();
 
                 // Realigning, then the overlap move, then the side offset move all share one
                 // transaction. If any step throws before Commit, disposing the uncommitted
@@ -88,11 +88,11 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                         ElementRealigner.RealignDefinitions(
                             document,
                             plateEdit.SegmentIds,
-                            geometryReader.Invoke(document),
+                            segmentRepositoryFactory.Invoke(document),
                             hubServices.DefinitionRepositoryFactory.Invoke(document),
                             hubServices.PlateIndexFactory.Invoke(document));
-                        plateRepository.SetOverlap(plateEdit.SegmentIds, overlapMm);
-                        plateRepository.SetSideOffset(plateEdit.SegmentIds, sideOffsetMm);
+                        placementEditService.SetOverlap(plateEdit.SegmentIds, overlapFeet);
+                        placementEditService.SetSideOffset(plateEdit.SegmentIds, sideOffsetFeet);
                         tx.Commit();
 
                         // Read before EndPlateEdit so the status line names the edit that was just

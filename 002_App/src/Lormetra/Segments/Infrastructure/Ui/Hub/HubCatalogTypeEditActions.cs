@@ -41,7 +41,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                 return null;
 
             var segmentLinkService = Host.GetService<ElementLinker>();
-            var geometryReader = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
+            var segmentRepository = Host.GetService<Func<Document, ISegmentRepository>>().Invoke(document);
             var catalogRow = hub.CatalogSection.Catalog.SelectedRow;
             var target = CatalogLengthEditTargetResolver.Resolve(
                 document,
@@ -50,7 +50,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
                 typeEdit.GetTargetLengthInheritanceMode(),
                 catalogRow,
                 segmentLinkService,
-                geometryReader,
+                segmentRepository,
                 logger);
 
             if (target is null)
@@ -303,7 +303,7 @@ namespace Lormetra.Segments.Infrastructure.Ui.Hub
 
                 // The UI commits the new mode only after the model update and both refreshes have
                 // returned without throwing.
-                Lormetra.Segments.Infrastructure.Ui.Hub.HubCatalogTypeEditSupport.RunOnUi(hub, () =>
+                HubCatalogTypeEditSupport.RunOnUi(hub, () =>
                 {
                     typeEdit.CommitPersistedLengthMode(targetMode);
                     catalogSection.SyncTypeEditLengthContextAfterModeApplied();

@@ -22,7 +22,7 @@ internal static class HubDisplayActions
         ILocalizationService localization,
         HubRevitServices hubServices)
     {
-        IPluginStrings s = localization.Current;
+        IPluginStrings strings = localization.Current;
         try
         {
             // With no mode chosen, Check is applied instead of stopping.
@@ -30,7 +30,7 @@ internal static class HubDisplayActions
             List<ElementId> ids = hub.GetSelectedDisplayTargetIds().Select(id => new ElementId(id)).ToList();
             if (ids.Count == 0)
             {
-                hub.SetStatus(s.StatusNoViewsSelected);
+                hub.SetStatus(strings.StatusNoViewsSelected);
                 return;
             }
 
@@ -38,7 +38,7 @@ internal static class HubDisplayActions
             IReadOnlyList<View> views = ViewDisplay.FindViews(document, ids);
             if (views.Count == 0)
             {
-                hub.SetStatus(s.StatusNoViewsToApply);
+                hub.SetStatus(strings.StatusNoViewsToApply);
                 return;
             }
 
@@ -56,7 +56,7 @@ internal static class HubDisplayActions
 
             // Runs after Commit so the target list reflects the changed views.
             HubDocumentSync.RefreshDisplayTargets(document, hub, localization, hubServices);
-            hub.SetStatus(s.StatusDisplayModeApplied(s.GetDisplayModeLabel(mode), views.Count));
+            hub.SetStatus(strings.StatusDisplayModeApplied(strings.GetDisplayModeLabel(mode), views.Count));
             logger.Information("Segment display: mode {Mode} applied to {Count} view(s).", mode, views.Count);
         }
         catch (Exception ex)
@@ -64,12 +64,12 @@ internal static class HubDisplayActions
             logger.Error(ex, "Segment display: apply failed.");
             PluginMessageBox.Show(
                 hub.OwnerWindow,
-                s.FailedApplyDisplayMode(ex.Message),
+                strings.FailedApplyDisplayMode(ex.Message),
                 "Lormetra.Segments",
                 System.Windows.MessageBoxButton.OK,
                 System.Windows.MessageBoxImage.None,
-                s);
-            hub.SetStatus(s.StatusDisplayApplyError);
+                strings);
+            hub.SetStatus(strings.StatusDisplayApplyError);
         }
     }
 }
