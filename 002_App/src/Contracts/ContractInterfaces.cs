@@ -30,7 +30,7 @@ namespace Contracts
 		void Add(SegmentProfile profile);
 		IReadOnlyList<SegmentProfile> GetAll();
 		SegmentProfile Get(Guid id);
-		void Remove3(Guid id);
+		void Remove(Guid id);
 	}
 	public interface ISegmentColorChanger
 	{

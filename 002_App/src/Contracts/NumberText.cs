@@ -62,23 +62,20 @@ namespace Contracts
             if (double.TryParse(trimmed, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.CurrentCulture, out value))
             {
                 // A value that parses but is NaN or infinite still counts as a failure.
-                bool isFinite = !double.IsNaN(value) && !double.IsInfinity(value);
-                return isFinite;
+                return !double.IsNaN(value) && !double.IsInfinity(value);
             }
             // The invariant culture is the fallback, so "1.5" is accepted even where the culture's
             // decimal mark is a comma.
             if (double.TryParse(trimmed, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
             {
-                bool isFinite = !double.IsNaN(value) && !double.IsInfinity(value);
-                return isFinite;
+                return !double.IsNaN(value) && !double.IsInfinity(value);
             }
             string normalized = trimmed.Replace(',', '.');
             // This pass runs only when the input contains a comma, so "1,5" becomes 1.5. Every
             // comma is replaced, so "1,000,5" still fails.
             if (!string.Equals(normalized, trimmed, StringComparison.Ordinal) && double.TryParse(normalized, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value))
             {
-                bool isFinite = !double.IsNaN(value) && !double.IsInfinity(value);
-                return isFinite;
+                return !double.IsNaN(value) && !double.IsInfinity(value);
             }
             return false;
         }

@@ -12,25 +12,25 @@ namespace Contracts
     /// </summary>
     public sealed class PlateRecord : IEquatable<PlateRecord>
     {
-        private Guid _key;
+        private Guid _typeId;
+        private string _name;
         private string _label;
-        private string _note;
-        private double _offset;
-        private string _tag;
+        private double _length;
+        private string _ralCode;
         private SegmentColor _color;
-        private int _rank;
-        private double _span;
+        private int _count;
+        private double _totalLength;
 
-        public PlateRecord(Guid key, string label, string note, double offset, string tag, SegmentColor color, int rank, double span)
+        public PlateRecord(Guid typeId, string name, string label, double length, string ralCode, SegmentColor color, int count, double totalLength)
         {
-            _key = key;
+            _typeId = typeId;
+            _name = name;
             _label = label;
-            _note = note;
-            _offset = offset;
-            _tag = tag;
+            _length = length;
+            _ralCode = ralCode;
             _color = color;
-            _rank = rank;
-            _span = span;
+            _count = count;
+            _totalLength = totalLength;
         }
 
         /// <summary>
@@ -38,52 +38,52 @@ namespace Contracts
         /// </summary>
         private PlateRecord(PlateRecord source)
         {
-            _key = source._key;
+            _typeId = source._typeId;
+            _name = source._name;
             _label = source._label;
-            _note = source._note;
-            _offset = source._offset;
-            _tag = source._tag;
+            _length = source._length;
+            _ralCode = source._ralCode;
             _color = source._color;
-            _rank = source._rank;
-            _span = source._span;
+            _count = source._count;
+            _totalLength = source._totalLength;
         }
 
-        public Guid GetKey() => _key;
-        public void SetKey(Guid value) => _key = value;
+        public Guid GetTypeId() => _typeId;
+        public void SetTypeId(Guid value) => _typeId = value;
+
+        public string GetName() => _name;
+        public void SetName(string value) => _name = value;
 
         public string GetLabel() => _label;
         public void SetLabel(string value) => _label = value;
 
-        public string GetNote() => _note;
-        public void SetNote(string value) => _note = value;
+        public double GetLength() => _length;
+        public void SetLength(double value) => _length = value;
 
-        public double GetOffset() => _offset;
-        public void SetOffset(double value) => _offset = value;
-
-        public string GetTag() => _tag;
-        public void SetTag(string value) => _tag = value;
+        public string GetRalCode() => _ralCode;
+        public void SetRalCode(string value) => _ralCode = value;
 
         public SegmentColor GetColor() => _color;
         public void SetColor(SegmentColor value) => _color = value;
 
-        public int GetRank() => _rank;
-        public void SetRank(int value) => _rank = value;
+        public int GetCount() => _count;
+        public void SetCount(int value) => _count = value;
 
-        public double GetSpan() => _span;
-        public void SetSpan(double value) => _span = value;
+        public double GetTotalLength() => _totalLength;
+        public void SetTotalLength(double value) => _totalLength = value;
 
         public PlateRecord Clone() => new PlateRecord(this);
 
-        public void Deconstruct(out Guid key, out string label, out string note, out double offset, out string tag, out SegmentColor color, out int rank, out double span)
+        public void Deconstruct(out Guid typeId, out string name, out string label, out double length, out string ralCode, out SegmentColor color, out int count, out double totalLength)
         {
-            key = GetKey();
+            typeId = GetTypeId();
+            name = GetName();
             label = GetLabel();
-            note = GetNote();
-            offset = GetOffset();
-            tag = GetTag();
+            length = GetLength();
+            ralCode = GetRalCode();
             color = GetColor();
-            rank = GetRank();
-            span = GetSpan();
+            count = GetCount();
+            totalLength = GetTotalLength();
         }
 
         public override string ToString()
@@ -107,14 +107,14 @@ namespace Contracts
             System.Runtime.CompilerServices.RuntimeHelpers.EnsureSufficientExecutionStack();
             // Offset, rank and span are formatted with the current culture, so the text varies
             // with machine settings. A null label, note or tag appends nothing.
-            builder.Append(Resources.StringTable.StringAt597()).Append(GetKey().ToString())
-                   .Append(Resources.StringTable.StringAt569()).Append(GetLabel())
-                   .Append(Resources.StringTable.StringAt476()).Append(GetNote())
-                   .Append(Resources.StringTable.StringAt435()).Append(GetOffset().ToString())
-                   .Append(Resources.StringTable.StringAt436()).Append(GetTag())
+            builder.Append(Resources.StringTable.StringAt597()).Append(GetTypeId().ToString())
+                   .Append(Resources.StringTable.StringAt569()).Append(GetName())
+                   .Append(Resources.StringTable.StringAt476()).Append(GetLabel())
+                   .Append(Resources.StringTable.StringAt435()).Append(GetLength().ToString())
+                   .Append(Resources.StringTable.StringAt436()).Append(GetRalCode())
                    .Append(Resources.StringTable.StringAt598()).Append(GetColor().ToString())
-                   .Append(Resources.StringTable.StringAt605()).Append(GetRank().ToString())
-                   .Append(Resources.StringTable.StringAt600()).Append(GetSpan().ToString());
+                   .Append(Resources.StringTable.StringAt605()).Append(GetCount().ToString())
+                   .Append(Resources.StringTable.StringAt600()).Append(GetTotalLength().ToString());
             return true;
         }
 
@@ -148,14 +148,14 @@ namespace Contracts
             }
             // Comparison stops at the first differing field. Doubles use double.Equals, so NaN
             // matches NaN.
-            return EqualityComparer<Guid>.Default.Equals(_key, other._key)
+            return EqualityComparer<Guid>.Default.Equals(_typeId, other._typeId)
+                && EqualityComparer<string>.Default.Equals(_name, other._name)
                 && EqualityComparer<string>.Default.Equals(_label, other._label)
-                && EqualityComparer<string>.Default.Equals(_note, other._note)
-                && EqualityComparer<double>.Default.Equals(_offset, other._offset)
-                && EqualityComparer<string>.Default.Equals(_tag, other._tag)
+                && EqualityComparer<double>.Default.Equals(_length, other._length)
+                && EqualityComparer<string>.Default.Equals(_ralCode, other._ralCode)
                 && EqualityComparer<SegmentColor>.Default.Equals(_color, other._color)
-                && EqualityComparer<int>.Default.Equals(_rank, other._rank)
-                && EqualityComparer<double>.Default.Equals(_span, other._span);
+                && EqualityComparer<int>.Default.Equals(_count, other._count)
+                && EqualityComparer<double>.Default.Equals(_totalLength, other._totalLength);
         }
 
         public override int GetHashCode()
@@ -165,14 +165,14 @@ namespace Contracts
             // be added to the other, so that equal records keep equal hashes. The running product
             // relies on int overflow wrapping and must stay unchecked.
             int hash = EqualityComparer<Type>.Default.GetHashCode(typeof(PlateRecord));
-            hash = hash * factor + EqualityComparer<Guid>.Default.GetHashCode(_key);
+            hash = hash * factor + EqualityComparer<Guid>.Default.GetHashCode(_typeId);
+            hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_name);
             hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_label);
-            hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_note);
-            hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_offset);
-            hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_tag);
+            hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_length);
+            hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_ralCode);
             hash = hash * factor + EqualityComparer<SegmentColor>.Default.GetHashCode(_color);
-            hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(_rank);
-            hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_span);
+            hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(_count);
+            hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_totalLength);
             return hash;
         }
     }

@@ -56,8 +56,7 @@ namespace Contracts
             string prefix = useAlternate ? Resources.StringTable.ew() : Resources.StringTable.eW();
             // The alternate flag picks both the prefix and the second argument. The bounds are
             // passed as given and never checked or swapped.
-            string result = string.Format(Resources.StringTable.Fa(), prefix, useAlternate ? Resources.StringTable.Fb() : Resources.StringTable.FB(), count, from, to);
-            return result;
+            return string.Format(Resources.StringTable.Fa(), prefix, useAlternate ? Resources.StringTable.Fb() : Resources.StringTable.FB(), count, from, to);
         }
 
         /// <summary>

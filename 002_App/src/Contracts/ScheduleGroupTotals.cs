@@ -14,15 +14,15 @@ namespace Contracts
     {
         private string _name;
         private int _count;
-        private double _weight;
-        private IReadOnlyList<TypeRowTotals> _segments;
+        private double _totalLength;
+        private IReadOnlyList<TypeRowTotals> _rows;
 
-        public ScheduleGroupTotals(string name, int count, double weight, IReadOnlyList<TypeRowTotals> segments)
+        public ScheduleGroupTotals(string name, int count, double totalLength, IReadOnlyList<TypeRowTotals> rows)
         {
             _name = name;
             _count = count;
-            _weight = weight;
-            _segments = segments;
+            _totalLength = totalLength;
+            _rows = rows;
         }
 
         /// <summary>
@@ -33,8 +33,8 @@ namespace Contracts
         {
             _name = source._name;
             _count = source._count;
-            _weight = source._weight;
-            _segments = source._segments;
+            _totalLength = source._totalLength;
+            _rows = source._rows;
         }
 
         public string GetName() => _name;
@@ -43,20 +43,20 @@ namespace Contracts
         public int GetCount() => _count;
         public void SetCount(int value) => _count = value;
 
-        public double GetWeight() => _weight;
-        public void SetWeight(double value) => _weight = value;
+        public double GetTotalLength() => _totalLength;
+        public void SetTotalLength(double value) => _totalLength = value;
 
-        public IReadOnlyList<TypeRowTotals> GetSegments() => _segments;
-        public void SetSegments(IReadOnlyList<TypeRowTotals> value) => _segments = value;
+        public IReadOnlyList<TypeRowTotals> GetRows() => _rows;
+        public void SetRows(IReadOnlyList<TypeRowTotals> value) => _rows = value;
 
         public ScheduleGroupTotals Clone() => new ScheduleGroupTotals(this);
 
-        public void Deconstruct(out string name, out int count, out double weight, out IReadOnlyList<TypeRowTotals> segments)
+        public void Deconstruct(out string name, out int count, out double totalLength, out IReadOnlyList<TypeRowTotals> rows)
         {
             name = GetName();
             count = GetCount();
-            weight = GetWeight();
-            segments = GetSegments();
+            totalLength = GetTotalLength();
+            rows = GetRows();
         }
 
         public override string ToString()
@@ -79,8 +79,8 @@ namespace Contracts
             // than its rows. A null list appends nothing.
             builder.Append(Resources.StringTable.StringAt587()).Append(GetName())
                    .Append(Resources.StringTable.StringAt602()).Append(GetCount().ToString())
-                   .Append(Resources.StringTable.StringAt600()).Append(GetWeight().ToString())
-                   .Append(Resources.StringTable.StringAt603()).Append((object)GetSegments());
+                   .Append(Resources.StringTable.StringAt600()).Append(GetTotalLength().ToString())
+                   .Append(Resources.StringTable.StringAt603()).Append((object)GetRows());
             return true;
         }
 
@@ -113,8 +113,8 @@ namespace Contracts
             // different list instances are equal only if that list type defines such equality.
             return EqualityComparer<string>.Default.Equals(_name, other._name)
                 && EqualityComparer<int>.Default.Equals(_count, other._count)
-                && EqualityComparer<double>.Default.Equals(_weight, other._weight)
-                && EqualityComparer<IReadOnlyList<TypeRowTotals>>.Default.Equals(_segments, other._segments);
+                && EqualityComparer<double>.Default.Equals(_totalLength, other._totalLength)
+                && EqualityComparer<IReadOnlyList<TypeRowTotals>>.Default.Equals(_rows, other._rows);
         }
 
         public override int GetHashCode()
@@ -123,10 +123,10 @@ namespace Contracts
             int hash = EqualityComparer<Type>.Default.GetHashCode(typeof(ScheduleGroupTotals));
             hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_name);
             hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(_count);
-            hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_weight);
+            hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_totalLength);
             // The default comparer hashes null as zero, so a null name or list does not throw
             // here.
-            hash = hash * factor + EqualityComparer<IReadOnlyList<TypeRowTotals>>.Default.GetHashCode(_segments);
+            hash = hash * factor + EqualityComparer<IReadOnlyList<TypeRowTotals>>.Default.GetHashCode(_rows);
             return hash;
         }
     }

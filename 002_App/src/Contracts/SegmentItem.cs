@@ -34,7 +34,7 @@ public sealed class SegmentItem : IEquatable<SegmentItem>
         long sequence,
         Guid typeId,
         string mark,
-        string Description,
+        string description,
         double width,
         string category,
         SegmentColor color,
@@ -49,7 +49,7 @@ public sealed class SegmentItem : IEquatable<SegmentItem>
         _sequence = sequence;
         _typeId = typeId;
         _mark = mark;
-        _description = Description;
+        _description = description;
         _width = width;
         _category = category;
         _color = color;
@@ -273,7 +273,7 @@ public sealed class SegmentItem : IEquatable<SegmentItem>
         out long sequence,
         out Guid typeId,
         out string mark,
-        out string Description,
+        out string description,
         out double width,
         out string category,
         out SegmentColor color,
@@ -288,7 +288,7 @@ public sealed class SegmentItem : IEquatable<SegmentItem>
         sequence = GetSequence();
         typeId = GetTypeId();
         mark = GetMark();
-        Description = this.Description;
+        description = this.Description;
         width = GetWidth();
         category = GetCategory();
         color = GetColor();

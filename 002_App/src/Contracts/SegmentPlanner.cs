@@ -16,15 +16,15 @@ public static class SegmentPlanner
         IReadOnlyList<Guid> selectedSegmentIds,
         Guid? selectedTargetTypeId,
         string targetMark,
-        bool allowPositionSegments,
+        bool confirmLengthAdjustment,
         IReadOnlyList<SegmentProfile> catalog,
         IReadOnlyList<Segment2> allSegments,
-        ProjectUnits calculator)
+        ProjectUnits units)
     {
         if (selectedSegmentIds == null) throw new ArgumentNullException(nameof(selectedSegmentIds));
         if (catalog == null) throw new ArgumentNullException(nameof(catalog));
         if (allSegments == null) throw new ArgumentNullException(nameof(allSegments));
-        if (calculator == null) throw new ArgumentNullException(nameof(calculator));
+        if (units == null) throw new ArgumentNullException(nameof(units));
 
         // A null target yields TypeNotFound before any segment is looked up, so missing segments
         // are not reported in that case.
@@ -71,19 +71,19 @@ public static class SegmentPlanner
             // Throws KeyNotFoundException if a segment's owner type is absent from the catalog.
             var currentType = catalogById[seg.OwnerId()];
 
-            // Length candidates are collected only when position segments are not allowed.
-            if (SegmentMatching.CanReplace(seg, currentType, targetType) && !allowPositionSegments)
+            // Length candidates are collected only when the length adjustment is not confirmed.
+            if (SegmentMatching.CanReplace(seg, currentType, targetType) && !confirmLengthAdjustment)
             {
                 var currentLength = LengthResolver.ResolveLength(seg, currentType);
                 lengthChangeables.Add(new LengthChangeCandidate(id, currentType.Mark(), targetType.Mark(),
-                    calculator.ToProjectLength(currentLength),
-                    calculator.ToProjectLength(targetType.Size().Length)));
+                    units.ToProjectLength(currentLength),
+                    units.ToProjectLength(targetType.Size().Length)));
             }
 
             // Every segment not already of the target type gets an issue, whether or not it is
             // also a length candidate.
             issues.Add(new SegmentIssue(id, currentType.Mark(), targetType.Mark(),
-                new ScopedKey(id, targetType.Id(), allowPositionSegments)));
+                new ScopedKey(id, targetType.Id(), confirmLengthAdjustment)));
         }
 
         // Length confirmation takes precedence; issues are withheld from this result until the

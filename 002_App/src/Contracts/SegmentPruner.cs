@@ -37,7 +37,7 @@ namespace Contracts
             var orphans = FindMissingIds(ids, items);
             foreach (var orphanId in orphans)
             {
-                items.Remove2(orphanId);
+                items.Remove(orphanId);
             }
             return orphans.Count;
         }
@@ -77,7 +77,7 @@ namespace Contracts
             var orphans = FindMissingIds(markers, items);
             foreach (var orphanId in orphans)
             {
-                markers.Remove3(orphanId);
+                markers.Remove(orphanId);
             }
             return orphans.Count;
         }

@@ -31,17 +31,17 @@ namespace Contracts
 
         /// <summary>
         /// Arguments are stored unchecked: null strings, negative or NaN sizes and any level are
-        /// kept as given. Description is stored in details and UnfoldedWidth in expandedWidth.
+        /// kept as given. The description is stored in details and the unfolded width in expandedWidth.
         /// </summary>
         public SegmentTypeRow(
             Guid id,
             string label,
-            string Description,
+            string description,
             InstanceMode origin,
             double length,
             double width,
             double height,
-            string UnfoldedWidth,
+            string unfoldedWidth,
             string caption,
             string tag,
             SegmentColor color,
@@ -50,12 +50,12 @@ namespace Contracts
         {
             this.id = id;
             this.label = label;
-            details = Description;
+            details = description;
             this.origin = origin;
             this.length = length;
             this.width = width;
             this.height = height;
-            expandedWidth = UnfoldedWidth;
+            expandedWidth = unfoldedWidth;
             this.caption = caption;
             this.tag = tag;
             this.color = color;
@@ -288,12 +288,12 @@ namespace Contracts
         public void Deconstruct(
             out Guid id,
             out string label,
-            out string Description,
+            out string description,
             out InstanceMode origin,
             out double length,
             out double width,
             out double height,
-            out string UnfoldedWidth,
+            out string unfoldedWidth,
             out string caption,
             out string tag,
             out SegmentColor color,
@@ -302,12 +302,12 @@ namespace Contracts
         {
             id = GetId();
             label = GetLabel();
-            Description = Details;
+            description = Details;
             origin = GetOrigin();
             length = GetLength();
             width = GetWidth();
             height = GetHeight();
-            UnfoldedWidth = ExpandedWidth;
+            unfoldedWidth = ExpandedWidth;
             caption = GetCaption();
             tag = GetTag();
             color = GetColor();

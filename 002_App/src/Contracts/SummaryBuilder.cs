@@ -19,13 +19,13 @@ public static class SummaryBuilder
 		{
 			throw new ArgumentNullException("segments");
 		}
-		List<ScheduleGroupTotals> doors2 = doors.OrderBy((SegmentGroup group) => group.Name, StringComparer.OrdinalIgnoreCase).Select(BuildGroupTotals).ToList();
+		List<ScheduleGroupTotals> groupTotals = doors.OrderBy((SegmentGroup group) => group.Name, StringComparer.OrdinalIgnoreCase).Select(BuildGroupTotals).ToList();
 		// Rows are ordered by name, label, length, then colour code, all case-insensitive, so
 		// equal names stay in a stable, repeatable order.
-		List<PlateRecord> segments2 = segments.Select(BuildPlateRecord).OrderBy((PlateRecord segment) => segment.Name, StringComparer.OrdinalIgnoreCase).ThenBy((PlateRecord segment) => segment.Label, StringComparer.OrdinalIgnoreCase).ThenBy((PlateRecord segment) => segment.Length).ThenBy((PlateRecord segment) => segment.ColorCode, StringComparer.OrdinalIgnoreCase).ToList();
+		List<PlateRecord> plateRecords = segments.Select(BuildPlateRecord).OrderBy((PlateRecord segment) => segment.Name, StringComparer.OrdinalIgnoreCase).ThenBy((PlateRecord segment) => segment.Label, StringComparer.OrdinalIgnoreCase).ThenBy((PlateRecord segment) => segment.Length).ThenBy((PlateRecord segment) => segment.ColorCode, StringComparer.OrdinalIgnoreCase).ToList();
 		// Group totals and plate totals are summed independently, so they agree only when both
 		// inputs describe the same segments.
-		return new TypeCatalog(doors2, segments2, doors2.Sum((ScheduleGroupTotals group) => group.SegmentCount), doors2.Sum((ScheduleGroupTotals group) => group.TotalLength), segments2.Sum((PlateRecord segment) => segment.Count), segments2.Sum((PlateRecord segment) => segment.TotalLength));
+		return new TypeCatalog(groupTotals, plateRecords, groupTotals.Sum((ScheduleGroupTotals group) => group.SegmentCount), groupTotals.Sum((ScheduleGroupTotals group) => group.TotalLength), plateRecords.Sum((PlateRecord segment) => segment.Count), plateRecords.Sum((PlateRecord segment) => segment.TotalLength));
 	}
 
 	private static ScheduleGroupTotals BuildGroupTotals(SegmentGroup group)

@@ -12,37 +12,37 @@ namespace Contracts
     /// </summary>
     public sealed class TypeCatalog : IEquatable<TypeCatalog>
     {
-        private IReadOnlyList<ScheduleGroupTotals> points;
-        private IReadOnlyList<PlateRecord> joints;
-        private int segmentCount;
-        private double spacing;
-        private int depth;
-        private double offset;
+        private IReadOnlyList<ScheduleGroupTotals> groups;
+        private IReadOnlyList<PlateRecord> plates;
+        private int groupSegmentCount;
+        private double groupTotalLength;
+        private int plateCount;
+        private double plateTotalLength;
 
         public TypeCatalog(
-            IReadOnlyList<ScheduleGroupTotals> points,
-            IReadOnlyList<PlateRecord> joints,
-            int segmentCount,
-            double spacing,
-            int depth,
-            double offset)
+            IReadOnlyList<ScheduleGroupTotals> groups,
+            IReadOnlyList<PlateRecord> plates,
+            int groupSegmentCount,
+            double groupTotalLength,
+            int plateCount,
+            double plateTotalLength)
         {
-            this.points = points;
-            this.joints = joints;
-            this.segmentCount = segmentCount;
-            this.spacing = spacing;
-            this.depth = depth;
-            this.offset = offset;
+            this.groups = groups;
+            this.plates = plates;
+            this.groupSegmentCount = groupSegmentCount;
+            this.groupTotalLength = groupTotalLength;
+            this.plateCount = plateCount;
+            this.plateTotalLength = plateTotalLength;
         }
 
         private TypeCatalog(TypeCatalog original)
         {
-            points = original.points;
-            joints = original.joints;
-            segmentCount = original.segmentCount;
-            spacing = original.spacing;
-            depth = original.depth;
-            offset = original.offset;
+            groups = original.groups;
+            plates = original.plates;
+            groupSegmentCount = original.groupSegmentCount;
+            groupTotalLength = original.groupTotalLength;
+            plateCount = original.plateCount;
+            plateTotalLength = original.plateTotalLength;
         }
 
         /// <summary>
@@ -54,33 +54,33 @@ namespace Contracts
             get { return typeof(TypeCatalog); }
         }
 
-        public IReadOnlyList<ScheduleGroupTotals> GetPoints() { return points; }
+        public IReadOnlyList<ScheduleGroupTotals> GetGroups() { return groups; }
 
         /// <summary>
         /// Every setter changes a field that feeds GetHashCode, so don't mutate an instance while
         /// it is a key in a dictionary or hash set, or it can no longer be found there.
         /// </summary>
-        public void SetPoints(IReadOnlyList<ScheduleGroupTotals> value) { points = value; }
+        public void SetGroups(IReadOnlyList<ScheduleGroupTotals> value) { groups = value; }
 
-        public IReadOnlyList<PlateRecord> GetJoints() { return joints; }
+        public IReadOnlyList<PlateRecord> GetPlates() { return plates; }
 
-        public void SetJoints(IReadOnlyList<PlateRecord> value) { joints = value; }
+        public void SetPlates(IReadOnlyList<PlateRecord> value) { plates = value; }
 
-        public int GetSegmentCount() { return segmentCount; }
+        public int GetGroupSegmentCount() { return groupSegmentCount; }
 
-        public void SetSegmentCount(int value) { segmentCount = value; }
+        public void SetGroupSegmentCount(int value) { groupSegmentCount = value; }
 
-        public double GetSpacing() { return spacing; }
+        public double GetGroupTotalLength() { return groupTotalLength; }
 
-        public void SetSpacing(double value) { spacing = value; }
+        public void SetGroupTotalLength(double value) { groupTotalLength = value; }
 
-        public int GetDepth() { return depth; }
+        public int GetPlateCount() { return plateCount; }
 
-        public void SetDepth(int value) { depth = value; }
+        public void SetPlateCount(int value) { plateCount = value; }
 
-        public double GetOffset() { return offset; }
+        public double GetPlateTotalLength() { return plateTotalLength; }
 
-        public void SetOffset(double value) { offset = value; }
+        public void SetPlateTotalLength(double value) { plateTotalLength = value; }
 
         public override string ToString()
         {
@@ -104,19 +104,19 @@ namespace Contracts
             builder.Append(StringTable.StringAt607());
             // A null list appends nothing; otherwise the list's own ToString is used, which for a
             // plain List<T> is its type name, not its elements.
-            builder.Append((object)GetPoints());
+            builder.Append((object)GetGroups());
             builder.Append(StringTable.StringAt608());
-            builder.Append((object)GetJoints());
+            builder.Append((object)GetPlates());
             builder.Append(StringTable.StringAt609());
-            builder.Append(GetSegmentCount().ToString());
+            builder.Append(GetGroupSegmentCount().ToString());
             builder.Append(StringTable.StringAt610());
             // double.ToString() without a format uses the current culture, so the decimal
             // separator can differ between machines.
-            builder.Append(GetSpacing().ToString());
+            builder.Append(GetGroupTotalLength().ToString());
             builder.Append(StringTable.StringAt611());
-            builder.Append(GetDepth().ToString());
+            builder.Append(GetPlateCount().ToString());
             builder.Append(StringTable.StringAt612());
-            builder.Append(GetOffset().ToString());
+            builder.Append(GetPlateTotalLength().ToString());
             return true;
         }
 
@@ -143,12 +143,12 @@ namespace Contracts
                 // Lists hash and compare through their own GetHashCode and Equals; for a plain
                 // List<T> these work per instance, so equal contents in separate lists compare
                 // unequal.
-                hash = hash * factor + EqualityComparer<IReadOnlyList<ScheduleGroupTotals>>.Default.GetHashCode(points);
-                hash = hash * factor + EqualityComparer<IReadOnlyList<PlateRecord>>.Default.GetHashCode(joints);
-                hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(segmentCount);
-                hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(spacing);
-                hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(depth);
-                hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(offset);
+                hash = hash * factor + EqualityComparer<IReadOnlyList<ScheduleGroupTotals>>.Default.GetHashCode(groups);
+                hash = hash * factor + EqualityComparer<IReadOnlyList<PlateRecord>>.Default.GetHashCode(plates);
+                hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(groupSegmentCount);
+                hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(groupTotalLength);
+                hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(plateCount);
+                hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(plateTotalLength);
                 return hash;
             }
         }
@@ -169,12 +169,12 @@ namespace Contracts
                 return false;
             }
             // Doubles compare through double.Equals, so NaN equals NaN here, unlike with ==.
-            return EqualityComparer<IReadOnlyList<ScheduleGroupTotals>>.Default.Equals(points, other.points)
-                && EqualityComparer<IReadOnlyList<PlateRecord>>.Default.Equals(joints, other.joints)
-                && EqualityComparer<int>.Default.Equals(segmentCount, other.segmentCount)
-                && EqualityComparer<double>.Default.Equals(spacing, other.spacing)
-                && EqualityComparer<int>.Default.Equals(depth, other.depth)
-                && EqualityComparer<double>.Default.Equals(offset, other.offset);
+            return EqualityComparer<IReadOnlyList<ScheduleGroupTotals>>.Default.Equals(groups, other.groups)
+                && EqualityComparer<IReadOnlyList<PlateRecord>>.Default.Equals(plates, other.plates)
+                && EqualityComparer<int>.Default.Equals(groupSegmentCount, other.groupSegmentCount)
+                && EqualityComparer<double>.Default.Equals(groupTotalLength, other.groupTotalLength)
+                && EqualityComparer<int>.Default.Equals(plateCount, other.plateCount)
+                && EqualityComparer<double>.Default.Equals(plateTotalLength, other.plateTotalLength);
         }
 
         public TypeCatalog Clone()
@@ -187,19 +187,19 @@ namespace Contracts
         /// equal instance.
         /// </summary>
         public void Deconstruct(
-            out IReadOnlyList<ScheduleGroupTotals> points,
-            out IReadOnlyList<PlateRecord> joints,
-            out int segmentCount,
-            out double spacing,
-            out int depth,
-            out double offset)
+            out IReadOnlyList<ScheduleGroupTotals> groups,
+            out IReadOnlyList<PlateRecord> plates,
+            out int groupSegmentCount,
+            out double groupTotalLength,
+            out int plateCount,
+            out double plateTotalLength)
         {
-            points = GetPoints();
-            joints = GetJoints();
-            segmentCount = GetSegmentCount();
-            spacing = GetSpacing();
-            depth = GetDepth();
-            offset = GetOffset();
+            groups = GetGroups();
+            plates = GetPlates();
+            groupSegmentCount = GetGroupSegmentCount();
+            groupTotalLength = GetGroupTotalLength();
+            plateCount = GetPlateCount();
+            plateTotalLength = GetPlateTotalLength();
         }
     }
 }

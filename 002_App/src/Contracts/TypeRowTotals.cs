@@ -14,22 +14,22 @@ namespace Contracts
     public sealed class TypeRowTotals : IEquatable<TypeRowTotals>
     {
         private Guid _id;
-        private string _title;
-        private double _width;
-        private string _code;
-        private SegmentColor _color;
-        private int _index;
+        private string _name;
         private double _length;
+        private string _ralCode;
+        private SegmentColor _color;
+        private int _count;
+        private double _totalLength;
 
-        public TypeRowTotals(Guid id, string title, double width, string code, SegmentColor color, int index, double length)
+        public TypeRowTotals(Guid id, string name, double length, string ralCode, SegmentColor color, int count, double totalLength)
         {
             _id = id;
-            _title = title;
-            _width = width;
-            _code = code;
-            _color = color;
-            _index = index;
+            _name = name;
             _length = length;
+            _ralCode = ralCode;
+            _color = color;
+            _count = count;
+            _totalLength = totalLength;
         }
 
         /// <summary>
@@ -39,46 +39,46 @@ namespace Contracts
         private TypeRowTotals(TypeRowTotals source)
         {
             _id = source._id;
-            _title = source._title;
-            _width = source._width;
-            _code = source._code;
-            _color = source._color;
-            _index = source._index;
+            _name = source._name;
             _length = source._length;
+            _ralCode = source._ralCode;
+            _color = source._color;
+            _count = source._count;
+            _totalLength = source._totalLength;
         }
 
         public Guid GetId() => _id;
         public void SetId(Guid value) => _id = value;
 
-        public string GetTitle() => _title;
-        public void SetTitle(string value) => _title = value;
-
-        public double GetWidth() => _width;
-        public void SetWidth(double value) => _width = value;
-
-        public string GetCode() => _code;
-        public void SetCode(string value) => _code = value;
-
-        public SegmentColor GetColor() => _color;
-        public void SetColor(SegmentColor value) => _color = value;
-
-        public int GetIndex() => _index;
-        public void SetIndex(int value) => _index = value;
+        public string GetName() => _name;
+        public void SetName(string value) => _name = value;
 
         public double GetLength() => _length;
         public void SetLength(double value) => _length = value;
 
+        public string GetRalCode() => _ralCode;
+        public void SetRalCode(string value) => _ralCode = value;
+
+        public SegmentColor GetColor() => _color;
+        public void SetColor(SegmentColor value) => _color = value;
+
+        public int GetCount() => _count;
+        public void SetCount(int value) => _count = value;
+
+        public double GetTotalLength() => _totalLength;
+        public void SetTotalLength(double value) => _totalLength = value;
+
         public TypeRowTotals Clone() => new TypeRowTotals(this);
 
-        public void Deconstruct(out Guid id, out string title, out double width, out string code, out SegmentColor color, out int index, out double length)
+        public void Deconstruct(out Guid id, out string name, out double length, out string ralCode, out SegmentColor color, out int count, out double totalLength)
         {
             id = GetId();
-            title = GetTitle();
-            width = GetWidth();
-            code = GetCode();
-            color = GetColor();
-            index = GetIndex();
+            name = GetName();
             length = GetLength();
+            ralCode = GetRalCode();
+            color = GetColor();
+            count = GetCount();
+            totalLength = GetTotalLength();
         }
 
         /// <summary>
@@ -106,12 +106,12 @@ namespace Contracts
             // Width, index and length are formatted with the current culture, so the decimal
             // separator depends on machine settings. A null title or code appends nothing.
             builder.Append(Resources.StringTable.StringAt597()).Append(GetId().ToString())
-                   .Append(Resources.StringTable.StringAt569()).Append(GetTitle())
-                   .Append(Resources.StringTable.StringAt435()).Append(GetWidth().ToString())
-                   .Append(Resources.StringTable.StringAt436()).Append(GetCode())
+                   .Append(Resources.StringTable.StringAt569()).Append(GetName())
+                   .Append(Resources.StringTable.StringAt435()).Append(GetLength().ToString())
+                   .Append(Resources.StringTable.StringAt436()).Append(GetRalCode())
                    .Append(Resources.StringTable.StringAt598()).Append(GetColor().ToString())
-                   .Append(Resources.StringTable.StringAt599()).Append(GetIndex().ToString())
-                   .Append(Resources.StringTable.StringAt600()).Append(GetLength().ToString());
+                   .Append(Resources.StringTable.StringAt599()).Append(GetCount().ToString())
+                   .Append(Resources.StringTable.StringAt600()).Append(GetTotalLength().ToString());
             return true;
         }
 
@@ -146,12 +146,12 @@ namespace Contracts
             // Stops at the first differing field. Doubles compare with double.Equals, so NaN
             // equals NaN.
             return EqualityComparer<Guid>.Default.Equals(_id, other._id)
-                && EqualityComparer<string>.Default.Equals(_title, other._title)
-                && EqualityComparer<double>.Default.Equals(_width, other._width)
-                && EqualityComparer<string>.Default.Equals(_code, other._code)
+                && EqualityComparer<string>.Default.Equals(_name, other._name)
+                && EqualityComparer<double>.Default.Equals(_length, other._length)
+                && EqualityComparer<string>.Default.Equals(_ralCode, other._ralCode)
                 && EqualityComparer<SegmentColor>.Default.Equals(_color, other._color)
-                && EqualityComparer<int>.Default.Equals(_index, other._index)
-                && EqualityComparer<double>.Default.Equals(_length, other._length);
+                && EqualityComparer<int>.Default.Equals(_count, other._count)
+                && EqualityComparer<double>.Default.Equals(_totalLength, other._totalLength);
         }
 
         public override int GetHashCode()
@@ -162,12 +162,12 @@ namespace Contracts
             // unchecked context.
             int hash = EqualityComparer<Type>.Default.GetHashCode(typeof(TypeRowTotals));
             hash = hash * factor + EqualityComparer<Guid>.Default.GetHashCode(_id);
-            hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_title);
-            hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_width);
-            hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_code);
-            hash = hash * factor + EqualityComparer<SegmentColor>.Default.GetHashCode(_color);
-            hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(_index);
+            hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_name);
             hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_length);
+            hash = hash * factor + EqualityComparer<string>.Default.GetHashCode(_ralCode);
+            hash = hash * factor + EqualityComparer<SegmentColor>.Default.GetHashCode(_color);
+            hash = hash * factor + EqualityComparer<int>.Default.GetHashCode(_count);
+            hash = hash * factor + EqualityComparer<double>.Default.GetHashCode(_totalLength);
             return hash;
         }
     }

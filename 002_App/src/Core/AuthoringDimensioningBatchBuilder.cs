@@ -55,7 +55,7 @@ namespace Core
                 // opposite side of the base edge.
                 var heightMultiplier = segment.IsLocked ? -1d : 1d;
                 var up = GeometryMath.BasisNormal(direction, normal).Scale(heightMultiplier);
-                var reference = GeometryMath.BuildRectangleCorners(
+                var corners = GeometryMath.BuildRectangleCorners(
                     segment.Start,
                     direction,
                     normal,
@@ -67,7 +67,7 @@ namespace Core
                 // The rectangle's start is the raw segment start, while its end is corner 1 of the
                 // computed rectangle, so inset and taper affect only the end.
                 var start = segment.Start;
-                var end = reference[1];
+                var end = corners[1];
                 // Offsets by width along the signed up vector. Example: width 0.2 with up (0,0,1)
                 // moves a point at z = 0 to z = 0.2, or to z = -0.2 when the segment is locked.
                 var startPlus = start.Translate(up.Scale(width));
@@ -93,18 +93,18 @@ namespace Core
                     normal));
                 result.Add(new Anchor(
                     CornerKind.SideWidthStart,
-                    reference[0],
-                    reference[0],
-                    reference[3],
+                    corners[0],
+                    corners[0],
+                    corners[3],
                     start,
                     startPlus,
                     direction,
                     normal));
                 result.Add(new Anchor(
                     CornerKind.SideWidthEnd,
-                    reference[1],
-                    reference[1],
-                    reference[2],
+                    corners[1],
+                    corners[1],
+                    corners[2],
                     start,
                     endPlus,
                     direction,
@@ -112,13 +112,13 @@ namespace Core
 
                 // The corners run 0-1 along one long edge and 3-2 along the opposite one, so these
                 // midpoints are the centres of the two length edges.
-                var sideLengthStart = CreateMidpoint(reference[0], reference[1]);
-                var sideLengthEnd = CreateMidpoint(reference[3], reference[2]);
+                var sideLengthStart = CreateMidpoint(corners[0], corners[1]);
+                var sideLengthEnd = CreateMidpoint(corners[3], corners[2]);
                 result.Add(new Anchor(
                     CornerKind.SideLengthStart,
                     sideLengthStart,
-                    reference[0],
-                    reference[1],
+                    corners[0],
+                    corners[1],
                     start,
                     sideLengthStart,
                     direction,
@@ -126,8 +126,8 @@ namespace Core
                 result.Add(new Anchor(
                     CornerKind.SideLengthEnd,
                     sideLengthEnd,
-                    reference[3],
-                    reference[2],
+                    corners[3],
+                    corners[2],
                     start,
                     sideLengthEnd,
                     direction,

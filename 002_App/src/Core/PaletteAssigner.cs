@@ -88,11 +88,10 @@ namespace Core
             // distinct colors rather than segments.
             var used = BuildUsedSet(existing);
 
-            // Despite its name, this returns the first palette color that is not similar to any
-            // used color.
-            if (TryFindSimilar(used, out var similar))
+            // Returns the first palette color that is not similar to any used color.
+            if (TryFindDistinctColor(used, out var distinct))
             {
-                return similar;
+                return distinct;
             }
 
             // Only reached when every palette color is near a used one; the index wraps, so a
@@ -134,8 +133,8 @@ namespace Core
                 }
 
                 // Replace with a fresh palette color (or index-based fallback).
-                var fresh = TryFindSimilar(used, out var fromUsed)
-                    ? fromUsed
+                var fresh = TryFindDistinctColor(used, out var distinctColor)
+                    ? distinctColor
                     : PaletteColorAt(used.Count);
                 // The replacement color is recorded too, so later profiles also stay clear of it.
                 used.Add((fresh.R, fresh.G, fresh.B));
@@ -147,18 +146,18 @@ namespace Core
             return result;
         }
 
-        private static bool TryFindSimilar(HashSet<(byte R, byte G, byte B)> used, out SegmentColor similar)
+        private static bool TryFindDistinctColor(HashSet<(byte R, byte G, byte B)> used, out SegmentColor distinct)
         {
             foreach (var candidate in Palette)
             {
                 if (!IsSimilarToUsed(candidate, used))
                 {
-                    similar = candidate;
+                    distinct = candidate;
                     return true;
                 }
             }
 
-            similar = default;
+            distinct = default;
             return false;
         }
 
@@ -207,14 +206,14 @@ namespace Core
         }
 
         /// <summary>
-        /// Returns the palette color at <paramref name="fallbackBias"/>, wrapped into the
+        /// Returns the palette color at <paramref name="index"/>, wrapped into the
         /// palette's range (negative values included).
         /// </summary>
-        public static SegmentColor PaletteColorAt(int fallbackBias)
+        public static SegmentColor PaletteColorAt(int index)
         {
             // The double modulo keeps negative input in range, e.g. with N entries, -1 maps to
             // N-1, while 0 and N both map to 0.
-            int idx = ((fallbackBias % Palette.Length) + Palette.Length) % Palette.Length;
+            int idx = ((index % Palette.Length) + Palette.Length) % Palette.Length;
             return Palette[idx];
         }
     }

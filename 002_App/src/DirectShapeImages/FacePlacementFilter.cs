@@ -26,7 +26,7 @@ namespace DirectShapeImages
         private readonly Snapper _snapper;
         private readonly PreviewSession _previewSession;
         private readonly ILogger _logger;
-        private readonly EdgeMarkerFactory _requestBuilder;
+        private readonly EdgeMarkerFactory _edgeMarkerFactory;
         private readonly HysteresisBand _hysteresis;
         private readonly PlacementStateStore _state;
         private readonly double _overlapFeet;
@@ -118,7 +118,7 @@ namespace DirectShapeImages
                 // Geometry from an instance is in its own coordinates, so its total transform
                 // brings the edge into model space; other elements use identity.
                 Transform hostTransform = instance != null ? instance.GetTotalTransform() : Transform.Identity;
-                ChangedSegment context = _requestBuilder.CreateEdgeMarker(
+                ChangedSegment context = _edgeMarkerFactory.CreateEdgeMarker(
                     _pickedFace.Face,
                     edge,
                     _pickedFace.FaceTransform,

@@ -61,9 +61,9 @@ public sealed class DefinitionCatalog : CatalogService
         {
             // Each segment's link is cleared before its record is removed.
             _renderer.Clear(segment.Id);
-            _segments.Remove2(segment.Id);
+            _segments.Remove(segment.Id);
         }
-        _definitions.Remove3(definitionId);
+        _definitions.Remove(definitionId);
         _logger.Information(
             StringTable.CachedString837(),
             definition.Mark,

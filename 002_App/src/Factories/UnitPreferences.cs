@@ -99,8 +99,7 @@ namespace Factories
         {
             var displayValue = ConvertToDisplayRounded(sourceMetric, decimals);
             // Uses the current culture, so the decimal mark varies, e.g. 2.5 may display as "2,5".
-            var formatted = string.Format(CultureInfo.CurrentCulture, "{0}", displayValue);
-            return formatted;
+            return string.Format(CultureInfo.CurrentCulture, "{0}", displayValue);
         }
 
         public string FormatDimensions(double length, double width, double height, int decimals = 1)
@@ -110,8 +109,7 @@ namespace Factories
             var h = FormatDisplay(height, decimals);
             // The culture's list separator is used so the three parts stay distinct where the
             // decimal mark is a comma.
-            var result = l + CultureInfo.CurrentCulture.TextInfo.ListSeparator + w + CultureInfo.CurrentCulture.TextInfo.ListSeparator + h;
-            return result;
+            return l + CultureInfo.CurrentCulture.TextInfo.ListSeparator + w + CultureInfo.CurrentCulture.TextInfo.ListSeparator + h;
         }
 
         public bool TryParseLength(string text, out double sourceMetric)

@@ -16,5 +16,5 @@ public interface IItemRepository {
 
     Segment2 Get(Guid id);
 
-    void Remove2(Guid id);
+    void Remove(Guid id);
 }

@@ -11,51 +11,51 @@ namespace Model
     public sealed class PlacementCommand
     {
         private readonly Guid _id;
-        private readonly string _name;
+        private readonly string _description;
         private readonly Dimensions _dimensions;
-        private readonly int _quantity;
-        private readonly string _profileId;
-        private readonly bool _isEndAngle;
-        private readonly string _beamProcess;
-        private readonly string _endProcess;
-        private readonly string _assortment;
-        private readonly SegmentColor? _color;
-        private readonly InstanceMode? _instanceMode;
-        private readonly SegmentScope _scope;
-        private readonly double? _length;
-        private readonly string _lengthSource;
-        private readonly SegmentColor? _colorSource;
-        private readonly IReadOnlyList<Guid> _assemblyIds;
-        private readonly bool _isKap;
+        private readonly int _transparency;
+        private readonly string _imagePath;
+        private readonly bool _imagePathSpecified;
+        private readonly string _unfoldedWidth;
+        private readonly string _scheduleGroup;
+        private readonly string _ralCode;
+        private readonly SegmentColor? _constructionColor;
+        private readonly InstanceMode? _lengthInheritanceMode;
+        private readonly SegmentScope _lengthEditScope;
+        private readonly double? _previousLength;
+        private readonly string _previousRalCode;
+        private readonly SegmentColor? _previousConstructionColor;
+        private readonly IReadOnlyList<Guid> _targetSegmentIds;
+        private readonly bool _uniqueToSharedConfirmed;
 
         /// <summary>
-        /// Only id, mark, name, dimensions and quantity are required. Scope defaults to
+        /// Only id, mark, description, dimensions and transparency are required. Scope defaults to
         /// AllInstances; the rest default to null or false.
         /// </summary>
-        public PlacementCommand(Guid id, string mark, string name, Dimensions dimensions, int quantity, string profileId = null, bool isEndAngle = false, string beamProcess = null, string endProcess = null, string assortment = null, SegmentColor? color = null, InstanceMode? lGereinigd = null, SegmentScope cuttingMethod = SegmentScope.AllInstances, double? length = null, string lengthSource = null, SegmentColor? colorSource = null, IReadOnlyList<Guid> assemblyIds = null, bool isKap = false)
+        public PlacementCommand(Guid id, string mark, string description, Dimensions dimensions, int transparency, string imagePath = null, bool imagePathSpecified = false, string unfoldedWidth = null, string scheduleGroup = null, string ralCode = null, SegmentColor? constructionColor = null, InstanceMode? lengthInheritanceMode = null, SegmentScope lengthEditScope = SegmentScope.AllInstances, double? previousLength = null, string previousRalCode = null, SegmentColor? previousConstructionColor = null, IReadOnlyList<Guid> targetSegmentIds = null, bool uniqueToSharedConfirmed = false)
         {
             _id = id;
             Mark = mark;
-            _name = name;
+            _description = description;
             _dimensions = dimensions;
-            _quantity = quantity;
-            _isEndAngle = isEndAngle;
+            _transparency = transparency;
+            _imagePathSpecified = imagePathSpecified;
             // Blank or whitespace-only text becomes null, so readers only have to test for null.
-            _profileId = string.IsNullOrWhiteSpace(profileId) ? null : profileId;
-            _beamProcess = string.IsNullOrWhiteSpace(beamProcess) ? null : beamProcess;
-            // The end process goes through SegmentProfile.NormalizeScheduleGroup only when it is
-            // not blank. Assortment and the length source below keep empty strings as given.
-            _endProcess = string.IsNullOrWhiteSpace(endProcess) ? null : SegmentProfile.NormalizeScheduleGroup(endProcess);
-            _assortment = assortment;
-            _color = color;
-            _instanceMode = lGereinigd;
-            _scope = cuttingMethod;
-            _length = length;
-            _lengthSource = lengthSource;
-            _colorSource = colorSource;
+            _imagePath = string.IsNullOrWhiteSpace(imagePath) ? null : imagePath;
+            _unfoldedWidth = string.IsNullOrWhiteSpace(unfoldedWidth) ? null : unfoldedWidth;
+            // The schedule group goes through SegmentProfile.NormalizeScheduleGroup only when it is
+            // not blank. The RAL code and the previous RAL code below keep empty strings as given.
+            _scheduleGroup = string.IsNullOrWhiteSpace(scheduleGroup) ? null : SegmentProfile.NormalizeScheduleGroup(scheduleGroup);
+            _ralCode = ralCode;
+            _constructionColor = constructionColor;
+            _lengthInheritanceMode = lengthInheritanceMode;
+            _lengthEditScope = lengthEditScope;
+            _previousLength = previousLength;
+            _previousRalCode = previousRalCode;
+            _previousConstructionColor = previousConstructionColor;
             // The list is kept by reference, without a copy, and may be null.
-            _assemblyIds = assemblyIds;
-            _isKap = isKap;
+            _targetSegmentIds = targetSegmentIds;
+            _uniqueToSharedConfirmed = uniqueToSharedConfirmed;
         }
 
         public string Mark { get; }
@@ -67,7 +67,7 @@ namespace Model
 
         public string GetName()
         {
-            return _name;
+            return _description;
         }
 
         public Dimensions GetDimensions()
@@ -77,82 +77,82 @@ namespace Model
 
         public int GetDepth()
         {
-            return _quantity;
+            return _transparency;
         }
 
         public string GetCaption()
         {
-            return _profileId;
+            return _imagePath;
         }
 
         public bool IsLocked()
         {
-            return _isEndAngle;
+            return _imagePathSpecified;
         }
 
         public string GetDescription()
         {
-            return _beamProcess;
+            return _unfoldedWidth;
         }
 
         public string GetReference()
         {
-            return _endProcess;
+            return _scheduleGroup;
         }
 
         public string GetNote()
         {
-            return _assortment;
+            return _ralCode;
         }
 
         public SegmentColor? GetColor()
         {
-            return _color;
+            return _constructionColor;
         }
 
         public InstanceMode? GetAnchor()
         {
-            return _instanceMode;
+            return _lengthInheritanceMode;
         }
 
         public SegmentScope GetScope()
         {
-            return _scope;
+            return _lengthEditScope;
         }
 
         public double? GetWeight()
         {
-            return _length;
+            return _previousLength;
         }
 
         public string GetTag()
         {
-            return _lengthSource;
+            return _previousRalCode;
         }
 
         public SegmentColor? GetHighlightColor()
         {
-            return _colorSource;
+            return _previousConstructionColor;
         }
 
         public IReadOnlyList<Guid> GetChildIds()
         {
-            return _assemblyIds;
+            return _targetSegmentIds;
         }
 
         public bool IsMirrored()
         {
-            return _isKap;
+            return _uniqueToSharedConfirmed;
         }
 
         /// <summary>
         /// Uses scope SingleInstance rather than the constructor's AllInstances default.
-        /// Transparency() supplies the quantity and the end-angle flag is false. Length, its
-        /// source, the colour source and the child ids stay null.
+        /// Transparency() supplies the transparency and the image-path flag is false. The previous
+        /// length, RAL code and colour and the target segment ids stay null.
         /// </summary>
-        public static PlacementCommand Create(SegmentProfile segment, InstanceMode lGereinigd, bool isKap = false)
+        public static PlacementCommand Create(SegmentProfile profile, InstanceMode lengthInheritanceMode, bool uniqueToSharedConfirmed = false)
         {
-            return new PlacementCommand(segment.Id(), segment.Mark(), segment.Caption, segment.Size(), segment.Transparency(), segment.Description, false, segment.Comment, segment.ScheduleGroup(), segment.RalCode(), new SegmentColor?(segment.PaintColor()), new InstanceMode?(lGereinigd), SegmentScope.SingleInstance, null, null, null, null, isKap);
+            return new PlacementCommand(profile.Id(), profile.Mark(), profile.Caption, profile.Size(), profile.Transparency(), profile.Description, false, profile.Comment, profile.ScheduleGroup(), profile.RalCode(), new SegmentColor?(profile.PaintColor()), new InstanceMode?(lengthInheritanceMode), SegmentScope.SingleInstance, null, null, null, null, uniqueToSharedConfirmed);
         }
     }
 }

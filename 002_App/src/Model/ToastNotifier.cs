@@ -155,7 +155,7 @@ public static class ToastNotifier
         };
         DispatcherTimer dispatcherTimer = new DispatcherTimer
         {
-            Interval = TimeSpan.FromSeconds(4.0)
+            Interval = TimeSpan.FromSeconds(AutoCloseSeconds)
         };
         // Stopping on the first tick makes the timer close the toast only once.
         dispatcherTimer.Tick += delegate

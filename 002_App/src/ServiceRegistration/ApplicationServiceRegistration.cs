@@ -20,13 +20,13 @@ namespace ServiceRegistration
         /// <summary>
         /// Регистрирует singleton'ы прикладного слоя (часть из них через фабрики).
         /// </summary>
-        public static void AddApplicationServices(this IServiceCollection aa)
+        public static void AddApplicationServices(this IServiceCollection services)
         {
-            aa.AddSingleton<SharedState>();
-            aa.AddSingleton<ActionDispatcher>();
+            services.AddSingleton<SharedState>();
+            services.AddSingleton<ActionDispatcher>();
             // Each Func dependency must itself be registered; GetRequiredService throws
             // InvalidOperationException when it is not.
-            aa.AddSingleton<PrimaryService>(x => new PrimaryService(
+            services.AddSingleton<PrimaryService>(x => new PrimaryService(
                 x.GetRequiredService<Serilog.ILogger>(),
                 x.GetRequiredService<System.Func<Autodesk.Revit.DB.Document, IElementResolver>>(),
                 x.GetRequiredService<System.Func<Autodesk.Revit.DB.Document, ISegmentSnapshots>>(),
@@ -39,17 +39,17 @@ namespace ServiceRegistration
                 x.GetRequiredService<Lormetra.Segments.Localization.ILocalizationService>(),
                 x.GetRequiredService<SegmentWriter>(),
                 x.GetRequiredService<HubSessionRegistry>()));
-            aa.AddSingleton<StatusTracker>();
-            aa.AddSingleton<SessionStore>();
+            services.AddSingleton<StatusTracker>();
+            services.AddSingleton<SessionStore>();
             // Shares the SegmentsHubActionHandler singleton instance with ScheduleWorkbookBuilder,
             // if that handler is registered as a singleton.
-            aa.AddSingleton<HubActionService>(x => new HubActionService(
+            services.AddSingleton<HubActionService>(x => new HubActionService(
                 x.GetRequiredService<System.Func<Autodesk.Revit.DB.Document, DocumentContext>>(),
                 x.GetRequiredService<SegmentsHubActionHandler>(),
                 x.GetRequiredService<Serilog.ILogger>()));
             // CacheInvalidator is resolved with GetService, so it may be null when it is not
             // registered; every other dependency must be registered or resolution throws.
-            aa.AddSingleton<ScheduleWorkbookBuilder>(x => new ScheduleWorkbookBuilder(
+            services.AddSingleton<ScheduleWorkbookBuilder>(x => new ScheduleWorkbookBuilder(
                 x.GetRequiredService<System.Func<Autodesk.Revit.DB.Document, DocumentContext>>(),
                 x.GetRequiredService<ElementLinker>(),
                 x.GetRequiredService<SegmentsHubActionHandler>(),

@@ -16,7 +16,7 @@ public sealed class EdgeMarkerFactory
         Transform documentToSourceTransform,
         Transform localToDocumentTransform,
         XYZ pickedPoint,
-        Guid source_asset_id,
+        Guid profileId,
         Vector3D documentNorth)
     {
         if (selectedFace is null)
@@ -45,7 +45,7 @@ public sealed class EdgeMarkerFactory
 
         // The insertion point is the picked point projected onto the edge, or the edge start when
         // no point is given or the projection fails.
-        XYZ base_insertion_pt = GetInsertionPoint(localCurve, pickedPoint);
+        XYZ insertionPoint = GetInsertionPoint(localCurve, pickedPoint);
 
         // Positive X follows the edge from its start to its end, so reversing the edge flips the
         // axis.
@@ -54,8 +54,8 @@ public sealed class EdgeMarkerFactory
         XYZ outwardNormal = GeometryConverter.ToXYZ(documentNorth).Normalize();
 
         return new ChangedSegment(
-            source_asset_id,
-            GeometryConverter.ToPoint3D(base_insertion_pt),
+            profileId,
+            GeometryConverter.ToPoint3D(insertionPoint),
             GeometryConverter.ToVector3D(positiveX),
             GeometryConverter.ToVector3D(outwardNormal),
             false,

@@ -41,7 +41,7 @@ namespace App.FaceCorners
 
             // Every loop, holes included, is oriented against the centre of the first loop, so
             // anchors on inner loops are judged relative to the outer boundary's centre.
-            Point3D firstLoopVertex = CentroidOf(
+            Point3D firstLoopCentroid = CentroidOf(
                 CollectPoints(selectedFace.EdgeLoops[0], documentToSourceTransform));
 
             var boundaries = new List<Anchor>();
@@ -57,7 +57,7 @@ namespace App.FaceCorners
                     points,
                     normal,
                     corneringHeight,
-                    firstLoopVertex));
+                    firstLoopCentroid));
             }
 
             return boundaries;
@@ -70,7 +70,7 @@ namespace App.FaceCorners
             IReadOnlyList<Point3D> points,
             Vector3D planeNormal,
             double offset,
-            Point3D face_centroid)
+            Point3D faceCentroid)
         {
             if (points.Count < 3)
             {
@@ -78,38 +78,38 @@ namespace App.FaceCorners
             }
 
             // Remove near-duplicate points
-            IReadOnlyList<Point3D> flattenOnNormal = GeometryMath.RemoveNearDuplicatePoints(points, offset);
+            IReadOnlyList<Point3D> uniquePoints = GeometryMath.RemoveNearDuplicatePoints(points, offset);
 
-            if (flattenOnNormal.Count < 3)
+            if (uniquePoints.Count < 3)
             {
                 return Array.Empty<Anchor>();
             }
 
             Vector3D planeNormalDirect = planeNormal.Normalize();
 
-            var boundaries = new List<Anchor>(flattenOnNormal.Count * 2);
+            var boundaries = new List<Anchor>(uniquePoints.Count * 2);
 
             // Indices wrap around, so the first vertex pairs with the last and the outline is
             // treated as closed: with 4 points, i=0 uses previous 3 and next 1.
-            for (int i = 0; i < flattenOnNormal.Count; i++)
+            for (int i = 0; i < uniquePoints.Count; i++)
             {
-                Point3D current = flattenOnNormal[i];
-                Point3D previous = flattenOnNormal[(i - 1 + flattenOnNormal.Count) % flattenOnNormal.Count];
-                Point3D next = flattenOnNormal[(i + 1) % flattenOnNormal.Count];
+                Point3D current = uniquePoints[i];
+                Point3D previous = uniquePoints[(i - 1 + uniquePoints.Count) % uniquePoints.Count];
+                Point3D next = uniquePoints[(i + 1) % uniquePoints.Count];
 
                 AddBoundary(
                     boundaries,
                     current,
                     previous,
                     planeNormalDirect,
-                    face_centroid);
+                    faceCentroid);
 
                 AddBoundary(
                     boundaries,
                     current,
                     next,
                     planeNormalDirect,
-                    face_centroid);
+                    faceCentroid);
             }
 
             return boundaries;
@@ -123,7 +123,7 @@ namespace App.FaceCorners
             Point3D start,
             Point3D end,
             Vector3D planeNormal,
-            Point3D face_centroid)
+            Point3D faceCentroid)
         {
             Vector3D lineVector = start.VectorTo(end);
 
@@ -135,7 +135,7 @@ namespace App.FaceCorners
                 lineVector.Normalize(),
                 planeNormal,
                 start,
-                face_centroid);
+                faceCentroid);
 
             boundaries.Add(
                 new Anchor(
@@ -157,7 +157,7 @@ namespace App.FaceCorners
             Vector3D boundaryDirection,
             Vector3D planeNormal,
             Point3D segmentStart,
-            Point3D face_centroid)
+            Point3D faceCentroid)
         {
             Vector3D direction = boundaryDirection.Normalize();
             Vector3D normal = planeNormal.Normalize();
@@ -165,7 +165,7 @@ namespace App.FaceCorners
             // Outward direction of the edge 
             Vector3D outwardViewXYplane = GeometryMath.BasisNormal(direction, normal);
 
-            Vector3D toFaceCentre = segmentStart.VectorTo(face_centroid);
+            Vector3D toFaceCentre = segmentStart.VectorTo(faceCentroid);
 
             if (toFaceCentre.IsZeroLength)
             {

@@ -68,8 +68,8 @@ namespace App.Segments
             var result = new List<Guid>();
             foreach (var id in ids)
             {
-                var configuration = findById(id);
-                if (configuration == null || configuration.OwnerId != categoryId)
+                var segment = findById(id);
+                if (segment == null || segment.OwnerId != categoryId)
                     continue;
 
                 result.Add(id);

@@ -13,9 +13,7 @@ namespace App.Segments
             }
 
             // When skip is true the transform is never invoked and the value passes through as is.
-            T result = skip ? value : transform(value);
-
-            return result;
+            return skip ? value : transform(value);
         }
     }
 }

@@ -18,9 +18,7 @@ namespace App.Segments
             // point opposite ways for the same vectors.
             Vector3D normal = frame.Axis.Cross(frame.Direction).Normalize();
 
-            ChangedSegment v = frame.WithOrientation(normal);
-
-            return v;
+            return frame.WithOrientation(normal);
         }
 
         public static Segment2 AlignSegment(Segment2 segment)
@@ -34,9 +32,7 @@ namespace App.Segments
 
             // The normal is passed where Direction sits in WithPlacement, replacing the segment
             // direction while keeping start and axis.
-            Segment2 v = segment.WithPlacement(segment.Start, normal, segment.Axis);
-
-            return v;
+            return segment.WithPlacement(segment.Start, normal, segment.Axis);
         }
     }
 }

@@ -122,18 +122,18 @@ var unit=axis.Normalize();var start=axisStart.VectorTo(first).Dot(unit);var end=
   /// </summary>
   public static global::Model.Anchor SelectBestSector(Lormetra.Segments.Domain.ValueObjects.Point3D from,Lormetra.Segments.Domain.ValueObjects.Point3D to,Lormetra.Segments.Domain.ValueObjects.Vector3D axis,System.Collections.Generic.IReadOnlyList<global::Model.Anchor> anchors,System.Nullable<global::Model.Segment> segment,double toleranceDegrees,System.Nullable<Lormetra.Segments.Domain.ValueObjects.Vector3D> preferredAxis=null)
       {if(anchors.Count==0)throw new System.ArgumentException("At least one sector is required.",nameof(anchors));
-var best=anchors[0];var bestDot=CosineAlongAxis(from,to,axis,best.Direction());var bestEnd=IsAnchorAlignedWithSegment(best,segment,toleranceDegrees);var bestDepth=IsAlignedWithAxis(best.Direction(),preferredAxis,toleranceDegrees);
+var best=anchors[0];var bestDot=CosineAlongAxis(from,to,axis,best.Direction());var bestAlignedWithSegment=IsAnchorAlignedWithSegment(best,segment,toleranceDegrees);var bestAlignedWithAxis=IsAlignedWithAxis(best.Direction(),preferredAxis,toleranceDegrees);
 for(var i=1;i<anchors.Count;i++)
-{var sector=anchors[i];var projected=CosineAlongAxis(from,to,axis,sector.Direction());var end=IsAnchorAlignedWithSegment(sector,segment,toleranceDegrees);var depth=IsAlignedWithAxis(sector.Direction(),preferredAxis,toleranceDegrees);if(projected>bestDot+SectorAmbiguityThreshold){best=sector;bestDot=projected;bestEnd=end;bestDepth=depth;continue;}
+{var sector=anchors[i];var projected=CosineAlongAxis(from,to,axis,sector.Direction());var alignedWithSegment=IsAnchorAlignedWithSegment(sector,segment,toleranceDegrees);var alignedWithAxis=IsAlignedWithAxis(sector.Direction(),preferredAxis,toleranceDegrees);if(projected>bestDot+SectorAmbiguityThreshold){best=sector;bestDot=projected;bestAlignedWithSegment=alignedWithSegment;bestAlignedWithAxis=alignedWithAxis;continue;}
 if(System.Math.Abs(projected-bestDot)<=SectorAmbiguityThreshold)
-{if(depth&&!bestDepth){best=sector;bestDot=projected;bestEnd=end;bestDepth=depth;continue;}
-if(bestDepth&&!depth)continue;
-if(depth==bestDepth&&end&&!bestEnd){best=sector;bestDot=projected;bestEnd=end;bestDepth=depth;continue;}
-if(bestEnd&&!end)continue;}
+{if(alignedWithAxis&&!bestAlignedWithAxis){best=sector;bestDot=projected;bestAlignedWithSegment=alignedWithSegment;bestAlignedWithAxis=alignedWithAxis;continue;}
+if(bestAlignedWithAxis&&!alignedWithAxis)continue;
+if(alignedWithAxis==bestAlignedWithAxis&&alignedWithSegment&&!bestAlignedWithSegment){best=sector;bestDot=projected;bestAlignedWithSegment=alignedWithSegment;bestAlignedWithAxis=alignedWithAxis;continue;}
+if(bestAlignedWithSegment&&!alignedWithSegment)continue;}
 // Outside the tie-break cases, any strictly larger cosine still wins. An exact tie goes to the
 // anchor aligned with the segment.
-if((projected>bestDot+1e-6)||(System.Math.Abs(projected-bestDot)<=1e-6&&end&&!bestEnd))
-{best=sector;bestDot=projected;bestEnd=end;bestDepth=depth;}}
+if((projected>bestDot+1e-6)||(System.Math.Abs(projected-bestDot)<=1e-6&&alignedWithSegment&&!bestAlignedWithSegment))
+{best=sector;bestDot=projected;bestAlignedWithSegment=alignedWithSegment;bestAlignedWithAxis=alignedWithAxis;}}
  return best;}
   public static bool IsAlignedWithSegment(Lormetra.Segments.Domain.ValueObjects.Vector3D direction,global::Model.Segment segment,double toleranceDegrees)
       {var axis=segment.Start().VectorTo(segment.End());if(axis.IsZeroLength)return false;return IsWithinAngleTolerance(direction,axis,toleranceDegrees)||IsWithinAngleTolerance(direction,axis.Negate(),toleranceDegrees);}

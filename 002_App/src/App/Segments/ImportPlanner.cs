@@ -20,41 +20,41 @@ public static class ImportPlanner
     /// <summary>
     /// Compute the decision for a (current row, optional existing record, target segment) triple.
     /// </summary>
-    public static I PlanSegmentImport(l cur, Segment2 existing, SegmentProfile late, IReadOnlyList<SegmentProfile> all, int ant = 1)
+    public static I PlanSegmentImport(l row, Segment2 existing, SegmentProfile profile, IReadOnlyList<SegmentProfile> profiles, int ant = 1)
     {
         // Checks run in a fixed order and the first hit decides, so reordering changes which
         // outcome a row reports.
-        bool structurallyEquivalent = cur.A(existing, late);
+        bool structurallyEquivalent = row.A(existing, profile);
         if (structurallyEquivalent)
         {
             return I.NoOp;
         }
 
-        bool altersSegmentSet = !cur.E();
-        if (altersSegmentSet)
+        bool markMissing = !row.E();
+        if (markMissing)
         {
             return I.A(K.EmptyMark);
         }
 
         // A true result from this call means the dimensions failed, so the row is rejected before
         // any name check.
-        bool parseable = !cur.A(out var dims);
-        if (parseable)
+        bool dimensionsInvalid = !row.A(out var dims);
+        if (dimensionsInvalid)
         {
             return I.A(K.InvalidDimensions);
         }
 
-        var trimmedMark = cur.A().Trim();
-        SegmentProfile dup = ModelLookup.FindItemByName(trimmedMark, all);
+        var trimmedMark = row.A().Trim();
+        SegmentProfile dup = ModelLookup.FindItemByName(trimmedMark, profiles);
         // A name found on the target profile itself is not a collision.
-        bool collidesElsewhere = dup is not null && dup.Id() != late.Id();
+        bool collidesElsewhere = dup is not null && dup.Id() != profile.Id();
         if (collidesElsewhere)
         {
             // The rejection carries the colliding profile's id, not a reason code.
             return I.A(dup!.Id());
         }
 
-        bool stillUnique = NameAvailability.IsNameAvailable(trimmedMark, new Guid?(late.Id()), all);
+        bool stillUnique = NameAvailability.IsNameAvailable(trimmedMark, new Guid?(profile.Id()), profiles);
         if (!stillUnique)
         {
             return I.A(K.DuplicateMark);
@@ -62,91 +62,91 @@ public static class ImportPlanner
 
         // Length and RAL shortcuts apply only to Unique profiles, with the length case winning
         // when both hold.
-        bool coreWallMark = late.Sharing() == InstanceMode.Unique && cur.a(existing, late);
-        if (coreWallMark)
+        bool lengthDiffers = profile.Sharing() == InstanceMode.Unique && row.a(existing, profile);
+        if (lengthDiffers)
         {
-            double tol = LengthResolver.ResolveLength(existing, late);
-            return I.A(cur.B(), tol);
+            double currentLength = LengthResolver.ResolveLength(existing, profile);
+            return I.A(row.B(), currentLength);
         }
 
-        bool ralWallMark = late.Sharing() == InstanceMode.Unique && cur.B(existing, late);
-        if (ralWallMark)
+        bool ralDiffers = profile.Sharing() == InstanceMode.Unique && row.B(existing, profile);
+        if (ralDiffers)
         {
-            string normalizedDelta = LabelResolver.ResolveLabel(existing, late);
-            SegmentColor deltaFallback = ColorResolver.ResolveSegmentColor(existing, late);
-            string ralNorm = SegmentProfile.NormalizeRalCode(cur.d());
+            string currentRal = LabelResolver.ResolveLabel(existing, profile);
+            SegmentColor currentColor = ColorResolver.ResolveSegmentColor(existing, profile);
+            string ralNorm = SegmentProfile.NormalizeRalCode(row.d());
             // An unknown RAL code keeps the currently resolved colour instead of failing.
-            SegmentColor ralRgb = RalColorLookup.TryGetRgb(ralNorm, out var rgb) ? rgb : deltaFallback;
-            return I.A(ralNorm, ralRgb, normalizedDelta, deltaFallback);
+            SegmentColor ralRgb = RalColorLookup.TryGetRgb(ralNorm, out var rgb) ? rgb : currentColor;
+            return I.A(ralNorm, ralRgb, currentRal, currentColor);
         }
 
-        string wantSegment = cur.A;
-        string wantAnkom = cur.a;
+        string wantDescription = row.A;
+        string wantUnfoldedWidth = row.a;
         // A changed length on a Unique profile switches the scope to WithMeasuringLine and links
         // the existing record's id.
-        bool applyMaterialMetadata =
-            late.Sharing() == InstanceMode.Unique && !AreClose(cur.B(), LengthResolver.ResolveLength(existing, late));
-        SegmentScope wantType = late.Sharing() == InstanceMode.Unique
-            ? (applyMaterialMetadata ? SegmentScope.WithMeasuringLine : SegmentScope.Own)
+        bool lengthChangedOnUnique =
+            profile.Sharing() == InstanceMode.Unique && !AreClose(row.B(), LengthResolver.ResolveLength(existing, profile));
+        SegmentScope wantScope = profile.Sharing() == InstanceMode.Unique
+            ? (lengthChangedOnUnique ? SegmentScope.WithMeasuringLine : SegmentScope.Own)
             : SegmentScope.Shared;
-        string wantRal = SegmentProfile.NormalizeRalCode(cur.d());
+        string wantRal = SegmentProfile.NormalizeRalCode(row.d());
         // Unknown RAL codes fall back to the profile's paint colour here, unlike the RAL shortcut
         // above.
-        SegmentColor wantRgb = RalColorLookup.TryGetRgb(wantRal, out var ralPair) ? ralPair : late.PaintColor();
-        Guid segId = late.Id();
+        SegmentColor wantRgb = RalColorLookup.TryGetRgb(wantRal, out var ralPair) ? ralPair : profile.PaintColor();
+        Guid profileId = profile.Id();
         // Blank or whitespace text is stored as null rather than an empty string.
-        string mergedSegment = string.IsNullOrWhiteSpace(wantSegment) ? null : wantSegment.Trim();
+        string mergedDescription = string.IsNullOrWhiteSpace(wantDescription) ? null : wantDescription.Trim();
         Dimensions mergedDims = dims;
-        string mergedAnkom = string.IsNullOrWhiteSpace(wantAnkom) ? null : wantAnkom.Trim();
-        string mergedLabel = cur.D();
+        string mergedUnfoldedWidth = string.IsNullOrWhiteSpace(wantUnfoldedWidth) ? null : wantUnfoldedWidth.Trim();
+        string mergedScheduleGroup = row.D();
         string mergedRal = wantRal;
-        SegmentColor? mergedAut = wantRgb;
-        var mergedType = wantType;
-        IReadOnlyList<Guid> mergedLinkGuids;
-        if (!applyMaterialMetadata)
+        SegmentColor? mergedColor = wantRgb;
+        var mergedScope = wantScope;
+        IReadOnlyList<Guid> mergedTargetIds;
+        if (!lengthChangedOnUnique)
         {
-            mergedLinkGuids = null;
+            mergedTargetIds = null;
         }
         else
         {
-            var linksMerge = new ReadOnlyItems<Guid>(existing.Id());
-            mergedLinkGuids = linksMerge;
+            var targetIds = new ReadOnlyItems<Guid>(existing.Id());
+            mergedTargetIds = targetIds;
         }
 
-        PlacementCommand mergedMark = new PlacementCommand(
-            segId,
+        PlacementCommand request = new PlacementCommand(
+            profileId,
             trimmedMark,
-            mergedSegment,
+            mergedDescription,
             mergedDims,
             0,
             null,
             false,
-            mergedAnkom,
-            mergedLabel,
+            mergedUnfoldedWidth,
+            mergedScheduleGroup,
             mergedRal,
-            mergedAut,
+            mergedColor,
             null,
-            mergedType,
+            mergedScope,
             null,
             null,
             null,
-            mergedLinkGuids,
+            mergedTargetIds,
             false);
 
         // Detailed change flags are returned only for the default sharing mode when ant exceeds
         // one; ant defaults to one.
-        bool reportsChanges = late.Sharing() == default(InstanceMode) && ant > 1
-            && (cur.a(existing, late) || cur.B(existing, late));
+        bool reportsChanges = profile.Sharing() == default(InstanceMode) && ant > 1
+            && (row.a(existing, profile) || row.B(existing, profile));
         if (reportsChanges)
         {
-            bool lengthChanged = !AreClose(cur.B(), LengthResolver.ResolveLength(existing, late));
+            bool lengthChanged = !AreClose(row.B(), LengthResolver.ResolveLength(existing, profile));
             // The RAL code is compared ordinally against the resolved label, so case differences
             // count as a change.
-            bool mateChanged = !string.Equals(wantRal, LabelResolver.ResolveLabel(existing, late), StringComparison.Ordinal);
-            return I.A(mergedMark, cur.B(), wantRal, wantRgb, lengthChanged, mateChanged);
+            bool ralChanged = !string.Equals(wantRal, LabelResolver.ResolveLabel(existing, profile), StringComparison.Ordinal);
+            return I.A(request, row.B(), wantRal, wantRgb, lengthChanged, ralChanged);
         }
 
-        return I.A(mergedMark);
+        return I.A(request);
     }
 
     private static bool AreClose(double x, double y) => Math.Abs(x - y) < Tolerance;

@@ -152,8 +152,7 @@ namespace App.Segments
                 return false;
             }
 
-            var selectedCorner = corners[selectedIndex];
-            var result = selectedCorner;
+            var result = corners[selectedIndex];
 
             // Offsets are applied along the normalized axes, so they are distances in feet from
             // the chosen corner.

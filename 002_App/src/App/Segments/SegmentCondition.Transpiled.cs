@@ -271,7 +271,7 @@ namespace App.Segments
             }
         
             [System.Runtime.CompilerServices.SpecialName]
-            public void Create(K value)
+            public void Value(K value)
             {
                 this.value = value;
             }
@@ -389,7 +389,7 @@ namespace App.Segments
             }
         
             [System.Runtime.CompilerServices.SpecialName]
-            public void Create(PlacementCommand value)
+            public void Target(PlacementCommand value)
             {
                 this.target = value;
             }
@@ -501,7 +501,7 @@ namespace App.Segments
             }
         
             [System.Runtime.CompilerServices.SpecialName]
-            public void Create(System.Guid value)
+            public void Id(System.Guid value)
             {
                 this.id = value;
             }
@@ -951,7 +951,7 @@ namespace App.Segments
             }
         
             [System.Runtime.CompilerServices.SpecialName]
-            public void Create(PlacementCommand value)
+            public void Target(PlacementCommand value)
             {
                 this.target = value;
             }

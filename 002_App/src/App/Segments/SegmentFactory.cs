@@ -23,7 +23,7 @@ namespace App.Segments
             ChangedSegment frame = placement.Frame;
             Dimensions size = profile.Size;
 
-            Segment2 segment = new Segment2(
+            return new Segment2(
                 PreviewSegmentId,
                 profile.Id,
                 frame.Start,
@@ -37,8 +37,6 @@ namespace App.Segments
                 null,
                 frame.Taper,
                 null);
-
-            return segment;
         }
 
         /// <summary>

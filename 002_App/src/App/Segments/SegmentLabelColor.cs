@@ -13,7 +13,7 @@ public static class SegmentLabelColor
     /// Label and colour for a segment: the profile's own pair in shared mode, the stored pair when it is complete,
     /// otherwise the pair resolved from the first sibling, falling back to the profile's own pair.
     /// </summary>
-    public static (string Mark, SegmentColor Color) ResolveLabelAndColor(SegmentProfile unified,
+    public static (string Mark, SegmentColor Color) ResolveLabelAndColor(SegmentProfile profile,
         InstanceMode mode,
         PlacementCommand stored,
         IReadOnlyList<Segment2> siblings)
@@ -21,13 +21,13 @@ public static class SegmentLabelColor
         // Shared mode ignores the stored pair and the siblings entirely.
         if (mode == InstanceMode.Shared)
         {
-            return (unified.RalCode(), unified.PaintColor());
+            return (profile.RalCode(), profile.PaintColor());
         }
 
-        var md = stored.G();
+        var scope = stored.G();
         // A stored pair is used only for these two scopes and only when both label and colour are
         // present; a half-filled pair falls through.
-        if (md is SegmentScope.Unresolved or SegmentScope.WithMeasuringLine)
+        if (scope is SegmentScope.Unresolved or SegmentScope.WithMeasuringLine)
         {
             var mark = stored.H();
             var col = stored.h();
@@ -39,18 +39,18 @@ public static class SegmentLabelColor
 
         // Siblings are compared against a Unique copy of the profile, so matching does not depend
         // on the profile's sharing mode.
-        var target = unified.Sharing() != InstanceMode.Unique
-            ? unified.WithChanges(null, null, null, null, null, null, null, null, null, null, InstanceMode.Unique)
-            : unified;
+        var target = profile.Sharing() != InstanceMode.Unique
+            ? profile.WithChanges(null, null, null, null, null, null, null, null, null, null, InstanceMode.Unique)
+            : profile;
 
         // Only the first sibling supplies the label and colour; an empty list or a match falls
         // back to the profile's own pair.
         if (siblings.Count > 0 && !SegmentSplitter.a(siblings, target))
         {
-            var b0 = siblings[0];
-            return (LabelResolver.ResolveLabel(b0, target), ColorResolver.ResolveSegmentColor(b0, target));
+            var firstSibling = siblings[0];
+            return (LabelResolver.ResolveLabel(firstSibling, target), ColorResolver.ResolveSegmentColor(firstSibling, target));
         }
 
-        return (unified.RalCode(), unified.PaintColor());
+        return (profile.RalCode(), profile.PaintColor());
     }
 }

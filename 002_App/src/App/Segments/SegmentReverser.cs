@@ -17,9 +17,7 @@ namespace App.Segments
                 throw new ArgumentNullException(StringTable.FrameArgumentName());
             }
 
-            ChangedSegment v = frame.WithLocked(!frame.IsLocked);
-
-            return v;
+            return frame.WithLocked(!frame.IsLocked);
         }
 
         /// <summary>
@@ -32,9 +30,7 @@ namespace App.Segments
                 throw new ArgumentNullException(StringTable.CachedText232());
             }
 
-            Segment2 v = segment.WithLocked(!segment.IsLocked);
-
-            return v;
+            return segment.WithLocked(!segment.IsLocked);
         }
     }
 }

@@ -31,14 +31,14 @@ public struct SegmentSpec : IEquatable<SegmentSpec>
     /// As a struct, default(SegmentSpec) skips these defaults and leaves family and finish code
     /// null. Each copy is independent, so a setter changes only the copy it is called on.
     /// </summary>
-    public SegmentSpec(string code, string Description, double length, double width, double thickness, string UnfoldedWidth = null, string family = "Lormetra Segments", string finishCode = "7024")
+    public SegmentSpec(string code, string description, double length, double width, double thickness, string unfoldedWidth = null, string family = "Lormetra Segments", string finishCode = "7024")
     {
         _code = code;
-        _description = Description;
+        _description = description;
         _length = length;
         _width = width;
         _thickness = thickness;
-        _unfoldedWidth = UnfoldedWidth;
+        _unfoldedWidth = unfoldedWidth;
         _family = family;
         _finishCode = finishCode;
     }
@@ -259,14 +259,14 @@ public struct SegmentSpec : IEquatable<SegmentSpec>
     /// <summary>
     /// Out parameters follow the constructor's parameter order.
     /// </summary>
-    public void Deconstruct(out string code, out string Description, out double length, out double width, out double thickness, out string UnfoldedWidth, out string family, out string finishCode)
+    public void Deconstruct(out string code, out string description, out double length, out double width, out double thickness, out string unfoldedWidth, out string family, out string finishCode)
     {
         code = GetCode();
-        Description = this.Description;
+        description = this.Description;
         length = GetLength();
         width = GetWidth();
         thickness = GetThickness();
-        UnfoldedWidth = this.UnfoldedWidth;
+        unfoldedWidth = this.UnfoldedWidth;
         family = GetFamily();
         finishCode = GetFinishCode();
     }

@@ -214,7 +214,7 @@ namespace App.Segments
             var start = DefaultStart;
             var direction = DefaultDirection;
             var normal = DefaultNormal;
-            var diameter = actual.Length();
+            var length = actual.Length();
 
             // Only known placement geometry overrides the defaults; a zero-length
             // vector keeps the default direction or normal.
@@ -237,14 +237,14 @@ namespace App.Segments
                 // length 2.5 over reading length 3.0 gives 2.5.
                 if (geometry.Length() > 0.0)
                 {
-                    diameter = geometry.Length();
+                    length = geometry.Length();
                 }
             }
 
             // A zero or negative value falls back to the reading's own size.
-            if (diameter <= 0.0)
+            if (length <= 0.0)
             {
-                diameter = actual.Length();
+                length = actual.Length();
             }
 
             return new Segment2(
@@ -253,7 +253,7 @@ namespace App.Segments
                 start,
                 direction,
                 normal,
-                diameter,
+                length,
                 false,
                 0.0,
                 DateTime.UtcNow,
