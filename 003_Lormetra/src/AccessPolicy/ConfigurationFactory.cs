@@ -45,49 +45,49 @@ public static class ConfigurationFactory
             {
                 Id = Localization.StringTable.Text103(),
                 Mode = PolicyMode.Disabled,
-                Settings = CreateSettings(20)
+                Parameters = CreateSettings(20)
             },
             new()
             {
                 Id = Localization.StringTable.Text104(),
                 Mode = PolicyMode.Disabled,
-                Settings = CreateSettings(10)
+                Parameters = CreateSettings(10)
             },
             new()
             {
                 Id = Localization.StringTable.Text105(),
                 Mode = PolicyMode.Disabled,
-                Settings = CreateSettings(10)
+                Parameters = CreateSettings(10)
             },
             new()
             {
                 Id = Localization.StringTable.Text106(),
                 Mode = PolicyMode.Disabled,
-                Settings = CreateSettings(15)
+                Parameters = CreateSettings(15)
             },
             new()
             {
                 Id = Localization.StringTable.Text107(),
                 Mode = PolicyMode.Disabled,
-                Settings = CreateSettings(15)
+                Parameters = CreateSettings(15)
             },
             new()
             {
                 Id = Localization.StringTable.Text108(),
                 Mode = PolicyMode.Disabled,
-                Settings = CreateSettings(15)
+                Parameters = CreateSettings(15)
             },
             new()
             {
                 Id = Localization.StringTable.Text109(),
                 Mode = PolicyMode.Disabled,
-                Settings = CreateSettings(15)
+                Parameters = CreateSettings(15)
             },
             new()
             {
                 Id = Localization.StringTable.Text110(),
                 Mode = PolicyMode.Disabled,
-                Settings = CreateListSettings()
+                Parameters = CreateListSettings()
             }
         };
     }
@@ -147,7 +147,7 @@ public static class ConfigurationFactory
         {
             Id = source.Id,
             Mode = source.Mode,
-            Settings = new Dictionary<string, object?>(source.Settings)
+            Parameters = new Dictionary<string, object?>(source.Parameters)
         };
     }
 
@@ -155,11 +155,11 @@ public static class ConfigurationFactory
     /// The number given is stored as a plain int under the first key. The other two entries are the
     /// same for every default policy.
     /// </summary>
-    private static Dictionary<string, object?> CreateSettings(int limitMb)
+    private static Dictionary<string, object?> CreateSettings(int minJustificationLength)
     {
         return new Dictionary<string, object?>
         {
-            [Localization.StringTable.LookupString775()] = limitMb,
+            [Localization.StringTable.LookupString775()] = minJustificationLength,
             [Localization.StringTable.LookupString776()] = Localization.StringTable.LookupString777(),
             [Localization.StringTable.LookupString778()] = true
         };

@@ -52,12 +52,12 @@ public static class KnownPolicies
     /// Gets all registered feature names.
     /// </summary>
     /// <returns>List of strings.</returns>
-    public static IReadOnlyList<string> FeatureNames() => AllHookIds;
+    public static IReadOnlyList<string> All() => AllIds;
 
     /// <summary>
     /// The list of all feature names.
     /// </summary>
-    private static readonly IReadOnlyList<string> AllHookIds =
+    private static readonly IReadOnlyList<string> AllIds =
     [
         StringTable.Text103(),
         StringTable.Text104(),

@@ -6,7 +6,7 @@ namespace AccessPolicy;
 public static class LocalizedStrings
 {
     /// <summary>
-    /// Each value equals its constant name and is passed as the key to IPolicyProvider.Localize or
+    /// Each value equals its constant name and is passed as the key to ILocalizationService.Localize or
     /// FormatText. Changing a value without renaming the resource entry breaks that lookup. A
     /// duplicate value would make two constants resolve to the same text.
     /// </summary>

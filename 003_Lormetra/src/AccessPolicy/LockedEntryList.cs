@@ -8,18 +8,18 @@ namespace AccessPolicy;
 /// than with Equals, and every public call first drops entries whose key the liveness check
 /// rejects.
 /// </summary>
-public sealed class LockedEntryList<T0, T1> where T0 : class
+public sealed class LockedEntryList<TKey, TValue> where TKey : class
 {
-    private Func<T0, T0, bool> _comparer;
-    private Func<T0, bool> _isAlive;
-    private readonly List<KeyValuePair<T0, T1>> _entries;
+    private Func<TKey, TKey, bool> _comparer;
+    private Func<TKey, bool> _isAlive;
+    private readonly List<KeyValuePair<TKey, TValue>> _entries;
     private readonly object _sync;
 
-    public LockedEntryList(Func<T0, T0, bool> comparer, Func<T0, bool> isAlive)
+    public LockedEntryList(Func<TKey, TKey, bool> comparer, Func<TKey, bool> isAlive)
     {
         _comparer = comparer;
         _isAlive = isAlive;
-        _entries = new List<KeyValuePair<T0, T1>>();
+        _entries = new List<KeyValuePair<TKey, TValue>>();
         _sync = new object();
     }
 
@@ -32,7 +32,7 @@ public sealed class LockedEntryList<T0, T1> where T0 : class
         }
     }
 
-    public bool TryGetValue(T0 key, out T1? value)
+    public bool TryGetValue(TKey key, out TValue? value)
     {
         lock (_sync)
         {
@@ -43,7 +43,7 @@ public sealed class LockedEntryList<T0, T1> where T0 : class
         }
     }
 
-    public T1 GetOrAdd(T0 key, Func<T0, T1> valueFactory)
+    public TValue GetOrAdd(TKey key, Func<TKey, TValue> valueFactory)
     {
         lock (_sync)
         {
@@ -57,18 +57,18 @@ public sealed class LockedEntryList<T0, T1> where T0 : class
             // The factory runs while the lock is held, so it must not call back into this list. If
             // it throws, nothing is added.
             var value = valueFactory(key);
-            _entries.Add(new KeyValuePair<T0, T1>(key, value));
+            _entries.Add(new KeyValuePair<TKey, TValue>(key, value));
             return value;
         }
     }
 
-    public void Set(T0 key, T1 value)
+    public void Set(TKey key, TValue value)
     {
         lock (_sync)
         {
             Prune();
             var index = IndexOf(key);
-            var entry = new KeyValuePair<T0, T1>(key, value);
+            var entry = new KeyValuePair<TKey, TValue>(key, value);
             if (index >= 0)
             {
                 _entries[index] = entry;
@@ -79,7 +79,7 @@ public sealed class LockedEntryList<T0, T1> where T0 : class
         }
     }
 
-    public bool Remove(T0 key)
+    public bool Remove(TKey key)
     {
         lock (_sync)
         {
@@ -99,7 +99,7 @@ public sealed class LockedEntryList<T0, T1> where T0 : class
     /// This is a linear scan, so each lookup costs time in proportion to the number of entries. If
     /// several entries match, the first one wins.
     /// </summary>
-    private int IndexOf(T0 key)
+    private int IndexOf(TKey key)
     {
         for (var i = 0; i < _entries.Count; i++)
         {

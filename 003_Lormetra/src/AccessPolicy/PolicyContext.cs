@@ -10,7 +10,7 @@ public static class PolicyContext
     /// <summary>
     /// When null, Resolve goes straight to the built-in table.
     /// </summary>
-    public static IPolicyProvider CustomTranslator { get; set; }
+    public static ILocalizationService CustomTranslator { get; set; }
 
     public static string Translate(string name)
         => Localizer.TranslatePolicyName(name, Resolve);
@@ -24,10 +24,10 @@ public static class PolicyContext
     public static string Translate(PolicyMode mode)
         => Localizer.GetModeLabel(mode, true, Resolve);
 
-    public static string Translate(PolicyMode mode, bool flag)
-        => Localizer.GetModeLabel(mode, flag, Resolve);
+    public static string Translate(PolicyMode mode, bool reasonRequired)
+        => Localizer.GetModeLabel(mode, reasonRequired, Resolve);
 
-    public static string GetModeLabel(PolicyMode mode)
+    public static string GetModeColor(PolicyMode mode)
         => mode switch
         {
             PolicyMode.Disabled => StringTable.Text99(),

@@ -26,7 +26,7 @@ public sealed class PolicyRule
     /// </summary>
     /// <param name="defaultValue">Default value to return when missing or unreadable.</param>
     /// <returns>The integer value, clamped to 0 or higher.</returns>
-    public int GetNonNegativeInt(int defaultValue = 10)
+    public int GetMinJustificationLength(int defaultValue = 10)
     {
         // The key comes from the string table, not the caller. A missing key or null value returns
         // the default, which is not clamped.
@@ -55,7 +55,7 @@ public sealed class PolicyRule
     /// handling JsonElement deserialization.
     /// </summary>
     /// <returns>The string value, or an empty string if missing.</returns>
-    public string GetTextSetting()
+    public string GetNotificationMessage()
     {
         if (!Parameters.TryGetValue(StringTable.LookupString776(), out var raw) || raw == null)
         {
@@ -77,7 +77,7 @@ public sealed class PolicyRule
     /// handling JsonElement deserialization with true fallback.
     /// </summary>
     /// <returns>The boolean value, default is true.</returns>
-    public bool IsEnabledFlag()
+    public bool RequiresJustification()
     {
         // Missing or null means enabled. Apart from real booleans, only text equal to one
         // string-table entry, ignoring case, turns it off; any other value, numbers included,
@@ -104,7 +104,7 @@ public sealed class PolicyRule
     /// </summary>
     /// <param name="key">The parameter key.</param>
     /// <returns>The read-only list of strings, or an empty list.</returns>
-    public IReadOnlyList<string> GetListSetting(string key)
+    public IReadOnlyList<string> GetStringList(string key)
     {
         if (!Parameters.TryGetValue(key, out var raw) || raw == null)
         {

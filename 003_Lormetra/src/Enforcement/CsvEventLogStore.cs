@@ -161,13 +161,13 @@ public sealed class CsvEventLogStore : IEventLog
         return new EventLogEntry
         {
             TimestampUtc = parsedTimestamp,
-            UserName = UnescapeDelimiter(values[1]),
-            MachineName = UnescapeDelimiter(values[2]),
-            PolicyId = UnescapeDelimiter(values[3]),
-            PolicyMode = UnescapeDelimiter(values[4]),
-            Result = UnescapeDelimiter(values[5]),
-            Justification = UnescapeDelimiter(values[6]),
-            Details = UnescapeDelimiter(values[7])
+            UserName = UnescapeFormula(values[1]),
+            MachineName = UnescapeFormula(values[2]),
+            PolicyId = UnescapeFormula(values[3]),
+            PolicyMode = UnescapeFormula(values[4]),
+            Result = UnescapeFormula(values[5]),
+            Justification = UnescapeFormula(values[6]),
+            Details = UnescapeFormula(values[7])
         };
     }
 
@@ -252,7 +252,7 @@ public sealed class CsvEventLogStore : IEventLog
 
     private static string Escape(string value)
     {
-        value = EscapeDelimiter(value);
+        value = EscapeFormula(value);
         // Quoting happens after the apostrophe prefix, so the prefix sits inside the quotes and
         // stays the first character of the cell.
         if (value.Contains(",") || value.Contains("\"") || value.Contains("\n") || value.Contains("\r"))
@@ -263,16 +263,16 @@ public sealed class CsvEventLogStore : IEventLog
         return value;
     }
 
-    private static bool RequiresDelimiter(string value)
+    private static bool StartsLikeFormula(string value)
     {
         // A leading tab, CR, +, -, = or @ could run as a spreadsheet formula; a run of apostrophes
         // before one counts too, so "'=x" still gets another apostrophe.
-        return value.Length > 0 && (value[0] is '\t' or '\r' or '+' or '-' or '=' or '@' || (value[0] == '\'' && RequiresDelimiter(value.Substring(1))));
+        return value.Length > 0 && (value[0] is '\t' or '\r' or '+' or '-' or '=' or '@' || (value[0] == '\'' && StartsLikeFormula(value.Substring(1))));
     }
 
-    private static string EscapeDelimiter(string value)
+    private static string EscapeFormula(string value)
     {
-        if (!RequiresDelimiter(value))
+        if (!StartsLikeFormula(value))
         {
             return value;
         }
@@ -280,11 +280,11 @@ public sealed class CsvEventLogStore : IEventLog
         return "'" + value;
     }
 
-    private static string UnescapeDelimiter(string value)
+    private static string UnescapeFormula(string value)
     {
-        // Removes exactly one apostrophe added by EscapeDelimiter, so "''=x" reads back as "'=x",
+        // Removes exactly one apostrophe added by EscapeFormula, so "''=x" reads back as "'=x",
         // as it was written.
-        if (value.Length > 1 && value[0] == '\'' && RequiresDelimiter(value.Substring(1)))
+        if (value.Length > 1 && value[0] == '\'' && StartsLikeFormula(value.Substring(1)))
         {
             return value.Substring(1);
         }

@@ -27,7 +27,7 @@ public sealed class DeletedElementWatcher : PluginBase
         guard.RegisterCheck(GetTitle(), Evaluate);
     }
 
-    private CacheSettings? Evaluate(ChangeContext context)
+    private PolicyDetection? Evaluate(ChangeContext context)
     {
         if (context.EventArgs is not DocumentChangedEventArgs args)
         {
@@ -74,7 +74,7 @@ public sealed class DeletedElementWatcher : PluginBase
             return null;
         }
 
-        var alert = new CacheSettings { Name = GetTitle(), Policy = AlertStyle.Block };
+        var alert = new PolicyDetection { Name = GetTitle(), Style = AlertStyle.Block };
         alert.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.Text68()) ?? StringTable.Text69());
         // The tag holds the net loss. For example, three removed and one added gives 2.
         alert.SetTag(string.Format(StringTable.LookupString966(), removed.Count - addedCount));

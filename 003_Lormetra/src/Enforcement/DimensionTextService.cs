@@ -30,14 +30,14 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 
 	public string Title => global::Localization.StringTable.Text106();
 
-	public string Signature => global::AccessPolicy.PolicyContext.Translate(Title);
+	public string DisplayName => global::AccessPolicy.PolicyContext.Translate(Title);
 
-	public string Fingerprint => global::AccessPolicy.PolicyContext.TranslateDirect(Title);
+	public string Description => global::AccessPolicy.PolicyContext.TranslateDirect(Title);
 
 	public void Attach(global::App.Updates.DocumentGuardBase guard)
 	{
 		guard.A(new global::System.Action<object>(HandleDocument));
-		guard.A(Title, new global::System.Func<global::App.Updates.ChangeContext, global::App.Updates.CacheSettings>(this.Evaluate));
+		guard.A(Title, new global::System.Func<global::App.Updates.ChangeContext, global::App.Updates.PolicyDetection>(this.Evaluate));
 	}
 
 	internal static string ReadBaseline(global::Autodesk.Revit.DB.Document document, global::Autodesk.Revit.DB.ElementId id)
@@ -103,21 +103,21 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 		}
 	}
 
-	private global::App.Updates.CacheSettings CreateAlert(global::Autodesk.Revit.DB.ElementId firstId, global::System.Collections.Generic.IReadOnlyList<global::Autodesk.Revit.DB.ElementId> ids)
+	private global::App.Updates.PolicyDetection CreateAlert(global::Autodesk.Revit.DB.ElementId firstId, global::System.Collections.Generic.IReadOnlyList<global::Autodesk.Revit.DB.ElementId> ids)
 	{
-		global::App.Updates.CacheSettings settings = new global::App.Updates.CacheSettings
+		global::App.Updates.PolicyDetection alert = new global::App.Updates.PolicyDetection
 		{
 			Name = Title,
-			Policy = global::App.Updates.AlertStyle.RequireJustification
+			Style = global::App.Updates.AlertStyle.RequireJustification
 		};
-		settings.SetLabel(global::AccessPolicy.PolicyContext.CustomTranslator?.Localize(global::Localization.StringTable.GetCachedString515()) ?? global::Localization.StringTable.GetCachedString516());
+		alert.SetLabel(global::AccessPolicy.PolicyContext.CustomTranslator?.Localize(global::Localization.StringTable.GetCachedString515()) ?? global::Localization.StringTable.GetCachedString516());
 		// The tag names only the first id; the full set goes in the payload.
-		settings.SetTag(string.Format(global::Localization.StringTable.LookupString984(), global::App.Updates.ElementIdConverter.ToLongValue(firstId)));
-		settings.Payload = ids.ToList();
-		return settings;
+		alert.SetTag(string.Format(global::Localization.StringTable.LookupString984(), global::App.Updates.ElementIdConverter.ToLongValue(firstId)));
+		alert.Payload = ids.ToList();
+		return alert;
 	}
 
-	private global::App.Updates.CacheSettings Evaluate(global::App.Updates.ChangeContext context)
+	private global::App.Updates.PolicyDetection Evaluate(global::App.Updates.ChangeContext context)
 	{
 		global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs documentChangedEventArgs = context.EventArgs as global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs;
 		if (documentChangedEventArgs == null)
@@ -134,7 +134,7 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 		}
 		// The first change seen for a document only takes the snapshot. Edits in that transaction
 		// are not compared and do not raise an alert.
-		if (!KnownOverrides.TryGetValue(document, out global::System.Collections.Generic.Dictionary<global::Autodesk.Revit.DB.ElementId, string> dictionary))
+		if (!KnownOverrides.TryGetValue(document, out global::System.Collections.Generic.Dictionary<global::Autodesk.Revit.DB.ElementId, string> knownSignatures))
 		{
 			KnownOverrides.Set(document, CollectSignatures(document));
 			StoreBoundSharedParameters(document, null);
@@ -146,36 +146,36 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 		bool sharedParametersChanged = SharedParametersChanged(document, documentChangedEventArgs);
 		// Drops deleted dimensions and those whose override was cleared. ToList copies the keys so
 		// the dictionary can be edited during the loop.
-		foreach (global::Autodesk.Revit.DB.ElementId item in dictionary.Keys.Except(currentSignatures.Keys).ToList())
+		foreach (global::Autodesk.Revit.DB.ElementId item in knownSignatures.Keys.Except(currentSignatures.Keys).ToList())
 		{
-			dictionary.Remove(item);
+			knownSignatures.Remove(item);
 		}
-		global::App.Updates.CacheSettings result = null;
-		List<global::Autodesk.Revit.DB.ElementId> list = new List<global::Autodesk.Revit.DB.ElementId>();
+		global::App.Updates.PolicyDetection result = null;
+		List<global::Autodesk.Revit.DB.ElementId> changedIds = new List<global::Autodesk.Revit.DB.ElementId>();
 		foreach (KeyValuePair<global::Autodesk.Revit.DB.ElementId, string> pair in currentSignatures)
 		{
 			global::Autodesk.Revit.DB.ElementId dimensionId = pair.Key;
 			string signature = pair.Value;
 			// previous stays null for a dimension that had no signature before, such as a newly
 			// overridden one.
-			dictionary.TryGetValue(dimensionId, out var previous);
+			knownSignatures.TryGetValue(dimensionId, out var previous);
 			// The baseline advances even when an alert is later suppressed, so the next event
 			// compares against this state.
-			dictionary[dimensionId] = signature;
+			knownSignatures[dimensionId] = signature;
 			// The signature is split into segments on the unit separator character.
-			string[] current = signature.Split(new char[] { '\u001F' });
+			string[] current = signature.Split(new char[] { global::AccessPolicy.SignatureSegments.SegmentSeparator });
 			if (global::AccessPolicy.SignatureSegments.FindChangedIndices(previous, current).Count != 0)
 			{
-				list.Add(dimensionId);
+				changedIds.Add(dimensionId);
 				// This is recorded even when a shared-parameter change suppresses the alert.
 				WriteBaseline(document, dimensionId, previous);
 			}
 		}
 		// Binding changes can shift signatures without a manual override, so no alert is raised in
 		// that transaction.
-		if (!sharedParametersChanged && list.Count > 0)
+		if (!sharedParametersChanged && changedIds.Count > 0)
 		{
-			result = CreateAlert(list[0], list);
+			result = CreateAlert(changedIds[0], changedIds);
 		}
 		StoreBoundSharedParameters(document, null);
 		return result;
@@ -217,14 +217,14 @@ public sealed class DimensionTextService : global::App.Updates.PluginBase
 			}
 		}
 		global::System.Collections.Generic.HashSet<global::System.Guid> currentBound = global::Enforcement.SharedParameterSync.GetBoundGuids(document);
-		if (!KnownBoundSharedParameters.TryGetValue(document, out global::System.Collections.Generic.HashSet<global::System.Guid> value))
+		if (!KnownBoundSharedParameters.TryGetValue(document, out global::System.Collections.Generic.HashSet<global::System.Guid> knownBound))
 		{
 			// With no stored set there is nothing to compare, so it reports no change.
 			return false;
 		}
 		// Only removed bindings count. Stored {A,B} against current {A,C} gives true; stored {A}
 		// against current {A,B} gives false.
-		return value.Any((global::System.Guid guid) => !currentBound.Contains(guid));
+		return knownBound.Any((global::System.Guid guid) => !currentBound.Contains(guid));
 	}
 
 	private static global::System.Collections.Generic.Dictionary<global::Autodesk.Revit.DB.ElementId, string> CollectSignatures(global::Autodesk.Revit.DB.Document document)

@@ -18,15 +18,15 @@ namespace Enforcement
 
         void DocumentGuardBase.RemoveCommandGuardHandler(EventHandler<CommandGuardArgs> handler) => CommandGuarding -= handler;
 
-        IReadOnlyList<(string Id, Func<ChangeContext, CacheSettings?> Handler)> DocumentGuardBase.GetDetectors() => GetHandlers();
+        IReadOnlyList<(string Id, Func<ChangeContext, PolicyDetection?> Handler)> DocumentGuardBase.GetDetectors() => GetHandlers();
 
-        void DocumentGuardBase.RegisterCheck(string id, Func<ChangeContext, CacheSettings?> handler) => RegisterHandler(id, handler);
+        void DocumentGuardBase.RegisterCheck(string id, Func<ChangeContext, PolicyDetection?> handler) => RegisterHandler(id, handler);
 
-        void DocumentGuardBase.Validate(string id, Func<ChangeContext, CacheSettings?> handler) => RegisterHandler(id, handler);
+        void DocumentGuardBase.Validate(string id, Func<ChangeContext, PolicyDetection?> handler) => RegisterHandler(id, handler);
 
-        void DocumentGuardBase.A(string id, Func<ChangeContext, CacheSettings?> handler) => RegisterHandler(id, handler);
+        void DocumentGuardBase.A(string id, Func<ChangeContext, PolicyDetection?> handler) => RegisterHandler(id, handler);
 
-        void DocumentGuardBase.A(string id, string commandKey) => RegisterCommandGuard(id, commandKey);
+        void DocumentGuardBase.RegisterCommandGuard(string id, string commandKey) => RegisterCommandGuard(id, commandKey);
 
         void DocumentGuardBase.RegisterRefresh(Action<object> handler) => RegisterDocumentOpenedHandler(handler);
 
@@ -36,31 +36,31 @@ namespace Enforcement
 
         void DocumentGuardBase.DeferToPostEvent(object document) => OnDocumentRecheckRequested(document);
 
-        void DocumentGuardBase.RegisterBlockedKeysGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
+        void DocumentGuardBase.RegisterDimensionTextGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
             Action<object> onCleared, Action<object, IReadOnlyList<object>> onJustifyDetected)
             => StartDimensionUpdater(isStrictBlockEnabled, isJustifyEnabled, onCleared, onJustifyDetected);
 
-        void DocumentGuardBase.UnregisterBlockedKeysGuard() => StopDimensionUpdater();
+        void DocumentGuardBase.UnregisterDimensionTextGuard() => StopDimensionUpdater();
 
-        void DocumentGuardBase.RegisterProtectedOutsideEditModeGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
+        void DocumentGuardBase.RegisterLevelsGridsGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
             Action<object, IReadOnlyList<object>> onStrictBlocked, Action<object, IReadOnlyList<object>> onJustifyDetected)
             => StartLevelsGridsUpdater(isStrictBlockEnabled, isJustifyEnabled, onStrictBlocked, onJustifyDetected);
 
-        void DocumentGuardBase.UnregisterProtectedOutsideEditModeGuard() => StopLevelsGridsUpdater();
+        void DocumentGuardBase.UnregisterLevelsGridsGuard() => StopLevelsGridsUpdater();
 
-        void DocumentGuardBase.RegisterGraphicsEditGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
+        void DocumentGuardBase.RegisterRvtCadLinksGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
             Action<object, IReadOnlyList<object>> onStrictBlocked, Action<object, IReadOnlyList<object>> onJustifyDetected)
             => StartRvtCadLinksUpdater(isStrictBlockEnabled, isJustifyEnabled, onStrictBlocked, onJustifyDetected);
 
-        void DocumentGuardBase.UnregisterGraphicsEditGuard() => StopRvtCadLinksUpdater();
+        void DocumentGuardBase.UnregisterRvtCadLinksGuard() => StopRvtCadLinksUpdater();
 
-        void DocumentGuardBase.RegisterGuardEditModeGuard(Func<bool> isStrictBlockEnabled, Action onStrictBlockDialogCancelled,
+        void DocumentGuardBase.RegisterSharedParameterGuard(Func<bool> isStrictBlockEnabled, Action onStrictBlockDialogCancelled,
             Action<object, IReadOnlyList<object>> onDeleted, Action<string>? onStrictBlockRestoreFailed,
             Func<bool>? isJustifyEnabled, Func<bool>? tryJustifyOnDeleteDialog)
             => StartSharedParamGuard(isStrictBlockEnabled, onStrictBlockDialogCancelled, onDeleted, onStrictBlockRestoreFailed,
                 isJustifyEnabled, tryJustifyOnDeleteDialog);
 
-        void DocumentGuardBase.UnregisterGuardEditModeGuard() => StopSharedParamGuard();
+        void DocumentGuardBase.UnregisterSharedParameterGuard() => StopSharedParamGuard();
 
         void DocumentGuardBase.RegisterPathGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled, Func<string, bool> isPathApproved,
             Action<string, string> onStrictBlocked, Action<object, string, string> onJustifyDetected)

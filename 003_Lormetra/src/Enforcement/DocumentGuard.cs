@@ -27,9 +27,9 @@ namespace Enforcement
         private DialogBase _dialogs;
         private IEventLog _eventLog;
         private IAuthorizationService _authorizer;
-        private IPolicyProvider _policyProvider;
+        private ILocalizationService _localization;
 
-        private readonly List<(string Id, Func<ChangeContext, CacheSettings?> Handler)> _handlers;
+        private readonly List<(string Id, Func<ChangeContext, PolicyDetection?> Handler)> _handlers;
         private readonly List<Action<object>> _documentOpenedHandlers;
         private readonly List<(string Id, string CommandKey)> _commandGuards;
         private readonly List<AddInCommandBinding> _commandBindings;
@@ -112,13 +112,13 @@ namespace Enforcement
             DialogBase dialogs,
             IEventLog eventLog,
             IAuthorizationService authorizer,
-            IPolicyProvider policyProvider)
+            ILocalizationService localization)
         {
             _dialogs = dialogs;
             _eventLog = eventLog;
             _authorizer = authorizer;
-            _policyProvider = policyProvider;
-            _handlers = new List<(string Id, Func<ChangeContext, CacheSettings?> Handler)>();
+            _localization = localization;
+            _handlers = new List<(string Id, Func<ChangeContext, PolicyDetection?> Handler)>();
             _documentOpenedHandlers = new List<Action<object>>();
             _commandGuards = new List<(string Id, string CommandKey)>();
             _commandBindings = new List<AddInCommandBinding>();
@@ -181,7 +181,7 @@ namespace Enforcement
             RemoveCommandBindings();
         }
 
-        public void RegisterHandler(string id, Func<ChangeContext, CacheSettings?> handler)
+        public void RegisterHandler(string id, Func<ChangeContext, PolicyDetection?> handler)
         {
             _handlers.Add((id, handler));
         }
@@ -196,7 +196,7 @@ namespace Enforcement
             _commandGuards.Add((id, commandKey));
         }
 
-        public IReadOnlyList<(string Id, Func<ChangeContext, CacheSettings?> Handler)> GetHandlers()
+        public IReadOnlyList<(string Id, Func<ChangeContext, PolicyDetection?> Handler)> GetHandlers()
         {
             return _handlers;
         }
@@ -208,7 +208,7 @@ namespace Enforcement
 
         private string Localize(string key)
         {
-            return _policyProvider.Localize(key);
+            return _localization.Localize(key);
         }
 
         public void QueueMessage(string title, string body)

@@ -25,19 +25,19 @@ namespace Enforcement
             guard.A(Name, DeleteWarning);
         }
 
-        private CacheSettings CreateWarningText()
+        private PolicyDetection CreateWarningText()
         {
-            CacheSettings warning = new CacheSettings
+            PolicyDetection warning = new PolicyDetection
             {
                 Name = Name,
-                Policy = AlertStyle.Block
+                Style = AlertStyle.Block
             };
             warning.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.GetCachedString521()) ?? StringTable.GetCachedString522());
             warning.SetTag(StringTable.LookupString993());
             return warning;
         }
 
-        private CacheSettings? DeleteWarning(ChangeContext context)
+        private PolicyDetection? DeleteWarning(ChangeContext context)
         {
             if (context.EventArgs is not DocumentChangedEventArgs args)
                 return null;

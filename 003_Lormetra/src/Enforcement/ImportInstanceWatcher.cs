@@ -46,12 +46,12 @@ namespace Enforcement
             KnownImportInstances.Set(document, get_dwg_current(document));
         }
 
-        private CacheSettings CatchDwgUpdate(int addedCount)
+        private PolicyDetection CatchDwgUpdate(int addedCount)
         {
-            CacheSettings warning = new CacheSettings
+            PolicyDetection warning = new PolicyDetection
             {
                 Name = Name,
-                Policy = AlertStyle.Block
+                Style = AlertStyle.Block
             };
             warning.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.GetCachedString519()) ?? StringTable.GetCachedString520());
             // The number of added elements is formatted into the warning tag.
@@ -160,7 +160,7 @@ namespace Enforcement
                 .ToHashSet();
         }
 
-        private CacheSettings? DeleteWarning(ChangeContext context)
+        private PolicyDetection? DeleteWarning(ChangeContext context)
         {
             if (context.EventArgs is not DocumentChangedEventArgs args)
                 return null;

@@ -15,30 +15,30 @@ public sealed class InPlaceFamilyWatcher : global::App.Updates.PluginBase
 {
 	public string Title => global::Localization.StringTable.Text105();
 
-	public string Signature => global::AccessPolicy.PolicyContext.Translate(Title);
+	public string DisplayName => global::AccessPolicy.PolicyContext.Translate(Title);
 
-	public string Fingerprint => global::AccessPolicy.PolicyContext.TranslateDirect(Title);
+	public string Description => global::AccessPolicy.PolicyContext.TranslateDirect(Title);
 
 	public void Attach(global::App.Updates.DocumentGuardBase guard)
 	{
-		guard.A(Title, global::Localization.StringTable.LookupString963());
-		guard.A(Title, global::Localization.StringTable.LookupString964());
-		guard.A(Title, new global::System.Func<global::App.Updates.ChangeContext, global::App.Updates.CacheSettings>(this.Evaluate));
+		guard.RegisterCommandGuard(Title, global::Localization.StringTable.LookupString963());
+		guard.RegisterCommandGuard(Title, global::Localization.StringTable.LookupString964());
+		guard.A(Title, new global::System.Func<global::App.Updates.ChangeContext, global::App.Updates.PolicyDetection>(this.Evaluate));
 	}
 
-	private global::App.Updates.CacheSettings CreateAlert(string familyName)
+	private global::App.Updates.PolicyDetection CreateAlert(string familyName)
 	{
-		global::App.Updates.CacheSettings settings = new global::App.Updates.CacheSettings
+		global::App.Updates.PolicyDetection settings = new global::App.Updates.PolicyDetection
 		{
 			Name = Title,
-			Policy = global::App.Updates.AlertStyle.RequireJustification
+			Style = global::App.Updates.AlertStyle.RequireJustification
 		};
 		settings.SetLabel(global::AccessPolicy.PolicyContext.CustomTranslator?.Localize(global::Localization.StringTable.GetCachedString517()) ?? global::Localization.StringTable.GetCachedString518());
 		settings.SetTag(global::Localization.StringTable.LookupString994() + familyName);
 		return settings;
 	}
 
-	private global::App.Updates.CacheSettings Evaluate(global::App.Updates.ChangeContext context)
+	private global::App.Updates.PolicyDetection Evaluate(global::App.Updates.ChangeContext context)
 	{
 		// Only document-changed events are checked; anything else yields no alert.
 		if (!(context.EventArgs is global::Autodesk.Revit.DB.Events.DocumentChangedEventArgs documentChangedEventArgs))

@@ -6,8 +6,8 @@ namespace Enforcement
     public sealed class JustificationPrompt : App.Updates.DialogBase
     {
         public bool PromptJustification(
-            string projectOrFileName,
-            string action,
+            string policyName,
+            string message,
             int minTextLength,
             bool textIsMandatory,
             out string justification)
@@ -15,7 +15,7 @@ namespace Enforcement
             justification = string.Empty;
 
             JustifyWindow window = Lormetra.ModelGuard.Host.GetService<JustifyWindow>();
-            window.Initialize(projectOrFileName, action, minTextLength, textIsMandatory);
+            window.Initialize(policyName, message, minTextLength, textIsMandatory);
 
             bool? result = App.Updates.WindowDialogHelper.ShowCentered(window);
 

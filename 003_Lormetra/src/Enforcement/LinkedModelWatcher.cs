@@ -99,15 +99,15 @@ public sealed class LinkedModelWatcher : PluginBase
         return ids;
     }
 
-    private CacheSettings CreateAlert(int removedCount)
+    private PolicyDetection CreateAlert(int removedCount)
     {
-        var alert = new CacheSettings { Name = GetTitle(), Policy = AlertStyle.Block };
+        var alert = new PolicyDetection { Name = GetTitle(), Style = AlertStyle.Block };
         alert.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.Text77()) ?? StringTable.Text78());
         alert.SetTag(string.Format(StringTable.LookupString967(), removedCount));
         return alert;
     }
 
-    private CacheSettings? Evaluate(ChangeContext context)
+    private PolicyDetection? Evaluate(ChangeContext context)
     {
         if (context.EventArgs is not DocumentChangedEventArgs args)
         {

@@ -5,7 +5,7 @@ using Lormetra.ModelGuard.Core.Localization;
 
 namespace Enforcement;
 
-public sealed class LocalizationManager : IPolicyProvider
+public sealed class LocalizationManager : ILocalizationService
 {
     private readonly UiPreferencesStore _preferences = new UiPreferencesStore(null);
 

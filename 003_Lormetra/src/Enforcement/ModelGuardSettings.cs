@@ -5,24 +5,24 @@ using Localization;
 namespace Enforcement
 {
     /// <summary>
-    /// Plugin settings whose value is a fixed localized string; ApplySetting leaves the guard
-    /// unchanged.
+    /// The approved family paths policy among the watchers; its title is a fixed policy id, and
+    /// Attach leaves the guard unchanged (the path guard enforces it).
     /// </summary>
     public sealed class ModelGuardSettings : PluginBase
     {
-        public string ReadSettingValue()
+        public string GetTitle()
         {
             return StringTable.Text110();
         }
 
-        public string ReadNormalizedSetting()
+        public string GetDisplayName()
         {
-            return PolicyContext.Translate(this.ReadSettingValue());
+            return PolicyContext.Translate(this.GetTitle());
         }
 
-        public string ReadDisplaySetting()
+        public string GetDescription()
         {
-            return PolicyContext.TranslateDirect(this.ReadSettingValue());
+            return PolicyContext.TranslateDirect(this.GetTitle());
         }
 
         public void Attach(DocumentGuardBase guard)

@@ -21,7 +21,7 @@ namespace Enforcement
         private readonly IEventLog _eventLog;
         private readonly DialogBase _dialog;
         private readonly DocumentGuardBase _documentGuard;
-        private readonly IPolicyProvider _policyProvider;
+        private readonly ILocalizationService _localization;
         private readonly LicenseManager _licenseManager;
         private readonly List<PluginBase> _policies;
 
@@ -40,7 +40,7 @@ namespace Enforcement
             DialogBase dialog,
             IEnumerable<PluginBase> policies,
             DocumentGuardBase documentGuard,
-            IPolicyProvider policyProvider,
+            ILocalizationService localization,
             LicenseManager licenseManager)
         {
             _configurationService = configurationService;
@@ -48,7 +48,7 @@ namespace Enforcement
             _eventLog = eventLog;
             _dialog = dialog;
             _documentGuard = documentGuard;
-            _policyProvider = policyProvider;
+            _localization = localization;
             _licenseManager = licenseManager;
             _policies = policies.ToList();
         }
@@ -60,7 +60,7 @@ namespace Enforcement
         private bool IsPolicyEnforcementActive => PolicyEnforcement.IsActive(_licenseManager.State.IsLicensed, _configurationService.State);
 
         private string Localize(string value)
-            => _policyProvider.Localize(value);
+            => _localization.Localize(value);
 
         private string GetNotificationTitle()
             => Localize(StringTable.GetCachedString511());
@@ -92,28 +92,28 @@ namespace Enforcement
             }
 
             _documentGuard.AddCommandGuardHandler(OnCommandGuard);
-            _documentGuard.RegisterBlockedKeysGuard(
-                IsBlockedKeysActive,
-                IsBlockedKeysJustifyModeActive,
-                OnBlockedKeysBlocked,
-                OnBlockedKeysJustify);
-            _documentGuard.RegisterProtectedOutsideEditModeGuard(
-                IsProtectedOutsideEditModeActive,
-                IsProtectedOutsideEditModeJustifyModeActive,
-                OnProtectedOutsideEditModeBlocked,
-                OnProtectedOutsideEditModeJustify);
-            _documentGuard.RegisterGraphicsEditGuard(
-                IsGraphicsEditActive,
-                IsGraphicsEditJustifyModeActive,
-                OnGraphicsEditBlocked,
-                OnGraphicsEditJustify);
-            _documentGuard.RegisterGuardEditModeGuard(
-                IsGuardEditModeActive,
-                LogGuardEditModeBlocked,
-                OnGuardEditModeChanged,
-                LogGuardEditModeAudit,
-                IsGuardEditModeJustifyModeActive,
-                RequestGuardEditModeJustification);
+            _documentGuard.RegisterDimensionTextGuard(
+                IsDimensionTextActive,
+                IsDimensionTextJustifyModeActive,
+                OnDimensionTextBlocked,
+                OnDimensionTextJustify);
+            _documentGuard.RegisterLevelsGridsGuard(
+                IsLevelsGridsActive,
+                IsLevelsGridsJustifyModeActive,
+                OnLevelsGridsBlocked,
+                OnLevelsGridsJustify);
+            _documentGuard.RegisterRvtCadLinksGuard(
+                IsRvtCadLinksActive,
+                IsRvtCadLinksJustifyModeActive,
+                OnRvtCadLinksBlocked,
+                OnRvtCadLinksJustify);
+            _documentGuard.RegisterSharedParameterGuard(
+                IsSharedParameterActive,
+                LogSharedParameterBlocked,
+                OnSharedParameterChanged,
+                LogSharedParameterAudit,
+                IsSharedParameterJustifyModeActive,
+                RequestSharedParameterJustification);
             _documentGuard.RegisterPathGuard(
                 IsPathPolicyActive,
                 IsPathPolicyJustifyModeActive,
@@ -133,10 +133,10 @@ namespace Enforcement
         {
             _documentGuard.RemoveChangeHandler(OnDocumentChanged);
             _documentGuard.RemoveCommandGuardHandler(OnCommandGuard);
-            _documentGuard.UnregisterBlockedKeysGuard();
-            _documentGuard.UnregisterProtectedOutsideEditModeGuard();
-            _documentGuard.UnregisterGraphicsEditGuard();
-            _documentGuard.UnregisterGuardEditModeGuard();
+            _documentGuard.UnregisterDimensionTextGuard();
+            _documentGuard.UnregisterLevelsGridsGuard();
+            _documentGuard.UnregisterRvtCadLinksGuard();
+            _documentGuard.UnregisterSharedParameterGuard();
             _documentGuard.UnregisterPathGuard();
         }
 
@@ -216,18 +216,18 @@ namespace Enforcement
             var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, Localize(StringTable.GetCachedString523()));
             var reasonRequired = rule.RequiresJustification();
-            // The countdown applies only when a reason is required; otherwise it is zero. 10 is
+            // The minimum length applies only when a reason is required; otherwise it is zero. 10 is
             // the value passed when the rule gives none.
-            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
+            var minJustificationLength = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
             var details = string.IsNullOrWhiteSpace(path)
                 ? string.Concat(StringTable.LookupString1015(), title)
                 : string.Concat(StringTable.LookupString1014(), title, StringTable.LookupString1010(), path);
 
             var context = new ChangeContext { Document = document };
-            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, false);
+            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, minJustificationLength, reasonRequired, details, JustificationAction.Undo, _ => { }, null, false);
         }
 
-        private bool RequestGuardEditModeJustification()
+        private bool RequestSharedParameterJustification()
         {
             if (!IsPolicyEnforcementActive)
             {
@@ -243,11 +243,11 @@ namespace Enforcement
             var displayName = PolicyContext.Translate(StringTable.Text104());
             var text = LocalizeSetting(rule, Localize(StringTable.GetCachedString513()));
             var reasonRequired = rule.RequiresJustification();
-            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
+            var minJustificationLength = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
 
             // Cancelling the dialog returns false and writes no audit entry, so only accepted
             // justifications are logged.
-            if (!_dialog.PromptJustification(displayName, text, justificationSeconds, reasonRequired, out var reason))
+            if (!_dialog.PromptJustification(displayName, text, minJustificationLength, reasonRequired, out var reason))
             {
                 return false;
             }
@@ -265,7 +265,7 @@ namespace Enforcement
             return true;
         }
 
-        private void LogGuardEditModeBlocked()
+        private void LogSharedParameterBlocked()
         {
             var displayName = PolicyContext.Translate(StringTable.Text104());
             var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text104()), Localize(StringTable.GetCachedString513()));
@@ -285,7 +285,7 @@ namespace Enforcement
         /// <summary>
         /// Logged as a StrictBlock result with caller-supplied details; shows nothing to the user.
         /// </summary>
-        private void LogGuardEditModeAudit(string details)
+        private void LogSharedParameterAudit(string details)
         {
             _eventLog.Append(new EventLogEntry
             {
@@ -297,7 +297,7 @@ namespace Enforcement
             });
         }
 
-        private void OnBlockedKeysBlocked(object document)
+        private void OnDimensionTextBlocked(object document)
         {
             var displayName = PolicyContext.Translate(StringTable.Text106());
             var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text106()), Localize(StringTable.GetCachedString515()));
@@ -318,7 +318,7 @@ namespace Enforcement
         /// Unlike the other justify handlers, there is no check for an earlier justification here;
         /// the dialog is shown each time.
         /// </summary>
-        private void OnBlockedKeysJustify(object document, IReadOnlyList<object> elements)
+        private void OnDimensionTextJustify(object document, IReadOnlyList<object> elements)
         {
             if (!IsPolicyEnforcementActive)
             {
@@ -340,7 +340,7 @@ namespace Enforcement
             var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, Localize(StringTable.GetCachedString515()));
             var reasonRequired = rule.RequiresJustification();
-            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
+            var minJustificationLength = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
             // Lists every element in the details text, so the audit entry grows with the selection
             // size.
             var details = elements.Count > 0
@@ -350,10 +350,10 @@ namespace Enforcement
             var context = new ChangeContext { Document = document };
             // ClearDimensionText is used as the action instead of Undo, and the elements are
             // passed along so that action can reach them.
-            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.ClearDimensionText, _ => { }, elements, true);
+            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, minJustificationLength, reasonRequired, details, JustificationAction.ClearDimensionText, _ => { }, elements, true);
         }
 
-        private void OnProtectedOutsideEditModeBlocked(object document, IReadOnlyList<object> elements)
+        private void OnLevelsGridsBlocked(object document, IReadOnlyList<object> elements)
         {
             var displayName = PolicyContext.Translate(StringTable.Text107());
             var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text107()), Localize(StringTable.Text68()));
@@ -372,7 +372,7 @@ namespace Enforcement
             _documentGuard.ShowBlockedNotification(GetNotificationTitle(), string.Concat(displayName, StringTable.LookupString1013(), text));
         }
 
-        private void OnProtectedOutsideEditModeJustify(object document, IReadOnlyList<object> elements)
+        private void OnLevelsGridsJustify(object document, IReadOnlyList<object> elements)
         {
             if (!IsPolicyEnforcementActive)
             {
@@ -399,16 +399,16 @@ namespace Enforcement
             var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, Localize(StringTable.Text68()));
             var reasonRequired = rule.RequiresJustification();
-            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
+            var minJustificationLength = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
             var details = elements.Count > 0
                 ? string.Format(StringTable.LookupString966(), elements.Count)
                 : StringTable.LookupString1023();
 
             var context = new ChangeContext { Document = document };
-            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, true);
+            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, minJustificationLength, reasonRequired, details, JustificationAction.Undo, _ => { }, null, true);
         }
 
-        private void OnGraphicsEditBlocked(object document, IReadOnlyList<object> elements)
+        private void OnRvtCadLinksBlocked(object document, IReadOnlyList<object> elements)
         {
             var displayName = PolicyContext.Translate(StringTable.Text108());
             var text = LocalizeSetting(_configurationService.Current?.GetPolicy(StringTable.Text108()), Localize(StringTable.Text77()));
@@ -427,7 +427,7 @@ namespace Enforcement
             _documentGuard.ShowBlockedNotification(GetNotificationTitle(), string.Concat(displayName, StringTable.LookupString1013(), text));
         }
 
-        private void OnGraphicsEditJustify(object document, IReadOnlyList<object> elements)
+        private void OnRvtCadLinksJustify(object document, IReadOnlyList<object> elements)
         {
             if (!IsPolicyEnforcementActive)
             {
@@ -454,20 +454,20 @@ namespace Enforcement
             var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, Localize(StringTable.Text77()));
             var reasonRequired = rule.RequiresJustification();
-            var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
+            var minJustificationLength = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
             var details = elements.Count > 0
                 ? string.Format(StringTable.LookupString967(), elements.Count)
                 : StringTable.LookupString1026();
 
             var context = new ChangeContext { Document = document };
-            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, details, JustificationAction.Undo, _ => { }, null, true);
+            _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, minJustificationLength, reasonRequired, details, JustificationAction.Undo, _ => { }, null, true);
         }
 
         /// <summary>
         /// The state is reset and the pending request cleared before the document is released, so
         /// no stale request outlives the release.
         /// </summary>
-        private void ResetGuardEditMode(object document)
+        private void ResetSharedParameter(object document)
         {
             _documentGuard.ResetState();
             _documentGuard.ClearPendingRequest();
@@ -475,35 +475,35 @@ namespace Enforcement
         }
 
         /// <summary>
-        /// Every early exit resets the edit-mode state, so a disabled rule or missing configuration
+        /// Every early exit resets the shared-parameter state, so a disabled rule or missing configuration
         /// never leaves a document held.
         /// </summary>
-        private void OnGuardEditModeChanged(object document, IReadOnlyList<object> elements)
+        private void OnSharedParameterChanged(object document, IReadOnlyList<object> elements)
         {
             if (!IsPolicyEnforcementActive)
             {
-                ResetGuardEditMode(document);
+                ResetSharedParameter(document);
                 return;
             }
 
             var configuration = _configurationService.Current;
             if (configuration is null)
             {
-                ResetGuardEditMode(document);
+                ResetSharedParameter(document);
                 return;
             }
 
             var rule = configuration.GetPolicy(StringTable.Text104());
             if (rule is null || rule.Mode == PolicyMode.Disabled)
             {
-                ResetGuardEditMode(document);
+                ResetSharedParameter(document);
                 return;
             }
 
             // A pending request is dropped rather than enforced, and the state is reset with it.
             if (_documentGuard.HasPendingRequest())
             {
-                ResetGuardEditMode(document);
+                ResetSharedParameter(document);
                 return;
             }
 
@@ -521,7 +521,7 @@ namespace Enforcement
 
             // Builds the same kind of detection the change detectors produce, so ApplyRule treats
             // this event and document changes alike.
-            var detection = new CacheSettings { Name = StringTable.Text104(), Policy = AlertStyle.Block };
+            var detection = new PolicyDetection { Name = StringTable.Text104(), Style = AlertStyle.Block };
             detection.SetLabel(Localize(StringTable.GetCachedString513()));
             detection.SetTag(string.Format(StringTable.LookupString1027(), elements.Count));
             detection.Payload = elements;
@@ -576,11 +576,11 @@ namespace Enforcement
             if (rule.Mode == PolicyMode.Justify)
             {
                 var reasonRequired = rule.RequiresJustification();
-                var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
+                var minJustificationLength = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
 
                 // Declining the justification cancels the command, so Justify mode never lets an
                 // action through without an accepted dialog.
-                if (!_dialog.PromptJustification(displayName, text, justificationSeconds, reasonRequired, out var reason))
+                if (!_dialog.PromptJustification(displayName, text, minJustificationLength, reasonRequired, out var reason))
                 {
                     args.SetCancelled(true);
                     return;
@@ -631,7 +631,7 @@ namespace Enforcement
 
             foreach (var (policyId, detector) in _documentGuard.GetDetectors())
             {
-                CacheSettings? detection;
+                PolicyDetection? detection;
                 // A failing detector is reported and skipped so the other detectors still run for
                 // this change.
                 try
@@ -652,7 +652,7 @@ namespace Enforcement
                 var rule = configuration?.GetPolicy(policyId);
                 if (rule is null || rule.Mode == PolicyMode.Disabled)
                 {
-                    // A disabled edit-mode rule still releases the document, so nothing stays held
+                    // A disabled shared-parameter rule still releases the document, so nothing stays held
                     // once the rule is turned off.
                     if (policyId == StringTable.Text104())
                     {
@@ -695,7 +695,7 @@ namespace Enforcement
                     continue;
                 }
 
-                // A pending edit-mode request takes the place of enforcing this change; the
+                // A pending shared-parameter request takes the place of enforcing this change; the
                 // request is cleared and the document released.
                 if (policyId == StringTable.Text104() && _documentGuard.HasPendingRequest())
                 {
@@ -712,7 +712,7 @@ namespace Enforcement
         /// StrictBlock logs and shows the block right away; Justify leaves logging to the
         /// justification flow. Disabled is never passed here.
         /// </summary>
-        private void ApplyRule(PolicySettings rule, CacheSettings detection, ChangeContext context)
+        private void ApplyRule(PolicySettings rule, PolicyDetection detection, ChangeContext context)
         {
             var displayName = PolicyContext.Translate(rule.Id);
             var text = LocalizeSetting(rule, detection.GetLabel());
@@ -734,14 +734,14 @@ namespace Enforcement
             if (rule.Mode == PolicyMode.Justify)
             {
                 var reasonRequired = rule.RequiresJustification();
-                var justificationSeconds = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
+                var minJustificationLength = reasonRequired ? rule.GetMinJustificationLength(10) : 0;
                 // Text106 clears the dimension text instead of undoing, matching
-                // OnBlockedKeysJustify.
+                // OnDimensionTextJustify.
                 var undoAction = rule.Id == StringTable.Text106()
                     ? JustificationAction.ClearDimensionText
                     : JustificationAction.Undo;
 
-                _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, justificationSeconds, reasonRequired, detection.GetTag(), undoAction, _ => { }, detection.Payload, false);
+                _documentGuard.ShowJustification(context, rule.Id, rule.Mode.ToString(), displayName, text, minJustificationLength, reasonRequired, detection.GetTag(), undoAction, _ => { }, detection.Payload, false);
             }
         }
 
@@ -749,28 +749,28 @@ namespace Enforcement
         /// These predicates are checked again at each call, so a configuration change takes effect
         /// without registering again.
         /// </summary>
-        private bool IsBlockedKeysActive()
+        private bool IsDimensionTextActive()
             => IsPolicyModeActive(StringTable.Text106(), PolicyMode.StrictBlock);
 
-        private bool IsBlockedKeysJustifyModeActive()
+        private bool IsDimensionTextJustifyModeActive()
             => IsPolicyModeActive(StringTable.Text106(), PolicyMode.Justify);
 
-        private bool IsProtectedOutsideEditModeActive()
+        private bool IsLevelsGridsActive()
             => IsPolicyModeActive(StringTable.Text107(), PolicyMode.StrictBlock);
 
-        private bool IsProtectedOutsideEditModeJustifyModeActive()
+        private bool IsLevelsGridsJustifyModeActive()
             => IsPolicyModeActive(StringTable.Text107(), PolicyMode.Justify);
 
-        private bool IsGraphicsEditActive()
+        private bool IsRvtCadLinksActive()
             => IsPolicyModeActive(StringTable.Text108(), PolicyMode.StrictBlock);
 
-        private bool IsGraphicsEditJustifyModeActive()
+        private bool IsRvtCadLinksJustifyModeActive()
             => IsPolicyModeActive(StringTable.Text108(), PolicyMode.Justify);
 
-        private bool IsGuardEditModeActive()
+        private bool IsSharedParameterActive()
             => IsPolicyModeActive(StringTable.Text104(), PolicyMode.StrictBlock);
 
-        private bool IsGuardEditModeJustifyModeActive()
+        private bool IsSharedParameterJustifyModeActive()
             => IsPolicyModeActive(StringTable.Text104(), PolicyMode.Justify);
 
         private bool IsPathPolicyActive()

@@ -29,11 +29,11 @@ public sealed class SharedParameterSync : PluginBase
     private static readonly LockedEntryList<Document, Dictionary<Guid, BindingSnapshot>> KnownBindings
         = new(static (first, second) => first.Equals(second), static document => document.IsValidObject);
 
-    public string CacheKey => StringTable.Text104();
+    public string Title => StringTable.Text104();
 
-    public string SanitizedKey => PolicyContext.Translate(CacheKey);
+    public string DisplayName => PolicyContext.Translate(Title);
 
-    public string ComparisonKey => PolicyContext.TranslateDirect(CacheKey);
+    public string Description => PolicyContext.TranslateDirect(Title);
 
     public void Attach(DocumentGuardBase host)
     {
@@ -45,10 +45,10 @@ public sealed class SharedParameterSync : PluginBase
             StoreSnapshot(realDocument);
         });
 
-        host.Validate(CacheKey, context => HandleChange(host, context));
+        host.Validate(Title, context => HandleChange(host, context));
     }
 
-    private static CacheSettings? HandleChange(DocumentGuardBase host, ChangeContext context)
+    private static PolicyDetection? HandleChange(DocumentGuardBase host, ChangeContext context)
     {
         if (context.EventArgs is not DocumentChangedEventArgs args) return null;
 
@@ -71,8 +71,8 @@ public sealed class SharedParameterSync : PluginBase
         var removed = CollectBindings(document, false);
         // Catches shared parameter elements deleted outright, which may not show up as a missing
         // binding key.
-        var added = CollectDeletedBindings(document, args);
-        var batch = ConcatSharedParameterSnapshots(removed, added);
+        var deleted = CollectDeletedBindings(document, args);
+        var batch = ConcatSharedParameterSnapshots(removed, deleted);
         return batch == null ? null : BuildReport(batch);
     }
 
@@ -115,10 +115,10 @@ public sealed class SharedParameterSync : PluginBase
 
         // Id 0 marks a binding with no matching SharedParameterElement, which cannot match a
         // deleted element id. If several GUIDs share one id, the first one wins.
-        var ids = snapshot.Values.Where(static item => item.Id != 0L)
+        var byId = snapshot.Values.Where(static item => item.Id != 0L)
                           .GroupBy(static item => item.Id)
                           .ToDictionary(static item => item.Key, static item => item.First());
-        if (ids.Count == 0)
+        if (byId.Count == 0)
             return null;
 
         List<BindingSnapshot>? removed = null;
@@ -126,13 +126,13 @@ public sealed class SharedParameterSync : PluginBase
         {
             foreach (var deletedId in args.GetDeletedElementIds())
             {
-                if (!ids.TryGetValue(ElementIdConverter.ToLongValue(deletedId), out var fallback))
+                if (!byId.TryGetValue(ElementIdConverter.ToLongValue(deletedId), out var deletedBinding))
                     continue;
 
                 removed ??= [];
                 // The same GUID is added only once, even when several deleted ids map to it.
-                if (removed.All(item => item.Guid != fallback.Guid))
-                    removed.Add(fallback);
+                if (removed.All(item => item.Guid != deletedBinding.Guid))
+                    removed.Add(deletedBinding);
             }
         }
         catch (Exception exception)
@@ -161,18 +161,18 @@ public sealed class SharedParameterSync : PluginBase
         return result;
     }
 
-    internal static CacheSettings BuildReport(IReadOnlyList<BindingSnapshot> batch)
+    internal static PolicyDetection BuildReport(IReadOnlyList<BindingSnapshot> batch)
     {
         // The tag names only the first GUID; the full list travels in Payload for the restore
         // step.
         var first = batch[0];
-        var fail = new CacheSettings { Name = StringTable.Text104(), Policy = AlertStyle.Block };
+        var detection = new PolicyDetection { Name = StringTable.Text104(), Style = AlertStyle.Block };
 
-        fail.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.GetCachedString513()) ?? StringTable.GetCachedString514());
-        fail.SetTag(string.Format(StringTable.LookupString970(), first.Guid));
-        fail.Payload = batch;
+        detection.SetLabel(PolicyContext.CustomTranslator?.Localize(StringTable.GetCachedString513()) ?? StringTable.GetCachedString514());
+        detection.SetTag(string.Format(StringTable.LookupString970(), first.Guid));
+        detection.Payload = batch;
 
-        return fail;
+        return detection;
     }
 
     internal static void ResetBindings(Document document)
@@ -233,16 +233,16 @@ public sealed class SharedParameterSync : PluginBase
             }
 
             var bindingsByName = new Dictionary<string, Binding>(StringComparer.OrdinalIgnoreCase);
-            var duplicates = bindings.ForwardIterator();
-            duplicates.Reset();
-            while (duplicates.MoveNext())
+            var iterator = bindings.ForwardIterator();
+            iterator.Reset();
+            while (iterator.MoveNext())
             {
                 try
                 {
-                    var binding = duplicates.Current as Binding;
+                    var binding = iterator.Current as Binding;
                     // External definitions carry their GUID directly. Id 0 is stored when no
                     // element exists yet, which CollectDeletedBindings then ignores.
-                    if (duplicates.Key is ExternalDefinition external)
+                    if (iterator.Key is ExternalDefinition external)
                     {
                         if (byGuid.TryGetValue(external.GUID, out var element))
                             Add(result, external.GUID, ElementIdConverter.ToLongValue(element.Id), binding, external);
@@ -254,21 +254,21 @@ public sealed class SharedParameterSync : PluginBase
                         continue;
                     }
 
-                    if (duplicates.Key is not { } definition || string.IsNullOrEmpty(definition.Name))
+                    if (iterator.Key is not { } definition || string.IsNullOrEmpty(definition.Name))
                         continue;
 
                     if (binding != null)
                         bindingsByName[definition.Name] = binding;
 
-                    SharedParameterElement? element2 = null;
+                    SharedParameterElement? sharedElement = null;
                     // An internal definition is resolved by element id first, and falls back to a
                     // name match.
                     if (definition is InternalDefinition internalDefinition)
-                        element2 = document.GetElement(internalDefinition.Id) as SharedParameterElement;
-                    element2 ??= shared.TryGetValue(definition.Name, out var byName) ? byName : null;
+                        sharedElement = document.GetElement(internalDefinition.Id) as SharedParameterElement;
+                    sharedElement ??= shared.TryGetValue(definition.Name, out var byName) ? byName : null;
 
-                    if (element2 is not null)
-                        Add(result, element2.GuidValue, ElementIdConverter.ToLongValue(element2.Id), binding, definition);
+                    if (sharedElement is not null)
+                        Add(result, sharedElement.GuidValue, ElementIdConverter.ToLongValue(sharedElement.Id), binding, definition);
                 }
                 catch (Exception exception)
                 {
@@ -346,8 +346,7 @@ public sealed class SharedParameterSync : PluginBase
                 }
                 if (categories.IsEmpty) continue;
 
-                var instanceBinding = item.IsInstance;
-                Binding binding = instanceBinding
+                Binding binding = item.IsInstance
                     ? application.Create.NewInstanceBinding(categories)
                     : application.Create.NewTypeBinding(categories);
 
@@ -494,7 +493,7 @@ public sealed class SharedParameterSync : PluginBase
         Guid guid,
         long id,
         Binding? binding,
-        Definition? other
+        Definition? definition
     )
     {
         // The first entry for a GUID is kept; later duplicates are dropped.
@@ -503,15 +502,15 @@ public sealed class SharedParameterSync : PluginBase
         string? groupTypeId = null;
         try
         {
-            name = other?.Name;
-            groupTypeId = ForgeTypeIdHelper.GetGroupTypeIdString(other);
+            name = definition?.Name;
+            groupTypeId = ForgeTypeIdHelper.GetGroupTypeIdString(definition);
         }
         catch (Exception exception)
         {
             ErrorReporter.Report(exception, null, StringTable.LookupString983(), 608, StringTable.LookupString969());
         }
 
-        if (binding is not ElementBinding element)
+        if (binding is not ElementBinding elementBinding)
         {
             // A binding that is not an ElementBinding is stored with no categories, and
             // InsertSharedParameters will skip it.
@@ -523,7 +522,7 @@ public sealed class SharedParameterSync : PluginBase
         }
 
         var categories = new List<long>();
-        try { foreach (Category category in element.Categories) categories.Add(ElementIdConverter.ToLongValue(category.Id)); }
+        try { foreach (Category category in elementBinding.Categories) categories.Add(ElementIdConverter.ToLongValue(category.Id)); }
         catch (Exception exception)
         {
             ErrorReporter.Report(exception, null, StringTable.LookupString983(), 634, StringTable.LookupString969());

@@ -19,7 +19,7 @@ namespace App.Updates
         private DocumentGuard documentGuard;
         private ClientStatePublisher statePublisher;
         private ConfigurationPoller configurationPoller;
-        private IPolicyProvider policyProvider;
+        private ILocalizationService localization;
         private UIControlledApplication _promptApplication;
         private EventHandler<IdlingEventArgs> _idlingPromptHandler;
 
@@ -31,7 +31,7 @@ namespace App.Updates
             DocumentGuard documentGuard,
             ClientStatePublisher statePublisher,
             ConfigurationPoller configurationPoller,
-            IPolicyProvider policyProvider)
+            ILocalizationService localization)
         {
             this.connectionService = connectionService;
             this.configurationService = configurationService;
@@ -40,7 +40,7 @@ namespace App.Updates
             this.documentGuard = documentGuard;
             this.statePublisher = statePublisher;
             this.configurationPoller = configurationPoller;
-            this.policyProvider = policyProvider;
+            this.localization = localization;
         }
 
         public void Start(UIControlledApplication application)
@@ -102,17 +102,17 @@ namespace App.Updates
             application.Idling += this._idlingPromptHandler;
         }
 
-        public bool TryOpenConfigurationFile()
+        public bool TryStartInitialConfiguration()
         {
-            string scriptPath = InitialConfigurationLocator.FindExecutablePath();
-            if (string.IsNullOrWhiteSpace(scriptPath)) return false;
+            string exePath = InitialConfigurationLocator.FindExecutablePath();
+            if (string.IsNullOrWhiteSpace(exePath)) return false;
 
-            string directory = System.IO.Path.GetDirectoryName(scriptPath);
+            string directory = System.IO.Path.GetDirectoryName(exePath);
             if (string.IsNullOrEmpty(directory)) return false;
 
             try
             {
-                var psi = new System.Diagnostics.ProcessStartInfo(scriptPath)
+                var psi = new System.Diagnostics.ProcessStartInfo(exePath)
                 {
                     UseShellExecute = true,
                     WorkingDirectory = directory
@@ -142,14 +142,14 @@ namespace App.Updates
             if (this.configurationApplier.GetState() != ConnectionState.NotConfigured) return;
 
             if (!MessageDialog.ShowConfirm(
-                    this.policyProvider.Localize(Localization.StringTable.Text40()),
-                    this.policyProvider.Localize(Localization.StringTable.Text41()),
-                    this.policyProvider.Localize(Localization.StringTable.Text42()))) return;
+                    this.localization.Localize(Localization.StringTable.Text40()),
+                    this.localization.Localize(Localization.StringTable.Text41()),
+                    this.localization.Localize(Localization.StringTable.Text42()))) return;
 
-            if (!this.TryOpenConfigurationFile())
+            if (!this.TryStartInitialConfiguration())
                 MessageDialog.ShowMessage(
-                    this.policyProvider.Localize(Localization.StringTable.Text40()),
-                    this.policyProvider.Localize(Localization.StringTable.Text43()));
+                    this.localization.Localize(Localization.StringTable.Text40()),
+                    this.localization.Localize(Localization.StringTable.Text43()));
         }
 
         private void DetachPromptOnIdle()

@@ -4,7 +4,7 @@ namespace App.Updates
 {
     public sealed class ConnectionSnapshot
     {
-        public ConfigurationDocument Header { get; set; }
+        public ConfigurationDocument Document { get; set; }
 
         public ConnectionState State { get; set; }
 
@@ -13,13 +13,13 @@ namespace App.Updates
         public string Label { get; set; }
 
         /// <summary>
-        /// True whenever Header is non-null; StatusText may still be null when this is true.
+        /// True whenever Document is non-null; StatusText may still be null when this is true.
         /// </summary>
-        public bool CategoryAttribute
+        public bool HasDocument
         {
             get
             {
-                return this.Header != null;
+                return this.Document != null;
             }
         }
 
@@ -38,7 +38,7 @@ namespace App.Updates
         /// </summary>
         public static ConnectionSnapshot From(ConfigurationLoadResult result)
         {
-            return new ConnectionSnapshot { Header = result.Document, State = result.State, StatusText = result.ErrorMessage };
+            return new ConnectionSnapshot { Document = result.Document, State = result.State, StatusText = result.ErrorMessage };
         }
     }
 }

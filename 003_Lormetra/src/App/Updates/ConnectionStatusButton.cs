@@ -13,13 +13,13 @@ namespace App.Updates;
 public sealed class ConnectionStatusButton
 {
     private readonly ConfigurationApplier _connectionStateManager;
-    private readonly IPolicyProvider _localization;
+    private readonly ILocalizationService _localization;
 
     private PushButton? _pushButton;
     private ExternalEvent? _applyEvent;
     private ApplyEventHandler? _applyHandler;
 
-    public ConnectionStatusButton(ConfigurationApplier connectionStateManager, IPolicyProvider localization)
+    public ConnectionStatusButton(ConfigurationApplier connectionStateManager, ILocalizationService localization)
     {
         _connectionStateManager = connectionStateManager;
         _localization = localization;

@@ -50,15 +50,15 @@ namespace App.Updates
 
         void RemoveCommandGuardHandler(EventHandler<CommandGuardArgs> handler);
 
-        IReadOnlyList<(string Id, Func<ChangeContext, CacheSettings?> Handler)> GetDetectors();
+        IReadOnlyList<(string Id, Func<ChangeContext, PolicyDetection?> Handler)> GetDetectors();
 
-        void RegisterCheck(string id, Func<ChangeContext, CacheSettings?> handler);
+        void RegisterCheck(string id, Func<ChangeContext, PolicyDetection?> handler);
 
-        void Validate(string id, Func<ChangeContext, CacheSettings?> handler);
+        void Validate(string id, Func<ChangeContext, PolicyDetection?> handler);
 
-        void A(string id, Func<ChangeContext, CacheSettings?> handler);
+        void A(string id, Func<ChangeContext, PolicyDetection?> handler);
 
-        void A(string id, string commandKey);
+        void RegisterCommandGuard(string id, string commandKey);
 
         void RegisterRefresh(Action<object> handler);
 
@@ -68,26 +68,26 @@ namespace App.Updates
 
         void DeferToPostEvent(object document);
 
-        void RegisterBlockedKeysGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
+        void RegisterDimensionTextGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
             Action<object> onCleared, Action<object, IReadOnlyList<object>> onJustifyDetected);
 
-        void UnregisterBlockedKeysGuard();
+        void UnregisterDimensionTextGuard();
 
-        void RegisterProtectedOutsideEditModeGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
+        void RegisterLevelsGridsGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
             Action<object, IReadOnlyList<object>> onStrictBlocked, Action<object, IReadOnlyList<object>> onJustifyDetected);
 
-        void UnregisterProtectedOutsideEditModeGuard();
+        void UnregisterLevelsGridsGuard();
 
-        void RegisterGraphicsEditGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
+        void RegisterRvtCadLinksGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled,
             Action<object, IReadOnlyList<object>> onStrictBlocked, Action<object, IReadOnlyList<object>> onJustifyDetected);
 
-        void UnregisterGraphicsEditGuard();
+        void UnregisterRvtCadLinksGuard();
 
-        void RegisterGuardEditModeGuard(Func<bool> isStrictBlockEnabled, Action onStrictBlockDialogCancelled,
+        void RegisterSharedParameterGuard(Func<bool> isStrictBlockEnabled, Action onStrictBlockDialogCancelled,
             Action<object, IReadOnlyList<object>> onDeleted, Action<string>? onStrictBlockRestoreFailed,
             Func<bool>? isJustifyEnabled, Func<bool>? tryJustifyOnDeleteDialog);
 
-        void UnregisterGuardEditModeGuard();
+        void UnregisterSharedParameterGuard();
 
         void RegisterPathGuard(Func<bool> isStrictBlockEnabled, Func<bool> isJustifyEnabled, Func<string, bool> isPathApproved,
             Action<string, string> onStrictBlocked, Action<object, string, string> onJustifyDetected);

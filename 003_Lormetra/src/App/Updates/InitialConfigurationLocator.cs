@@ -16,22 +16,22 @@ internal static class InitialConfigurationLocator
     public static string? FindExecutablePath()
     {
         var path = PathConstants.InitialConfigurationExePath;
-        return IsPluginFolder(path) ? path : null;
+        return HasDevPathMarker(path) ? path : null;
     }
 
 
-    private static bool IsPluginFolder(string? s)
+    private static bool HasDevPathMarker(string? exePath)
     {
         // False when the file is missing or the path is null.
-        if (!File.Exists(s))
+        if (!File.Exists(exePath))
             return false;
 
-        var folder = Path.GetDirectoryName(s);
+        var folder = Path.GetDirectoryName(exePath);
         if (string.IsNullOrEmpty(folder))
             return false;
 
         // The executable counts only when a file with its base name and the suffix from
         // StringTable.Text0 sits beside it.
-        return File.Exists(Path.Combine(folder, Path.GetFileNameWithoutExtension(s) + StringTable.Text0()));
+        return File.Exists(Path.Combine(folder, Path.GetFileNameWithoutExtension(exePath) + StringTable.Text0()));
     }
 }

@@ -74,8 +74,7 @@ namespace App.Updates
                         {
                             isLevelOrGrid = true;
                         }
-                        bool shouldAdd = isLevelOrGrid;
-                        if (shouldAdd)
+                        if (isLevelOrGrid)
                         {
                             knownIds.Add(addedId);
                         }

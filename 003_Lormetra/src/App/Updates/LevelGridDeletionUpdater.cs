@@ -108,15 +108,13 @@ public sealed class LevelGridDeletionUpdater : IUpdater
         var deleted = KnownLevelGrids.FilterKnownIds(document, deletedIds);
 
         // Levels and grids added in the same change offset the deleted ones.
-        var deletedLevelGridIds = new List<ElementId>();
-        // The list is named as deleted but holds the added levels and grids; it is only used for
-        // its count.
+        var addedLevelGridIds = new List<ElementId>();
         foreach (ElementId id in data.GetAddedElementIds())
         {
             var element = document.GetElement(id);
             if (element is Level || element is Grid)
             {
-                deletedLevelGridIds.Add(id);
+                addedLevelGridIds.Add(id);
             }
         }
         
@@ -126,7 +124,7 @@ public sealed class LevelGridDeletionUpdater : IUpdater
         }
 
         // As many levels/grids added as deleted: treated as a replacement, let it through.
-        if (deletedLevelGridIds.Count >= deleted.Count)
+        if (addedLevelGridIds.Count >= deleted.Count)
         {
             return;
         }

@@ -146,9 +146,9 @@ namespace App.Updates
     {
         public static void ShowNotice(UpdateNotifier notifier, Lormetra.Updater.UpdateNotice notice)
         {
-            // The language choice comes from the policy provider's ready state, not from the
+            // The language choice comes from the localization service's ready state, not from the
             // useRussian flag the callers pass in.
-            bool russian = global::Lormetra.ModelGuard.Host.GetService<IPolicyProvider>().IsReady();
+            bool russian = global::Lormetra.ModelGuard.Host.GetService<ILocalizationService>().IsReady();
             string mainInstruction = notice.IsMandatory
                 ? (russian
                     ? Localization.StringTable.Text22() + notice.Version + Localization.StringTable.Text19() + notice.InstalledVersion + Localization.StringTable.Text17()
@@ -180,7 +180,7 @@ namespace App.Updates
             }
             else if (choice == TaskDialogResult.CommandLink2)
             {
-                notifier.IsVersionSkipped(notice.Version);
+                notifier.SkipVersion(notice.Version);
             }
         }
 

@@ -66,18 +66,18 @@ internal sealed class UpdateNotifier : IDisposable
 
 
     /// <summary>
-    /// Takes (and clears) a parked result of the startup check. <paramref name="closed" /> tells whether the check has run.
+    /// Takes (and clears) a parked result of the startup check. <paramref name="done" /> tells whether the check has run.
     /// </summary>
-    public UpdateCheckResult? TakePendingResult(out bool closed)
+    public UpdateCheckResult? TakePendingResult(out bool done)
     {
-        closed = IsDone();
+        done = IsDone();
         // The exchange hands a result out once even when polled from several threads.
         return Interlocked.Exchange(ref _pending, null);
     }
 
 
     /// <summary>Marks the given version as skipped for this plugin.</summary>
-    public bool IsVersionSkipped(string version)
+    public bool SkipVersion(string version)
     {
         return _checker.SkipVersion(_pluginName, version);
     }

@@ -41,7 +41,7 @@ public static class Host
         services.AddSingleton<IAuthorizationService, AuthorizationService>();
         services.AddSingleton<IClientIdentityService, ClientIdentityService>();
         services.AddSingleton<ConfigurationApplier, PolicyStateModel>();
-        services.AddSingleton<IPolicyProvider, LocalizationManager>();
+        services.AddSingleton<ILocalizationService, LocalizationManager>();
         services.AddSingleton<IEventLog, CsvEventLogStore>();
 
         // Licence: the server URL comes from the machine's setting, else the library's default.
@@ -83,7 +83,7 @@ public static class Host
             p.GetRequiredService<IEventLog>(),
             p.GetRequiredService<ClientStateReader>(),
             p.GetRequiredService<AccountSearcher>(),
-            p.GetRequiredService<IPolicyProvider>(),
+            p.GetRequiredService<ILocalizationService>(),
             p.GetRequiredService<LicenseManager>()));
 
         _serviceProvider = services.BuildServiceProvider();

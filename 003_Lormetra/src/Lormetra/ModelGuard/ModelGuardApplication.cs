@@ -39,7 +39,7 @@ public class ModelGuardApplication : ExternalApplication
 
         // The texts follow the host's UI language unless the user chose one in the hub; policy names
         // and modes are translated through the same provider.
-        var localization = Host.GetService<IPolicyProvider>();
+        var localization = Host.GetService<ILocalizationService>();
         localization.SetEnabled(Application.ControlledApplication.Language == LanguageType.Russian);
         PolicyContext.CustomTranslator = localization;
 
@@ -108,7 +108,7 @@ public class ModelGuardApplication : ExternalApplication
         {
             if (IsAppStorePackage || !new UiPreferencesStore(null).LoadUpdateChecksEnabled() || !UpdateChecks.IsInstalled()) return;
             _updateLauncherCts = new CancellationTokenSource();
-            _ = UpdateChecks.ScheduleLaunchUpdater(Process.GetCurrentProcess().Id, Host.GetService<IPolicyProvider>().IsReady(),
+            _ = UpdateChecks.ScheduleLaunchUpdater(Process.GetCurrentProcess().Id, Host.GetService<ILocalizationService>().IsReady(),
                 _updateLauncherCts.Token);
         }
         catch (Exception ex)

@@ -19,7 +19,7 @@ public class OpenHubCommand : ExternalCommand
     {
         if (System.Windows.Input.Keyboard.Modifiers.HasFlag(System.Windows.Input.ModifierKeys.Shift))
         {
-            var localization = Host.GetService<IPolicyProvider>();
+            var localization = Host.GetService<ILocalizationService>();
             var licenseWindow = new LicenseWindow(Host.GetService<LicenseManager>(), localization.IsReady());
             licenseWindow.LanguageChanged += (_, isRu) => localization.Apply(isRu ? UiLanguage.Russian : UiLanguage.English, true);
             WindowDialogHelper.ShowCentered(licenseWindow);

@@ -105,10 +105,10 @@ namespace Lormetra.ModelGuard.Mcp
             {
                 return null;
             }
-            List<PolicySnapshot> list = new List<PolicySnapshot>();
+            List<PolicySnapshot> policies = new List<PolicySnapshot>();
             foreach (PolicySettings rule in document.Policies.ToArray<PolicySettings>())
             {
-                list.Add(new PolicySnapshot
+                policies.Add(new PolicySnapshot
                 {
                     Id = rule.Id,
                     Mode = rule.Mode,
@@ -121,7 +121,7 @@ namespace Lormetra.ModelGuard.Mcp
                 ConfigurationId = document.ConfigurationId,
                 Version = document.Version,
                 UpdatedAtUtc = document.UpdatedAtUtc,
-                Policies = list
+                Policies = policies
             };
         }
 

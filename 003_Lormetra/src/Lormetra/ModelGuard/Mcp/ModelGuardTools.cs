@@ -32,20 +32,19 @@ namespace Lormetra.ModelGuard.Mcp
         public static void Register(McpHost host, IModelGuardReadModel model)
         {
             IReadOnlyList<IMcpTool> readOnlyTools = ModelGuardTools.CreateAll(model);
-            foreach (IMcpTool item in readOnlyTools)
+            foreach (IMcpTool tool in readOnlyTools)
             {
-                ReadOnlyToolGuard.Verify(item);
+                ReadOnlyToolGuard.Verify(tool);
             }
             // A count check on top of the name check; with duplicate names all tools could pass
             // Verify while the count still differs.
-            bool flag = readOnlyTools.Count != ModelGuardToolNames.Allowed.Count;
-            if (flag)
+            if (readOnlyTools.Count != ModelGuardToolNames.Allowed.Count)
             {
                 throw new InvalidOperationException("The AI tools of ModelGuard do not match the approved list (Lormetra.Mcp D-48); the AI server is not started.");
             }
-            foreach (IMcpTool item2 in readOnlyTools)
+            foreach (IMcpTool tool in readOnlyTools)
             {
-                host.AddTool(item2);
+                host.AddTool(tool);
             }
         }
     }
@@ -161,8 +160,7 @@ namespace Lormetra.ModelGuard.Mcp
         protected override ToolCallResult Run(NoArguments arguments)
         {
             RulesResult rulesResult = base.Model.GetRules();
-            bool flag = !rulesResult.Available;
-            if (flag)
+            if (!rulesResult.Available)
             {
                 return ToolCallResult.Structured<RulesResult>(rulesResult.Reason, rulesResult);
             }
@@ -195,8 +193,7 @@ namespace Lormetra.ModelGuard.Mcp
         protected override ToolCallResult Run(PolicyArguments arguments)
         {
             PolicyDetail policyDetail = base.Model.GetPolicy(arguments.PolicyId);
-            bool flag = policyDetail == null;
-            if (flag)
+            if (policyDetail == null)
             {
                 return ToolCallResult.Error("Unknown policy '" + arguments.PolicyId + "'. Valid ids: " + string.Join(", ", PolicyIds.All) + ".");
             }
@@ -222,8 +219,7 @@ namespace Lormetra.ModelGuard.Mcp
         protected override ToolCallResult Run(ActionArguments arguments)
         {
             ActionOutcomeResult actionOutcomeResult = base.Model.ExplainAction(arguments.Action);
-            bool flag = actionOutcomeResult == null;
-            if (flag)
+            if (actionOutcomeResult == null)
             {
                 return ToolCallResult.Error("Unknown action '" + arguments.Action + "'. Valid actions: " + string.Join(", ", from a in AgentActions.All
                     select a.Key) + ".");

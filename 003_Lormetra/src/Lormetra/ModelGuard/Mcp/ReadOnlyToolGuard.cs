@@ -28,24 +28,20 @@ namespace Lormetra.ModelGuard.Mcp
             }
             ToolDefinition toolDefinition = tool.Definition;
             string name = toolDefinition.Name;
-            bool flag = !ModelGuardToolNames.Allowed.Contains(name, StringComparer.Ordinal);
-            if (flag)
+            if (!ModelGuardToolNames.Allowed.Contains(name, StringComparer.Ordinal))
             {
                 throw ReadOnlyToolGuard.Refused(name, "its name is not in the approved list of ModelGuard AI tools (D-48)");
             }
-            bool flag2 = !toolDefinition.Annotations.ReadOnlyHint || toolDefinition.Annotations.DestructiveHint;
-            if (flag2)
+            if (!toolDefinition.Annotations.ReadOnlyHint || toolDefinition.Annotations.DestructiveHint)
             {
                 throw ReadOnlyToolGuard.Refused(name, "it is not marked read-only (readOnlyHint true, destructiveHint false)");
             }
-            bool developmentOnly = toolDefinition.DevelopmentOnly;
-            if (developmentOnly)
+            if (toolDefinition.DevelopmentOnly)
             {
                 throw ReadOnlyToolGuard.Refused(name, "a development tool is not allowed here");
             }
             Type type = tool.GetType();
-            bool flag3 = !string.Equals(type.Namespace, ToolsNamespace, StringComparison.Ordinal);
-            if (flag3)
+            if (!string.Equals(type.Namespace, ToolsNamespace, StringComparison.Ordinal))
             {
                 throw ReadOnlyToolGuard.Refused(name, "its class " + type.FullName + " is outside Lormetra.ModelGuard.Mcp");
             }
@@ -80,12 +76,11 @@ namespace Lormetra.ModelGuard.Mcp
         {
             foreach (Type type in ReadOnlyToolGuard.Flatten(dependency))
             {
-                string text = type.Namespace ?? string.Empty;
+                string typeNamespace = type.Namespace ?? string.Empty;
                 // Allowed namespaces are System, Lormetra.Mcp and their sub-namespaces, plus
                 // exactly the read-model and tools namespaces. A type with no namespace gets an
                 // empty string and is refused.
-                bool flag = !(text == "System" || text.StartsWith("System.", StringComparison.Ordinal) || text == "Lormetra.Mcp" || text.StartsWith("Lormetra.Mcp.", StringComparison.Ordinal) || text == ReadNamespace || text == ToolsNamespace);
-                if (flag)
+                if (!(typeNamespace == "System" || typeNamespace.StartsWith("System.", StringComparison.Ordinal) || typeNamespace == "Lormetra.Mcp" || typeNamespace.StartsWith("Lormetra.Mcp.", StringComparison.Ordinal) || typeNamespace == ReadNamespace || typeNamespace == ToolsNamespace))
                 {
                     throw new InvalidOperationException("AI tool class " + tool.FullName + " is refused: " + declaring.Name + " has " + what + " of type " + type.FullName + ". A ModelGuard AI tool may depend on the read model only (D-48).");
                 }

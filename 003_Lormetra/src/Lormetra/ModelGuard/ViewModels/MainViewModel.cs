@@ -38,7 +38,7 @@ namespace Lormetra.ModelGuard.ViewModels
         private readonly IEventLog _eventLogService;
         private readonly ClientStateReader _terminalService;
         private readonly AccountSearcher _activeDirectoryUserService;
-        private readonly IPolicyProvider _localization;
+        private readonly ILocalizationService _localization;
         private IReadOnlyList<PolicyModeOption> _policyModeOptions;
         private readonly LicenseManager _licenseManager;
         private readonly UiPreferencesStore _uiPreferencesStore;
@@ -375,7 +375,7 @@ namespace Lormetra.ModelGuard.ViewModels
             IEventLog eventLogService,
             ClientStateReader terminalService,
             AccountSearcher activeDirectoryUserService,
-            IPolicyProvider localization,
+            ILocalizationService localization,
             LicenseManager licenseManager,
             UiPreferencesStore? uiPreferencesStore = null)
         {

@@ -65,7 +65,7 @@ namespace Lormetra.ModelGuard.ViewModels
 
         /// <summary>True only for the approved family load paths rule.</summary>
         public bool ShowApprovedPathsEditor =>
-            string.Equals(Id, "load-family-approved-paths", StringComparison.OrdinalIgnoreCase);
+            string.Equals(Id, PolicyIds.LoadFamilyApprovedPaths, StringComparison.OrdinalIgnoreCase);
 
         /// <summary>The approved folders edited for that rule.</summary>
         public ObservableCollection<string> ApprovedPaths { get; }
@@ -175,7 +175,7 @@ namespace Lormetra.ModelGuard.ViewModels
         {
             get
             {
-                // Warn and StrictAllow are not listed and fall through to the grey fallback brush.
+                // Any other mode falls through to the grey fallback brush.
                 switch (Mode)
                 {
                     case PolicyMode.Disabled:
@@ -193,9 +193,9 @@ namespace Lormetra.ModelGuard.ViewModels
         /// <summary>
         /// Frozen brushes can be shared by all rows and used from any thread.
         /// </summary>
-        private static readonly Brush AllowedBrush = CreateFrozenBrush(PolicyContext.GetModeLabel(PolicyMode.Disabled));
-        private static readonly Brush JustifyBrush = CreateFrozenBrush(PolicyContext.GetModeLabel(PolicyMode.Justify));
-        private static readonly Brush BlockedBrush = CreateFrozenBrush(PolicyContext.GetModeLabel(PolicyMode.StrictBlock));
+        private static readonly Brush AllowedBrush = CreateFrozenBrush(PolicyContext.GetModeColor(PolicyMode.Disabled));
+        private static readonly Brush JustifyBrush = CreateFrozenBrush(PolicyContext.GetModeColor(PolicyMode.Justify));
+        private static readonly Brush BlockedBrush = CreateFrozenBrush(PolicyContext.GetModeColor(PolicyMode.StrictBlock));
         private static readonly Brush FallbackBrush = CreateFrozenBrush("#FF555555");
 
         public void RefreshLocalized()

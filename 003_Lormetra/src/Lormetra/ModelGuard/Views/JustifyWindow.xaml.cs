@@ -29,7 +29,7 @@ public partial class JustifyWindow : Window
     /// <param name="requireJustification">When false, OK button always enabled and textbox hidden.</param>
     public void Initialize(string policyName, string message, int minLength, bool requireJustification)
     {
-        var localization = Lormetra.ModelGuard.Host.GetService<IPolicyProvider>();
+        var localization = Lormetra.ModelGuard.Host.GetService<ILocalizationService>();
 
         // Both fields must be set before UpdateConfirmState runs at the end of this method; with
         // the editor hidden the minimum is forced to 0.
@@ -87,7 +87,7 @@ public partial class JustifyWindow : Window
             return;
         }
 
-        var localization = Lormetra.ModelGuard.Host.GetService<IPolicyProvider>();
+        var localization = Lormetra.ModelGuard.Host.GetService<ILocalizationService>();
         // Length counts trimmed text, so whitespace padding never satisfies the minimum. With a
         // minimum of 20, "   short   " counts as 5 and keeps Confirm disabled.
         var length = JustificationText.Length;

@@ -13,7 +13,7 @@ public partial class PluginMessageWindow : Window
 
     public static PluginMessageWindow CreateOk(string title, string message)
     {
-        var localization = Host.GetService<IPolicyProvider>();
+        var localization = Host.GetService<ILocalizationService>();
         return new PluginMessageWindow
         {
             Title = title,
@@ -26,7 +26,7 @@ public partial class PluginMessageWindow : Window
 
     public static PluginMessageWindow CreateYesNo(string title, string instruction, string? content)
     {
-        var localization = Host.GetService<IPolicyProvider>();
+        var localization = Host.GetService<ILocalizationService>();
         var window = new PluginMessageWindow { Title = title };
         window.InstructionText.Text = instruction;
         // Null, empty or whitespace-only content hides the second text block instead of leaving a

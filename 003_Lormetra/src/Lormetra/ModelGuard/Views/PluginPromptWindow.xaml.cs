@@ -28,7 +28,7 @@ public partial class PluginPromptWindow : Window
 
     public static PluginPromptWindow Create(string title, string instruction, string? initialValue = null)
     {
-        var localization = Host.GetService<IPolicyProvider>();
+        var localization = Host.GetService<ILocalizationService>();
         return new PluginPromptWindow
         {
             Title = title,

@@ -18,14 +18,14 @@ public static class AgentActions
     /// </summary>
     public static IReadOnlyList<AgentAction> All { get; } =
     [
-        new("explode_cad", "explode-cad"),
-        new("delete_shared_parameter", "delete-shared-parameter"),
-        new("create_in_place_family", "inplace-family-creation"),
-        new("override_dimension_text", "dimension-text-override"),
-        new("delete_levels_or_grids", "delete-levels-grids"),
-        new("delete_rvt_or_cad_links", "delete-rvt-cad-links"),
-        new("import_cad", "import-cad"),
-        new("load_family_from_file", "load-family-approved-paths"),
+        new("explode_cad", PolicyIds.ExplodeCad),
+        new("delete_shared_parameter", PolicyIds.DeleteSharedParameter),
+        new("create_in_place_family", PolicyIds.InPlaceFamilyCreation),
+        new("override_dimension_text", PolicyIds.DimensionTextOverride),
+        new("delete_levels_or_grids", PolicyIds.DeleteLevelsGrids),
+        new("delete_rvt_or_cad_links", PolicyIds.DeleteRvtCadLinks),
+        new("import_cad", PolicyIds.ImportCad),
+        new("load_family_from_file", PolicyIds.LoadFamilyApprovedPaths),
     ];
 
     public static AgentAction? Find(string key)

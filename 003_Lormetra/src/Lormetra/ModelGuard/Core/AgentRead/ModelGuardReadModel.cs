@@ -244,7 +244,7 @@ public sealed class ModelGuardReadModel : IModelGuardReadModel
     {
         // Only the approved-paths policy carries a note, because its result depends on the folder
         // list that is not exposed here.
-        return policyId == "load-family-approved-paths"
+        return policyId == PolicyIds.LoadFamilyApprovedPaths
             ? new[]
             {
                 "The result depends on the folder the family file is loaded from: only files under the folders approved by the administrator are allowed, and an empty list blocks all loads from file. The list of folders is not shown to AI agents.",

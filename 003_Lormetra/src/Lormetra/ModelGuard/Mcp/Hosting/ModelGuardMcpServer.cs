@@ -24,8 +24,7 @@ namespace Lormetra.ModelGuard.Mcp.Hosting
                 // The host's view-temp tool stays off, so only the verified ModelGuard tools are
                 // offered.
                 mcpHostOptions.AllowViewTempTool = false;
-                McpHostOptions mcpHostOptions2 = mcpHostOptions;
-                mcpHost = global::Lormetra.Mcp.Revit.McpRevitHost.Create(application, mcpHostOptions2);
+                mcpHost = global::Lormetra.Mcp.Revit.McpRevitHost.Create(application, mcpHostOptions);
                 LicenseManager licensing = Host.GetService<LicenseManager>();
                 // The license is read through a delegate, so each tool call sees the current state
                 // instead of the state at startup.

@@ -4,39 +4,39 @@ using Lormetra.ModelGuard.Core.Localization;
 namespace AccessPolicy;
 
 /// <summary>
-/// Provides the current policy scope and localized texts.
+/// Provides the current UI language and localized texts.
 /// </summary>
-public interface IPolicyProvider
+public interface ILocalizationService
 {
     /// <summary>
-    /// Gets the current policy scope.
+    /// Gets the current UI language.
     /// </summary>
     UiLanguage Current { get; }
 
     /// <summary>
-    /// Gets a value indicating whether the provider is ready.
+    /// Gets a value indicating whether the current language is Russian.
     /// </summary>
     bool IsReady();
 
     /// <summary>
-    /// Adds or removes a handler called when the provider state changes.
+    /// Adds or removes a handler called when the language changes.
     /// </summary>
     void AddStateChanged(EventHandler handler);
 
     void RemoveStateChanged(EventHandler handler);
 
     /// <summary>
-    /// Enables or disables the provider.
+    /// Sets the starting language: the saved preference, else Russian when isRussian is true.
     /// </summary>
-    /// <param name="enabled">Whether the provider is enabled.</param>
-    void SetEnabled(bool enabled);
+    /// <param name="isRussian">Whether the host runs in Russian.</param>
+    void SetEnabled(bool isRussian);
 
     /// <summary>
-    /// Applies a policy scope.
+    /// Applies a UI language.
     /// </summary>
-    /// <param name="scope">Scope to apply.</param>
-    /// <param name="notify">Whether listeners are notified.</param>
-    void Apply(UiLanguage scope, bool notify = true);
+    /// <param name="language">Language to apply.</param>
+    /// <param name="persist">Whether the choice is saved.</param>
+    void Apply(UiLanguage language, bool persist = true);
 
     /// <summary>
     /// Returns the localized text for a key.

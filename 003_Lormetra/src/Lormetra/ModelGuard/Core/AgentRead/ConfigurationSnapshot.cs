@@ -7,7 +7,7 @@ using AccessPolicy;
 
 /// <summary>
 /// The active configuration the agent read surface uses. Published by the controller on every
-/// configuration reload (ADR 0003). When unavailable, the agent tools fail closed (no snapshot leak).
+/// configuration reload. When unavailable, the agent tools fail closed (no snapshot leak).
 /// </summary>
 public sealed class ConfigurationSnapshot
 {
@@ -44,7 +44,7 @@ public sealed class PolicySnapshot
 }
 
 /// <summary>
-/// Policy-enforcement gate (ADR 0002): predictions/evidence may only claim enforcement/justification posture
+/// Policy-enforcement gate: predictions/evidence may only claim enforcement/justification posture
 /// when the extension is licensed AND the active configuration is loaded (safe mode has no configuration, so it
 /// can never produce a likely-allowed prediction).
 /// </summary>
@@ -82,7 +82,7 @@ public static class PolicyEnforcement
     }
 }
 
-/// <summary>Visibility gate for the Rules API tool (ADR 0004): hidden when there is no active policy posture.</summary>
+/// <summary>Visibility gate for the Rules API tool: hidden when there is no active policy posture.</summary>
 public static class RulesAccess
 {
     /// <summary>True when the rules tool may be offered: a configuration is loaded and not safe mode.</summary>

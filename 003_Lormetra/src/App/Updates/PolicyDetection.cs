@@ -4,7 +4,7 @@ namespace App.Updates
     /// <summary>
     /// Holds a name, an alert style, a label, a tag and an optional payload.
     /// </summary>
-    public sealed class CacheSettings
+    public sealed class PolicyDetection
     {
         /// <summary>
         /// These stay null until SetLabel or SetTag is called, so the getters can return null
@@ -21,7 +21,7 @@ namespace App.Updates
         /// <summary>
         /// Gets or sets the alert style.
         /// </summary>
-        public AlertStyle Policy { get; set; }
+        public AlertStyle Style { get; set; }
 
         public object? Payload { get; set; }
 
