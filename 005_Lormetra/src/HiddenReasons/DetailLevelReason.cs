@@ -37,9 +37,9 @@ public sealed class DetailLevelReason : HiddenReasonCheck
             return null;
 
         // Only Coarse and Medium reach here, so anything not Coarse is named Medium.
-        bool firstLevelToFine = view.DetailLevel == ViewDetailLevel.Coarse;
-        string currentRu = firstLevelToFine ? "Грубый" : "Средний";
-        string currentEn = firstLevelToFine ? "Coarse" : "Medium";
+        bool isCoarse = view.DetailLevel == ViewDetailLevel.Coarse;
+        string currentRu = isCoarse ? "Грубый" : "Средний";
+        string currentEn = isCoarse ? "Coarse" : "Medium";
 
         return HiddenReasonResult.Create(
             HiddenReason.DetailLevel,

@@ -38,15 +38,15 @@ public sealed class OverrideGraphicsReason : HiddenReasonCheck
 
         // The Russian fragments take different grammatical forms depending on which of projection
         // and cut are affected.
-        string linksRu = projectionInvisible && cutInvisible
+        string linesRu = projectionInvisible && cutInvisible
             ? "проекции и разрезы"
             : projectionInvisible ? "проекций" : "разрезов";
-        string linksEn = projectionInvisible && cutInvisible
+        string linesEn = projectionInvisible && cutInvisible
             ? "projection and cut"
             : projectionInvisible ? "projection" : "cut";
-        string explanationRu = "Override Graphics вида меняет тип линий " + linksRu +
+        string explanationRu = "Override Graphics вида меняет тип линий " + linesRu +
             " на Invisible lines. Откройте Override Graphics вида и сбросьте чертежное отображение элемента; модель не меняется.";
-        string explanationEn = "The view's Override Graphics changes " + linksEn +
+        string explanationEn = "The view's Override Graphics changes " + linesEn +
             " linetype to Invisible lines. Open the view's Override Graphics and clear the element's projection/cut line appearance; the model is unchanged.";
 
         return HiddenReasonResult.Create(
@@ -65,7 +65,7 @@ public sealed class OverrideGraphicsReason : HiddenReasonCheck
                 FixButtonLabelEn = "Reset Override Graphics",
                 FixButtonLabel = isRussian ? "Сбросить Override Graphics" : "Reset Override Graphics",
             },
-            linksRu,
-            linksEn);
+            linesRu,
+            linesEn);
     }
 }

@@ -50,7 +50,7 @@ internal static class UpdateNoticeDialog
         else if (result == TaskDialogResult.CommandLink2)
         {
             // The returned flag is ignored; only the effect of the SDK call matters here.
-            scheduler.IsVersionSkipped(notice.Version);
+            scheduler.SkipVersion(notice.Version);
         }
     }
 

@@ -108,7 +108,7 @@ internal sealed class UpdateScheduler : IDisposable
     }
 
     /// <summary>The "Skip this version" link. Delegates to the SDK.</summary>
-    public bool IsVersionSkipped(string version) =>
+    public bool SkipVersion(string version) =>
         _checker.SkipVersion(_pluginName, version);
 
     /// <summary>

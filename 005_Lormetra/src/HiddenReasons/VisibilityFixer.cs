@@ -8,7 +8,7 @@ namespace HiddenReasons;
 
 public sealed class VisibilityFixer : FixService
 {
-    public Lormetra.WhyHidden.Models.VisibilityFixResult Apply(Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.ElementId hostId,
+    public Lormetra.WhyHidden.Models.VisibilityFixResult Apply(Autodesk.Revit.DB.Document document, Autodesk.Revit.DB.ElementId elementId,
         Autodesk.Revit.DB.ElementId viewId, Lormetra.WhyHidden.Models.FixPayload payload, bool useRussian)
     {
         if (!ElementIdExtensions.IsValid(viewId) || document.GetElement(viewId) is not Autodesk.Revit.DB.View view)
@@ -17,7 +17,7 @@ public sealed class VisibilityFixer : FixService
                 useRussian ? StringTable.StringResource43() : StringTable.StringResource42());
         }
 
-        if (!ElementIdExtensions.IsValid(hostId) || document.GetElement(hostId) == null)
+        if (!ElementIdExtensions.IsValid(elementId) || document.GetElement(elementId) == null)
         {
             return new Lormetra.WhyHidden.Models.VisibilityFixResult(Lormetra.WhyHidden.Models.FixStatus.ElementNotFound,
                 useRussian ? StringTable.StringResource45() : StringTable.StringResource44());
@@ -42,7 +42,7 @@ public sealed class VisibilityFixer : FixService
             // If Commit is not reached, disposing the transaction rolls back any partial change.
             using var transaction = new Autodesk.Revit.DB.Transaction(document, StringTable.StringResource50());
             transaction.Start();
-            ApplyPayload(payload, hostId, view);
+            ApplyPayload(payload, elementId, view);
             transaction.Commit();
             return new Lormetra.WhyHidden.Models.VisibilityFixResult(Lormetra.WhyHidden.Models.FixStatus.Applied, null);
         }
@@ -52,13 +52,13 @@ public sealed class VisibilityFixer : FixService
         }
     }
 
-    private static void ApplyPayload(Lormetra.WhyHidden.Models.FixPayload payload, Autodesk.Revit.DB.ElementId hostId,
+    private static void ApplyPayload(Lormetra.WhyHidden.Models.FixPayload payload, Autodesk.Revit.DB.ElementId elementId,
         Autodesk.Revit.DB.View view)
     {
         switch (payload.Kind)
         {
             case Lormetra.WhyHidden.Models.FixKind.UnhideElement:
-                view.UnhideElements(new List<ElementId> { hostId });
+                view.UnhideElements(new List<ElementId> { elementId });
                 break;
             case Lormetra.WhyHidden.Models.FixKind.ResetOverrideGraphics:
                 // This resets to the original overrides when provided, otherwise to defaults, with
@@ -66,7 +66,7 @@ public sealed class VisibilityFixer : FixService
                 Autodesk.Revit.DB.OverrideGraphicSettings reset = payload.OriginalOverrides ?? new Autodesk.Revit.DB.OverrideGraphicSettings();
                 reset.SetProjectionLinePatternId(ElementId.InvalidElementId);
                 reset.SetCutLinePatternId(ElementId.InvalidElementId);
-                view.SetElementOverrides(hostId, reset);
+                view.SetElementOverrides(elementId, reset);
                 break;
             case Lormetra.WhyHidden.Models.FixKind.ResetTemporaryHide:
                 // Clears every temporary hide or isolate in the view, not only the one on this

@@ -19,8 +19,8 @@ public static class ApprovedPathMatcher
         {
             return false;
         }
-        string text = NormalizePath(filePath);
-        if (text.Length == 0)
+        string normalizedPath = NormalizePath(filePath);
+        if (normalizedPath.Length == 0)
         {
             return false;
         }
@@ -30,18 +30,18 @@ public static class ApprovedPathMatcher
             {
                 continue;
             }
-            string text2 = NormalizeFolder(approvedPath);
-            if (text2.Length != 0)
+            string approvedFolder = NormalizeFolder(approvedPath);
+            if (approvedFolder.Length != 0)
             {
                 // Matches the approved folder itself, whether or not a trailing separator was
                 // configured.
-                if (text.Equals(text2.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
+                if (normalizedPath.Equals(approvedFolder.TrimEnd(Path.DirectorySeparatorChar), StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }
                 // The approved folder carries a trailing separator, so C:\Proj does not match
                 // C:\Project2\a.rvt.
-                if (text.StartsWith(text2, StringComparison.OrdinalIgnoreCase))
+                if (normalizedPath.StartsWith(approvedFolder, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

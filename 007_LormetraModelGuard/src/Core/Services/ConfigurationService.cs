@@ -83,14 +83,14 @@ public sealed class ConfigurationService : IConfigurationService
         }
         // The current cache wins over the legacy cache. A document loaded from either cache is
         // never written back to the cache.
-        if ((TryLoadFromPath(PathConstants.CachedSettingsFilePath, out var document2) || TryLoadFromPath(PathConstants.LegacyCachedSettingsFilePath, out document2)) && document2 != null)
+        if ((TryLoadFromPath(PathConstants.CachedSettingsFilePath, out var cachedDocument) || TryLoadFromPath(PathConstants.LegacyCachedSettingsFilePath, out cachedDocument)) && cachedDocument != null)
         {
-            Current = document2;
+            Current = cachedDocument;
             State = ConnectionState.CachedConfiguration;
             LastLoadedUtc = DateTime.UtcNow;
             return new ConfigurationLoadResult
             {
-                Document = document2,
+                Document = cachedDocument,
                 State = ConnectionState.CachedConfiguration,
                 ConfigurationPath = configurationPath,
                 ErrorMessage = "ConfigErr_NetworkUnavailableUsingCache"

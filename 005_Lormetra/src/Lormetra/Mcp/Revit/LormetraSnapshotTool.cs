@@ -133,16 +133,16 @@ namespace Lormetra.Mcp.Revit
                 (UIDocument ui, Document document) = ViewNavigation.ResolveActive(revit, arguments.Document);
                 return (document, ui.ActiveView);
             }
-            Document document2 = revit.GetDocument(arguments.Document);
+            Document requestedDocument = revit.GetDocument(arguments.Document);
             // Only openable views are matched, so a name cannot resolve to a template or another
             // view that cannot be pictured.
-            View[] activatable = ViewNavigation.OpenableViews(document2);
+            View[] activatable = ViewNavigation.OpenableViews(requestedDocument);
             var candidates = activatable.Select(ViewNavigation.Candidate).ToArray();
             ViewCandidate found = ViewMatcher.Find(candidates, arguments.View);
             // First never fails here, since the candidates were built from the same array and the
             // match carries one of their ids.
             View view = activatable.First(v => RevitIds.ToLong(v.Id) == found.Id);
-            return (document2, view);
+            return (requestedDocument, view);
         }
 
         private static ImageExportOptions CreateOptions(string basePath, int width, SnapshotArea area,

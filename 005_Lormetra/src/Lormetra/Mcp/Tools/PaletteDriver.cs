@@ -82,10 +82,10 @@ namespace Lormetra.Mcp.Tools
 
             if (_inFlight is { } inFlight)
             {
-                var read_ = read(inFlight);
+                var current = read(inFlight);
 
                 // A palette that cannot be read is treated as finished rather than retried.
-                if (read_ is null || read_ == _wanted[inFlight])
+                if (current is null || current == _wanted[inFlight])
                     Finish(inFlight);
                 else
                 {
@@ -106,9 +106,9 @@ namespace Lormetra.Mcp.Tools
             {
                 // Reads again after a post, so a palette that changed since then finishes here
                 // without a new post.
-                var read_ = read(palette);
+                var current = read(palette);
 
-                if (read_ is null || read_ == _wanted[palette])
+                if (current is null || current == _wanted[palette])
                 {
                     Finish(palette);
                     continue;
