@@ -6,7 +6,7 @@ namespace Lormetra.Licensing;
 
 /// <summary>
 /// Main licensing facade for external/family plugins.
-/// Implements full §6.3 flow: cache check → validate local → server validate → trial → activate.
+/// Implements the full flow: cache check → validate local → server validate → trial → activate.
 /// Each plugin creates its own instance with its product ID.
 /// </summary>
 public sealed class LicenseManager : IDisposable
@@ -81,7 +81,7 @@ public sealed class LicenseManager : IDisposable
   }
 
   /// <summary>
-  /// §6.3.2 — Start trial. Requires internet.
+  /// Start trial. Requires internet.
   /// Stores offline token on success.
   /// If an old device license exists, sends deactivate first to free the slot (race-safe).
   /// </summary>
@@ -127,7 +127,7 @@ public sealed class LicenseManager : IDisposable
   }
 
   /// <summary>
-  /// §6.3.4 — Activate with license key. Requires internet.
+  /// Activate with license key. Requires internet.
   /// Stores offline token on success.
   /// </summary>
   public async Task<bool> ActivateAsync(string licenseKey)
@@ -180,7 +180,7 @@ public sealed class LicenseManager : IDisposable
   }
 
   /// <summary>
-  /// §6.3.3 — Silent background validation. Does NOT block UI.
+  /// Silent background validation. Does NOT block UI.
   /// If the server does not confirm the license, the current state and offline token are kept.
   /// </summary>
   public async Task<bool> ValidateInBackgroundAsync()
@@ -222,7 +222,7 @@ public sealed class LicenseManager : IDisposable
   }
 
   /// <summary>
-  /// §12.2 — Deactivate current machine. Removes activation from server.
+  /// Deactivate current machine. Removes activation from server.
   /// </summary>
   public async Task<bool> DeactivateAsync()
   {

@@ -53,7 +53,7 @@ namespace Lormetra.UpdateManager.Core
         /// <summary>
         /// Проверяет обновления для переданного списка установленных плагинов (каждый plugin —
         /// один запрос), выбирает лучшего кандидата на плагин. Глобальный рубильник
-        /// (<see cref="IsDisabledByEnvironment(Func{string,string})"/>) — честный off-switch (спека 11.2 п.1):
+        /// (<see cref="IsDisabledByEnvironment(Func{string,string})"/>) — честный off-switch:
         /// если проверки запрещены, сетевой запрос НЕ выполняется — сразу Disabled-сводка
         /// (ни кэша, ни negative state, ни throttle, ни lastCheckAttemptUtc не трогаем); движок и
         /// <c>installedPlugins</c> не меняются. <paramref name="manifestUrlResolver"/> — продуктовый
@@ -82,8 +82,7 @@ namespace Lormetra.UpdateManager.Core
         /// <summary>Запоминает «не напоминать об этой версии» напрямую через UpdateChecker — отдельная, инженерно-ориентированная поверхность, не UI.</summary>
         public bool SkipVersion(string pluginName, string version)
         {
-            UpdateChecker updateChecker = new UpdateChecker(_store);
-            return updateChecker.SkipVersion(pluginName, version);
+            return new UpdateChecker(_store).SkipVersion(pluginName, version);
         }
 
         private async Task<BatchUpdateReport> EvaluateCoreAsync(IReadOnlyList<InstalledPluginInfo> installedPlugins, Func<LormetraProduct, Uri> manifestUrlResolver, System.Threading.CancellationToken ct)
@@ -100,8 +99,7 @@ namespace Lormetra.UpdateManager.Core
                 .Select(e => e.Candidate)
                 .ToArray();
 
-            var report = new BatchUpdateReport(isDisabled: false, candidates, results);
-            return report;
+            return new BatchUpdateReport(isDisabled: false, candidates, results);
         }
 
         private async Task<PluginCheckEntry> EvaluateOneSafeAsync(InstalledPluginInfo installed, Func<LormetraProduct, Uri> manifestUrlResolver, System.Threading.CancellationToken ct)
@@ -126,8 +124,7 @@ namespace Lormetra.UpdateManager.Core
 
             try
             {
-                PluginCheckEntry result = await EvaluateOneAsync(installed, url, ct).ConfigureAwait(false);
-                return result;
+                return await EvaluateOneAsync(installed, url, ct).ConfigureAwait(false);
             }
             catch (OperationCanceledException) when (ct.IsCancellationRequested)
             {
@@ -137,7 +134,7 @@ namespace Lormetra.UpdateManager.Core
             }
             catch (Exception)
             {
-                // Любая иная ошибка get/save/evaluate — fail-open, спека 12.3 п.14: чекер не падает,
+                // Любая иная ошибка get/save/evaluate — fail-open: чекер не падает,
                 // батч обрабатывает следующий плагин.
                 return new PluginCheckEntry(installed.Product, PluginEvaluationStatus.Failed, UpdateCheckFailure.Unexpected, null);
             }
@@ -154,7 +151,7 @@ namespace Lormetra.UpdateManager.Core
                     installed.Product.PluginName,
                     installed.MinimumInstalledVersion,
                     ManifestHttpClient.DefaultTimeout,
-                    262144,
+                    ManifestHttpClient.DefaultMaxResponseBytes,
                     _handler,
                     ct)
                 .ConfigureAwait(false);

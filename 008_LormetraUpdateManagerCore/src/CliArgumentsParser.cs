@@ -7,7 +7,7 @@ namespace Lormetra.UpdateManager.Core
     ///   <c>--auto</c>                  — фоновый пассивный проход от запланированной задачи/сторожа;
     ///   <c>--manual</c>                — ручной запуск (по умолчанию);
     ///   <c>--revit-pid &lt;n&gt;</c>          — номер процесса запущенного Revit, если он есть;
-    ///   <c>--install-batch &lt;путь к job.json&gt;</c> — режим пакетной установки (§12.22 ТЗ);
+    ///   <c>--install-batch &lt;путь к job.json&gt;</c> — режим пакетной установки;
     ///                                  без пути/с пустым значением — IsValid=false;
     ///   <c>--lang=ru</c> / <c>--lang ru</c>    — переопределить язык интерфейса (<see cref="UiLanguage"/>).
     /// </summary>

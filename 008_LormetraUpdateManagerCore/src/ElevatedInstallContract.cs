@@ -31,7 +31,7 @@ namespace Lormetra.UpdateManager.Core
     }
 
     /// <summary>
-    /// Элемент пакетного job (§12.22): плагин, целевая версия, путь к MSI, ожидаемый SHA-256,
+    /// Элемент пакетного job: плагин, целевая версия, путь к MSI, ожидаемый SHA-256,
     /// путь лога и затронутые Revit-годы.
     /// </summary>
     public sealed class InstallJobItem

@@ -22,7 +22,7 @@ namespace Lormetra.UpdateManager.Core
         /// <summary>
         /// The default cap is 512 MiB, which is 536,870,912 bytes.
         /// </summary>
-        public ProtectedPackageStager(string stagingDirectory, long maxPackageBytes = 512L * 1024 * 1024)
+        public ProtectedPackageStager(string stagingDirectory, long maxPackageBytes = PackageDownloader.DefaultMaxPackageBytes)
         {
             if (string.IsNullOrWhiteSpace(stagingDirectory))
             {

@@ -52,7 +52,7 @@ namespace Lormetra.UpdateManager.Core
         public ProcessBlockSnapshot Inspect(bool checkClaude)
         {
             var revit = _queryByName("Revit");
-            var claude = checkClaude ? _queryByName("claude") : (IReadOnlyList<RunningProcessInfo>)Array.Empty<RunningProcessInfo>();
+            var claude = checkClaude ? _queryByName("claude") : Array.Empty<RunningProcessInfo>();
             return new ProcessBlockSnapshot(revit, claude);
         }
 

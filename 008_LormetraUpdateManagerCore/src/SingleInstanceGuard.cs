@@ -146,9 +146,9 @@ public sealed class SingleInstanceGuard : IDisposable
     private static string BuildUserScopedName(string kind)
     {
         // Domain and user name, not a security identifier, are hashed.
-        var sid = Environment.UserDomainName + "\\" + Environment.UserName;
+        var domainUser = Environment.UserDomainName + "\\" + Environment.UserName;
         using var sha = SHA256.Create();
-        var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(sid));
+        var hash = sha.ComputeHash(Encoding.UTF8.GetBytes(domainUser));
         // Only the first 8 hash bytes are used: 16 hex characters, e.g. "A1-B2-..." becomes
         // "A1B2...".
         var suffix = BitConverter.ToString(hash, 0, 8).Replace("-", string.Empty);

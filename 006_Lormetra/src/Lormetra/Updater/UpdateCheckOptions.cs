@@ -42,6 +42,6 @@ namespace Lormetra.Updater
         public System.TimeSpan RequestTimeout { get; init; } = System.TimeSpan.FromSeconds(10);
 
         /// <summary>Cap on the response body. Defaults to 256 KiB.</summary>
-        public int MaxResponseBytes { get; init; } = 262144;
+        public int MaxResponseBytes { get; init; } = ManifestHttpClient.DefaultMaxResponseBytes;
     }
 }
