@@ -14,12 +14,12 @@ using ActivityEvent = Lormetra.Mcp.Connect.ActivityEvent;
 namespace Lormetra.Mcp.Adapter;
 
 /// <summary>
-/// The adapter's tool layer (design 2.3/2.5). <see cref="ListToolsAsync"/> returns the aggregated
+/// The adapter's tool layer. <see cref="ListToolsAsync"/> returns the aggregated
 /// tool list — the declarative core tools, the diagnostics tool and every discovered plugin's tools
 /// — and <see cref="CallToolAsync"/> routes everything that is not its own single-instance tools
 /// through <see cref="ToolRouter"/> against a freshly refreshed set of Revit plugins. A call that
 /// has to close an incompatible plugin re-aggregates; the server then tells the client the list
-/// changed (design 9.4).
+/// changed.
 /// </summary>
 internal sealed class LormetraAdapter
 {
@@ -68,7 +68,7 @@ internal sealed class LormetraAdapter
         _diagnostics = diagnostics;
         // Agent Mode gates every call that physically touches Revit (own tools and plugin tools);
         // lormetra_diagnostics and lormetra_list_revit_instances stay callable even with Agent Mode off so
-        // the upgrade flow keeps working (design 8.1).
+        // the upgrade flow keeps working.
         _isAgentModeOn = isAgentModeOn ?? (() => true);
         // By default every plugin counts as enabled, and Agent Mode counts as on, so no call is
         // refused unless a predicate is supplied.
@@ -99,14 +99,14 @@ internal sealed class LormetraAdapter
 
     public async Task<JsonElement> CallToolAsync(string name, JsonElement? arguments, CancellationToken cancellationToken)
     {
-        // Timeline recording (9.4): every real tool call is captured with its sanitized args and
+        // Timeline recording: every real tool call is captured with its sanitized args and
         // the served result; lormetra_timeline itself is not recorded so the timeline browse never
         // pollutes its own history.
         var isTimeline = name == "lormetra_timeline";
         // When the call is the timeline itself, or there is no timeline, this stays default; it is
         // then never passed to Record.
         var startedAt = !isTimeline && _timeline is not null ? _timeline.Now : default;
-        // Update-notification feed (9.5): when the feed or the history is enabled, resolve which
+        // Update-notification feed: when the feed or the history is enabled, resolve which
         // Revit session will serve the call and record a "start" event before it runs.
         (int? ProcessId, string PluginId)? activityTarget = ResolveActivityIfEnabled(name, arguments);
         // A "N"-format Guid is 32 hex digits with no dashes; the first 12 are enough to pair a
@@ -151,10 +151,10 @@ internal sealed class LormetraAdapter
                 PluginId = end.PluginId,
                 Status = isError ? "error" : "ok",
                 DurationMs = clock.ElapsedMilliseconds,
-                Summary = Connect.ActivityText.Sanitize(FirstText(result), 160)
+                Summary = Connect.ActivityText.Sanitize(FirstText(result), Connect.ActivityText.DefaultMaxLength)
             });
         }
-        // Token telemetry (design 14): one aggregates-only in-memory record per served call — the
+        // Token telemetry: one aggregates-only in-memory record per served call — the
         // tool name, how long it took, whether it errored and how big the result was.
         _metrics?.Record(new CallRecord(DateTimeOffset.Now, name, clock.ElapsedMilliseconds,
             CallMetrics.BytesOf(result), isError));
@@ -201,7 +201,7 @@ internal sealed class LormetraAdapter
     }
 
     /// <summary>
-    /// Best-effort "what it did" for the history (design 3.4): the first text block of the served
+    /// Best-effort "what it did" for the history: the first text block of the served
     /// result — the Revit plugin's own answer text or the router's error text, both already
     /// short; the caller runs it through <see cref="Connect.ActivityText.Sanitize"/> anyway.
     /// Returns null when there is no text (screenshots are image blocks).
@@ -224,7 +224,7 @@ internal sealed class LormetraAdapter
     }
 
     /// <summary>
-    /// lormetra_timeline (design 9.4): same Agent Mode gate as the other online/revit tools; the
+    /// lormetra_timeline: same Agent Mode gate as the other online/revit tools; the
     /// query itself runs in the adapter (bounded file reads), not in Revit.
     /// </summary>
     private JsonElement CallTimeline(JsonElement? arguments)
@@ -251,15 +251,15 @@ internal sealed class LormetraAdapter
 
     private async Task<JsonElement> CallCoreAsync(string name, JsonElement? arguments, CancellationToken cancellationToken)
     {
-        // With Agent Mode off only lormetra_diagnostics and lormetra_list_revit_instances still work
-        // (design 8.1); this also gates calls that would otherwise launch a new Revit session.
+        // With Agent Mode off only lormetra_diagnostics and lormetra_list_revit_instances still work;
+        // this also gates calls that would otherwise launch a new Revit session.
         if (name != "lormetra_diagnostics" && name != "lormetra_list_revit_instances" && !_isAgentModeOn())
         {
             _log.Info("AgentModeOff", "Tool {Tool} refused: Agent Mode is off", name);
             return ToolRouter.ErrorResult(AgentModeText);
         }
         // The dialog tools are the only ones that carry out arbitrary button clicks in Revit
-        // windows, so their choices reach the log (design 10.5); they are adapter-only single-
+        // windows, so their choices reach the log; they are adapter-only single-
         // instance tools, so they bypass the plugin directory refresh.
         if (name is "lormetra_dialogs" or "lormetra_dialog_click")
         {
@@ -277,7 +277,7 @@ internal sealed class LormetraAdapter
             return dialogResult;
         }
         // lormetra_ui_read also uses its own read-back connection and shows the control summary in
-        // the log (design 10.5), so it bypasses the plugin directory refresh too.
+        // the log, so it bypasses the plugin directory refresh too.
         if (name == "lormetra_ui_read")
         {
             var uiWatch = Stopwatch.StartNew();
@@ -290,8 +290,7 @@ internal sealed class LormetraAdapter
             return uiResult;
         }
         // Screenshots bypass the plugin directory refresh as well: they capture via their own
-        // read-back connection (ExternalEvent in Revit) and do not need a routed Revit plugin
-        // (design 6.1).
+        // read-back connection (ExternalEvent in Revit) and do not need a routed Revit plugin.
         if (name == "lormetra_screenshot")
         {
             var shotWatch = Stopwatch.StartNew();
@@ -328,14 +327,14 @@ internal sealed class LormetraAdapter
 
         var isError = result.TryGetProperty("isError", out var flag) && flag.ValueKind == JsonValueKind.True;
         _log.Info("ToolCall", "Tool {Tool} finished in {Ms} ms, isError={IsError}", name, watch.ElapsedMilliseconds, isError);
-        // The timeline (9.4) is recorded one level out, in CallToolAsync, where the activity feed
-        // (9.5) already times the same call — so a call is recorded exactly once either way.
+        // The timeline is recorded one level out, in CallToolAsync, where the activity feed
+        // already times the same call — so a call is recorded exactly once either way.
         return result;
     }
 
     /// <summary>
     /// True when the aggregated list changed since the last <c>tools/list</c> — the server uses
-    /// this to emit <c>tools/list_changed</c> after the active Revit session disappears (8.2).
+    /// this to emit <c>tools/list_changed</c> after the active Revit session disappears.
     /// </summary>
     public async Task<bool> ToolsChangedSinceLastListAsync(CancellationToken cancellationToken)
     {

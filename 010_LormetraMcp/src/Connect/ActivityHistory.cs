@@ -549,14 +549,14 @@ namespace Lormetra.Mcp.Connect
                 Sequence = _nextSequence++,
                 CallId = callId,
                 StartedAt = startedAt,
-                CompletedAt = isEnd ? item.Timestamp : (DateTimeOffset?)null,
+                CompletedAt = isEnd ? item.Timestamp : null,
                 RevitProcessId = item.RevitProcessId,
                 Tool = item.Tool.Trim(),
                 PluginId = string.IsNullOrWhiteSpace(item.PluginId)
                     ? "lormetra"
                     : item.PluginId.Trim(),
                 Status = status,
-                DurationMs = isEnd ? item.DurationMs : (long?)null,
+                DurationMs = isEnd ? item.DurationMs : null,
                 Summary = item.Summary
             };
             _calls.Add(mutable);

@@ -32,7 +32,7 @@ namespace Lormetra.Mcp.Hosting
             _session = new McpSession(id);
             // A line over 16777216 bytes (16 MiB) comes back as TooLarge, and the client gets an
             // error reply for it. The connection stays open.
-            _reader = new LineReader(stream, 16777216);
+            _reader = new LineReader(stream, LineReader.DefaultMaxMessageBytes);
             _writer = new LineWriter(stream);
         }
 

@@ -347,19 +347,19 @@ namespace Lormetra.Mcp.Hosting
             // Off the lock.
             RunLifecycle(_started, "on start");
 
-            // The logged protocol number 1 and the library version are fixed here.
+            // The logged protocol number and the library version are the fixed McpVersion values.
             _log.Info("ServerStarted", "Listening on pipe {Pipe}: {Tools} tools, protocol {Protocol}, Lormetra.Mcp {Version}",
-                PipeName, _registry.List().Count, 1, "0.5.0");
+                PipeName, _registry.List().Count, Protocol.McpVersion.Protocol, Protocol.McpVersion.Product);
 
             // A clean log on the reporter's machine is what tells us the tools were stripped.
             if (_allowDevelopmentTools)
             {
-                string[] hot = _registry.List()
+                string[] developmentTools = _registry.List()
                     .Where(delegate(Protocol.ToolDefinition d) { return d.DevelopmentOnly; })
                     .Select(delegate(Protocol.ToolDefinition d) { return d.Name; })
                     .ToArray();
                 _log.Warning("DevelopmentToolsEnabled", "Development tools are enabled; never ship this to users. Registered: {Tools}",
-                    hot.Length == 0 ? "none" : string.Join(", ", hot));
+                    developmentTools.Length == 0 ? "none" : string.Join(", ", developmentTools));
             }
         }
 

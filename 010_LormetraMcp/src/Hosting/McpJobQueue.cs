@@ -103,7 +103,7 @@ namespace Lormetra.Mcp.Hosting
             catch (Exception error)
             {
                 // -32603 is the JSON-RPC internal error code.
-                job.TryAbandon(new McpErrorException(-32603, "Could not reach the Revit main thread: " + error.Message));
+                job.TryAbandon(new McpErrorException(McpErrorCodes.InternalError, "Could not reach the Revit main thread: " + error.Message));
             }
 
             return job.Task;
@@ -136,7 +136,7 @@ namespace Lormetra.Mcp.Hosting
         {
             // This code is separate from the -32001 "busy" code, so a client can tell shutdown
             // from a timeout.
-            return new McpErrorException(-32005, "Revit or the plugin is shutting down.");
+            return new McpErrorException(McpErrorCodes.ShuttingDown, "Revit or the plugin is shutting down.");
         }
 
         /// <summary>
@@ -194,7 +194,7 @@ namespace Lormetra.Mcp.Hosting
                     }
                     else
                     {
-                        TryAbandon(new McpErrorException(-32001, "Revit is busy"));
+                        TryAbandon(new McpErrorException(McpErrorCodes.RevitBusy, "Revit is busy"));
                     }
                 });
             }

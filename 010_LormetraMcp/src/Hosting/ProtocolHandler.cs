@@ -153,7 +153,7 @@ internal sealed class ProtocolHandler
             session.HandshakeCompleted = false;
             _log.Warning("HandshakeFailed", "Connection {Connection}: client {Client} {ClientVersion} offers protocol versions {Offered}, server supports {Supported}",
                 session.ConnectionId, clientName, clientVersion, string.Join(",", offeredVersions), string.Join(",", _supportedVersions));
-            return Respond(JsonRpcResponse.Failure(id, -32004, $"No common protocol version. Server supports: {string.Join(", ", _supportedVersions)}."));
+            return Respond(JsonRpcResponse.Failure(id, McpErrorCodes.ProtocolVersionUnsupported, $"No common protocol version. Server supports: {string.Join(", ", _supportedVersions)}."));
         }
 
         // The highest shared version wins, e.g. offered 1,2,3 against supported 2,3,4 gives 3.
@@ -168,7 +168,7 @@ internal sealed class ProtocolHandler
                 PluginId = _options.PluginId,
                 PluginName = _options.PluginName,
                 PluginVersion = _options.PluginVersion,
-                LormetraMcpVersion = "0.5.0"
+                LormetraMcpVersion = McpVersion.Product
             },
             Revit = new RevitInfo
             {
@@ -213,7 +213,7 @@ internal sealed class ProtocolHandler
         // The tool name is checked before agent mode and plugin state, so an unknown tool is
         // reported as not found even while agent mode is off.
         if (!_registry.TryGet(name, out var tool))
-            return ProtocolError(session, id, -32003, $"Tool '{name}' not found.", "tools/call");
+            return ProtocolError(session, id, McpErrorCodes.ToolNotFound, $"Tool '{name}' not found.", "tools/call");
 
         if (!_isAgentModeOn())
         {
@@ -265,7 +265,7 @@ internal sealed class ProtocolHandler
                 name, ranMs, result.IsError, queuedMs, Math.Max(0L, ranMs - queuedMs));
             return Respond(JsonRpcResponse.Success(id, result));
         }
-        catch (McpErrorException exception) when (exception.Code == -32001)
+        catch (McpErrorException exception) when (exception.Code == McpErrorCodes.RevitBusy)
         {
             _log.Warning("RevitBusy", "Tool {Tool} did not start within {Timeout} ms: Revit is busy", name, timeoutMs);
             return Respond(JsonRpcResponse.Failure(id, exception.Code, exception.Message));

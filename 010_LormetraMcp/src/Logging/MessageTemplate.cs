@@ -49,8 +49,8 @@ internal static class MessageTemplate
                 var holder = template.Substring(i + 1, close - i - 1);
                 // Text after the first colon is the format, e.g. "{Ms:F1}" with 2.345 renders
                 // "2.3".
-                var format = holder.IndexOf(':');
-                builder.Append(Format(values[next], format >= 0 ? holder.Substring(format + 1) : null));
+                var colon = holder.IndexOf(':');
+                builder.Append(Format(values[next], colon >= 0 ? holder.Substring(colon + 1) : null));
                 next++;
             }
             else

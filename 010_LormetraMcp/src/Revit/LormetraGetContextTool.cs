@@ -24,8 +24,8 @@ internal sealed class LormetraGetContextTool : McpTool<McpDocumentArguments>
     var revit = context as RevitToolContext
                 ?? throw new InvalidOperationException("lormetra_get_context runs only inside Revit.");
     // Null when Revit shows no open project, such as the start screen.
-    var now = revit.UiApplication.ActiveUIDocument;
-    var active = now?.Document;
+    var activeUi = revit.UiApplication.ActiveUIDocument;
+    var active = activeUi?.Document;
     var open = revit.OpenDocuments();
     // Every open document is listed, with a flag for the one active in the UI.
     var all = open.Select(d => new DocumentInfo(d.Title, IsSame(d, active), d.IsFamilyDocument)).ToArray();
@@ -46,8 +46,8 @@ internal sealed class LormetraGetContextTool : McpTool<McpDocumentArguments>
         : new ViewInfo(view.Id.ToLong(), view.Name, view.ViewType.ToString());
     // Null, not an empty array, means the selection is not available for this document, as opposed
     // to nothing being selected.
-    var selection = isEffective && now != null
-        ? now.Selection.GetElementIds().Select(RevitIds.ToLong).ToArray()
+    var selection = isEffective && activeUi != null
+        ? activeUi.Selection.GetElementIds().Select(RevitIds.ToLong).ToArray()
         : null;
     return ContextReport.Build(all, DocumentContext.Create(document.Title, isEffective, viewInfo, selection));
   }

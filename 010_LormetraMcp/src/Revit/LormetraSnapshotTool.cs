@@ -237,7 +237,7 @@ internal sealed class LormetraSnapshotTool : McpTool<SnapshotArguments>
     {
         // Eight bytes of PNG signature, then length, type, width and height of IHDR: 8 + 4 + 4 + 4
         // + 4 = 24.
-        var header = new byte[24];
+        var header = new byte[PngHeader.HeaderLength];
         int read;
         using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
         {

@@ -80,7 +80,7 @@ internal sealed class LormetraStageTool : McpTool<StageArguments>
         var changes = new List<string>();
 
         bool? projectBrowserSet = null, propertiesSet = null;
-        bool ignored = false;
+        bool palettesScheduled = false;
         // The ribbon is set first, then palettes, then the window; each step adds its own notes,
         // and a failing one stops the ones after it.
         if (plan.RibbonTab is not null)
@@ -92,15 +92,15 @@ internal sealed class LormetraStageTool : McpTool<StageArguments>
         if (plan.ProjectBrowser is { } browser)
         {
             var outcome = _palettes.Set(application, StagePalette.ProjectBrowser, browser, notes);
-            // A palette request the frame ignores sets the shared flag, which the summary reports
+            // A scheduled palette change sets the shared flag, which the summary reports
             // once.
-            projectBrowserSet = StageReport.RecordPalette("Project Browser", browser, outcome, changes, ref ignored);
+            projectBrowserSet = StageReport.RecordPalette("Project Browser", browser, outcome, changes, ref palettesScheduled);
         }
 
         if (plan.Properties is { } properties)
         {
             var outcome = _palettes.Set(application, StagePalette.Properties, properties, notes);
-            propertiesSet = StageReport.RecordPalette("Properties", properties, outcome, changes, ref ignored);
+            propertiesSet = StageReport.RecordPalette("Properties", properties, outcome, changes, ref palettesScheduled);
         }
 
         // An empty plan changes nothing here, so a call without arguments only reports.
@@ -119,7 +119,7 @@ internal sealed class LormetraStageTool : McpTool<StageArguments>
         // refused or changed part of what was asked.
         StageState after = ReadState(application, handle, notes, projectBrowserSet, propertiesSet);
         return ToolCallResult.Structured(
-            StageReport.FormatSummary(plan.IsEmpty, changes, notes, ignored),
+            StageReport.FormatSummary(plan.IsEmpty, changes, notes, palettesScheduled),
             new StageResult(before, after, notes));
     }
 
@@ -145,8 +145,8 @@ internal sealed class LormetraStageTool : McpTool<StageArguments>
             warnings.Add("The active ribbon tab could not be read: " + error.Message);
         }
 
-        StageWindowState wn = StageWindow.Read(window);
-        return new StageState(wn,
+        StageWindowState windowState = StageWindow.Read(window);
+        return new StageState(windowState,
             projectBrowserSet ?? StagePalettes.IsVisible(StagePalette.ProjectBrowser),
             propertiesSet ?? StagePalettes.IsVisible(StagePalette.Properties),
             ribbonTab);

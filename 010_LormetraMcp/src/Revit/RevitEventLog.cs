@@ -33,7 +33,7 @@ namespace Lormetra.Mcp.Revit
         public static EventRing Attach(McpHost host, Autodesk.Revit.UI.UIControlledApplication application, bool enabled)
         {
             // The ring holds at most 500 entries.
-            var ring = new EventRing(() => DateTimeOffset.Now, 500);
+            var ring = new EventRing(() => DateTimeOffset.Now, EventRing.DefaultCapacity);
             if (enabled)
             {
                 var log = new RevitEventLog(ring, application);

@@ -27,7 +27,7 @@ namespace Lormetra.Mcp.Revit
             {
                 var active = UiApplication.ActiveUIDocument?.Document;
                 if (active == null)
-                    throw new McpErrorException(-32002,
+                    throw new McpErrorException(McpErrorCodes.NoActiveDocument,
                         "No active document. Ask the user to open a model, or pass 'document' with a title from lormetra_get_context.");
                 return active;
             }

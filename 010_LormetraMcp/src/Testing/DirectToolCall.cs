@@ -34,7 +34,7 @@ internal static class DirectToolCall
         // An unknown tool is answered with -32003, not InvalidParams, and nothing gets parsed.
         if (!registry.TryGet(name, out var tool))
         {
-            return Failure(-32003, "Tool '" + name + "' not found.");
+            return Failure(McpErrorCodes.ToolNotFound, "Tool '" + name + "' not found.");
         }
         JsonElement arguments;
         try

@@ -71,7 +71,7 @@ public static class SmokeKeyCheck
         // The top level has an empty path, so it is printed as "top level" instead of a blank
         // location.
         string where = path.Length == 0 ? "top level" : path;
-        List<string> short_ = new();
+        List<string> shortKeys = new();
         foreach (JsonProperty property in element.EnumerateObject())
         {
             string name = property.Name;
@@ -83,20 +83,20 @@ public static class SmokeKeyCheck
             }
             else if (name.Length <= 2 && !ShortNames.Contains(name) && name.All(c => c is >= 'a' and <= 'z'))
             {
-                short_.Add(name);
+                shortKeys.Add(name);
             }
         }
 
         // Three or more short keys in one object are reported together, as one problem. Fewer are
         // flagged only when one of them is a single letter, so a lone "ab" passes but a lone "q"
         // is flagged.
-        if (short_.Count >= RunOfShortKeys)
+        if (shortKeys.Count >= RunOfShortKeys)
         {
-            problems.Add(where + ": keys " + string.Join(", ", short_.Select(n => "'" + n + "'")) + " look like renamed members.");
+            problems.Add(where + ": keys " + string.Join(", ", shortKeys.Select(n => "'" + n + "'")) + " look like renamed members.");
         }
-        else if (short_.Any(n => n.Length == 1))
+        else if (shortKeys.Any(n => n.Length == 1))
         {
-            problems.Add(where + ": key '" + short_.First(n => n.Length == 1) + "' is one letter and looks like a renamed member.");
+            problems.Add(where + ": key '" + shortKeys.First(n => n.Length == 1) + "' is one letter and looks like a renamed member.");
         }
     }
 

@@ -48,30 +48,30 @@ internal static class CategoryMatcher
 
         // Exact Revit name first: "Стены" must never lose to a category that happens to match
         // case-insensitively.
-        var exact = candidates.Where(c => string.Equals(c.Name, wanted, StringComparison.Ordinal)).ToArray();
-        if (exact.Length == 0)
+        var matches = candidates.Where(c => string.Equals(c.Name, wanted, StringComparison.Ordinal)).ToArray();
+        if (matches.Length == 0)
         {
             // An OST_ name is tried only when no display name matches exactly.
-            exact = candidates.Where(c => string.Equals(c.BuiltInName, wanted, StringComparison.Ordinal)).ToArray();
+            matches = candidates.Where(c => string.Equals(c.BuiltInName, wanted, StringComparison.Ordinal)).ToArray();
         }
-        if (exact.Length == 0)
+        if (matches.Length == 0)
         {
             // Last, either name regardless of case.
-            exact = candidates.Where(c =>
+            matches = candidates.Where(c =>
                 string.Equals(c.Name, wanted, StringComparison.OrdinalIgnoreCase) ||
                 string.Equals(c.BuiltInName, wanted, StringComparison.OrdinalIgnoreCase)).ToArray();
         }
 
-        if (exact.Length == 1)
+        if (matches.Length == 1)
         {
-            return exact[0];
+            return matches[0];
         }
         // More than one match at the same step is an error, never a guess; the OST_ name usually
         // tells them apart.
-        if (exact.Length > 1)
+        if (matches.Length > 1)
         {
             throw new McpInvalidParamsException(
-                $"Several categories are named '{wanted}': {string.Join(", ", exact.Select(Describe))}. Use the OST_ name of the one you need.");
+                $"Several categories are named '{wanted}': {string.Join(", ", matches.Select(Describe))}. Use the OST_ name of the one you need.");
         }
 
         throw new McpInvalidParamsException(NotFound(candidates, wanted));

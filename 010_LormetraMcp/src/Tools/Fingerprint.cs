@@ -301,14 +301,14 @@ internal sealed class Fingerprint
         foreach (var item in Links.Items)
             result[$"links.{Number(item.Id)}"] = item.Status;
 
-        if (Full is { } detail2)
+        if (Full is { } full)
         {
-            result["full.total"] = Number(detail2.Total);
+            result["full.total"] = Number(full.Total);
             // Ordinal order keeps the key set independent of the dictionary's enumeration order.
-            foreach (var category in detail2.Categories.OrderBy(c => c.Key, StringComparer.Ordinal))
+            foreach (var category in full.Categories.OrderBy(c => c.Key, StringComparer.Ordinal))
                 result[$"full.categories.{category.Key}"] = Number(category.Value);
 
-            result["full.elementOverrides"] = detail2.ElementOverrides is { } o ? Number(o) : Unavailable;
+            result["full.elementOverrides"] = full.ElementOverrides is { } o ? Number(o) : Unavailable;
         }
 
         return result;

@@ -4,7 +4,7 @@ using Lormetra.Mcp.Protocol;
 namespace Lormetra.Mcp.Tools
 {
     /// <summary>
-    /// The arguments of <see cref="ListViewsTool"/>. Every filter is optional, so calling it with nothing
+    /// The arguments of <see cref="Revit.LormetraListViewsTool"/>. Every filter is optional, so calling it with nothing
     /// at all is the "what can I open here?" call a model makes before it picks a view to open.
     /// </summary>
     internal sealed class ListViewsArguments : McpDocumentArguments
@@ -33,9 +33,9 @@ namespace Lormetra.Mcp.Tools
         public void Validate()
         {
             // The bounds are inclusive, so 1 and 200 pass while 0, negatives and 201 are refused.
-            if (Limit is { } limit && (limit < 1 || limit > 200))
+            if (Limit is { } limit && (limit < 1 || limit > ViewList.MaxLimit))
             {
-                throw new McpInvalidParamsException($"Argument 'limit' must be a whole number from 1 to {200}.");
+                throw new McpInvalidParamsException($"Argument 'limit' must be a whole number from 1 to {ViewList.MaxLimit}.");
             }
         }
     }

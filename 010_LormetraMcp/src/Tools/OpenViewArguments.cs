@@ -5,7 +5,7 @@ using Lormetra.Mcp.Protocol;
 namespace Lormetra.Mcp.Tools
 {
     /// <summary>
-    /// Arguments of <see cref="OpenViewTool"/>: the document and the view to open in it.
+    /// Arguments of <see cref="Revit.LormetraOpenViewTool"/>: the document and the view to open in it.
     /// </summary>
     internal sealed class OpenViewArguments : McpDocumentArguments
     {

@@ -29,31 +29,31 @@ internal static class RibbonTabMatcher
         // Matching runs in this order: exact title, exact id, title ignoring case, id ignoring
         // case. An earlier rule that finds anything wins, even with several results, which then
         // raise the ambiguity error.
-        RibbonTabCandidate[] byTitle = candidates.Where(c => string.Equals(c.Title, wanted, StringComparison.Ordinal)).ToArray();
-        if (byTitle.Length == 0)
+        RibbonTabCandidate[] matches = candidates.Where(c => string.Equals(c.Title, wanted, StringComparison.Ordinal)).ToArray();
+        if (matches.Length == 0)
         {
-            byTitle = candidates.Where(c => string.Equals(c.Id, wanted, StringComparison.Ordinal)).ToArray();
+            matches = candidates.Where(c => string.Equals(c.Id, wanted, StringComparison.Ordinal)).ToArray();
         }
 
-        if (byTitle.Length == 0)
+        if (matches.Length == 0)
         {
-            byTitle = candidates.Where(c => string.Equals(c.Title, wanted, StringComparison.OrdinalIgnoreCase)).ToArray();
+            matches = candidates.Where(c => string.Equals(c.Title, wanted, StringComparison.OrdinalIgnoreCase)).ToArray();
         }
 
-        if (byTitle.Length == 0)
+        if (matches.Length == 0)
         {
-            byTitle = candidates.Where(c => string.Equals(c.Id, wanted, StringComparison.OrdinalIgnoreCase)).ToArray();
+            matches = candidates.Where(c => string.Equals(c.Id, wanted, StringComparison.OrdinalIgnoreCase)).ToArray();
         }
 
-        if (byTitle.Length == 1)
+        if (matches.Length == 1)
         {
-            return byTitle[0];
+            return matches[0];
         }
 
-        if (byTitle.Length > 1)
+        if (matches.Length > 1)
         {
             throw new McpInvalidParamsException(
-                $"Several ribbon tabs are named '{wanted}': {string.Join(", ", byTitle.Select(Describe))}. Pass the id of the one you need.");
+                $"Several ribbon tabs are named '{wanted}': {string.Join(", ", matches.Select(Describe))}. Pass the id of the one you need.");
         }
 
         throw new McpInvalidParamsException(NotFound(candidates, wanted));

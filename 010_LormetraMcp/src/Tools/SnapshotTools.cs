@@ -320,14 +320,14 @@ internal sealed class SnapshotStore
             .ToArray();
         if (exported.Length == 0)
         {
-            throw new McpErrorException(-32603, "Revit did not create the snapshot file. The view may not support image export (a schedule, for example); try another view.");
+            throw new McpErrorException(McpErrorCodes.InternalError, "Revit did not create the snapshot file. The view may not support image export (a schedule, for example); try another view.");
         }
 
         // More than one match means the export cannot be told apart, so the call fails instead of
         // guessing.
         if (exported.Length > 1)
         {
-            throw new McpErrorException(-32603, "Revit exported more than one file for this snapshot (" + string.Join(", ", exported) + "); none was chosen.");
+            throw new McpErrorException(McpErrorCodes.InternalError, "Revit exported more than one file for this snapshot (" + string.Join(", ", exported) + "); none was chosen.");
         }
 
         string actual = Path.Combine(Directory, exported[0]);

@@ -4,7 +4,7 @@ using Lormetra.Mcp.Protocol;
 namespace Lormetra.Mcp.Tools
 {
     /// <summary>
-    /// Arguments of <see cref="ViewFrameTool"/>: one verb and a name the agent made up.
+    /// Arguments of <see cref="Revit.LormetraViewFrameTool"/>: one verb and a name the agent made up.
     /// </summary>
     internal sealed class ViewFrameArguments : McpDocumentArguments
     {

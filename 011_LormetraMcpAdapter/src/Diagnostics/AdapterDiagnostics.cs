@@ -112,9 +112,9 @@ internal sealed class AdapterDiagnostics
             }
             // Only non-running health produces a finding; a healthy process adds nothing beyond
             // its plugin line.
-            if (revitHealth is { State: not RevitState.Running } health2)
+            if (revitHealth is { State: not RevitState.Running } unhealthy)
             {
-                string? showstopper = ExplainHealth(health2);
+                string? showstopper = ExplainHealth(unhealthy);
                 if (showstopper != null) findings.Add(showstopper);
             }
             findings.AddRange(failures.Select(Explain));
@@ -156,7 +156,7 @@ internal sealed class AdapterDiagnostics
         {
             ["adapter"] = new JsonObject
             {
-                ["version"] = "0.5.0",
+                ["version"] = McpVersion.Product,
                 ["protocolVersions"] = new JsonArray(McpVersion.SupportedProtocolVersions.Select(v => (JsonNode)v).ToArray()),
                 ["processId"] = Environment.ProcessId,
                 ["logDirectory"] = _logDirectory,
@@ -199,7 +199,7 @@ internal sealed class AdapterDiagnostics
         // Findings come first in the text, in the order collected: agent mode, then per process,
         // then offline cache and slow calls.
         text.AppendJoin('\n', findings);
-        text.Append("\nLormetra.Mcp.Adapter ").Append("0.5.0").Append(", protocol ")
+        text.Append("\nLormetra.Mcp.Adapter ").Append(McpVersion.Product).Append(", protocol ")
             .Append(string.Join(", ", McpVersion.SupportedProtocolVersions)).Append(". Log folder: ")
             .Append(_logDirectory).Append('.');
         if (logTail.Count > 0)

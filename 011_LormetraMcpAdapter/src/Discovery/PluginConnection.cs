@@ -61,7 +61,7 @@ internal sealed class PluginConnection : IPluginEndpoint, IAsyncDisposable
                 ["client"] = new JsonObject { ["name"] = "Lormetra.Mcp.Adapter", ["version"] = McpVersion.Product },
             }, timeout, cancellationToken).ConfigureAwait(false);
             if (hello.TryGetProperty("error", out var helloError))
-                throw new PluginRejectedException(ErrorMessage(helloError), incompatibleProtocol: ErrorCode(helloError) != -32004);
+                throw new PluginRejectedException(ErrorMessage(helloError), incompatibleProtocol: ErrorCode(helloError) != McpErrorCodes.ProtocolVersionUnsupported);
             connection.Info = ReadInfo(Result(hello), pipe);
 
             var list = await connection.RequestAsync("tools/list", new JsonObject(), timeout, cancellationToken).ConfigureAwait(false);

@@ -4,7 +4,7 @@ using Lormetra.Mcp.Protocol;
 namespace Lormetra.Mcp.Tools
 {
     /// <summary>
-    /// Arguments of <see cref="ZoomToElementsTool"/>. Zooming on elements changes nothing in the model:
+    /// Arguments of <see cref="Revit.LormetraZoomToElementsTool"/>. Zooming on elements changes nothing in the model:
     /// it moves the active view only.
     /// </summary>
     internal sealed class ZoomToElementsArguments : McpDocumentArguments
@@ -49,7 +49,7 @@ namespace Lormetra.Mcp.Tools
     }
 
     /// <summary>
-    /// Arguments of <see cref="ZoomInTool"/> and <see cref="ZoomOutTool"/>.
+    /// Arguments of <see cref="Revit.LormetraZoomTool"/>.
     /// </summary>
     internal sealed class ZoomArguments : McpDocumentArguments
     {
