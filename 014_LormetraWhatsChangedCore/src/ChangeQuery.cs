@@ -43,7 +43,7 @@ public static class ChangeQuery
             return Array.Empty<ChangeRow>();
 
         // Document keys of the replaced links.
-        var replacedLinkDocumentKeysNumber = new HashSet<string>(
+        var replacedLinkDocumentKeys = new HashSet<string>(
             diff.Changes.Where(c => c.IsAggregated).Select(c => c.DocumentKey),
             StringComparer.Ordinal);
 
@@ -61,7 +61,7 @@ public static class ChangeQuery
             // "doc|abc#3". Suffixes depend on display order, so that order must stay stable
             // between calls.
             var id = seen == 0 ? baseId : $"{baseId}#{seen + 1}";
-            rows.Add(new ChangeRow(id, change, replacedLinkDocumentKeysNumber.Contains(change.DocumentKey)));
+            rows.Add(new ChangeRow(id, change, replacedLinkDocumentKeys.Contains(change.DocumentKey)));
         }
 
         return rows;
@@ -74,7 +74,7 @@ public static class ChangeQuery
     public static IReadOnlyList<ChangeRow> Find(PendingDiff? diff, IEnumerable<string> changeIds, out IReadOnlyList<string> unknownIds)
     {
         // Ids built by Rows are unique, so this dictionary cannot hit a duplicate key.
-        var scanned = Rows(diff).ToDictionary(r => r.ChangeId, StringComparer.Ordinal);
+        var rowsById = Rows(diff).ToDictionary(r => r.ChangeId, StringComparer.Ordinal);
 
         var found = new List<ChangeRow>();
         var unknown = new List<string>();
@@ -82,7 +82,7 @@ public static class ChangeQuery
         // given.
         foreach (var id in changeIds.Distinct(StringComparer.Ordinal))
         {
-            if (scanned.TryGetValue(id, out var row))
+            if (rowsById.TryGetValue(id, out var row))
                 found.Add(row);
             else
                 unknown.Add(id);

@@ -25,10 +25,10 @@ public static class PluginOverrideSignature
 
         // A colour channel counts as set whenever it is non-null, so a mark with even one colour
         // cannot take the paletteless path.
-        bool paletteless = snapshot.ProjectionLineColor is null
+        bool noColour = snapshot.ProjectionLineColor is null
             && snapshot.CutLineColor is null
             && snapshot.SurfaceForegroundColor is null;
-        bool isPaletteless = paletteless && snapshot.ProjectionLineWeight < 0
+        bool isPaletteless = noColour && snapshot.ProjectionLineWeight < 0
                              && snapshot.CutLineWeight < 0 && snapshot.SurfaceTransparency == 85;
         if (isPaletteless)
             return true;

@@ -133,10 +133,10 @@ public static class PropertyDiffBuilder
             return items;
         }
 
-        string? details2 = record.ChangeDetails;
-        if (!string.IsNullOrWhiteSpace(details2))
+        string? changeDetails = record.ChangeDetails;
+        if (!string.IsNullOrWhiteSpace(changeDetails))
         {
-            string[] parts = details2.Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries);
+            string[] parts = changeDetails.Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string part in parts)
             {
                 string trimmed = part.Trim();

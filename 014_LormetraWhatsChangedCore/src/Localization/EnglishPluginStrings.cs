@@ -113,16 +113,16 @@ namespace Lormetra.WhatsChanged.Core.Localization
         /// </summary>
         public string FormatToastChangesSummary(int added, int modified, int deleted, int linkReplaced, int total)
         {
-            var b = new List<string>();
-            if (added > 0) b.Add($"{added} added");
-            if (modified > 0) b.Add($"{modified} modified");
-            if (deleted > 0) b.Add($"{deleted} deleted");
-            if (linkReplaced > 0) b.Add($"{linkReplaced} link replaced");
+            var parts = new List<string>();
+            if (added > 0) parts.Add($"{added} added");
+            if (modified > 0) parts.Add($"{modified} modified");
+            if (deleted > 0) parts.Add($"{deleted} deleted");
+            if (linkReplaced > 0) parts.Add($"{linkReplaced} link replaced");
             // With every count at zero or below, the breakdown falls back to a fixed phrase so the
             // message never ends in a bare dash.
-            string brk = b.Count > 0 ? string.Join(", ", b) : "no breakdown";
+            string breakdown = parts.Count > 0 ? string.Join(", ", parts) : "no breakdown";
             // Total is printed as passed and is not checked against the sum of the four counts.
-            return $"{total} changes — {brk}";
+            return $"{total} changes — {breakdown}";
         }
         public string EmptyStateBaselineTitle => "Reference point saved";
         public string EmptyStateBaselineMessage => "The model is remembered. Changes will appear after linked models or the main project file are updated.";

@@ -81,13 +81,13 @@ namespace Lormetra.WhatsChanged.Core.Localization
         public string FormatChangesSummary(int added, int modified, int deleted, int linkReplaced, int showing, int total) => $"Добавлено {added} · Изменено {modified} · Удалено {deleted} · Связей заменено {linkReplaced} | Показано {showing} из {total}";
         public string FormatToastChangesSummary(int added, int modified, int deleted, int linkReplaced, int total)
         {
-            var b = new List<string>();
-            if (added > 0) b.Add($"добавлено {added}");
-            if (modified > 0) b.Add($"изменено {modified}");
-            if (deleted > 0) b.Add($"удалено {deleted}");
-            if (linkReplaced > 0) b.Add($"связей заменено {linkReplaced}");
-            string brk = b.Count > 0 ? string.Join(", ", b) : "без разбивки";
-            return $"Изменений: {total} — {brk}";
+            var parts = new List<string>();
+            if (added > 0) parts.Add($"добавлено {added}");
+            if (modified > 0) parts.Add($"изменено {modified}");
+            if (deleted > 0) parts.Add($"удалено {deleted}");
+            if (linkReplaced > 0) parts.Add($"связей заменено {linkReplaced}");
+            string breakdown = parts.Count > 0 ? string.Join(", ", parts) : "без разбивки";
+            return $"Изменений: {total} — {breakdown}";
         }
         public string EmptyStateBaselineTitle => "Точка отсчёта сохранена";
         public string EmptyStateBaselineMessage => "Модель запомнена. Изменения появятся после обновления связанных моделей или основного файла проекта.";
