@@ -19,7 +19,7 @@ namespace Lormetra.Updater
         /// Whether the element is a syntactically valid SemVer 2.0.0 release (build is ignored in
         /// comparison, but is still accepted by the parser).
         /// </summary>
-        private static bool TryReadRelease(JsonElement element, [ReturnValueFlag(true)] out ReleaseInfo? release)
+        private static bool TryReadRelease(JsonElement element, [NotNullWhen(true)] out ReleaseInfo? release)
         {
             release = null;
 

@@ -17,7 +17,7 @@ public static class Sha256Hex {
 	/// <param name="raw">The candidate digest text.</param>
 	/// <param name="normalized">The normalized digest, or null when invalid.</param>
 	/// <returns>True when the digest is valid.</returns>
-	public static bool TryNormalize(string raw, [ReturnValueFlag(true)] out string normalized) {
+	public static bool TryNormalize(string raw, [NotNullWhen(true)] out string normalized) {
 		normalized = null;
 		// Null, empty and whitespace-only input all fail before any trimming.
 		if (string.IsNullOrWhiteSpace(raw)) {
