@@ -21,7 +21,7 @@ public static class SegmentSplitter
     private const double ToleranceFeet = 1e-9;
 
     /// <summary>True wenn die Länge unter den Geschwistern variiert.</summary>
-    public static bool HasUniformLength(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
+    public static bool HasDivergentLength(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
     {
         // Only a Unique profile lets segments carry their own values, so a Shared profile never
         // reports a difference.
@@ -40,7 +40,7 @@ public static class SegmentSplitter
     }
 
     /// <summary>True wenn RAL-Code ODER Farbe unter den Geschwistern variieren.</summary>
-    public static bool HasUniformColor(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
+    public static bool HasDivergentColor(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
     {
         if (canonical.Sharing() != InstanceMode.Unique) return false;
         if (siblings.Count <= 1) return false;
@@ -59,7 +59,7 @@ public static class SegmentSplitter
     }
 
     /// <summary>True wenn Bildpfad unter den Geschwistern variiert.</summary>
-    public static bool HasUniformRal(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
+    public static bool HasDivergentImage(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
     {
         if (canonical.Sharing() != InstanceMode.Unique) return false;
         if (siblings.Count <= 1) return false;
@@ -78,10 +78,10 @@ public static class SegmentSplitter
     /// Returns true as soon as length, colour/RAL or image differs. Later checks are skipped once
     /// one hits.
     /// </summary>
-    public static bool HasUniformAppearance(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
-        => HasUniformLength(siblings, canonical)
-           || HasUniformColor(siblings, canonical)
-           || HasUniformRal(siblings, canonical);
+    public static bool HasDivergentSegments(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
+        => HasDivergentLength(siblings, canonical)
+           || HasDivergentColor(siblings, canonical)
+           || HasDivergentImage(siblings, canonical);
 
     /// <summary>Setzt Länge, RAL-Code, Farbe und Bildpfad des Profils auf alle Segmente der Liste.</summary>
     public static IReadOnlyList<Segment2> ConformToSpec(IReadOnlyList<Segment2> siblings, SegmentProfile canonical)
