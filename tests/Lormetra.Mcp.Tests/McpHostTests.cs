@@ -172,6 +172,26 @@ public sealed class McpHostTests : IClassFixture<McpHostFixture>
     }
 
     [Fact]
+    public void Snapshot_pictures_the_window_for_visible_and_the_whole_view_for_whole()
+    {
+        var window = _fixture.Session.ActiveUIDocument!.GetOpenUIViews().Single(v => v.ViewId == new ElementId(3L));
+        window.ZoomAndCenterRectangle(new XYZ(0, 0, 0), new XYZ(40, 10, 0));
+        try
+        {
+            using var client = PipeClient.Hello(_fixture.Host.PipeName);
+            var visible = Structured(client.CallTool("lormetra_snapshot", new { area = "visible", width = 800 }));
+            var whole = Structured(client.CallTool("lormetra_snapshot", new { area = "whole", width = 800 }));
+
+            Assert.Equal(200, visible.GetProperty("heightPixels").GetInt32());
+            Assert.Equal(800, whole.GetProperty("heightPixels").GetInt32());
+        }
+        finally
+        {
+            window.ZoomToFit();
+        }
+    }
+
+    [Fact]
     public void Calls_are_refused_before_hello_for_unknown_tools_bad_arguments_and_without_a_document()
     {
         using (var fresh = new PipeClient(_fixture.Host.PipeName))

@@ -206,13 +206,13 @@ internal sealed class LormetraSnapshotTool : McpTool<SnapshotArguments>
         // active.
         if (area == SnapshotArea.Visible)
         {
-            options.ExportRange = ExportRange.CurrentView;
+            options.ExportRange = ExportRange.VisibleRegionOfCurrentView;
         }
         else if (isActive)
         {
             // 'Whole' on the active view; the range is read from the current view rather than from
             // a set of ids.
-            options.ExportRange = ExportRange.VisibleRegionOfCurrentView;
+            options.ExportRange = ExportRange.CurrentView;
         }
         else
         {

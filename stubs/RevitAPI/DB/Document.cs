@@ -152,12 +152,24 @@ public partial class Document : IDisposable
         return true;
     }
 
-    /// <summary>Writes a plain PNG of the export size; the stand-in draws nothing.</summary>
+    /// <summary>The region the document's window shows of a view: its UIDocument's zoom corners.</summary>
+    internal Func<View, IList<XYZ>>? VisibleRegion { get; set; }
+
+    /// <summary>
+    /// Writes a plain PNG of the export width, shaped like the region exported: the window's visible part of the
+    /// active view, else the whole view (the first of a set); the stand-in draws nothing.
+    /// </summary>
     public void ExportImage(ImageExportOptions options)
     {
         var path = options.FilePath.EndsWith(".png", StringComparison.OrdinalIgnoreCase) ? options.FilePath : options.FilePath + ".png";
+        var view = options.ExportRange == ExportRange.SetOfViews ? (View)GetElement(options.Views[0])! : ActiveView!;
+        var corners = options.ExportRange == ExportRange.VisibleRegionOfCurrentView && VisibleRegion is not null
+            ? VisibleRegion(view)
+            : Autodesk.Revit.UI.UIView.WholeView(view);
+        var diagonal = corners[1] - corners[0];
+        var aspect = Math.Abs(diagonal.DotProduct(view.UpDirection)) / Math.Max(1e-9, Math.Abs(diagonal.DotProduct(view.RightDirection)));
         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path))!);
-        File.WriteAllBytes(path, Png.Blank(Math.Max(1, options.PixelSize), Math.Max(1, options.PixelSize * 3 / 4)));
+        File.WriteAllBytes(path, Png.Blank(Math.Max(1, options.PixelSize), Math.Max(1, (int)Math.Round(options.PixelSize * aspect))));
     }
 
     public override string ToString() => Title;
@@ -352,6 +364,7 @@ public class ImageExportOptions
     public int Zoom { get; set; } = 100;
     private IList<ElementId> _views = [];
     public void SetViewsAndSheets(IList<ElementId> views) => _views = views;
+    internal IList<ElementId> Views => _views;
     public static string GetFileName(Document document, ElementId viewId) => document.Title + " - " + viewId;
 }
 

@@ -92,6 +92,7 @@ public class UIDocument
         Session = session;
         Document = document;
         Selection = new Selection.Selection(document);
+        document.VisibleRegion = view => new UIView(this, view.Id).GetZoomCorners();
         if (document.ActiveView is { } v) _openViews.Add(v.Id);
     }
 
@@ -144,7 +145,12 @@ public class UIView
     public IList<XYZ> GetZoomCorners()
     {
         if (_owner.Zoom.TryGetValue(ViewId.Value, out var z)) return [z.Item1, z.Item2];
-        var view = (View)_owner.Document.GetElement(ViewId)!;
+        return WholeView((View)_owner.Document.GetElement(ViewId)!);
+    }
+
+    /// <summary>The corners of the whole view: its crop box, else a 100 ft square.</summary>
+    internal static IList<XYZ> WholeView(View view)
+    {
         var box = view.Data["cropBox"] is not null ? view.CropBox : new BoundingBoxXYZ(new XYZ(-50, -50, 0), new XYZ(50, 50, 0));
         return [box.Transform.OfPoint(box.Min), box.Transform.OfPoint(box.Max)];
     }
