@@ -23,10 +23,10 @@ public static class EmptyStateResolver
         if (isScanning && allChangeCount == 0)
             return EmptyStateKind.Scanning;
 
-        // Without a snapshot, a reviewed-clean mark shows the filter-empty state instead of asking
+        // Without a snapshot, a reviewed-clean mark shows the reviewed-clean state instead of asking
         // for a scan.
         if (diff == null)
-            return isReviewedClean ? EmptyStateKind.FilterEmpty : EmptyStateKind.NotScanned;
+            return isReviewedClean ? EmptyStateKind.ReviewedClean : EmptyStateKind.NotScanned;
 
         if (diff.IsFirstRun)
             return EmptyStateKind.BaselineReady;

@@ -143,7 +143,7 @@ public sealed class WhatsChangedRulesTests : IDisposable
     public void EmptyStates_WorksharingKinds_AndHostFingerprints()
     {
         Assert.Equal(EmptyStateKind.NotScanned, EmptyStateResolver.Resolve(null, 0, 0));
-        Assert.Equal(EmptyStateKind.FilterEmpty, EmptyStateResolver.Resolve(null, 0, 0, isReviewedClean: true));
+        Assert.Equal(EmptyStateKind.ReviewedClean, EmptyStateResolver.Resolve(null, 0, 0, isReviewedClean: true));
         Assert.Equal(EmptyStateKind.Scanning, EmptyStateResolver.Resolve(null, 0, 0, isScanning: true));
 
         Assert.True(new WorksharingModelInfo { Kind = WorksharingModelKind.WorksharedLocal }.IsWorkshared);
