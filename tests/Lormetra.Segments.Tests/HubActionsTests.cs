@@ -137,12 +137,15 @@ public sealed class HubActionsTests : IDisposable
         var plateEdit = new SegmentPlateEditViewModel(Localization, units);
         plateEdit.LoadFrom(new CatalogPlateEditTarget(P01, "P-01", 4.0, 1.0, 0.1, 0.0, new[] { Segment1 }, null), store.FindById(P01)!);
         plateEdit.SideOffsetText = "6 1/2";
+        var newType = new SegmentPropertiesViewModel(Localization, units) { LengthText = "1000", OverlapText = "10" };
 
         units.SetUnitSystem(LengthUnitSystem.Imperial);
 
         Assert.False(typeEdit.HasSharedTypeFieldChanges(p03));
         Assert.Equal(1.2, plateEdit.OverlapMillimeters!.Value, 3);
         Assert.Equal(6.5 / 25.4, plateEdit.SideOffsetMillimeters!.Value, 3);
+        Assert.Equal(1000 / 25.4, newType.LengthMillimeters, 3);
+        Assert.Equal(10 / 25.4, newType.OverlapMillimeters, 3);
     }
 
     [Fact]

@@ -45,6 +45,7 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
     private string _sideOffsetText = string.Empty;
     private bool _overlapTextParsed = true;
     private bool _sideOffsetTextParsed = true;
+    private double _displayPerThousandFeet;
 
     /// <summary>Dropdown entries including the new-type placeholder.</summary>
     public ObservableCollection<SegmentTypeOption> Options { get; } = new();
@@ -62,9 +63,27 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
         BrowseImageCommand = new RelayCommand(ExecuteBrowseImage);
         ClearImageCommand = new RelayCommand(ExecuteClearImage, () => HasImage);
         ToggleParametersExpandedCommand = new RelayCommand(() => IsParametersExpanded = !IsParametersExpanded);
-        // Only unit changes are subscribed here; a language switch relies on
-        // RefreshLocalizedLabels being called from outside. This subscription is never removed.
-        _unitService.UnitSystemChanged += RefreshLocalizedLabels;
+        // Only unit changes are subscribed here: they convert the entered values to the new unit
+        // and refresh the labels; a language switch relies on RefreshLocalizedLabels being called
+        // from outside. This subscription is never removed.
+        _displayPerThousandFeet = _unitService.FeetToDisplay(1000.0);
+        _unitService.UnitSystemChanged += OnUnitSystemChanged;
+    }
+
+    private void OnUnitSystemChanged()
+    {
+        var newDisplayPerThousandFeet = _unitService.FeetToDisplay(1000.0);
+        var factor = newDisplayPerThousandFeet / _displayPerThousandFeet;
+        _displayPerThousandFeet = newDisplayPerThousandFeet;
+        LengthMillimeters = LengthMillimeters * factor;
+        WidthMillimeters = WidthMillimeters * factor;
+        ThicknessMillimeters = ThicknessMillimeters * factor;
+        // An offset text that did not parse keeps its text, so it is still reported as invalid.
+        if (_overlapTextParsed)
+            OverlapMillimeters = OverlapMillimeters * factor;
+        if (_sideOffsetTextParsed)
+            SideOffsetMillimeters = SideOffsetMillimeters * factor;
+        RefreshLocalizedLabels();
     }
 
     public RalSelectionViewModel Ral { get; }
@@ -529,8 +548,8 @@ public sealed class SegmentPropertiesViewModel : ObservableObject
         OnPropertyChanged(nameof(ButtonClearImage));
         OnPropertyChanged(nameof(ImageDisplay));
         OnPropertyChanged(nameof(ToggleParametersButtonLabel));
-        // The text fields are renotified because their labels carry the unit symbol; the stored
-        // texts themselves are not reformatted to the new unit.
+        // The text fields are renotified because their labels carry the unit symbol; a unit change
+        // has already converted their values.
         OnPropertyChanged(nameof(LengthText));
         OnPropertyChanged(nameof(WidthText));
         OnPropertyChanged(nameof(ThicknessText));
