@@ -21,39 +21,39 @@ namespace CommunityToolkit.Mvvm.ComponentModel.__Internals
         /// initializer or static constructor.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs UseRussian;
+        public static readonly PropertyChangingEventArgs UseRussian = new PropertyChangingEventArgs("UseRussian");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs IsEnglish;
+        public static readonly PropertyChangingEventArgs IsEnglish = new PropertyChangingEventArgs("IsEnglish");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs HeaderText;
+        public static readonly PropertyChangingEventArgs HeaderText = new PropertyChangingEventArgs("HeaderText");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs NoResultsText;
+        public static readonly PropertyChangingEventArgs NoResultsText = new PropertyChangingEventArgs("NoResultsText");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs LabelView;
+        public static readonly PropertyChangingEventArgs LabelView = new PropertyChangingEventArgs("LabelView");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs LabelCategory;
+        public static readonly PropertyChangingEventArgs LabelCategory = new PropertyChangingEventArgs("LabelCategory");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs CopyButtonLabel;
+        public static readonly PropertyChangingEventArgs CopyButtonLabel = new PropertyChangingEventArgs("CopyButtonLabel");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs CopyButtonTooltip;
+        public static readonly PropertyChangingEventArgs CopyButtonTooltip = new PropertyChangingEventArgs("CopyButtonTooltip");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs CloseButtonLabel;
+        public static readonly PropertyChangingEventArgs CloseButtonLabel = new PropertyChangingEventArgs("CloseButtonLabel");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs UpdateChecksLabel;
+        public static readonly PropertyChangingEventArgs UpdateChecksLabel = new PropertyChangingEventArgs("UpdateChecksLabel");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs UpdateChecksTooltip;
+        public static readonly PropertyChangingEventArgs UpdateChecksTooltip = new PropertyChangingEventArgs("UpdateChecksTooltip");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs CheckUpdatesNowLabel;
+        public static readonly PropertyChangingEventArgs CheckUpdatesNowLabel = new PropertyChangingEventArgs("CheckUpdatesNowLabel");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs CheckUpdatesNowTooltip;
+        public static readonly PropertyChangingEventArgs CheckUpdatesNowTooltip = new PropertyChangingEventArgs("CheckUpdatesNowTooltip");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs ElementName;
+        public static readonly PropertyChangingEventArgs ElementName = new PropertyChangingEventArgs("ElementName");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs ElementCategory;
+        public static readonly PropertyChangingEventArgs ElementCategory = new PropertyChangingEventArgs("ElementCategory");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs ElementId;
+        public static readonly PropertyChangingEventArgs ElementId = new PropertyChangingEventArgs("ElementId");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangingEventArgs ViewName;
+        public static readonly PropertyChangingEventArgs ViewName = new PropertyChangingEventArgs("ViewName");
     }
 
     /// <summary>
@@ -67,38 +67,38 @@ namespace CommunityToolkit.Mvvm.ComponentModel.__Internals
     internal static class __KnownINotifyPropertyChangedArgs
     {
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs UseRussian;
+        public static readonly PropertyChangedEventArgs UseRussian = new PropertyChangedEventArgs("UseRussian");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs IsEnglish;
+        public static readonly PropertyChangedEventArgs IsEnglish = new PropertyChangedEventArgs("IsEnglish");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs HeaderText;
+        public static readonly PropertyChangedEventArgs HeaderText = new PropertyChangedEventArgs("HeaderText");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs NoResultsText;
+        public static readonly PropertyChangedEventArgs NoResultsText = new PropertyChangedEventArgs("NoResultsText");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs LabelView;
+        public static readonly PropertyChangedEventArgs LabelView = new PropertyChangedEventArgs("LabelView");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs LabelCategory;
+        public static readonly PropertyChangedEventArgs LabelCategory = new PropertyChangedEventArgs("LabelCategory");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs CopyButtonLabel;
+        public static readonly PropertyChangedEventArgs CopyButtonLabel = new PropertyChangedEventArgs("CopyButtonLabel");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs CopyButtonTooltip;
+        public static readonly PropertyChangedEventArgs CopyButtonTooltip = new PropertyChangedEventArgs("CopyButtonTooltip");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs CloseButtonLabel;
+        public static readonly PropertyChangedEventArgs CloseButtonLabel = new PropertyChangedEventArgs("CloseButtonLabel");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs UpdateChecksLabel;
+        public static readonly PropertyChangedEventArgs UpdateChecksLabel = new PropertyChangedEventArgs("UpdateChecksLabel");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs UpdateChecksTooltip;
+        public static readonly PropertyChangedEventArgs UpdateChecksTooltip = new PropertyChangedEventArgs("UpdateChecksTooltip");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs CheckUpdatesNowLabel;
+        public static readonly PropertyChangedEventArgs CheckUpdatesNowLabel = new PropertyChangedEventArgs("CheckUpdatesNowLabel");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs CheckUpdatesNowTooltip;
+        public static readonly PropertyChangedEventArgs CheckUpdatesNowTooltip = new PropertyChangedEventArgs("CheckUpdatesNowTooltip");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs ElementName;
+        public static readonly PropertyChangedEventArgs ElementName = new PropertyChangedEventArgs("ElementName");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs ElementCategory;
+        public static readonly PropertyChangedEventArgs ElementCategory = new PropertyChangedEventArgs("ElementCategory");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs ElementId;
+        public static readonly PropertyChangedEventArgs ElementId = new PropertyChangedEventArgs("ElementId");
         [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-        public static readonly PropertyChangedEventArgs ViewName;
+        public static readonly PropertyChangedEventArgs ViewName = new PropertyChangedEventArgs("ViewName");
     }
 }
