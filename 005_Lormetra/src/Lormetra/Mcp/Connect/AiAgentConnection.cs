@@ -60,11 +60,11 @@ namespace Lormetra.Mcp.Connect
 
         public IReadOnlyList<AiClientStatus> Clients { get; }
 
-        /// <summary>False when the Adapter is missing, incompatible or timed out, or no
+        /// <summary>False when the Adapter is missing, failed or timed out, or no
         /// client is installed.</summary>
         public bool IsAvailable => AdapterPath != null
-                                   && Problem != AiAgentProblem.IncompatibleVersion
-                                   && Problem != AiAgentProblem.NotFound
+                                   && Problem != AiAgentProblem.Failed
+                                   && Problem != AiAgentProblem.AdapterNotFound
                                    && Problem != AiAgentProblem.Timeout
                                    && Clients.Any(c => c.Installed);
 
@@ -183,7 +183,7 @@ namespace Lormetra.Mcp.Connect
             var adapter = FindAdapter();
             if (adapter == null)
             {
-                return Failure(null, AiAgentProblem.NotFound,
+                return Failure(null, AiAgentProblem.AdapterNotFound,
                     "The MCP Adapter is not present in this installation.");
             }
 
@@ -191,13 +191,13 @@ namespace Lormetra.Mcp.Connect
             try
             {
                 // Any exception from starting the process, including cancellation thrown by the
-                // runner, is reported as Internal rather than propagated.
+                // runner, is reported as Failed rather than propagated.
                 result = await _runner.RunAsync(adapter, command, _options.Timeout, cancellationToken)
                     .ConfigureAwait(false);
             }
             catch (Exception exception)
             {
-                return Failure(adapter, AiAgentProblem.Internal,
+                return Failure(adapter, AiAgentProblem.Failed,
                     "The MCP Adapter could not be started: " + exception.Message);
             }
 
@@ -214,14 +214,14 @@ namespace Lormetra.Mcp.Connect
             if (report == null)
             {
                 _log.Warning($"adapter {command}: exit={result.ExitCode} stdout={result.StandardOutput} stderr={result.StandardError}");
-                return Failure(adapter, AiAgentProblem.Internal,
+                return Failure(adapter, AiAgentProblem.Failed,
                     "The MCP Adapter returned an unreadable answer (exit " + result.ExitCode + ").");
             }
 
             _log.Info($"adapter {command}: version={report.AdapterVersion} agentMode={report.AgentMode} " +
                       $"clients={string.Join(",", (report.Clients ?? new List<AiClientStatus>()).Select(c => c.Client + "=" + c.State + (c.Changed ? " (changed)" : "")))}");
 
-            // A report carrying an error is classed as IncompatibleVersion, which makes
+            // A report carrying an error is classed as Failed, which makes
             // IsAvailable false even if clients are listed.
             if (!string.IsNullOrEmpty(report.Error))
             {
@@ -234,7 +234,7 @@ namespace Lormetra.Mcp.Connect
                     : string.Join(" | ", failedClients.Select(c => c.Client + ": " + c.Error));
                 _log.Warning($"adapter {command}: refused: {detail}");
                 return new AiAgentStatus(adapter, report.AdapterVersion, failedClients,
-                    AiAgentProblem.IncompatibleVersion, detail, report.AgentMode);
+                    AiAgentProblem.Failed, detail, report.AgentMode);
             }
 
             // A missing clients array becomes an empty list, so IsAvailable and IsOn are false
