@@ -9,5 +9,8 @@ public interface IAuthorizationService
 {
     string CurrentUserName { get; }
 
+    /// <summary>
+    /// The caller supplies the administrator list to check against.
+    /// </summary>
     bool IsAdministrator(IReadOnlyList<string> administrators);
 }

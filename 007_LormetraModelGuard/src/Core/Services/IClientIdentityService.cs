@@ -7,5 +7,8 @@ namespace Lormetra.ModelGuard.Core.Services;
 /// </summary>
 public interface IClientIdentityService
 {
+    /// <summary>
+    /// Returns the client ID: the existing one when present, else a new one.
+    /// </summary>
     Guid GetOrCreateClientId();
 }

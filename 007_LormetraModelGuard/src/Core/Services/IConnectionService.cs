@@ -11,5 +11,8 @@ public interface IConnectionService
 
     void SaveConfigurationPath(string configurationPath);
 
+    /// <summary>
+    /// Removes the stored path.
+    /// </summary>
     void Clear();
 }
