@@ -1,14 +1,3 @@
-#if NETFRAMEWORK && !NET
-namespace System.Diagnostics.CodeAnalysis
-{
-    internal sealed class NotNullWhenAttribute : Attribute
-    {
-        public NotNullWhenAttribute(bool returnValue) => ReturnValue = returnValue;
-        public bool ReturnValue { get; }
-    }
-}
-#endif
-
 namespace Lormetra.Updater
 {
     /// <summary>
